@@ -6,8 +6,6 @@ using MySql.Data.MySqlClient;
 using Ionic.Zip;
 
 using POSMySQL.POSControl;
-using POSMySQL.POSStructure;
-using POSSaleTypeV2.POSClass;
 
 namespace WebService_mPOS
 {
@@ -398,8 +396,8 @@ namespace WebService_mPOS
                 row["MenuName_2"] = dt.Rows[i]["MenuName_2"] == DBNull.Value ? "" : dt.Rows[i]["MenuName_2"];
                 row["MenuName_3"] = dt.Rows[i]["MenuName_3"] == DBNull.Value ? "" : dt.Rows[i]["MenuName_3"];
                 row["MenuDesc_0"] = dt.Rows[i]["MenuDesc_0"] == DBNull.Value ? "" : dt.Rows[i]["MenuDesc_0"];
-                row["MenuDesc_1"] = dt.Rows[i]["MenuLongDesc_1"] == DBNull.Value ? "" : dt.Rows[i]["MenuLongDesc_1"];
-                row["MenuDesc_2"] = dt.Rows[i]["MenuDesc_1"] == DBNull.Value ? "" : dt.Rows[i]["MenuDesc_1"];
+                row["MenuDesc_1"] = dt.Rows[i]["MenuDesc_1"] == DBNull.Value ? "" : dt.Rows[i]["MenuDesc_1"];
+                row["MenuDesc_2"] = dt.Rows[i]["MenuDesc_2"] == DBNull.Value ? "" : dt.Rows[i]["MenuDesc_2"];
                 row["MenuDesc_3"] = dt.Rows[i]["MenuDesc_3"] == DBNull.Value ? "" : dt.Rows[i]["MenuDesc_3"];
                 row["MenuLongDesc_0"] = dt.Rows[i]["MenuLongDesc_0"] == DBNull.Value ? "" : dt.Rows[i]["MenuLongDesc_0"];
                 row["MenuLongDesc_1"] = dt.Rows[i]["MenuLongDesc_1"] == DBNull.Value ? "" : dt.Rows[i]["MenuLongDesc_1"];

@@ -19,35 +19,13 @@ using MySql.Data.MySqlClient;
 using POSMySQL.POSControl;
 using POSMySQL;
 
-using pRoMiSeUtil;
 using POSTypeClass;
-using pRoMiSeProgramProperty;
-using pRoMiSeWinUseControl;
-using POSConvertDataFromMPOS;
-using AMS.Profile;
 
 
 namespace WebService_mPOS
 {
-    public static class ClassLibPOS
+    public static partial class ClassLibPOS
     {
-        /// <summary>
-        /// Command codes are sent as the first pipe-separated field and must match the receiving
-        /// print server.
-        /// </summary>
-        public const Int32 CMD_PRINTORDER = 100;
-        public const Int32 CMD_PRINT_QUEUENO = 111;
-        public const Int32 CMD_REPRINT_QUICKENORDER = 112;
-        public const Int32 CMD_PRINT_QUEUENO_TOPRINTER = 113;
-        public const Int32 CMD_TABLET_PRINTLONGBILL = 114;
-        public const Int32 CMD_TABLET_MANUAL_PRINTSUMMARY = 115;
-
-        /// <summary>
-        /// Port used for every queue display and signage connection. It has no default here, so it
-        /// must be assigned before any display message is sent.
-        /// </summary>
-        public static int iPortQueueDisplay;
-
         /// <summary>
         /// Returns the highest transaction ID seen so far for the computer, taken as the largest of
         /// three sources: the MaxTransactionNo counter row, open transactions in

@@ -7,11 +7,7 @@ using MySql.Data.MySqlClient;
 using POSMySQL.POSControl;
 // for pos center
 using FrontCenterObjectLib;
-using POSCenterObjectLib;
-using POSMemberLib;
 using System.Data.SqlTypes;
-using pRoMiSeUtil;
-using POSConvertDataFromMPOS;
 using System.Security.Cryptography;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

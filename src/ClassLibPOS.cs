@@ -4,7 +4,6 @@ using System.Data;
 using System.Configuration;
 using MySql.Data.MySqlClient;
 using POSMySQL.POSControl;
-using POSPrepaidCardModule;
 
 namespace WebService_mPOS
 {

@@ -5,12 +5,6 @@ using System.Data;
 using MySql.Data.MySqlClient;
 using POSTypeClass;
 using POSMySQL.POSControl;
-using POSConvertDataFromMPOS;
-using POSQueue_ModuleProgram;
-using POSProjectHelper;
-using POSProductHelper;
-using POSCakeHelper;
-using pRoMiSeProgramProperty.AllParameter;
 using WebManageTransaction;
 
 namespace WebService_mPOS

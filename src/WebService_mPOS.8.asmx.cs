@@ -175,7 +175,7 @@ namespace WebService_mPOS
             {
                 DataRow dr = dtShop.NewRow();
                 dr["ShopID"] = dt.Rows[i]["ProductLevelID"];
-                dr["BrandID"] = dt.Rows[i]["BrnadID"];
+                dr["BrandID"] = dt.Rows[i]["BrandID"];
                 dr["ShopCode"] = dt.Rows[i]["ProductLevelCode"];
                 dr["ShopName"] = dt.Rows[i]["ProductLevelName"];
                 dtShop.Rows.Add(dr);

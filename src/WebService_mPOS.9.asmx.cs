@@ -664,12 +664,6 @@ namespace WebService_mPOS
         }
     }
 
-    public enum eQueueSignaneCmdType
-    {
-        QueueData = 1,
-        CallQueue
-    }
-
     public enum eSaleMode
     {
         EatHere = 1,

@@ -8,8 +8,6 @@ using System.Web.Services;
 using MySql.Data.MySqlClient;
 using POSMySQL.POSControl;
 using POSTypeClass;
-using pRoMiSeUtil;
-using CommonUtil;
 using WebManageTransaction;
 using Newtonsoft.Json;
 
@@ -588,7 +586,7 @@ namespace WebService_mPOS
             CDBUtil objMySQL = new CDBUtil();
             DataSet ds1 = new DataSet("TableData");
 
-            string szSQL = "SELECT * FROM ProductLevel WHERE ShopTypeID=1 AND TableType=3 AND ProductLevelID={0}";
+            string szSQL = "SELECT * FROM ProductLevel WHERE ShopType=1 AND TableType=3 AND ProductLevelID={0}";
             string szSQL1 = string.Format(szSQL, iShopID);
             DataTable dt1 = objMySQL.List(szSQL1, conn);
 

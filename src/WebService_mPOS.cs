@@ -6,51 +6,9 @@ using System.Web.Services;
 using System.Web.Services.Protocols;
 using System.IO;
 
-using AMSProfile;
 using WebManageTransaction;
-using WebManageProfile;
-using WebKDSMenu;
-using ExtFunc;
-using ConstantsTableName;
-using ProfileXml;
-using POSManageTransaction;
-using POSManageProfile;
-using POSKDSMenu;
-using POSProductDB;
-using POSPowerDB;
-using POSPrinterManagement;
-using POSQueueSignage;
-using POSWorkingTimeDB;
-using POSShopConfigDB;
-using POSTableDB;
-using POSQuestionDB;
 using POSTypeClass;
-using POSRestInformationDB;
-using POSHospitalLicenseDB;
-using POSOrderQueueDisplay;
-using POSDepartmentDB;
-using POSPrepaidCardBusiness;
-using POSPrepaidCardModule;
-using WSMasterManageTransaction;
-using WebSocket.Portable;
-using pRoMiSeUtil;
-using pRoMisePrintEngines;
-using pRoMiSeProgramProperty;
 using Newtonsoft.Json;
-using WS_MemberMGM;
-using POSFunc;
-using POSGreenLandDB;
-using POSEatigoDB;
-using POSLoyaltyOrganizationDB;
-using POSLoyaltyReasonDB;
-using POSQRCode;
-using POSExternalOrderControl;
-using POSMasterDataDB;
-using POSManageTransactionNew;
-using POSConvertDataFromMPOS;
-using POSBrandDB;
-using POSReserveControl;
-using POSDashboardReport;
 
 namespace WebService_mPOS
 {
@@ -554,6 +512,28 @@ namespace WebService_mPOS
         public int iTotalChkBillAmount;         //ยอดรวม  ที่ call for เช็คบิล
         public int iAlmostFinishAmount;         //ยอดรวม Almost Finsh
     }
+    /// <summary>
+    /// Codes that a new bill gets in OrderTransactionFront: sale mode 1 (eat here) and transaction
+    /// status 1, a bill still open.
+    /// </summary>
+    public static class POSData_ModuleProgram
+    {
+        public enum SaleMode
+        {
+            Normal = 1
+        }
+
+        public enum TransactionStatus
+        {
+            NotComplete = 1
+        }
+    }
+    public enum eQueueSignaneCmdType
+    {
+        QueueData = 1,
+        CallQueue
+    }
+
     public class QueueSignage_QueueData
     {
         public eQueueSignaneCmdType iCmdType;       //คำสั่ง ประเภท

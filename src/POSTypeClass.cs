@@ -1,0 +1,35 @@
+using System;
+
+namespace POSTypeClass
+{
+    /// <summary>
+    /// Table states as TableNo.Status stores them. 3 is a paid table waiting to be cleared
+    /// (TableNo.Status 3, freed again by WSiOrder_JSON_ClosePaidTable).
+    /// </summary>
+    public enum TableStatus
+    {
+        Available = 0,
+        NotAvailable = 1,
+        ChkBill = 2,
+        WaitOrderForIns = 4,
+        ChkBillInPOS2 = 5
+    }
+
+    /// <summary>
+    /// One table as POSWebManageTransaction.GetTableList reports it, with the open bill it holds.
+    /// dTableTime is the bill's open time (DateTime.MinValue for a table with no bill).
+    /// </summary>
+    public class Data_TableDetail
+    {
+        public int iTableID;
+        public string szTableName;
+        public int iZoneID;
+        public string szZoneName;
+        public int iCapacity;
+        public TableStatus TableStatus;
+        public DateTime dTableTime;
+        public int iTransactionID;
+        public int iComputerID;
+        public int iNoCustomer;
+    }
+}

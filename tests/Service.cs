@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text.Json;
+using System.Xml.Linq;
+using MySql.Data.MySqlClient;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace WebService_mPOS.Tests
+{
+    /// <summary>
+    /// Calls the running service the way a device does (HTTP POST to /WebService_mPOS.asmx/Method),
+    /// and reaches its database and the device stand-in's log. scripts/run.sh test sets the addresses.
+    /// </summary>
+    public static class Service
+    {
+        static readonly HttpClient http = new HttpClient();
+        static readonly string url = Environment.GetEnvironmentVariable("MPOS_URL") ?? "http://127.0.0.1:8080/WebService_mPOS.asmx";
+        static readonly string db = Environment.GetEnvironmentVariable("MPOS_DB") ?? "Server=127.0.0.1;Port=3307;Database=mpos;Uid=mpos;Pwd=mpos";
+        static readonly string deviceLog = Environment.GetEnvironmentVariable("MPOS_DEVICE_LOG");
+
+        /// <summary>The text the method answers (the content of its XML reply).</summary>
+        public static string Call(string method, params (string Name, object Value)[] args)
+        {
+            var form = new FormUrlEncodedContent(args.Select(a => new KeyValuePair<string, string>(a.Name, Convert.ToString(a.Value))));
+            HttpResponseMessage response = http.PostAsync(url + "/" + method, form).Result;
+            string body = response.Content.ReadAsStringAsync().Result;
+            Assert.True(response.IsSuccessStatusCode, method + ": " + body);
+            return XDocument.Parse(body).Root.Value;
+        }
+
+        public static JsonElement Json(string method, params (string Name, object Value)[] args)
+        {
+            return JsonDocument.Parse(Call(method, args)).RootElement;
+        }
+
+        /// <summary>A WS_ResultInfo answer: its szResultData when iResultID is 0.</summary>
+        public static JsonElement Result(string method, params (string Name, object Value)[] args)
+        {
+            JsonElement result = Json(method, args);
+            Assert.True(result.GetProperty("iResultID").GetInt32() == 0, result.ToString());
+            return JsonDocument.Parse(result.GetProperty("szResultData").GetString()).RootElement;
+        }
+
+        /// <summary>Runs SQL statements (separated by ';') against the service's database.</summary>
+        public static void Sql(string sql)
+        {
+            using var conn = new MySqlConnection(db);
+            conn.Open();
+            new MySqlCommand(sql, conn).ExecuteNonQuery();
+        }
+
+        public static object Scalar(string sql)
+        {
+            using var conn = new MySqlConnection(db);
+            conn.Open();
+            return new MySqlCommand(sql, conn).ExecuteScalar();
+        }
+
+        /// <summary>What the device stand-in has received so far, one "port message" a line.</summary>
+        public static string[] DeviceMessages()
+        {
+            return File.Exists(deviceLog) ? File.ReadAllLines(deviceLog) : new string[0];
+        }
+
+        public static IEnumerable<JsonElement> Rows(JsonElement dataSet, string table)
+        {
+            return dataSet.GetProperty(table).EnumerateArray();
+        }
+    }
+}
