@@ -12,6 +12,7 @@ using MySql.Data.MySqlClient;
 
 using POSMySQL;
 using POSMySQL.POSControl;
+using POSControl = POSMySQL.POSControl;
 using WebManageTransaction;
 using POSTypeClass;
 using pRoMiSeUtil;

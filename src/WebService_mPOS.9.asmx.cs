@@ -50,16 +50,16 @@ namespace WebService_mPOS
                                                                         iComputerID,
                                                                         iStaffID,
                                                                         iTableID,
-                                                                        out dataTrans,
-                                                                        out dataTable,
-                                                                        out szErrorMsg) == 0)
+                                                                        ref dataTrans,
+                                                                        ref dataTable,
+                                                                        ref szErrorMsg) == 0)
                 {
                     string szPrintManagerError = "";
                     if (ClassLibPOS.SendManualPrintOrderSummartFromTablet(iShopID, iComputerID,
                                                                   dataTrans.TransactionID, dataTrans.ComputerID,
                                                                  iStaffID,
                                                                  szPrinterName, szGroupOfPrintNo,
-                                                                 out szPrintManagerError))
+                                                                 ref szPrintManagerError))
                     {
                         result.iResultID = 0;
                         result.szResultData = "";
@@ -428,7 +428,7 @@ namespace WebService_mPOS
                 iTransactionComputerID = 0;
                 if (WebManageTransaction.POSWebManageTransaction.GetOpenTransactionIDComputerIDFromTableID(dbControl, dbConn,
                                                                                                            iShopID, iTableID,
-                                                               out iTransactionID, out iTransactionComputerID, out szErrorMsg) != 0)
+                                                               ref iTransactionID, ref iTransactionComputerID, ref szErrorMsg) != 0)
                 {
                     dbControl.CloseConnection(dbConn);
                     dbConn.Close();
