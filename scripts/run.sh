@@ -102,6 +102,7 @@ curl -sf -X POST "$URL/WS_JSON_GetVersionInfo" -d '' >/dev/null
 export MPOS_URL=$URL
 export MPOS_DB="Server=127.0.0.1;Port=$DB_PORT;Database=mpos;Uid=mpos;Pwd=mpos"
 export MPOS_DEVICE_LOG=$RUN/devices.log
+export MPOS_SITE=$ROOT
 if [ "$MODE" = test ]; then
   set +e
   dotnet test "$ROOT/tests/WebService_mPOS.Tests.csproj" -nologo | tee "$RUN/test.log"

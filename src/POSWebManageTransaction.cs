@@ -113,6 +113,48 @@ namespace WebManageTransaction
             }
         }
 
+        /// <summary>
+        /// Puts a member on a bill (OrderTransactionFront.MemberDiscountID); member 0 takes it
+        /// off. An unknown or deleted member, or a bill that is not there, is refused.
+        /// </summary>
+        public static int Member_SetMemberToTransaction(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID,
+            int iTransID, int iCompID, int iMemberID, ref string szMessage)
+        {
+            try
+            {
+                if (iMemberID != 0 && List(conn, "SELECT MemberID FROM Members WHERE MemberID=@memberId AND Deleted=0",
+                    new MySqlParameter("@memberId", iMemberID)).Rows.Count == 0)
+                {
+                    szMessage = "Member not found : " + iMemberID;
+                    return -1;
+                }
+
+                if (Execute(conn, "UPDATE OrderTransactionFront SET MemberDiscountID=@memberId, UpdateDate=@now WHERE TransactionID=@transId AND ComputerID=@compId",
+                    new MySqlParameter("@memberId", iMemberID), new MySqlParameter("@now", dtNow),
+                    new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID)) == 0)
+                {
+                    szMessage = "Transaction not found : " + iTransID + "/" + iCompID;
+                    return -2;
+                }
+                return 0;
+            }
+            catch (Exception ex)
+            {
+                LogInfo.WriteLogInfo("- Error Member_SetMemberToTransaction : " + ex);
+                szMessage = ex.Message;
+                return -99;
+            }
+        }
+
+        private static int Execute(MySqlConnection conn, string szSQL, params MySqlParameter[] parameters)
+        {
+            using (MySqlCommand cmd = new MySqlCommand(szSQL, conn))
+            {
+                cmd.Parameters.AddRange(parameters);
+                return cmd.ExecuteNonQuery();
+            }
+        }
+
         private static DataTable List(MySqlConnection conn, string szSQL, params MySqlParameter[] parameters)
         {
             DataTable dtResult = new DataTable();

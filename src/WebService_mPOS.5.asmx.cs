@@ -10,12 +10,8 @@ using Newtonsoft.Json;
 using MySql.Data.MySqlClient;
 using POSMySQL.POSControl;
 using POSTypeClass;
-using pRoMiSeProgramProperty;
-using pRoMiSeUtil;
-using POSConvertDataFromMPOS;
 using Ionic.Zip;
 using WebManageTransaction;
-using FrontCenterObject = FrontCenterObjectLib.CommandClass;
 using System.Data;
 
 namespace WebService_mPOS
@@ -62,7 +58,7 @@ namespace WebService_mPOS
             LogInfo.WriteLogInfo(string.Format("+ Call Method - WSiOrder_JSON_PrepareDownloadZipResource : iShopID={0}, iComputerID={1}, iResourceType={2}, szDeviceCode={3}", iShopID, iComputerID, iResourceType, szDeviceCode));
 
             string szResDir = Path.GetDirectoryName(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase)) + @"\Resources";
-            szResDir = szResDir.Remove(0, 6);
+            szResDir = Path.GetFullPath(szResDir.Remove(0, 6));
             string szDefaultImagePath = szResDir + @"\Shop\DefaultImage";
             string szFrontLayoutPath = szResDir + @"\Shop\FrontLayout";
             string szMenuImagePath = szResDir + @"\Shop\MenuImage";
@@ -98,15 +94,15 @@ namespace WebService_mPOS
                                 string szNoneMediumImageFilePath = szDefaultImagePath + @"\NoneImage_M.jpg";
                                 if (!File.Exists(szNoneMediumImageFilePath))
                                 {
-                                    Bitmap objResizeImage = ClassLibAPI.ResizeImage(new Bitmap(szNoneSourceImagePath), 200, 200);
-                                    objResizeImage.Save(szNoneMediumImageFilePath);
+                                    Bitmap objResizeImage = ClassLibAPI.ResizeImage(new Bitmap(new MemoryStream(File.ReadAllBytes(szNoneSourceImagePath))), 200, 200);
+                                    using (FileStream objImageFile = File.Create(szNoneMediumImageFilePath)) objResizeImage.Save(objImageFile, System.Drawing.Imaging.ImageFormat.Png);
                                 }
 
                                 string szNoneSmallImageFilePath = szDefaultImagePath + @"\NoneImage_S.jpg";
                                 if (!File.Exists(szNoneSmallImageFilePath))
                                 {
-                                    Bitmap objResizeImage = ClassLibAPI.ResizeImage(new Bitmap(szNoneSourceImagePath), 100, 100);
-                                    objResizeImage.Save(szNoneSmallImageFilePath);
+                                    Bitmap objResizeImage = ClassLibAPI.ResizeImage(new Bitmap(new MemoryStream(File.ReadAllBytes(szNoneSourceImagePath))), 100, 100);
+                                    using (FileStream objImageFile = File.Create(szNoneSmallImageFilePath)) objResizeImage.Save(objImageFile, System.Drawing.Imaging.ImageFormat.Png);
                                 }
                             }
 
@@ -133,11 +129,11 @@ namespace WebService_mPOS
                             {
                                 File.Copy(szMenuImgPath, szTmpFolderImagePath + @"\" + dtbResourceFile.Rows[i][0] + @"_F.jpg");
 
-                                Bitmap objResizeImage = ClassLibAPI.ResizeImage(new Bitmap(szMenuImgPath), 200, 200);
-                                objResizeImage.Save(szTmpFolderImagePath + @"\" + dtbResourceFile.Rows[i][0] + @"_M.jpg");
+                                Bitmap objResizeImage = ClassLibAPI.ResizeImage(new Bitmap(new MemoryStream(File.ReadAllBytes(szMenuImgPath))), 200, 200);
+                                using (FileStream objImageFile = File.Create(szTmpFolderImagePath + @"\" + dtbResourceFile.Rows[i][0] + @"_M.jpg")) objResizeImage.Save(objImageFile, System.Drawing.Imaging.ImageFormat.Png);
 
-                                objResizeImage = ClassLibAPI.ResizeImage(new Bitmap(szMenuImgPath), 100, 100);
-                                objResizeImage.Save(szTmpFolderImagePath + @"\" + dtbResourceFile.Rows[i][0] + @"_S.jpg");
+                                objResizeImage = ClassLibAPI.ResizeImage(new Bitmap(new MemoryStream(File.ReadAllBytes(szMenuImgPath))), 100, 100);
+                                using (FileStream objImageFile = File.Create(szTmpFolderImagePath + @"\" + dtbResourceFile.Rows[i][0] + @"_S.jpg")) objResizeImage.Save(objImageFile, System.Drawing.Imaging.ImageFormat.Png);
                             }
                         }
 
@@ -174,7 +170,7 @@ namespace WebService_mPOS
             LogInfo.WriteLogInfo(string.Format("+ Call Method - WSiOrder_JSON_PrepareDownloadZipResourceV2 : iShopID={0}, iComputerID={1}, iResourceType={2}, szDeviceCode={3}", iShopID, iComputerID, iResourceType, szDeviceCode));
 
             string szResDir = Path.GetDirectoryName(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase)) + @"\Resources";
-            szResDir = szResDir.Remove(0, 6);
+            szResDir = Path.GetFullPath(szResDir.Remove(0, 6));
             string szDefaultImagePath = szResDir + @"\Shop\DefaultImage";
             string szFrontLayoutPath = szResDir + @"\Shop\FrontLayout";
             string szMenuImagePath = szResDir + @"\Shop\MenuImage";
@@ -259,8 +255,8 @@ namespace WebService_mPOS
             LogInfo.WriteLogInfo(string.Format("+ Call Method - WSiOrder_JSON_DeleteZipResource : szZipResourceFileName={0}, szDeviceCode={1}", szZipResourceFileName, szDeviceCode));
 
             string szResDir = Path.GetDirectoryName(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase)) + @"\Resources";
-            szResDir = szResDir.Remove(0, 6);
-            string szZipFileFullPath = szResDir + @"\" + szZipResourceFileName;
+            szResDir = Path.GetFullPath(szResDir.Remove(0, 6));
+            string szZipFileFullPath = szResDir + Path.DirectorySeparatorChar + szZipResourceFileName;
             WS_ResultInfo objResult = new WS_ResultInfo();
 
             try

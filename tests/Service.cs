@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text.Json;
+using System.Threading;
 using System.Xml.Linq;
 using MySql.Data.MySqlClient;
 using Xunit;
@@ -22,6 +23,9 @@ namespace WebService_mPOS.Tests
         static readonly string url = Environment.GetEnvironmentVariable("MPOS_URL") ?? "http://127.0.0.1:8080/WebService_mPOS.asmx";
         static readonly string db = Environment.GetEnvironmentVariable("MPOS_DB") ?? "Server=127.0.0.1;Port=3307;Database=mpos;Uid=mpos;Pwd=mpos";
         static readonly string deviceLog = Environment.GetEnvironmentVariable("MPOS_DEVICE_LOG");
+
+        /// <summary>The site folder: WebService_mPOS.asmx, Web.config, bin/ and Resources/.</summary>
+        public static readonly string Site = Environment.GetEnvironmentVariable("MPOS_SITE");
 
         /// <summary>The text the method answers (the content of its XML reply).</summary>
         public static string Call(string method, params (string Name, object Value)[] args)
@@ -65,6 +69,20 @@ namespace WebService_mPOS.Tests
         public static string[] DeviceMessages()
         {
             return File.Exists(deviceLog) ? File.ReadAllLines(deviceLog) : new string[0];
+        }
+
+        /// <summary>
+        /// The lines the device stand-in receives while the call runs ("port message"), waiting
+        /// up to 5 s for the expected number.
+        /// </summary>
+        public static string[] DeviceMessagesDuring(Action call, int expected)
+        {
+            int before = DeviceMessages().Length;
+            call();
+            DateTime deadline = DateTime.Now.AddSeconds(5);
+            while (DeviceMessages().Length < before + expected && DateTime.Now < deadline) Thread.Sleep(50);
+            Thread.Sleep(200);
+            return DeviceMessages().Skip(before).ToArray();
         }
 
         public static IEnumerable<JsonElement> Rows(JsonElement dataSet, string table)
