@@ -1175,3 +1175,26 @@ CREATE TABLE `PromotionProductDiscount` (
   `AmountOrPercent` INT NOT NULL DEFAULT 0,
   PRIMARY KEY (`PriceGroupID`, `ProductID`, `SaleMode`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+-- Pairs of products that may not be on one bill (POSWebManageTransaction.CheckValidNotOrderTogether)
+CREATE TABLE `ProductNotOrderTogether` (
+  `ProductID` INT NOT NULL,
+  `NotOrderWithProductID` INT NOT NULL,
+  PRIMARY KEY (`ProductID`, `NotOrderWithProductID`)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+-- Reasons given for a table move or a void (ClassLibTableTrans): one row a reason ID;
+-- OrderDetailID 0 for a move of the whole bill
+CREATE TABLE `OrderReasonFront` (
+  `ReasonFrontID` INT NOT NULL AUTO_INCREMENT,
+  `TransactionID` INT NOT NULL,
+  `ComputerID` INT NOT NULL,
+  `OrderDetailID` INT NOT NULL DEFAULT 0,
+  `TableID` INT NOT NULL DEFAULT 0,
+  `ReasonID` INT NOT NULL DEFAULT 0,
+  `ReasonText` VARCHAR(255) NULL,
+  `StaffID` INT NOT NULL DEFAULT 0,
+  `InsertDateTime` DATETIME NULL,
+  PRIMARY KEY (`ReasonFrontID`),
+  KEY `ix_Transaction` (`TransactionID`, `ComputerID`)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;

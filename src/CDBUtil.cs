@@ -57,6 +57,39 @@ namespace POSMySQL.POSControl
             }
         }
 
+        /// <summary>
+        /// List with the statement's values passed as parameters (@name in the SQL).
+        /// </summary>
+        public DataTable List(string szSql, MySqlConnection conn, params MySqlParameter[] parameters)
+        {
+            if (conn.State != ConnectionState.Open) conn.Open();
+
+            DataTable dtResult = new DataTable();
+            using (MySqlCommand cmd = new MySqlCommand(szSql, conn))
+            {
+                cmd.Parameters.AddRange(parameters);
+                using (MySqlDataAdapter adapter = new MySqlDataAdapter(cmd))
+                {
+                    adapter.Fill(dtResult);
+                }
+            }
+            return dtResult;
+        }
+
+        /// <summary>
+        /// sqlExecute with the statement's values passed as parameters (@name in the SQL).
+        /// </summary>
+        public int sqlExecute(string szSql, MySqlConnection conn, params MySqlParameter[] parameters)
+        {
+            if (conn.State != ConnectionState.Open) conn.Open();
+
+            using (MySqlCommand cmd = new MySqlCommand(szSql, conn))
+            {
+                cmd.Parameters.AddRange(parameters);
+                return cmd.ExecuteNonQuery();
+            }
+        }
+
         public void CloseConnection(MySqlConnection conn)
         {
             if (conn != null) conn.Close();

@@ -3,16 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Web;
-using WebService_mPOS.POSEndDay;
 using System.Net;
-using AMSLibrary;
 
 using System.Data;
 using POSMySQL.POSControl;
-using WebService_mPOS.POSConverter;
 using POSTypeClass;
-using POSConvertDataFromMPOS;
-using WebService_mPOS.POSOrder;
 
 namespace WebService_mPOS
 {
@@ -32,10 +27,10 @@ namespace WebService_mPOS
 
         private static string szSql_InsPayDetail = "INSERT INTO PayDetailFront (PayDetailID, TransactionID, ComputerID, PayTypeID, Amount) VALUES ({0}, {1}, {2}, {3}, {4})";
 
-        private static string szSqlIns_OrderDiscount0 = "INSERT INTO OrderDiscountDetailFront (OrderDetailID, TransactionID, ComputerID, FoodID, EachProductOtherDiscount, SalePrice, TotalRetailPrice, TotalPrice) VALUES ";
-        private static string szSqlIns_OrderDiscount1 = "({0}, {1}, {2}, {3}, {4}, {5}, {6}, {7})";
+        internal static string szSqlIns_OrderDiscount0 = "INSERT INTO OrderDiscountDetailFront (OrderDetailID, TransactionID, ComputerID, FoodID, EachProductOtherDiscount, SalePrice, TotalRetailPrice, TotalPrice) VALUES ";
+        internal static string szSqlIns_OrderDiscount1 = "({0}, {1}, {2}, {3}, {4}, {5}, {6}, {7})";
 
-        private static string szSqlIns_OrderCommentLink = "INSERT INTO OrderCommentLinkFront (TransactionID, ComputerID, OrderDetailID, ProductID, ProductCode, Amount, ProductSetType, ShopID, CommentForOrderID)  VALUES ({0}, {1}, {2}, {3}, '{4}', {5}, {6}, {7}, {8})";
+        internal static string szSqlIns_OrderCommentLink = "INSERT INTO OrderCommentLinkFront (TransactionID, ComputerID, OrderDetailID, ProductID, ProductCode, Amount, ProductSetType, ShopID, CommentForOrderID)  VALUES ({0}, {1}, {2}, {3}, '{4}', {5}, {6}, {7}, {8})";
         private static string szSqlIns_OrderComment = "INSERT INTO OrderCommentDetail (TransactionID, ComputerID, OrderDetailID, CommentID, CommentCode, Amount, ShopID) VALUES ({0}, {1}, {2}, {3}, '{4}', {5}, {6})";
         private static string szSqlIns_OrderCommentPrice = "INSERT INTO OrderCommentWithPriceDetail (TransactionID, ComputerID, OrderDetailID, ProductID, ProductSetType, OrderLinkID) VALUES ({0}, {1}, {2}, {3}, {4}, {5})";
 

@@ -16,7 +16,7 @@ namespace WebService_mPOS
         /// E. A group 2 entry with index 7 is shown as "B7". A QueueGroupID above 5 or below 0
         /// throws IndexOutOfRangeException wherever a name is built.
         /// </summary>
-        private static String[] szListGroupPrefix = new String[] { "", "A", "B", "C", "D", "E" };
+        internal static String[] szListGroupPrefix = new String[] { "", "A", "B", "C", "D", "E" };
 
         #region Get Queue Info
 

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using WebService_mPOS;
 
 namespace POSTypeClass
 {
@@ -31,5 +33,29 @@ namespace POSTypeClass
         public int iTransactionID;
         public int iComputerID;
         public int iNoCustomer;
+    }
+
+    /// <summary>
+    /// The bill of a transaction as POSWebManageTransaction.GetTransactionDetailFromTransactionID
+    /// computes it: the header with the totals of its live lines (xTransaction), the lines, then
+    /// the service charge, the VAT and what is to be paid.
+    /// </summary>
+    public class Data_TransactionDetail
+    {
+        public int TransactionID;
+        public int ComputerID;
+        public int TableID;
+        public int ShopID;
+        public int TransactionStatusID;
+        public int SaleMode;
+        public int NoCustomer;
+        public int MemberID;
+        public POSTable_OrderTransaction xTransaction;
+        public List<POSTable_OrderDetailInfo> xListOrderDetail;
+        public decimal fServiceChargePercent;
+        public decimal fServiceChargeAmount;
+        public decimal fVatPercent;
+        public decimal fVatAmount;
+        public decimal fTotalPayAmount;
     }
 }

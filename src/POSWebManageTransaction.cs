@@ -49,7 +49,7 @@ namespace WebManageTransaction
                 }
                 szSQL += "ORDER BY A.ZoneID, A.TableNumber, A.TableID";
 
-                DataTable dtResult = List(conn, szSQL, listParam.ToArray());
+                DataTable dtResult = dbUtil.List(szSQL, conn, listParam.ToArray());
                 list = new List<Data_TableDetail>();
                 foreach (DataRow dr in dtResult.Rows)
                 {
@@ -91,12 +91,12 @@ namespace WebManageTransaction
                 string szValidOnDate = "P.ProductLevelID=@shopId AND DATE(P.PriceFromDate)<=@saleDate "
                     + "AND (P.PriceToDate IS NULL OR DATE(P.PriceToDate)>=@saleDate)";
 
-                DataTable dtPriceGroup = List(conn, "SELECT P.* FROM PromotionPriceGroup P WHERE " + szValidOnDate + " ORDER BY P.PriceGroupID",
+                DataTable dtPriceGroup = dbUtil.List("SELECT P.* FROM PromotionPriceGroup P WHERE " + szValidOnDate + " ORDER BY P.PriceGroupID", conn,
                     new MySqlParameter("@shopId", iShopID), new MySqlParameter("@saleDate", dtSaleDate.Date));
                 dtPriceGroup.TableName = "PromotionPriceGroup";
 
-                DataTable dtProductDiscount = List(conn, "SELECT D.* FROM PromotionProductDiscount D "
-                    + "JOIN PromotionPriceGroup P ON D.PriceGroupID=P.PriceGroupID WHERE " + szValidOnDate + " ORDER BY D.PriceGroupID, D.ProductID",
+                DataTable dtProductDiscount = dbUtil.List("SELECT D.* FROM PromotionProductDiscount D "
+                    + "JOIN PromotionPriceGroup P ON D.PriceGroupID=P.PriceGroupID WHERE " + szValidOnDate + " ORDER BY D.PriceGroupID, D.ProductID", conn,
                     new MySqlParameter("@shopId", iShopID), new MySqlParameter("@saleDate", dtSaleDate.Date));
                 dtProductDiscount.TableName = "PromotionProductDiscount";
 
@@ -122,14 +122,14 @@ namespace WebManageTransaction
         {
             try
             {
-                if (iMemberID != 0 && List(conn, "SELECT MemberID FROM Members WHERE MemberID=@memberId AND Deleted=0",
+                if (iMemberID != 0 && dbUtil.List("SELECT MemberID FROM Members WHERE MemberID=@memberId AND Deleted=0", conn,
                     new MySqlParameter("@memberId", iMemberID)).Rows.Count == 0)
                 {
                     szMessage = "Member not found : " + iMemberID;
                     return -1;
                 }
 
-                if (Execute(conn, "UPDATE OrderTransactionFront SET MemberDiscountID=@memberId, UpdateDate=@now WHERE TransactionID=@transId AND ComputerID=@compId",
+                if (dbUtil.sqlExecute("UPDATE OrderTransactionFront SET MemberDiscountID=@memberId, UpdateDate=@now WHERE TransactionID=@transId AND ComputerID=@compId", conn,
                     new MySqlParameter("@memberId", iMemberID), new MySqlParameter("@now", dtNow),
                     new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID)) == 0)
                 {
@@ -146,27 +146,168 @@ namespace WebManageTransaction
             }
         }
 
-        private static int Execute(MySqlConnection conn, string szSQL, params MySqlParameter[] parameters)
+        /// <summary>
+        /// The bill of a transaction from OrderTransactionFront and its live order lines
+        /// (OrderDetailFront with OrderStatusID below 3) with their discounts
+        /// (OrderDiscountDetailFront). On the lines marked HasServiceCharge the shop's service
+        /// charge (ProductLevel.ServiceCharge, a percent) is added to the net price; VAT at the
+        /// shop's rate (CompanyProfile.CompanyVAT) is added on lines of VATType 1 and counted
+        /// inside the price on lines of VATType 2. table gets the bill's table, if it has one.
+        /// 0 on success, -1 when there is no such bill.
+        /// </summary>
+        public static int GetTransactionDetailFromTransactionID(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID,
+            int iTransID, int iCompID, ref Data_TransactionDetail trans, ref Data_TableDetail table, ref string szMessage)
         {
-            using (MySqlCommand cmd = new MySqlCommand(szSQL, conn))
+            try
             {
-                cmd.Parameters.AddRange(parameters);
-                return cmd.ExecuteNonQuery();
+                DataTable dtTrans = dbUtil.List("SELECT * FROM OrderTransactionFront WHERE TransactionID=@transId AND ComputerID=@compId", conn,
+                    new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID));
+                if (dtTrans.Rows.Count == 0)
+                {
+                    szMessage = "Transaction not found : " + iTransID + "/" + iCompID;
+                    return -1;
+                }
+                DataRow drTrans = dtTrans.Rows[0];
+
+                trans = new Data_TransactionDetail();
+                trans.TransactionID = iTransID;
+                trans.ComputerID = iCompID;
+                trans.TableID = int.Parse(drTrans["TableID"].ToString());
+                trans.ShopID = int.Parse(drTrans["ShopID"].ToString());
+                trans.TransactionStatusID = int.Parse(drTrans["TransactionStatusID"].ToString());
+                trans.SaleMode = int.Parse(drTrans["SaleMode"].ToString());
+                trans.NoCustomer = int.Parse(drTrans["NoCustomer"].ToString());
+                trans.MemberID = int.Parse(drTrans["MemberDiscountID"].ToString());
+
+                DateTime dtOpenTime = drTrans["OpenTime"] == DBNull.Value ? dtNow : Convert.ToDateTime(drTrans["OpenTime"]);
+                trans.xTransaction = new POSTable_OrderTransaction();
+                trans.xTransaction.iTableID = trans.TableID;
+                trans.xTransaction.szTransName = drTrans["TransactionName"].ToString();
+                trans.xTransaction.szOpenTime = dtOpenTime.ToString("HH:mm:ss");
+                trans.xTransaction.szOpenStaffBy = ClassLibPOS.GetStaffNameByStaffID(conn, dbUtil, int.Parse(drTrans["OpenStaffID"].ToString()));
+                trans.xTransaction.iCallForCheckBill = int.Parse(drTrans["CallForCheckBill"].ToString());
+                trans.xTransaction.iNoPrintBillDetail = int.Parse(drTrans["NoPrintBillDetail"].ToString());
+
+                DataTable dtShop = dbUtil.List("SELECT A.ServiceCharge, B.CompanyVAT FROM ProductLevel A LEFT JOIN CompanyProfile B ON B.CompanyID=A.ProductLevelID WHERE A.ProductLevelID=@shopId", conn,
+                    new MySqlParameter("@shopId", trans.ShopID));
+                trans.fServiceChargePercent = dtShop.Rows.Count == 0 ? 0 : decimal.Parse(dtShop.Rows[0]["ServiceCharge"].ToString());
+                trans.fVatPercent = (dtShop.Rows.Count == 0 || dtShop.Rows[0]["CompanyVAT"] == DBNull.Value) ? 0 : decimal.Parse(dtShop.Rows[0]["CompanyVAT"].ToString());
+
+                DataTable dtLines = dbUtil.List("SELECT A.*, COALESCE((SELECT MIN(M.MenuName_0) FROM MenuItem M WHERE M.ProductID=A.ProductID), P.ProductName) AS ProductName, "
+                    + "(D.MemberDiscount+D.StaffDiscount+D.CouponDiscount+D.OtherPercentDiscount+D.EachProductOtherDiscount+D.VoucherDiscount+D.PricePromotionDiscount) AS SumDiscount "
+                    + "FROM OrderDetailFront A LEFT JOIN Products P ON P.ProductID=A.ProductID "
+                    + "LEFT JOIN OrderDiscountDetailFront D ON D.OrderDetailID=A.OrderDetailID AND D.TransactionID=A.TransactionID AND D.ComputerID=A.ComputerID "
+                    + "WHERE A.TransactionID=@transId AND A.ComputerID=@compId AND A.OrderStatusID<3 ORDER BY A.OrderDetailID", conn,
+                    new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID));
+
+                trans.xListOrderDetail = new List<POSTable_OrderDetailInfo>();
+                foreach (DataRow dr in dtLines.Rows)
+                {
+                    POSTable_OrderDetailInfo xLine = new POSTable_OrderDetailInfo();
+                    xLine.iOrderID = int.Parse(dr["OrderDetailID"].ToString());
+                    xLine.iProductID = int.Parse(dr["ProductID"].ToString());
+                    xLine.szProductName = dr["ProductName"].ToString();
+                    xLine.iProductType = int.Parse(dr["ProductSetType"].ToString());
+                    xLine.iOrderStatusID = int.Parse(dr["OrderStatusID"].ToString());
+                    xLine.iSaleMode = int.Parse(dr["SaleMode"].ToString());
+                    xLine.fItemQty = decimal.Parse(dr["Amount"].ToString());
+                    xLine.fItemPrice = decimal.Parse(dr["Price"].ToString());
+                    xLine.fItemDiscount = dr["SumDiscount"] == DBNull.Value ? 0 : decimal.Parse(dr["SumDiscount"].ToString());
+                    xLine.fTotalPrice = xLine.fItemQty * xLine.fItemPrice - xLine.fItemDiscount;
+                    xLine.szOrderStaffBy = ClassLibPOS.GetStaffNameByStaffID(conn, dbUtil, int.Parse(dr["OrderStaffID"].ToString()));
+                    xLine.szOrderTime = dr["SubmitOrderDateTime"] == DBNull.Value ? "--:--" : Convert.ToDateTime(dr["SubmitOrderDateTime"]).ToString("HH:mm:ss");
+                    xLine.szFinishTime = "--:--";
+                    xLine.iOrderWaitMinTime = -1;
+                    xLine.iSeatID = int.Parse(dr["StaffID"].ToString());
+                    xLine.iCourseID = int.Parse(dr["OrderGroupID"].ToString());
+                    trans.xListOrderDetail.Add(xLine);
+
+                    decimal fServiceCharge = int.Parse(dr["HasServiceCharge"].ToString()) == 1 ? xLine.fTotalPrice * trans.fServiceChargePercent / 100 : 0;
+                    decimal fVatBase = xLine.fTotalPrice + fServiceCharge;
+                    int iVatType = int.Parse(dr["VATType"].ToString());
+                    trans.xTransaction.fTotalItemPrice += xLine.fItemQty * xLine.fItemPrice;
+                    trans.xTransaction.fTotalDiscount += xLine.fItemDiscount;
+                    trans.fServiceChargeAmount += fServiceCharge;
+                    if (iVatType == 1) trans.fVatAmount += fVatBase * trans.fVatPercent / 100;
+                    else if (iVatType == 2) trans.fVatAmount += fVatBase - fVatBase * 100 / (100 + trans.fVatPercent);
+                    trans.fTotalPayAmount += fVatBase + (iVatType == 1 ? fVatBase * trans.fVatPercent / 100 : 0);
+                }
+                trans.xTransaction.fGrandTotalPrice = trans.xTransaction.fTotalItemPrice - trans.xTransaction.fTotalDiscount;
+                trans.fServiceChargeAmount = Math.Round(trans.fServiceChargeAmount, 2);
+                trans.fVatAmount = Math.Round(trans.fVatAmount, 2);
+                trans.fTotalPayAmount = Math.Round(trans.fTotalPayAmount, 2);
+
+                table = new Data_TableDetail();
+                DataTable dtTable = dbUtil.List("SELECT * FROM TableNo WHERE TableID=@tableId", conn, new MySqlParameter("@tableId", trans.TableID));
+                if (dtTable.Rows.Count > 0)
+                {
+                    table.iTableID = trans.TableID;
+                    table.szTableName = dtTable.Rows[0]["TableName"].ToString();
+                    table.iZoneID = int.Parse(dtTable.Rows[0]["ZoneID"].ToString());
+                    table.iCapacity = int.Parse(dtTable.Rows[0]["Capacity"].ToString());
+                    table.TableStatus = (TableStatus)int.Parse(dtTable.Rows[0]["Status"].ToString());
+                    table.dTableTime = dtOpenTime;
+                    table.iTransactionID = iTransID;
+                    table.iComputerID = iCompID;
+                    table.iNoCustomer = trans.NoCustomer;
+                    if (trans.xTransaction.szTransName == "") trans.xTransaction.szTransName = table.szTableName;
+                }
+                return 0;
+            }
+            catch (Exception ex)
+            {
+                LogInfo.WriteLogInfo("- Error GetTransactionDetailFromTransactionID : " + ex);
+                szMessage = ex.Message;
+                return -99;
             }
         }
 
-        private static DataTable List(MySqlConnection conn, string szSQL, params MySqlParameter[] parameters)
+        /// <summary>
+        /// The open bill of a table (ClassLibPOS.GetTransactionIDFromTableID on the shop's current
+        /// sale date). 0 with its IDs, or a negative result and the reason.
+        /// </summary>
+        public static int GetOpenTransactionIDComputerIDFromTableID(CDBUtil dbUtil, MySqlConnection conn, int iShopID, int iTableID,
+            ref int iTransID, ref int iCompID, ref string szMessage)
         {
-            DataTable dtResult = new DataTable();
-            using (MySqlCommand cmd = new MySqlCommand(szSQL, conn))
+            DateTime dtSaleDate = ClassLibPOS.GetCurrentSaleDate(conn, dbUtil, iShopID);
+            if (dtSaleDate == DateTime.MinValue)
             {
-                cmd.Parameters.AddRange(parameters);
-                using (MySqlDataAdapter adapter = new MySqlDataAdapter(cmd))
+                szMessage = "Not found current sale date. (Shop is end day already / Shop is not opening now.)";
+                return -2;
+            }
+            if (ClassLibPOS.GetTransactionIDFromTableID(conn, dbUtil, iTableID, dtSaleDate, ref iTransID, ref iCompID))
+            {
+                szMessage = "No open transaction for TableID=" + iTableID;
+                return -1;
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// False, with the product names in szResult, when the products of szProductList ("1, 2")
+        /// and the live lines of the bill hold a pair that ProductNotOrderTogether forbids.
+        /// </summary>
+        public static bool CheckValidNotOrderTogether(CDBUtil dbUtil, MySqlConnection conn, int iTransID, int iCompID, string szProductList, ref string szResult)
+        {
+            List<int> listProductID = new List<int>();
+            foreach (string szProductID in szProductList.Split(','))
+                listProductID.Add(int.Parse(szProductID.Trim()));
+            foreach (DataRow dr in dbUtil.List("SELECT ProductID FROM OrderDetailFront WHERE TransactionID=@transId AND ComputerID=@compId AND OrderStatusID<3", conn,
+                new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID)).Rows)
+                listProductID.Add(int.Parse(dr["ProductID"].ToString()));
+
+            DataTable dtPairs = dbUtil.List("SELECT A.ProductID, A.NotOrderWithProductID, P1.ProductName AS ProductName, P2.ProductName AS NotOrderWithName "
+                + "FROM ProductNotOrderTogether A JOIN Products P1 ON P1.ProductID=A.ProductID JOIN Products P2 ON P2.ProductID=A.NotOrderWithProductID", conn);
+            foreach (DataRow dr in dtPairs.Rows)
+            {
+                if (listProductID.Contains(int.Parse(dr["ProductID"].ToString())) && listProductID.Contains(int.Parse(dr["NotOrderWithProductID"].ToString())))
                 {
-                    adapter.Fill(dtResult);
+                    szResult = dr["ProductName"] + " cannot be ordered together with " + dr["NotOrderWithName"];
+                    return false;
                 }
             }
-            return dtResult;
+            szResult = "";
+            return true;
         }
     }
 }

@@ -9,7 +9,6 @@ using System.Data;
 using Newtonsoft.Json;
 using pRoMiSeUtil;
 
-using POSConvertDataFromMPOS;
 
 namespace WebService_mPOS
 {

@@ -528,6 +528,14 @@ namespace WebService_mPOS
             NotComplete = 1
         }
     }
+    /// <summary>
+    /// Product types (Products.ProductSet, OrderDetailFront.ProductSetType) of comment lines.
+    /// </summary>
+    public enum MPOSOrderProductSetType
+    {
+        Comment = 14,
+        CommentWithPrice = 15
+    }
     public enum eQueueSignaneCmdType
     {
         QueueData = 1,

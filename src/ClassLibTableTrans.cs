@@ -1,0 +1,416 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Text;
+using MySql.Data.MySqlClient;
+using POSMySQL.POSControl;
+
+namespace WebService_mPOS
+{
+    /// <summary>
+    /// Orders, bill calls and moves of table and sale-mode bills. Every method opens its own
+    /// connection; the order lines are written with ClassLibOrderTrans's SQL builders.
+    /// </summary>
+    public class ClassLibTableTrans
+    {
+        private static string szSql_GetProductInfo = "SELECT * FROM Products WHERE ProductID={0}";
+
+        /// <summary>
+        /// Adds the order to the table's open bill, or opens one (the caller's computer, the
+        /// shop's sale date, the customers and member given) and marks the table occupied, then
+        /// prints it to the kitchen. The bill's transaction ID, or -1 and the reason in szError.
+        /// </summary>
+        public static int CreateTableOrderTransaction(int iShopID, int iComputerID, int iMemberID, int iStaffID, int iTableID, int iCustomerQty, POSData_OderTransInfo xOrderTrans, ref string szError)
+        {
+            LogInfo.WriteLogInfo("+ CreateTableOrderTransaction : iShopID=" + iShopID + ", iComputerID=" + iComputerID + ", iTableID=" + iTableID);
+            MySqlConnection conn = ClassLibPOS.GetDatabaseConnection();
+            CDBUtil dbFunc = new CDBUtil();
+            try
+            {
+                DateTime dtSaleDate = ClassLibPOS.GetCurrentSaleDate(conn, dbFunc, iShopID);
+                if (dtSaleDate == DateTime.MinValue)
+                    return Fail(conn, dbFunc, "Not found current sale date. (Shop is end day already / Shop is not opening now.)", ref szError);
+                if (dbFunc.List("SELECT TableID FROM TableNo WHERE TableID=@tableId AND Deleted=0", conn, new MySqlParameter("@tableId", iTableID)).Rows.Count == 0)
+                    return Fail(conn, dbFunc, "TableID not found : " + iTableID, ref szError);
+                if (!CheckProducts(conn, dbFunc, xOrderTrans, ref szError))
+                    return Fail(conn, dbFunc, szError, ref szError);
+
+                int iTransID = 0, iCompID = 0;
+                if (ClassLibPOS.GetTransactionIDFromTableID(conn, dbFunc, iTableID, dtSaleDate, ref iTransID, ref iCompID))
+                {
+                    iCompID = iComputerID;
+                    iTransID = NewTransaction(conn, dbFunc, iShopID, iComputerID, iMemberID, iStaffID, iTableID, iCustomerQty, 1, dtSaleDate, 1, "", xOrderTrans.szTransNote);
+                    dbFunc.sqlExecute("INSERT INTO TableNoForOrder (TransactionID, ComputerID, TableNo, HistoryTrack) VALUES (@transId, @compId, @tableId, 0)", conn,
+                        new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@tableId", iTableID));
+                    dbFunc.sqlExecute("UPDATE TableNo SET Status=1 WHERE TableID=@tableId", conn, new MySqlParameter("@tableId", iTableID));
+                }
+
+                int iPrintToKitchen = ClassLibPOS.GetPrintToKitchen(conn, dbFunc, iComputerID);
+                AddOrderLines(conn, dbFunc, iShopID, iComputerID, iStaffID, iTableID, iTransID, iCompID, 1, iPrintToKitchen, xOrderTrans);
+                if (iPrintToKitchen == 1) PrintToKitchen(iComputerID, iTableID, iTransID, iCompID, iStaffID);
+
+                dbFunc.CloseConnection(conn);
+                conn.Close();
+                return iTransID;
+            }
+            catch (Exception ex)
+            {
+                LogInfo.WriteLogInfo("- Error!...CreateTableOrderTransaction\r\n" + ex);
+                return Fail(conn, dbFunc, ex.Message, ref szError);
+            }
+        }
+
+        /// <summary>
+        /// As CreateTableOrderTransaction, for a new bill with no table in the given sale mode.
+        /// </summary>
+        public static int CreateSaleModeOrderTransaction(int iShopID, int iComputerID, int iMemberID, int iStaffID, int iSaleMode, int iCustomerQty, POSData_OderTransInfo xOrderTrans, ref string szError)
+        {
+            LogInfo.WriteLogInfo("+ CreateSaleModeOrderTransaction : iShopID=" + iShopID + ", iComputerID=" + iComputerID + ", iSaleMode=" + iSaleMode);
+            MySqlConnection conn = ClassLibPOS.GetDatabaseConnection();
+            CDBUtil dbFunc = new CDBUtil();
+            try
+            {
+                DateTime dtSaleDate = ClassLibPOS.GetCurrentSaleDate(conn, dbFunc, iShopID);
+                if (dtSaleDate == DateTime.MinValue)
+                    return Fail(conn, dbFunc, "Not found current sale date. (Shop is end day already / Shop is not opening now.)", ref szError);
+                if (!CheckProducts(conn, dbFunc, xOrderTrans, ref szError))
+                    return Fail(conn, dbFunc, szError, ref szError);
+
+                int iTransID = NewTransaction(conn, dbFunc, iShopID, iComputerID, iMemberID, iStaffID, 0, iCustomerQty, iSaleMode, dtSaleDate, 1, "", xOrderTrans.szTransNote);
+                int iPrintToKitchen = iSaleMode > 1 ? ClassLibPOS.GetSaleModePrintToKitchen(conn, dbFunc, iShopID, iSaleMode) : ClassLibPOS.GetPrintToKitchen(conn, dbFunc, iComputerID);
+                AddOrderLines(conn, dbFunc, iShopID, iComputerID, iStaffID, 0, iTransID, iComputerID, iSaleMode, iPrintToKitchen, xOrderTrans);
+                if (iPrintToKitchen == 1) PrintToKitchen(iComputerID, 0, iTransID, iComputerID, iStaffID);
+
+                dbFunc.CloseConnection(conn);
+                conn.Close();
+                return iTransID;
+            }
+            catch (Exception ex)
+            {
+                LogInfo.WriteLogInfo("- Error!...CreateSaleModeOrderTransaction\r\n" + ex);
+                return Fail(conn, dbFunc, ex.Message, ref szError);
+            }
+        }
+
+        /// <summary>
+        /// The order of a queued party, found by its reference code or else by its queue ID. It
+        /// goes to the bill of the table the party sits at, printed to the kitchen, or, while the
+        /// party has no table, to its pre-order bill (opened on the first order, status 9, with
+        /// the reference code as its note, and linked from QueueCustomerFront).
+        /// </summary>
+        public static int CreateTableOrderTransactionFromQueueID(int iShopID, int iComputerID, string szRefCode, int iQueueID, POSData_OderTransInfo xOrderTrans, ref string szError)
+        {
+            LogInfo.WriteLogInfo("+ CreateTableOrderTransactionFromQueueID : iShopID=" + iShopID + ", szRefCode=" + szRefCode + ", iQueueID=" + iQueueID);
+            MySqlConnection conn = ClassLibPOS.GetDatabaseConnection();
+            CDBUtil dbFunc = new CDBUtil();
+            try
+            {
+                DateTime dtSaleDate = ClassLibPOS.GetCurrentSaleDate(conn, dbFunc, iShopID);
+                if (dtSaleDate == DateTime.MinValue)
+                    return Fail(conn, dbFunc, "Not found current sale date. (Shop is end day already / Shop is not opening now.)", ref szError);
+                DataTable dtQueue = szRefCode != ""
+                    ? dbFunc.List("SELECT * FROM QueueCustomerFront WHERE ShopID=@shopId AND QueueNote=@refCode", conn, new MySqlParameter("@shopId", iShopID), new MySqlParameter("@refCode", szRefCode))
+                    : dbFunc.List("SELECT * FROM QueueCustomerFront WHERE ShopID=@shopId AND QueueID=@queueId", conn, new MySqlParameter("@shopId", iShopID), new MySqlParameter("@queueId", iQueueID));
+                if (dtQueue.Rows.Count == 0)
+                    return Fail(conn, dbFunc, "Queue not found : " + (szRefCode != "" ? szRefCode : iQueueID.ToString()), ref szError);
+                if (!CheckProducts(conn, dbFunc, xOrderTrans, ref szError))
+                    return Fail(conn, dbFunc, szError, ref szError);
+
+                DataRow drQueue = dtQueue.Rows[0];
+                int iTransID = int.Parse(drQueue["TransactionID"].ToString());
+                int iCompID = int.Parse(drQueue["ComputerID"].ToString());
+                int iTableID = 0;
+                if (iTransID > 0)
+                {
+                    DataTable dtTrans = dbFunc.List("SELECT TableID FROM OrderTransactionFront WHERE TransactionID=@transId AND ComputerID=@compId", conn,
+                        new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID));
+                    if (dtTrans.Rows.Count > 0) iTableID = int.Parse(dtTrans.Rows[0][0].ToString());
+                    if (iTableID > 0) ClassLibPOS.GetTransactionIDFromTableID(conn, dbFunc, iTableID, dtSaleDate, ref iTransID, ref iCompID);
+                }
+                else
+                {
+                    iCompID = iComputerID;
+                    string szQueueName = ClassLibTableQueue.szListGroupPrefix[int.Parse(drQueue["QueueGroupID"].ToString())] + drQueue["QueueIndex"];
+                    iTransID = NewTransaction(conn, dbFunc, iShopID, iComputerID, 0, 0, 0, int.Parse(drQueue["NoOfCustomer"].ToString()), 1, dtSaleDate, 9,
+                        szQueueName, drQueue["QueueNote"].ToString());
+                    dbFunc.sqlExecute("UPDATE QueueCustomerFront SET TransactionID=@transId, ComputerID=@compId, UpdateDateTime=@now WHERE ShopID=@shopId AND QueueID=@queueId", conn,
+                        new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@now", DateTime.Now),
+                        new MySqlParameter("@shopId", iShopID), new MySqlParameter("@queueId", drQueue["QueueID"]));
+                }
+
+                int iPrintToKitchen = iTableID > 0 ? ClassLibPOS.GetPrintToKitchen(conn, dbFunc, iComputerID) : 0;
+                AddOrderLines(conn, dbFunc, iShopID, iComputerID, 0, iTableID, iTransID, iCompID, 1, iPrintToKitchen, xOrderTrans);
+                if (iPrintToKitchen == 1) PrintToKitchen(iComputerID, iTableID, iTransID, iCompID, 0);
+
+                dbFunc.CloseConnection(conn);
+                conn.Close();
+                return iTransID;
+            }
+            catch (Exception ex)
+            {
+                LogInfo.WriteLogInfo("- Error!...CreateTableOrderTransactionFromQueueID\r\n" + ex);
+                return Fail(conn, dbFunc, ex.Message, ref szError);
+            }
+        }
+
+        /// <summary>
+        /// Marks the open bill of the table as calling for the bill (CallForCheckBill=1). False when
+        /// the table holds no open bill.
+        /// </summary>
+        public static bool CallForCheckBillFromTableID(int iShopID, int iTableID)
+        {
+            LogInfo.WriteLogInfo("+ CallForCheckBillFromTableID : iShopID=" + iShopID + ", iTableID=" + iTableID);
+            MySqlConnection conn = ClassLibPOS.GetDatabaseConnection();
+            CDBUtil dbFunc = new CDBUtil();
+            try
+            {
+                int iTransID = 0, iCompID = 0;
+                string szMessage = "";
+                bool bResult = WebManageTransaction.POSWebManageTransaction.GetOpenTransactionIDComputerIDFromTableID(dbFunc, conn, iShopID, iTableID, ref iTransID, ref iCompID, ref szMessage) == 0
+                    && dbFunc.sqlExecute("UPDATE OrderTransactionFront SET CallForCheckBill=1, UpdateDate=@now WHERE TransactionID=@transId AND ComputerID=@compId", conn,
+                        new MySqlParameter("@now", DateTime.Now), new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID)) > 0;
+                if (!bResult) LogInfo.WriteLogInfo("- Error!...CallForCheckBillFromTableID : " + szMessage);
+                dbFunc.CloseConnection(conn);
+                conn.Close();
+                return bResult;
+            }
+            catch (Exception ex)
+            {
+                LogInfo.WriteLogInfo("- Error!...CallForCheckBillFromTableID\r\n" + ex);
+                dbFunc.CloseConnection(conn);
+                conn.Close();
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Moves the open bill of iCurTableID to the free table iMoveToTableID: the bill and its
+        /// TableNoForOrder row point at the new table, which becomes occupied while the old one is
+        /// free again. The reasons go to OrderReasonFront, one row a reason ID (or one row for the
+        /// text alone).
+        /// </summary>
+        public static bool ChangeMoveTable(int iShopID, int iComputerID, int iStaffID, int iCurTableID, int iMoveToTableID, int[] iReasonIDs, string szReason, ref string szError)
+        {
+            LogInfo.WriteLogInfo("+ ChangeMoveTable : iShopID=" + iShopID + ", iCurTableID=" + iCurTableID + ", iMoveToTableID=" + iMoveToTableID);
+            MySqlConnection conn = ClassLibPOS.GetDatabaseConnection();
+            CDBUtil dbFunc = new CDBUtil();
+            try
+            {
+                int iTransID = 0, iCompID = 0;
+                if (WebManageTransaction.POSWebManageTransaction.GetOpenTransactionIDComputerIDFromTableID(dbFunc, conn, iShopID, iCurTableID, ref iTransID, ref iCompID, ref szError) != 0)
+                    return Fail(conn, dbFunc, szError, ref szError) > 0;
+                DataTable dtTable = dbFunc.List("SELECT Status FROM TableNo WHERE TableID=@tableId AND Deleted=0", conn, new MySqlParameter("@tableId", iMoveToTableID));
+                if (dtTable.Rows.Count == 0 || int.Parse(dtTable.Rows[0][0].ToString()) != 0)
+                    return Fail(conn, dbFunc, "TableID " + iMoveToTableID + " is not free.", ref szError) > 0;
+
+                string szBill = "WHERE TransactionID=" + iTransID + " AND ComputerID=" + iCompID;
+                dbFunc.sqlExecute("UPDATE OrderTransactionFront SET TableID=@tableId " + szBill, conn, new MySqlParameter("@tableId", iMoveToTableID));
+                dbFunc.sqlExecute("UPDATE TableNoForOrder SET TableNo=@tableId " + szBill, conn, new MySqlParameter("@tableId", iMoveToTableID));
+                dbFunc.sqlExecute("UPDATE TableNo SET Status=1 WHERE TableID=@tableId", conn, new MySqlParameter("@tableId", iMoveToTableID));
+                dbFunc.sqlExecute("UPDATE TableNo SET Status=0 WHERE TableID=@tableId", conn, new MySqlParameter("@tableId", iCurTableID));
+                foreach (int iReasonID in (iReasonIDs == null || iReasonIDs.Length == 0) ? new int[] { 0 } : iReasonIDs)
+                {
+                    dbFunc.sqlExecute("INSERT INTO OrderReasonFront (TransactionID, ComputerID, OrderDetailID, TableID, ReasonID, ReasonText, StaffID, InsertDateTime) "
+                        + "VALUES (@transId, @compId, 0, @tableId, @reasonId, @reasonText, @staffId, @now)", conn,
+                        new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@tableId", iCurTableID),
+                        new MySqlParameter("@reasonId", iReasonID), new MySqlParameter("@reasonText", szReason ?? ""),
+                        new MySqlParameter("@staffId", iStaffID), new MySqlParameter("@now", DateTime.Now));
+                }
+
+                dbFunc.CloseConnection(conn);
+                conn.Close();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LogInfo.WriteLogInfo("- Error!...ChangeMoveTable\r\n" + ex);
+                return Fail(conn, dbFunc, ex.Message, ref szError) > 0;
+            }
+        }
+
+        /// <summary>
+        /// Frees the table's lock (TableNo.CurrentAccessComputer), which
+        /// ClassLibPOS.CheckTableAccessComputer tests before every table job.
+        /// </summary>
+        public static void ClearCurrentAccessTable(int iTableID)
+        {
+            MySqlConnection conn = ClassLibPOS.GetDatabaseConnection();
+            CDBUtil dbFunc = new CDBUtil();
+            try
+            {
+                dbFunc.sqlExecute("UPDATE TableNo SET CurrentAccessComputer=0 WHERE TableID=@tableId", conn, new MySqlParameter("@tableId", iTableID));
+            }
+            catch (Exception ex)
+            {
+                LogInfo.WriteLogInfo("- Error!...ClearCurrentAccessTable\r\n" + ex);
+            }
+            dbFunc.CloseConnection(conn);
+            conn.Close();
+        }
+
+        /// <summary>
+        /// Opens a bill: the next transaction ID of the computer, now, on the shop's sale date.
+        /// </summary>
+        private static int NewTransaction(MySqlConnection conn, CDBUtil dbFunc, int iShopID, int iComputerID, int iMemberID, int iStaffID, int iTableID,
+            int iCustomerQty, int iSaleMode, DateTime dtSaleDate, int iTransactionStatusID, string szQueueName, string szTransNote)
+        {
+            int iTransID = ClassLibPOS.GetMaxTransactionID(conn, dbFunc, iComputerID) + 1;
+            dbFunc.sqlExecute("INSERT INTO OrderTransactionFront (TransactionID, ComputerID, OpenTime, OpenStaffID, MemberDiscountID, NoCustomer, NoCustomerWhenOpen, "
+                + "SaleDate, ShopID, SaleMode, TableID, TransactionStatusID, HasOrder, QueueName, TransactionNote, UpdateDate) VALUES "
+                + "(@transId, @compId, @now, @staffId, @memberId, @customers, @customers, @saleDate, @shopId, @saleMode, @tableId, @statusId, 1, @queueName, @note, @now)", conn,
+                new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iComputerID), new MySqlParameter("@now", DateTime.Now),
+                new MySqlParameter("@staffId", iStaffID), new MySqlParameter("@memberId", iMemberID), new MySqlParameter("@customers", iCustomerQty),
+                new MySqlParameter("@saleDate", dtSaleDate.Date), new MySqlParameter("@shopId", iShopID), new MySqlParameter("@saleMode", iSaleMode),
+                new MySqlParameter("@tableId", iTableID), new MySqlParameter("@statusId", iTransactionStatusID),
+                new MySqlParameter("@queueName", szQueueName), new MySqlParameter("@note", szTransNote ?? ""));
+            LogInfo.WriteLogInfo("+ New Order Transaction : TransactionID=" + iTransID + ", ComputerID=" + iComputerID);
+            return iTransID;
+        }
+
+        /// <summary>
+        /// True when every product of the order (items, their comments and set children) exists.
+        /// </summary>
+        private static bool CheckProducts(MySqlConnection conn, CDBUtil dbFunc, POSData_OderTransInfo xOrderTrans, ref string szError)
+        {
+            List<int> listProductID = new List<int>();
+            foreach (POSData_OrderItemInfo xItem in xOrderTrans.xListOrderItem)
+            {
+                listProductID.Add(xItem.iProductID);
+                if (xItem.xListCommentInfo != null) foreach (POSData_CommentInfo xComment in xItem.xListCommentInfo) listProductID.Add(xComment.iCommentID);
+                if (xItem.xListChildOrderSetLinkType7 == null) continue;
+                foreach (POSData_ChildOrderSetLinkType7Info xChild in xItem.xListChildOrderSetLinkType7)
+                {
+                    listProductID.Add(xChild.iProductID);
+                    if (xChild.xListCommentInfo != null) foreach (POSData_CommentInfo xComment in xChild.xListCommentInfo) listProductID.Add(xComment.iCommentID);
+                }
+            }
+            foreach (int iProductID in listProductID)
+            {
+                if (dbFunc.List(string.Format(szSql_GetProductInfo, iProductID), conn).Rows.Count == 0)
+                {
+                    szError = "ProductID not found : " + iProductID;
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Writes the order after the bill's last line, as ClassLibOrderTrans writes a bill: each
+        /// item is an OrderDetailFront line with its discount row, a priced comment is a line of
+        /// its own, a plain comment is linked to its line (OrderCommentLinkFront), and the chosen
+        /// items of a set are lines linked to the set (OrderProductSetLinkDetailFront).
+        /// </summary>
+        private static void AddOrderLines(MySqlConnection conn, CDBUtil dbFunc, int iShopID, int iComputerID, int iStaffID, int iTableID,
+            int iTransID, int iCompID, int iSaleMode, int iPrintToKitchen, POSData_OderTransInfo xOrderTrans)
+        {
+            string szDateTime = POSFuncLib.FormatDateTime(DateTime.Now);
+            int iAddCommentQtyType = ClassLibPOS.GetAddCommentQtyType(conn, dbFunc, iShopID);
+            // The last number the bill uses; plain comments take numbers of the same sequence in
+            // OrderCommentLinkFront.
+            int iOrderDetailID = Convert.ToInt32(dbFunc.List("SELECT GREATEST("
+                + "(SELECT COALESCE(MAX(OrderDetailID), 0) FROM OrderDetailFront WHERE TransactionID=@transId AND ComputerID=@compId), "
+                + "(SELECT COALESCE(MAX(OrderDetailID), 0) FROM OrderCommentLinkFront WHERE TransactionID=@transId AND ComputerID=@compId))", conn,
+                new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID)).Rows[0][0]);
+            StringBuilder sbOrderDetail = new StringBuilder(ClassLibOrderTrans.SQLStringforAddOrderDetailFront());
+            StringBuilder sbOrderDiscount = new StringBuilder(ClassLibOrderTrans.szSqlIns_OrderDiscount0);
+
+            foreach (POSData_OrderItemInfo xItem in xOrderTrans.xListOrderItem)
+            {
+                int iItemSaleMode = xItem.iSaleMode == 0 ? iSaleMode : xItem.iSaleMode;
+                int iItemOrderID = ++iOrderDetailID;
+                AddOrderLine(conn, dbFunc, sbOrderDetail, sbOrderDiscount, iItemOrderID, iTransID, iCompID, xItem.iProductID, null, iItemSaleMode,
+                    xItem.fProductQty, xItem.fProductPrice, xItem.fDiscountPrice, xItem.szOrderComment, iStaffID, iComputerID, iTableID, iPrintToKitchen, xItem.iSeatID, xItem.iCourseID, szDateTime);
+                AddComments(conn, dbFunc, sbOrderDetail, sbOrderDiscount, ref iOrderDetailID, iItemOrderID, iShopID, iTransID, iCompID, xItem.xListCommentInfo, xItem, iItemSaleMode,
+                    iAddCommentQtyType, iStaffID, iComputerID, iTableID, iPrintToKitchen, szDateTime);
+
+                if (xItem.xListChildOrderSetLinkType7 == null) continue;
+                foreach (POSData_ChildOrderSetLinkType7Info xChild in xItem.xListChildOrderSetLinkType7)
+                {
+                    int iChildOrderID = ++iOrderDetailID;
+                    AddOrderLine(conn, dbFunc, sbOrderDetail, sbOrderDiscount, iChildOrderID, iTransID, iCompID, xChild.iProductID, -6, iItemSaleMode,
+                        xChild.fProductQty * xItem.fProductQty, xChild.fProductPrice, xChild.fDiscountPrice, xChild.szOrderComment, iStaffID, iComputerID, iTableID, iPrintToKitchen,
+                        xItem.iSeatID, xItem.iCourseID, szDateTime);
+                    dbFunc.sqlExecute("INSERT INTO OrderProductSetLinkDetailFront (OrderDetailID, TransactionID, ComputerID, ProductID, OrderLinkID, PGroupID, SetGroupNo) "
+                        + "VALUES (@orderId, @transId, @compId, @productId, @linkId, @groupId, @setGroupNo)", conn,
+                        new MySqlParameter("@orderId", iChildOrderID), new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID),
+                        new MySqlParameter("@productId", xChild.iProductID), new MySqlParameter("@linkId", iItemOrderID),
+                        new MySqlParameter("@groupId", xChild.iPGroupID), new MySqlParameter("@setGroupNo", xChild.iSetGroupNo));
+                    AddComments(conn, dbFunc, sbOrderDetail, sbOrderDiscount, ref iOrderDetailID, iChildOrderID, iShopID, iTransID, iCompID, xChild.xListCommentInfo, xItem, iItemSaleMode,
+                        iAddCommentQtyType, iStaffID, iComputerID, iTableID, iPrintToKitchen, szDateTime);
+                }
+            }
+
+            sbOrderDetail.Remove(sbOrderDetail.Length - 1, 1);
+            sbOrderDiscount.Remove(sbOrderDiscount.Length - 1, 1);
+            LogInfo.WriteLogInfo(sbOrderDetail.ToString());
+            dbFunc.sqlExecute(sbOrderDetail.ToString(), conn);
+            dbFunc.sqlExecute(sbOrderDiscount.ToString(), conn);
+            dbFunc.sqlExecute("UPDATE OrderTransactionFront SET HasOrder=1, UpdateDate=@now WHERE TransactionID=@transId AND ComputerID=@compId", conn,
+                new MySqlParameter("@now", DateTime.Now), new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID));
+        }
+
+        private static void AddComments(MySqlConnection conn, CDBUtil dbFunc, StringBuilder sbOrderDetail, StringBuilder sbOrderDiscount, ref int iOrderDetailID, int iForOrderID,
+            int iShopID, int iTransID, int iCompID, List<POSData_CommentInfo> listComment, POSData_OrderItemInfo xItem, int iSaleMode, int iAddCommentQtyType,
+            int iStaffID, int iComputerID, int iTableID, int iPrintToKitchen, string szDateTime)
+        {
+            if (listComment == null) return;
+            foreach (POSData_CommentInfo xComment in listComment)
+            {
+                int iCommentType = ClassLibPOS.GetProductTypeFromProductID(conn, dbFunc, xComment.iCommentID);
+                decimal fCommentQty = ClassLibOrderTrans.GetAddCommentQty(iAddCommentQtyType, xComment.fCommentQty, xItem.fProductQty);
+                if (iCommentType == (int)MPOSOrderProductSetType.CommentWithPrice)
+                {
+                    AddOrderLine(conn, dbFunc, sbOrderDetail, sbOrderDiscount, ++iOrderDetailID, iTransID, iCompID, xComment.iCommentID, iCommentType, iSaleMode,
+                        fCommentQty, xComment.fCommentPrice, xComment.fDiscountPrice, "", iStaffID, iComputerID, iTableID, iPrintToKitchen, xItem.iSeatID, xItem.iCourseID, szDateTime);
+                }
+                else
+                {
+                    string szSql = string.Format(ClassLibOrderTrans.szSqlIns_OrderCommentLink, iTransID, iCompID, ++iOrderDetailID, xComment.iCommentID,
+                        MySqlHelper.EscapeString(ClassLibPOS.GetProductCodeFromProductID(conn, dbFunc, xComment.iCommentID)), fCommentQty, iCommentType, iShopID, iForOrderID);
+                    LogInfo.WriteLogInfo(szSql);
+                    dbFunc.sqlExecute(szSql, conn);
+                }
+            }
+        }
+
+        /// <summary>
+        /// One OrderDetailFront line (its product's printer, VAT and discount settings) and its
+        /// OrderDiscountDetailFront row. A null iProductSetType takes the product's own type.
+        /// </summary>
+        private static void AddOrderLine(MySqlConnection conn, CDBUtil dbFunc, StringBuilder sbOrderDetail, StringBuilder sbOrderDiscount, int iOrderDetailID,
+            int iTransID, int iCompID, int iProductID, int? iProductSetType, int iSaleMode, decimal fQty, decimal fPrice, decimal fDiscountPrice, string szComment,
+            int iStaffID, int iComputerID, int iTableID, int iPrintToKitchen, int iSeatID, int iCourseID, string szDateTime)
+        {
+            DataRow drProduct = dbFunc.List(string.Format(szSql_GetProductInfo, iProductID), conn).Rows[0];
+            int iPrinterID = drProduct["PrinterID"].ToString() == "" ? -1 : int.Parse(drProduct["PrinterID"].ToString());
+            int iHasServiceCharge = iSaleMode == 1 ? int.Parse(drProduct["HasServiceCharge"].ToString()) : ClassLibPOS.GetHasServiceChargeSaleMode(conn, dbFunc, iSaleMode);
+            decimal fTotal = fQty * fPrice;
+            decimal fDiscount = fDiscountPrice * fQty;
+
+            sbOrderDetail.Append(ClassLibOrderTrans.StringforAddNewOrderDetailFront(iOrderDetailID, iTransID, iCompID, iProductID,
+                iProductSetType ?? int.Parse(drProduct["ProductSet"].ToString()), iPrintToKitchen == 1 ? 2 : 1, iSaleMode, fQty, fPrice, fPrice,
+                int.Parse(drProduct["DiscountAllow"].ToString()), iPrinterID, iStaffID, iComputerID, iTableID, int.Parse(drProduct["VATType"].ToString()),
+                iHasServiceCharge, iPrinterID == -1 ? 0 : 1, MySqlHelper.EscapeString(szComment ?? ""), iSeatID, iCourseID, szDateTime) + ",");
+            sbOrderDiscount.Append(string.Format(ClassLibOrderTrans.szSqlIns_OrderDiscount1, iOrderDetailID, iTransID, iCompID, iProductID,
+                fDiscount, fTotal - fDiscount, fTotal, fTotal) + ",");
+        }
+
+        private static void PrintToKitchen(int iComputerID, int iTableID, int iTransID, int iCompID, int iStaffID)
+        {
+            string szPrintError = "";
+            if (!ClassLibPOS.SendToPrintManager(iComputerID, iTableID, iTransID, iCompID, iStaffID, ref szPrintError))
+                LogInfo.WriteLogInfo("- Error!...SendToPrintManager : " + szPrintError);
+        }
+
+        private static int Fail(MySqlConnection conn, CDBUtil dbFunc, string szReason, ref string szError)
+        {
+            LogInfo.WriteLogInfo("- Error!..." + szReason);
+            szError = szReason;
+            dbFunc.CloseConnection(conn);
+            conn.Close();
+            return -1;
+        }
+
+    }
+}
