@@ -808,6 +808,7 @@ CREATE TABLE `OrderProcessDetailFront` (
   `ProcessID` INT NOT NULL,
   `SubmitOrderDateTime` DATETIME NULL,
   `FinishDateTime` DATETIME NULL,
+  `ProcessStatusID` INT NOT NULL DEFAULT 0,
   PRIMARY KEY (`ProcessID`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Text;
+using POSTypeClass;
 using MySql.Data.MySqlClient;
 using POSMySQL.POSControl;
 
@@ -208,14 +209,7 @@ namespace WebService_mPOS
                 dbFunc.sqlExecute("UPDATE TableNoForOrder SET TableNo=@tableId " + szBill, conn, new MySqlParameter("@tableId", iMoveToTableID));
                 dbFunc.sqlExecute("UPDATE TableNo SET Status=1 WHERE TableID=@tableId", conn, new MySqlParameter("@tableId", iMoveToTableID));
                 dbFunc.sqlExecute("UPDATE TableNo SET Status=0 WHERE TableID=@tableId", conn, new MySqlParameter("@tableId", iCurTableID));
-                foreach (int iReasonID in (iReasonIDs == null || iReasonIDs.Length == 0) ? new int[] { 0 } : iReasonIDs)
-                {
-                    dbFunc.sqlExecute("INSERT INTO OrderReasonFront (TransactionID, ComputerID, OrderDetailID, TableID, ReasonID, ReasonText, StaffID, InsertDateTime) "
-                        + "VALUES (@transId, @compId, 0, @tableId, @reasonId, @reasonText, @staffId, @now)", conn,
-                        new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@tableId", iCurTableID),
-                        new MySqlParameter("@reasonId", iReasonID), new MySqlParameter("@reasonText", szReason ?? ""),
-                        new MySqlParameter("@staffId", iStaffID), new MySqlParameter("@now", DateTime.Now));
-                }
+                AddReasons(conn, dbFunc, iTransID, iCompID, 0, iCurTableID, iReasonIDs, szReason, iStaffID);
 
                 dbFunc.CloseConnection(conn);
                 conn.Close();
@@ -225,6 +219,252 @@ namespace WebService_mPOS
             {
                 LogInfo.WriteLogInfo("- Error!...ChangeMoveTable\r\n" + ex);
                 return Fail(conn, dbFunc, ex.Message, ref szError) > 0;
+            }
+        }
+
+        /// <summary>
+        /// The bill of iCurTableID joins the bill of iMergeToTableID: its lines, discounts, comment
+        /// and set links are numbered on after the target bill's last line, its customers are
+        /// added, its empty bill leaves the front tables and its table is free again.
+        /// </summary>
+        public static bool MergeTable(int iShopID, int iComputerID, int iStaffID, int iCurTableID, int iMergeToTableID, int[] iReasonIDs, string szReason, ref string szError)
+        {
+            LogInfo.WriteLogInfo("+ MergeTable : iShopID=" + iShopID + ", iCurTableID=" + iCurTableID + ", iMergeToTableID=" + iMergeToTableID);
+            MySqlConnection conn = ClassLibPOS.GetDatabaseConnection();
+            CDBUtil dbFunc = new CDBUtil();
+            try
+            {
+                int iTransID = 0, iCompID = 0, iToTransID = 0, iToCompID = 0;
+                if (WebManageTransaction.POSWebManageTransaction.GetOpenTransactionIDComputerIDFromTableID(dbFunc, conn, iShopID, iCurTableID, ref iTransID, ref iCompID, ref szError) != 0
+                    || WebManageTransaction.POSWebManageTransaction.GetOpenTransactionIDComputerIDFromTableID(dbFunc, conn, iShopID, iMergeToTableID, ref iToTransID, ref iToCompID, ref szError) != 0)
+                    return Fail(conn, dbFunc, szError, ref szError) > 0;
+                if (iTransID == iToTransID && iCompID == iToCompID)
+                    return Fail(conn, dbFunc, "Both tables hold the same bill.", ref szError) > 0;
+
+                int iOffset = GetLastOrderDetailID(conn, dbFunc, iToTransID, iToCompID);
+                string szMove = "SET TransactionID=" + iToTransID + ", ComputerID=" + iToCompID + ", OrderDetailID=OrderDetailID+" + iOffset;
+                string szBill = " WHERE TransactionID=" + iTransID + " AND ComputerID=" + iCompID;
+                dbFunc.sqlExecute("UPDATE OrderDetailFront " + szMove + ", OrderTableID=" + iMergeToTableID + szBill, conn);
+                dbFunc.sqlExecute("UPDATE OrderDiscountDetailFront " + szMove + szBill, conn);
+                dbFunc.sqlExecute("UPDATE OrderCommentLinkFront " + szMove + ", CommentForOrderID=CommentForOrderID+" + iOffset + szBill, conn);
+                dbFunc.sqlExecute("UPDATE OrderProductSetLinkDetailFront " + szMove + ", OrderLinkID=OrderLinkID+" + iOffset + szBill, conn);
+                dbFunc.sqlExecute("UPDATE OrderTransactionFront A JOIN OrderTransactionFront B ON B.TransactionID=@transId AND B.ComputerID=@compId "
+                    + "SET A.NoCustomer=A.NoCustomer+B.NoCustomer, A.UpdateDate=@now WHERE A.TransactionID=@toTransId AND A.ComputerID=@toCompId", conn,
+                    new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@now", DateTime.Now),
+                    new MySqlParameter("@toTransId", iToTransID), new MySqlParameter("@toCompId", iToCompID));
+                dbFunc.sqlExecute("DELETE FROM OrderTransactionFront" + szBill, conn);
+                dbFunc.sqlExecute("DELETE FROM TableNoForOrder" + szBill, conn);
+                dbFunc.sqlExecute("UPDATE TableNo SET Status=0 WHERE TableID=@tableId", conn, new MySqlParameter("@tableId", iCurTableID));
+                AddReasons(conn, dbFunc, iToTransID, iToCompID, 0, iCurTableID, iReasonIDs, szReason, iStaffID);
+
+                dbFunc.CloseConnection(conn);
+                conn.Close();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LogInfo.WriteLogInfo("- Error!...MergeTable\r\n" + ex);
+                return Fail(conn, dbFunc, ex.Message, ref szError) > 0;
+            }
+        }
+
+        /// <summary>
+        /// Moves the given amounts of the given lines of iFromTableID's bill to iToTableID's bill,
+        /// which is opened when the table has none. A whole line moves with its discount and
+        /// comments; part of a line is split off, its discount shared by amount.
+        /// </summary>
+        public static bool MoveSomeMenuToOtherTable(int iShopID, int iComputerID, int iStaffID, int iFromTableID, int iToTableID, List<Data_OrderAndAmount> listMoveItem,
+            int[] iReasonIDs, string szReason, ref string szError)
+        {
+            LogInfo.WriteLogInfo("+ MoveSomeMenuToOtherTable : iShopID=" + iShopID + ", iFromTableID=" + iFromTableID + ", iToTableID=" + iToTableID);
+            MySqlConnection conn = ClassLibPOS.GetDatabaseConnection();
+            CDBUtil dbFunc = new CDBUtil();
+            try
+            {
+                int iTransID = 0, iCompID = 0, iToTransID = 0, iToCompID = 0;
+                if (WebManageTransaction.POSWebManageTransaction.GetOpenTransactionIDComputerIDFromTableID(dbFunc, conn, iShopID, iFromTableID, ref iTransID, ref iCompID, ref szError) != 0)
+                    return Fail(conn, dbFunc, szError, ref szError) > 0;
+                string szBill = " WHERE TransactionID=" + iTransID + " AND ComputerID=" + iCompID + " AND OrderDetailID=@orderId";
+                foreach (Data_OrderAndAmount xItem in listMoveItem)
+                {
+                    if (dbFunc.List("SELECT OrderDetailID FROM OrderDetailFront" + szBill + " AND OrderStatusID<3", conn, new MySqlParameter("@orderId", xItem.iOrderID)).Rows.Count == 0)
+                        return Fail(conn, dbFunc, "Order line not found : " + xItem.iOrderID, ref szError) > 0;
+                }
+                DateTime dtSaleDate = ClassLibPOS.GetCurrentSaleDate(conn, dbFunc, iShopID);
+                if (ClassLibPOS.GetTransactionIDFromTableID(conn, dbFunc, iToTableID, dtSaleDate, ref iToTransID, ref iToCompID))
+                {
+                    iToCompID = iComputerID;
+                    iToTransID = NewTransaction(conn, dbFunc, iShopID, iComputerID, 0, iStaffID, iToTableID, 1, 1, dtSaleDate, 1, "", "");
+                    dbFunc.sqlExecute("INSERT INTO TableNoForOrder (TransactionID, ComputerID, TableNo, HistoryTrack) VALUES (@transId, @compId, @tableId, 0)", conn,
+                        new MySqlParameter("@transId", iToTransID), new MySqlParameter("@compId", iToCompID), new MySqlParameter("@tableId", iToTableID));
+                    dbFunc.sqlExecute("UPDATE TableNo SET Status=1 WHERE TableID=@tableId", conn, new MySqlParameter("@tableId", iToTableID));
+                }
+
+                int iNewOrderID = GetLastOrderDetailID(conn, dbFunc, iToTransID, iToCompID);
+                string szTo = "TransactionID=" + iToTransID + ", ComputerID=" + iToCompID;
+                foreach (Data_OrderAndAmount xItem in listMoveItem)
+                {
+                    decimal fLineAmount = decimal.Parse(dbFunc.List("SELECT Amount FROM OrderDetailFront" + szBill, conn, new MySqlParameter("@orderId", xItem.iOrderID)).Rows[0][0].ToString());
+                    int iOrderID = xItem.iOrderID, iNewID = ++iNewOrderID;
+                    decimal fPart = xItem.fAmount / fLineAmount;
+                    MySqlParameter[] Keys() => new[] { new MySqlParameter("@orderId", iOrderID), new MySqlParameter("@newId", iNewID), new MySqlParameter("@part", fPart) };
+                    if (xItem.fAmount <= 0 || xItem.fAmount >= fLineAmount)
+                    {
+                        dbFunc.sqlExecute("UPDATE OrderDetailFront SET " + szTo + ", OrderDetailID=@newId, OrderTableID=" + iToTableID + szBill, conn, Keys());
+                        dbFunc.sqlExecute("UPDATE OrderDiscountDetailFront SET " + szTo + ", OrderDetailID=@newId" + szBill, conn, Keys());
+                        foreach (DataRow drComment in dbFunc.List("SELECT OrderDetailID FROM OrderCommentLinkFront WHERE TransactionID=" + iTransID + " AND ComputerID=" + iCompID
+                            + " AND CommentForOrderID=@orderId", conn, Keys()).Rows)
+                        {
+                            dbFunc.sqlExecute("UPDATE OrderCommentLinkFront SET " + szTo + ", OrderDetailID=@newCommentId, CommentForOrderID=@newId" + szBill, conn,
+                                new MySqlParameter("@orderId", drComment[0]), new MySqlParameter("@newCommentId", ++iNewOrderID), new MySqlParameter("@newId", iNewID));
+                        }
+                    }
+                    else
+                    {
+                        dbFunc.sqlExecute("INSERT INTO OrderDetailFront (OrderDetailID, TransactionID, ComputerID, ProductID, ProductSetType, OrderStatusID, SaleMode, Amount, Price, "
+                            + "RetailPrice, OrderStaffID, OrderComputerID, DiscountAllow, PrinterID, OrderTableID, VATType, HasServiceCharge, PrintStatus, Comment, StaffID, OrderGroupID, "
+                            + "SubmitOrderDateTime, ProcessID) SELECT @newId, " + iToTransID + ", " + iToCompID + ", ProductID, ProductSetType, OrderStatusID, SaleMode, Amount*@part, Price, "
+                            + "RetailPrice, OrderStaffID, OrderComputerID, DiscountAllow, PrinterID, " + iToTableID + ", VATType, HasServiceCharge, PrintStatus, Comment, StaffID, OrderGroupID, "
+                            + "SubmitOrderDateTime, ProcessID FROM OrderDetailFront" + szBill, conn, Keys());
+                        dbFunc.sqlExecute("INSERT INTO OrderDiscountDetailFront (OrderDetailID, TransactionID, ComputerID, FoodID, EachProductOtherDiscount, SalePrice, TotalRetailPrice, TotalPrice) "
+                            + "SELECT @newId, " + iToTransID + ", " + iToCompID + ", FoodID, EachProductOtherDiscount*@part, SalePrice*@part, TotalRetailPrice*@part, TotalPrice*@part "
+                            + "FROM OrderDiscountDetailFront" + szBill, conn, Keys());
+                        dbFunc.sqlExecute("UPDATE OrderDetailFront SET Amount=Amount*(1-@part)" + szBill, conn, Keys());
+                        dbFunc.sqlExecute("UPDATE OrderDiscountDetailFront SET EachProductOtherDiscount=EachProductOtherDiscount*(1-@part), SalePrice=SalePrice*(1-@part), "
+                            + "TotalRetailPrice=TotalRetailPrice*(1-@part), TotalPrice=TotalPrice*(1-@part)" + szBill, conn, Keys());
+                    }
+                    AddReasons(conn, dbFunc, iToTransID, iToCompID, iNewID, iFromTableID, iReasonIDs, szReason, iStaffID);
+                }
+
+                dbFunc.CloseConnection(conn);
+                conn.Close();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LogInfo.WriteLogInfo("- Error!...MoveSomeMenuToOtherTable\r\n" + ex);
+                return Fail(conn, dbFunc, ex.Message, ref szError) > 0;
+            }
+        }
+
+        /// <summary>
+        /// Voids the given lines of the table's open bill (OrderStatusID 99), with the reasons.
+        /// Nothing is voided when one of them is not a live line of the bill.
+        /// </summary>
+        public static bool TableDeleteMenuItems(int iShopID, int iComputerID, int iStaffID, int iTableID, int[] iOrderIDs, int[] iDeleteAmounts, int[] iReasonIDs, string szReason, ref string szError)
+        {
+            LogInfo.WriteLogInfo("+ TableDeleteMenuItems : iShopID=" + iShopID + ", iTableID=" + iTableID);
+            MySqlConnection conn = ClassLibPOS.GetDatabaseConnection();
+            CDBUtil dbFunc = new CDBUtil();
+            try
+            {
+                int iTransID = 0, iCompID = 0;
+                if (WebManageTransaction.POSWebManageTransaction.GetOpenTransactionIDComputerIDFromTableID(dbFunc, conn, iShopID, iTableID, ref iTransID, ref iCompID, ref szError) != 0)
+                    return Fail(conn, dbFunc, szError, ref szError) > 0;
+                string szLine = "FROM OrderDetailFront WHERE TransactionID=" + iTransID + " AND ComputerID=" + iCompID + " AND OrderDetailID=@orderId AND OrderStatusID<3";
+                foreach (int iOrderID in iOrderIDs ?? new int[0])
+                {
+                    if (dbFunc.List("SELECT OrderDetailID " + szLine, conn, new MySqlParameter("@orderId", iOrderID)).Rows.Count == 0)
+                        return Fail(conn, dbFunc, "Order line not found : " + iOrderID, ref szError) > 0;
+                }
+                foreach (int iOrderID in iOrderIDs ?? new int[0])
+                {
+                    dbFunc.sqlExecute("UPDATE OrderDetailFront SET OrderStatusID=99 WHERE TransactionID=" + iTransID + " AND ComputerID=" + iCompID + " AND OrderDetailID=@orderId", conn,
+                        new MySqlParameter("@orderId", iOrderID));
+                    AddReasons(conn, dbFunc, iTransID, iCompID, iOrderID, iTableID, iReasonIDs, szReason, iStaffID);
+                }
+
+                dbFunc.CloseConnection(conn);
+                conn.Close();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LogInfo.WriteLogInfo("- Error!...TableDeleteMenuItems\r\n" + ex);
+                return Fail(conn, dbFunc, ex.Message, ref szError) > 0;
+            }
+        }
+
+        /// <summary>
+        /// The live lines of the table's open bill with their kitchen state (OrderDetailFront's
+        /// ProcessID in OrderProcessDetailFront), by line or, for iSortBy 1, by the time they were
+        /// sent.
+        /// </summary>
+        public static bool GetKdsOrderProcessDetail(int iShopID, int iTableID, int iSortBy, ref List<KDSData_OrderProcessInfo> listProcess, ref string szError)
+        {
+            MySqlConnection conn = ClassLibPOS.GetDatabaseConnection();
+            CDBUtil dbFunc = new CDBUtil();
+            try
+            {
+                int iTransID = 0, iCompID = 0;
+                if (WebManageTransaction.POSWebManageTransaction.GetOpenTransactionIDComputerIDFromTableID(dbFunc, conn, iShopID, iTableID, ref iTransID, ref iCompID, ref szError) != 0)
+                    return Fail(conn, dbFunc, szError, ref szError) > 0;
+                DataTable dtLines = dbFunc.List("SELECT A.*, COALESCE((SELECT MIN(M.MenuName_0) FROM MenuItem M WHERE M.ProductID=A.ProductID), P.ProductName) AS ProductName, "
+                    + "E.ProcessStatusID, E.SubmitOrderDateTime AS ProcessSubmitDateTime, E.FinishDateTime "
+                    + "FROM OrderDetailFront A LEFT JOIN Products P ON P.ProductID=A.ProductID LEFT JOIN OrderProcessDetailFront E ON E.ProcessID=A.ProcessID "
+                    + "WHERE A.TransactionID=@transId AND A.ComputerID=@compId AND A.OrderStatusID<3 "
+                    + (iSortBy == 1 ? "ORDER BY A.SubmitOrderDateTime, A.OrderDetailID" : "ORDER BY A.OrderDetailID"), conn,
+                    new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID));
+
+                listProcess = new List<KDSData_OrderProcessInfo>();
+                foreach (DataRow dr in dtLines.Rows)
+                {
+                    KDSData_OrderProcessInfo xProcess = new KDSData_OrderProcessInfo();
+                    xProcess.iProcessID = int.Parse(dr["ProcessID"].ToString());
+                    xProcess.iOrderDetailID = int.Parse(dr["OrderDetailID"].ToString());
+                    xProcess.iProductID = int.Parse(dr["ProductID"].ToString());
+                    xProcess.szProductName = dr["ProductName"].ToString();
+                    xProcess.iProductType = int.Parse(dr["ProductSetType"].ToString());
+                    xProcess.iOrderStatusID = int.Parse(dr["OrderStatusID"].ToString());
+                    xProcess.fOrderQty = decimal.Parse(dr["Amount"].ToString());
+                    xProcess.szStaffOrder = ClassLibPOS.GetStaffNameByStaffID(conn, dbFunc, int.Parse(dr["OrderStaffID"].ToString()));
+                    xProcess.iPrintStatus = int.Parse(dr["PrintStatus"].ToString());
+                    xProcess.iIsSendKDS = dr["ProcessStatusID"] == DBNull.Value ? 0 : 1;
+                    xProcess.iProcessStatusID = dr["ProcessStatusID"] == DBNull.Value ? 0 : int.Parse(dr["ProcessStatusID"].ToString());
+                    object oSubmit = dr["ProcessSubmitDateTime"] != DBNull.Value ? dr["ProcessSubmitDateTime"] : dr["SubmitOrderDateTime"];
+                    xProcess.szSubmitOrderDateTime = oSubmit == DBNull.Value ? "" : Convert.ToDateTime(oSubmit).ToString(POSFuncLib.szFmtDateTime);
+                    xProcess.szFinishOrderDateTime = dr["FinishDateTime"] == DBNull.Value ? "" : Convert.ToDateTime(dr["FinishDateTime"]).ToString(POSFuncLib.szFmtDateTime);
+                    if (oSubmit != DBNull.Value)
+                        xProcess.iWaitMinTime = (int)((dr["FinishDateTime"] == DBNull.Value ? DateTime.Now : Convert.ToDateTime(dr["FinishDateTime"])) - Convert.ToDateTime(oSubmit)).TotalMinutes;
+                    listProcess.Add(xProcess);
+                }
+
+                dbFunc.CloseConnection(conn);
+                conn.Close();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LogInfo.WriteLogInfo("- Error!...GetKdsOrderProcessDetail\r\n" + ex);
+                return Fail(conn, dbFunc, ex.Message, ref szError) > 0;
+            }
+        }
+
+        /// <summary>
+        /// Sets the kitchen state of the processes in szProcessIDs ("3,4"): 1 finished (now), 0 back
+        /// to waiting. The number of processes changed, or -1 and the reason.
+        /// </summary>
+        public static int SetCheckerStatus(CDBUtil dbFunc, MySqlConnection conn, int iShopID, int iStaffID, string szProcessIDs, int iProcessStatusID, ref string szError)
+        {
+            try
+            {
+                List<string> listParamName = new List<string>();
+                List<MySqlParameter> listParam = new List<MySqlParameter>();
+                foreach (string szProcessID in szProcessIDs.Split(','))
+                {
+                    listParamName.Add("@process" + listParamName.Count);
+                    listParam.Add(new MySqlParameter(listParamName[listParamName.Count - 1], int.Parse(szProcessID)));
+                }
+                listParam.Add(new MySqlParameter("@statusId", iProcessStatusID));
+                listParam.Add(new MySqlParameter("@finish", iProcessStatusID == 1 ? (object)DateTime.Now : DBNull.Value));
+                return dbFunc.sqlExecute("UPDATE OrderProcessDetailFront SET ProcessStatusID=@statusId, FinishDateTime=@finish WHERE ProcessID IN ("
+                    + string.Join(",", listParamName) + ")", conn, listParam.ToArray());
+            }
+            catch (Exception ex)
+            {
+                LogInfo.WriteLogInfo("- Error!...SetCheckerStatus\r\n" + ex);
+                szError = ex.Message;
+                return -1;
             }
         }
 
@@ -246,6 +486,33 @@ namespace WebService_mPOS
             }
             dbFunc.CloseConnection(conn);
             conn.Close();
+        }
+
+        /// <summary>
+        /// The last number a bill's lines and comment links use.
+        /// </summary>
+        private static int GetLastOrderDetailID(MySqlConnection conn, CDBUtil dbFunc, int iTransID, int iCompID)
+        {
+            return Convert.ToInt32(dbFunc.List("SELECT GREATEST("
+                + "(SELECT COALESCE(MAX(OrderDetailID), 0) FROM OrderDetailFront WHERE TransactionID=@transId AND ComputerID=@compId), "
+                + "(SELECT COALESCE(MAX(OrderDetailID), 0) FROM OrderCommentLinkFront WHERE TransactionID=@transId AND ComputerID=@compId))", conn,
+                new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID)).Rows[0][0]);
+        }
+
+        /// <summary>
+        /// The reasons of a move or void in OrderReasonFront: a row a reason ID, each with the text
+        /// (one row for the text alone when no ID is given).
+        /// </summary>
+        private static void AddReasons(MySqlConnection conn, CDBUtil dbFunc, int iTransID, int iCompID, int iOrderDetailID, int iTableID, int[] iReasonIDs, string szReason, int iStaffID)
+        {
+            foreach (int iReasonID in (iReasonIDs == null || iReasonIDs.Length == 0) ? new int[] { 0 } : iReasonIDs)
+            {
+                dbFunc.sqlExecute("INSERT INTO OrderReasonFront (TransactionID, ComputerID, OrderDetailID, TableID, ReasonID, ReasonText, StaffID, InsertDateTime) "
+                    + "VALUES (@transId, @compId, @orderId, @tableId, @reasonId, @reasonText, @staffId, @now)", conn,
+                    new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@orderId", iOrderDetailID),
+                    new MySqlParameter("@tableId", iTableID), new MySqlParameter("@reasonId", iReasonID), new MySqlParameter("@reasonText", szReason ?? ""),
+                    new MySqlParameter("@staffId", iStaffID), new MySqlParameter("@now", DateTime.Now));
+            }
         }
 
         /// <summary>
@@ -306,12 +573,8 @@ namespace WebService_mPOS
         {
             string szDateTime = POSFuncLib.FormatDateTime(DateTime.Now);
             int iAddCommentQtyType = ClassLibPOS.GetAddCommentQtyType(conn, dbFunc, iShopID);
-            // The last number the bill uses; plain comments take numbers of the same sequence in
-            // OrderCommentLinkFront.
-            int iOrderDetailID = Convert.ToInt32(dbFunc.List("SELECT GREATEST("
-                + "(SELECT COALESCE(MAX(OrderDetailID), 0) FROM OrderDetailFront WHERE TransactionID=@transId AND ComputerID=@compId), "
-                + "(SELECT COALESCE(MAX(OrderDetailID), 0) FROM OrderCommentLinkFront WHERE TransactionID=@transId AND ComputerID=@compId))", conn,
-                new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID)).Rows[0][0]);
+            // Plain comments take numbers of the same sequence in OrderCommentLinkFront.
+            int iOrderDetailID = GetLastOrderDetailID(conn, dbFunc, iTransID, iCompID);
             StringBuilder sbOrderDetail = new StringBuilder(ClassLibOrderTrans.SQLStringforAddOrderDetailFront());
             StringBuilder sbOrderDiscount = new StringBuilder(ClassLibOrderTrans.szSqlIns_OrderDiscount0);
 

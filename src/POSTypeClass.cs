@@ -58,4 +58,22 @@ namespace POSTypeClass
         public decimal fVatAmount;
         public decimal fTotalPayAmount;
     }
+
+    /// <summary>
+    /// A bill with its lines summed by product name (DisplaySummaryOrderListByOrderName).
+    /// </summary>
+    public class Data_WebService_TransactionDetailAndDisplaySummaryOrder
+    {
+        public Data_TransactionDetail TransactionDetail;
+        public List<Data_OrderDetail> DisplayOrderSummary;
+    }
+
+    /// <summary>
+    /// An order line (OrderDetailID) and the amount of it to move.
+    /// </summary>
+    public class Data_OrderAndAmount
+    {
+        public int iOrderID;
+        public decimal fAmount;
+    }
 }

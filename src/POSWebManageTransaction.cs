@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Data;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using MySql.Data.MySqlClient;
 using POSMySQL.POSControl;
 using POSTypeClass;
@@ -158,6 +162,35 @@ namespace WebManageTransaction
         public static int GetTransactionDetailFromTransactionID(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID,
             int iTransID, int iCompID, ref Data_TransactionDetail trans, ref Data_TableDetail table, ref string szMessage)
         {
+            return GetTransactionDetail(dbUtil, conn, dtNow, iTransID, iCompID, 0, ref trans, ref table, ref szMessage);
+        }
+
+        /// <summary>
+        /// The bill of the table's open bill, as GetTransactionDetailFromTransactionID gives it.
+        /// </summary>
+        public static int GetTransactionDetailFromTableID(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID,
+            int iTableID, ref Data_TransactionDetail trans, ref Data_TableDetail table, ref string szMessage)
+        {
+            return GetTransactionDetailFromTableID(dbUtil, conn, dtNow, iShopID, iComputerID, iStaffID, iTableID, 0, ref trans, ref table, ref szMessage);
+        }
+
+        /// <summary>
+        /// As the overload above, with the products named in language iLangID (MenuItem.MenuName_n;
+        /// MenuName_0 or the product's name where that one is empty).
+        /// </summary>
+        public static int GetTransactionDetailFromTableID(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID,
+            int iTableID, int iLangID, ref Data_TransactionDetail trans, ref Data_TableDetail table, ref string szMessage)
+        {
+            int iTransID = 0, iCompID = 0;
+            int iResult = GetOpenTransactionIDComputerIDFromTableID(dbUtil, conn, iShopID, iTableID, ref iTransID, ref iCompID, ref szMessage);
+            if (iResult != 0) return iResult;
+            return GetTransactionDetail(dbUtil, conn, dtNow, iTransID, iCompID, iLangID, ref trans, ref table, ref szMessage);
+        }
+
+        private static int GetTransactionDetail(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iTransID, int iCompID, int iLangID,
+            ref Data_TransactionDetail trans, ref Data_TableDetail table, ref string szMessage)
+        {
+            string szMenuName = "M.MenuName_" + (iLangID >= 0 && iLangID <= 3 ? iLangID : 0);
             try
             {
                 DataTable dtTrans = dbUtil.List("SELECT * FROM OrderTransactionFront WHERE TransactionID=@transId AND ComputerID=@compId", conn,
@@ -193,7 +226,7 @@ namespace WebManageTransaction
                 trans.fServiceChargePercent = dtShop.Rows.Count == 0 ? 0 : decimal.Parse(dtShop.Rows[0]["ServiceCharge"].ToString());
                 trans.fVatPercent = (dtShop.Rows.Count == 0 || dtShop.Rows[0]["CompanyVAT"] == DBNull.Value) ? 0 : decimal.Parse(dtShop.Rows[0]["CompanyVAT"].ToString());
 
-                DataTable dtLines = dbUtil.List("SELECT A.*, COALESCE((SELECT MIN(M.MenuName_0) FROM MenuItem M WHERE M.ProductID=A.ProductID), P.ProductName) AS ProductName, "
+                DataTable dtLines = dbUtil.List("SELECT A.*, COALESCE((SELECT MIN(COALESCE(NULLIF(" + szMenuName + ", ''), NULLIF(M.MenuName_0, ''))) FROM MenuItem M WHERE M.ProductID=A.ProductID), P.ProductName) AS ProductName, "
                     + "(D.MemberDiscount+D.StaffDiscount+D.CouponDiscount+D.OtherPercentDiscount+D.EachProductOtherDiscount+D.VoucherDiscount+D.PricePromotionDiscount) AS SumDiscount "
                     + "FROM OrderDetailFront A LEFT JOIN Products P ON P.ProductID=A.ProductID "
                     + "LEFT JOIN OrderDiscountDetailFront D ON D.OrderDetailID=A.OrderDetailID AND D.TransactionID=A.TransactionID AND D.ComputerID=A.ComputerID "
@@ -256,7 +289,7 @@ namespace WebManageTransaction
             }
             catch (Exception ex)
             {
-                LogInfo.WriteLogInfo("- Error GetTransactionDetailFromTransactionID : " + ex);
+                LogInfo.WriteLogInfo("- Error GetTransactionDetail : " + ex);
                 szMessage = ex.Message;
                 return -99;
             }
@@ -281,6 +314,76 @@ namespace WebManageTransaction
                 return -1;
             }
             return 0;
+        }
+
+        /// <summary>
+        /// The live lines of the bill summed by product name: quantity and amount (price times
+        /// quantity, less discount) of each name, in the order of its first line.
+        /// </summary>
+        public static int DisplaySummaryOrderListByOrderName(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID,
+            ref int iTransID, ref int iCompID, ref List<Data_OrderDetail> displayOrderSummary, ref string szMessage)
+        {
+            Data_TransactionDetail trans = null;
+            Data_TableDetail table = null;
+            int iResult = GetTransactionDetailFromTransactionID(dbUtil, conn, dtNow, iShopID, iComputerID, iStaffID, iTransID, iCompID, ref trans, ref table, ref szMessage);
+            if (iResult != 0) return iResult;
+
+            displayOrderSummary = new List<Data_OrderDetail>();
+            foreach (POSTable_OrderDetailInfo xLine in trans.xListOrderDetail)
+            {
+                Data_OrderDetail xSummary = displayOrderSummary.Find(x => x.szItemName == xLine.szProductName);
+                if (xSummary == null)
+                {
+                    xSummary = new Data_OrderDetail { iOrderID = xLine.iOrderID, iItemID = xLine.iProductID, szItemName = xLine.szProductName };
+                    displayOrderSummary.Add(xSummary);
+                }
+                xSummary.fItemQty += xLine.fItemQty;
+                xSummary.fItemPrice += xLine.fTotalPrice;
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// Asks the print server (PrintIPServer:PrintPortServer) to print the bill's detail, one
+        /// line "102|computer|transaction|computer of the transaction|staff|", and counts the print
+        /// on the bill (OrderTransactionFront.NoPrintBillDetail). The print server reads its own
+        /// settings (szConfigFileName).
+        /// </summary>
+        public static int PrintBillDetail(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID, string szConfigFileName,
+            int iCopies, int iTransID, int iCompID, string szPrinterName, object oPrintOption, ref string szMessage)
+        {
+            string pSep = "|";
+            try
+            {
+                string szIPServer = ConfigurationManager.AppSettings["PrintIPServer"];
+                string szPortServer = ConfigurationManager.AppSettings["PrintPortServer"];
+                if (string.IsNullOrEmpty(szIPServer))
+                {
+                    szMessage = "No print server (PrintIPServer) is set.";
+                    return -1;
+                }
+
+                string szPrintMessage = ClassLibPOS.CMD_PRINT_BILLDETAIL + pSep + iComputerID + pSep + iTransID + pSep + iCompID + pSep + iStaffID + pSep + "\0";
+                using (TcpClient tcpClientConnection = new TcpClient())
+                {
+                    tcpClientConnection.Connect(new IPEndPoint(IPAddress.Parse(szIPServer), string.IsNullOrEmpty(szPortServer) ? 5005 : int.Parse(szPortServer)));
+                    using (StreamWriter streamWriter = new StreamWriter(tcpClientConnection.GetStream()))
+                    {
+                        streamWriter.WriteLine(szPrintMessage);
+                    }
+                }
+                LogInfo.WriteLogInfo("Message : " + szPrintMessage);
+
+                dbUtil.sqlExecute("UPDATE OrderTransactionFront SET NoPrintBillDetail=NoPrintBillDetail+1, UpdateDate=@now WHERE TransactionID=@transId AND ComputerID=@compId", conn,
+                    new MySqlParameter("@now", dtNow), new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID));
+                return 0;
+            }
+            catch (Exception ex)
+            {
+                LogInfo.WriteLogInfo("- Error PrintBillDetail : " + ex);
+                szMessage = ex.Message;
+                return -99;
+            }
         }
 
         /// <summary>

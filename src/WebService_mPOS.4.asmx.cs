@@ -218,7 +218,7 @@ namespace WebService_mPOS
 
             szListOrderID = szListOrderID.Replace("[", "").Replace("]", "");
             szDeleteAmount = szDeleteAmount.Replace("[", "").Replace("]", "");
-            szReasonDelete = szReasonDelete.Replace("[", "").Replace("]", "");
+            szListReasonID = szListReasonID.Replace("[", "").Replace("]", "");
 
             int[] listReasonIDArray;
             int[] listOrderIDArray;

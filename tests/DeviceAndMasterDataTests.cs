@@ -113,7 +113,9 @@ namespace WebService_mPOS.Tests
 
             JsonElement reasons = Json("WSmPOS_JSON_LoadReasonData", ("iShopID", 20), ("szDeviceCode", "DEV-20"));
             Assert.Equal("Void", Rows(reasons, "ReasonGroup").Single().GetProperty("ReasonGroupName").GetString());
-            Assert.Equal("Wrong order", Rows(reasons, "ReasonDetail").Single().GetProperty("ReasonText").GetString());
+            string[] reasonTexts = Rows(reasons, "ReasonDetail").Select(r => r.GetProperty("ReasonText").GetString()).ToArray();
+            Assert.Contains("Wrong order", reasonTexts);
+            Assert.DoesNotContain("Old", reasonTexts);
         }
 
         [Fact]
