@@ -96,12 +96,27 @@ namespace WebService_mPOS
         /// <summary>
         /// The order of a queued party, found by its reference code or else by its queue ID. It
         /// goes to the bill of the table the party sits at, printed to the kitchen, or, while the
-        /// party has no table, to its pre-order bill (opened on the first order, status 9, with
-        /// the reference code as its note, and linked from QueueCustomerFront).
+        /// party has no table, to its pre-order bill.
         /// </summary>
         public static int CreateTableOrderTransactionFromQueueID(int iShopID, int iComputerID, string szRefCode, int iQueueID, POSData_OderTransInfo xOrderTrans, ref string szError)
         {
-            LogInfo.WriteLogInfo("+ CreateTableOrderTransactionFromQueueID : iShopID=" + iShopID + ", szRefCode=" + szRefCode + ", iQueueID=" + iQueueID);
+            return CreateQueueOrder(iShopID, iComputerID, 0, szRefCode, iQueueID, true, xOrderTrans, ref szError);
+        }
+
+        /// <summary>
+        /// The order of a queued party (by reference code, or else by queue ID) kept on its
+        /// pre-order bill: opened on its first order, with the reference code as its note, and
+        /// linked from QueueCustomerFront (TransactionID, ComputerID), where the queue's pre-order
+        /// and check-in code find it. Nothing is printed until the party is seated.
+        /// </summary>
+        public static int CreatePreOrderTableTransactionFromQueueID(int iShopID, int iComputerID, int iStaffID, string szRefCode, int iQueueID, POSData_OderTransInfo xOrderTrans, ref string szError)
+        {
+            return CreateQueueOrder(iShopID, iComputerID, iStaffID, szRefCode, iQueueID, false, xOrderTrans, ref szError);
+        }
+
+        private static int CreateQueueOrder(int iShopID, int iComputerID, int iStaffID, string szRefCode, int iQueueID, bool bToTable, POSData_OderTransInfo xOrderTrans, ref string szError)
+        {
+            LogInfo.WriteLogInfo("+ CreateQueueOrder : iShopID=" + iShopID + ", szRefCode=" + szRefCode + ", iQueueID=" + iQueueID + ", bToTable=" + bToTable);
             MySqlConnection conn = ClassLibPOS.GetDatabaseConnection();
             CDBUtil dbFunc = new CDBUtil();
             try
@@ -109,11 +124,11 @@ namespace WebService_mPOS
                 DateTime dtSaleDate = ClassLibPOS.GetCurrentSaleDate(conn, dbFunc, iShopID);
                 if (dtSaleDate == DateTime.MinValue)
                     return Fail(conn, dbFunc, "Not found current sale date. (Shop is end day already / Shop is not opening now.)", ref szError);
-                DataTable dtQueue = szRefCode != ""
+                DataTable dtQueue = !string.IsNullOrEmpty(szRefCode)
                     ? dbFunc.List("SELECT * FROM QueueCustomerFront WHERE ShopID=@shopId AND QueueNote=@refCode", conn, new MySqlParameter("@shopId", iShopID), new MySqlParameter("@refCode", szRefCode))
                     : dbFunc.List("SELECT * FROM QueueCustomerFront WHERE ShopID=@shopId AND QueueID=@queueId", conn, new MySqlParameter("@shopId", iShopID), new MySqlParameter("@queueId", iQueueID));
                 if (dtQueue.Rows.Count == 0)
-                    return Fail(conn, dbFunc, "Queue not found : " + (szRefCode != "" ? szRefCode : iQueueID.ToString()), ref szError);
+                    return Fail(conn, dbFunc, "Queue not found : " + (!string.IsNullOrEmpty(szRefCode) ? szRefCode : iQueueID.ToString()), ref szError);
                 if (!CheckProducts(conn, dbFunc, xOrderTrans, ref szError))
                     return Fail(conn, dbFunc, szError, ref szError);
 
@@ -121,27 +136,27 @@ namespace WebService_mPOS
                 int iTransID = int.Parse(drQueue["TransactionID"].ToString());
                 int iCompID = int.Parse(drQueue["ComputerID"].ToString());
                 int iTableID = 0;
-                if (iTransID > 0)
+                if (iTransID > 0 && bToTable)
                 {
                     DataTable dtTrans = dbFunc.List("SELECT TableID FROM OrderTransactionFront WHERE TransactionID=@transId AND ComputerID=@compId", conn,
                         new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID));
                     if (dtTrans.Rows.Count > 0) iTableID = int.Parse(dtTrans.Rows[0][0].ToString());
                     if (iTableID > 0) ClassLibPOS.GetTransactionIDFromTableID(conn, dbFunc, iTableID, dtSaleDate, ref iTransID, ref iCompID);
                 }
-                else
+                else if (iTransID == 0)
                 {
                     iCompID = iComputerID;
                     string szQueueName = ClassLibTableQueue.szListGroupPrefix[int.Parse(drQueue["QueueGroupID"].ToString())] + drQueue["QueueIndex"];
-                    iTransID = NewTransaction(conn, dbFunc, iShopID, iComputerID, 0, 0, 0, int.Parse(drQueue["NoOfCustomer"].ToString()), 1, dtSaleDate, 9,
-                        szQueueName, drQueue["QueueNote"].ToString());
+                    iTransID = NewTransaction(conn, dbFunc, iShopID, iComputerID, 0, iStaffID, 0, int.Parse(drQueue["NoOfCustomer"].ToString()), 1, dtSaleDate,
+                        (int)POSData_ModuleProgram.TransactionStatus.NotComplete, szQueueName, drQueue["QueueNote"].ToString());
                     dbFunc.sqlExecute("UPDATE QueueCustomerFront SET TransactionID=@transId, ComputerID=@compId, UpdateDateTime=@now WHERE ShopID=@shopId AND QueueID=@queueId", conn,
                         new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@now", DateTime.Now),
                         new MySqlParameter("@shopId", iShopID), new MySqlParameter("@queueId", drQueue["QueueID"]));
                 }
 
                 int iPrintToKitchen = iTableID > 0 ? ClassLibPOS.GetPrintToKitchen(conn, dbFunc, iComputerID) : 0;
-                AddOrderLines(conn, dbFunc, iShopID, iComputerID, 0, iTableID, iTransID, iCompID, 1, iPrintToKitchen, xOrderTrans);
-                if (iPrintToKitchen == 1) PrintToKitchen(iComputerID, iTableID, iTransID, iCompID, 0);
+                AddOrderLines(conn, dbFunc, iShopID, iComputerID, iStaffID, iTableID, iTransID, iCompID, 1, iPrintToKitchen, xOrderTrans);
+                if (iPrintToKitchen == 1) PrintToKitchen(iComputerID, iTableID, iTransID, iCompID, iStaffID);
 
                 dbFunc.CloseConnection(conn);
                 conn.Close();
@@ -149,7 +164,7 @@ namespace WebService_mPOS
             }
             catch (Exception ex)
             {
-                LogInfo.WriteLogInfo("- Error!...CreateTableOrderTransactionFromQueueID\r\n" + ex);
+                LogInfo.WriteLogInfo("- Error!...CreateQueueOrder\r\n" + ex);
                 return Fail(conn, dbFunc, ex.Message, ref szError);
             }
         }

@@ -8,43 +8,20 @@ using System.Transactions;
 using Newtonsoft.Json;
 
 using System.Data;
-using System.Windows.Forms;
-using pRoMiSe.Utility;
 
 using POSMySQL;
 using POSMySQL.POSControl;
 using POSTypeClass;
-using POSPaymentClass;
-using POSPrepaidCardModule;
-using POSManageTransaction;
-using POSManageReceiptRetail;
-using POSManageReceipt;
-using POSManageMenu;
 using FrontCenterObjectLib;
-using POSPendingOrder;
-using pRoMiSe.ProgramProperty;
-using POSPointProgram;
-using POSInventoryManagementProgram;
 
-using POSCardRedeemCalculation;
 
-using POSRestaurantProgram;
-using POSPreOrder;
 
-using POSCalculationProgram;
 
-using POSConvertDataFromMPOS;
-using POSWasabiProgram;
-using POSMemberCardModule;
 
 using WebManageTransaction;
 
-using CenItemClass;
-using POSItemConvert;
 
-using POSManageScheduler;
 
-using POSManageHallAndTable;
 
 namespace WebService_mPOS
 {
@@ -321,7 +298,7 @@ namespace WebService_mPOS
             WS_ResultInfo retResult = new WS_ResultInfo();
             try
             {
-                DateTime dtCurrentSaleDate = POSManageScheduler.ClassLibPOS.GetCurrentSaleDate(dbConn, dbUtil, iShopID);
+                DateTime dtCurrentSaleDate = ClassLibPOS.GetCurrentSaleDate(dbConn, dbUtil, iShopID);
                 if (dtCurrentSaleDate == DateTime.MinValue)
                 {
                     retResult.iResultID = (int)WS_ResultID.ERROR;

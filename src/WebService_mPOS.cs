@@ -117,6 +117,26 @@ namespace WebService_mPOS
         public Decimal fItemPrice;
     }
     /// <summary>
+    /// WS_ResultInfo.iResultID of a call that worked or failed.
+    /// </summary>
+    public enum WS_ResultID
+    {
+        SUCCESS = 0,
+        ERROR = -1
+    }
+    /// <summary>
+    /// Program properties read through ClassLibPOS.GetProgramPropertyInt. QUESTION_PROGRAM_TYPE is
+    /// the open-table option: 1 open with the questionnaire, 2 with the guest count it gives,
+    /// 3 with its numeric answers of three groups.
+    /// </summary>
+    public static class POSMasterEnum
+    {
+        public enum ProgramPropertyEnum
+        {
+            QUESTION_PROGRAM_TYPE = 1075
+        }
+    }
+    /// <summary>
     /// An order together with its payments. The bill carries its own sale mode in iTransSaleMode,
     /// separate from the iSaleMode on each item, with the same 0/1/2 codes.
     /// </summary>

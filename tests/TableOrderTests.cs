@@ -124,7 +124,7 @@ namespace WebService_mPOS.Tests
             string[] messages = DeviceMessagesDuring(() => Assert.Equal(0, Json("WSiOrder_JSON_SendTableOrderTransactionFromRefCode", ("iShopID", 240), ("iComputerID", 240),
                 ("szRefCode", "2401"), ("szDeviceCode", "KIOSK"), ("szJSon_OrderTransData", LatteOrder(240))).GetProperty("iResultID").GetInt32()), 0);
             Assert.DoesNotContain(messages, m => m.StartsWith("6005 100|240|"));
-            Assert.Equal("9|B3|2401|4", Scalar("SELECT CONCAT_WS('|', TransactionStatusID, QueueName, TransactionNote, NoCustomer) FROM OrderTransactionFront WHERE TransactionID=1 AND ComputerID=240"));
+            Assert.Equal("1|B3|2401|4", Scalar("SELECT CONCAT_WS('|', TransactionStatusID, QueueName, TransactionNote, NoCustomer) FROM OrderTransactionFront WHERE TransactionID=1 AND ComputerID=240"));
             Assert.Equal("1|240", Scalar("SELECT CONCAT_WS('|', TransactionID, ComputerID) FROM QueueCustomerFront WHERE ShopID=240 AND QueueID=1"));
 
             Assert.Equal(0, Json("WSiOrder_JSON_SendTableOrderTransactionFromQueueID", ("iShopID", 240), ("iComputerID", 240), ("iQueueID", 1),
@@ -132,8 +132,8 @@ namespace WebService_mPOS.Tests
             Assert.Equal(1L, Scalar("SELECT COUNT(*) FROM OrderTransactionFront WHERE ShopID=240"));
             Assert.Equal(5, Convert.ToInt32(Scalar("SELECT MAX(OrderDetailID) FROM OrderDetailFront WHERE TransactionID=1 AND ComputerID=240")));
 
-            // Seated at T1 (the pre-order bill joins the table), the next order is printed.
-            Sql("UPDATE OrderTransactionFront SET TableID=2401, TransactionStatusID=1 WHERE ShopID=240; UPDATE TableNo SET Status=1 WHERE TableID=2401;"
+            // Seated at T1 (the pre-order bill goes to the table), the next order is printed.
+            Sql("UPDATE OrderTransactionFront SET TableID=2401 WHERE ShopID=240; UPDATE TableNo SET Status=1 WHERE TableID=2401;"
                 + "INSERT INTO TableNoForOrder (TransactionID, ComputerID, TableNo) VALUES (1, 240, 2401);");
             messages = DeviceMessagesDuring(() => Assert.Equal(0, Json("WSiOrder_JSON_SendTableOrderTransactionFromQueueID", ("iShopID", 240), ("iComputerID", 240), ("iQueueID", 1),
                 ("szDeviceCode", "KIOSK"), ("szJSon_OrderTransData", LatteOrder(240))).GetProperty("iResultID").GetInt32()), 1);
