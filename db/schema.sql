@@ -548,6 +548,9 @@ CREATE TABLE `SessionEndDayDetail` (
   `SessionDate` DATE NOT NULL,
   `ProductLevelID` INT NOT NULL,
   `IsEndDay` INT NOT NULL DEFAULT 0,
+  `EndDayDateTime` DATETIME NULL,
+  `TotalQtyReceipt` INT NOT NULL DEFAULT 0,
+  `TotalAmountReceipt` DECIMAL(18,4) NOT NULL DEFAULT 0,
   PRIMARY KEY (`SessionDate`, `ProductLevelID`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
@@ -1198,4 +1201,68 @@ CREATE TABLE `OrderReasonFront` (
   `InsertDateTime` DATETIME NULL,
   PRIMARY KEY (`ReasonFrontID`),
   KEY `ix_Transaction` (`TransactionID`, `ComputerID`)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+-- A device's cash drawn out or returned (POSConvertDataFromMPOS), with its lines
+CREATE TABLE `CashInOutTransaction` (
+  `TransactionID` INT NOT NULL,
+  `ComputerID` INT NOT NULL,
+  `ShopID` INT NOT NULL DEFAULT 0,
+  `UDID` VARCHAR(100) NULL,
+  `CashOutDate` DATE NULL,
+  `StaffID` INT NOT NULL DEFAULT 0,
+  `CashOutDateTime` DATETIME NULL,
+  `DocType` INT NOT NULL DEFAULT 0,
+  `ReceiptYear` INT NOT NULL DEFAULT 0,
+  `ReceiptMonth` INT NOT NULL DEFAULT 0,
+  `ReceiptID` INT NOT NULL DEFAULT 0,
+  `ReceiptNo` VARCHAR(50) NULL,
+  `SessionID` INT NOT NULL DEFAULT 0,
+  `TotalPrice` DECIMAL(18,4) NOT NULL DEFAULT 0,
+  `StatusID` INT NOT NULL DEFAULT 0,
+  `Movement` INT NOT NULL DEFAULT 0,
+  `CashOutNote` VARCHAR(255) NULL,
+  `VoidStaffID` INT NOT NULL DEFAULT 0,
+  `VoidReason` VARCHAR(255) NULL,
+  `VoidDateTime` DATETIME NULL,
+  PRIMARY KEY (`TransactionID`, `ComputerID`),
+  KEY `ix_ShopDate` (`ShopID`, `CashOutDate`)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+CREATE TABLE `CashInOutDetail` (
+  `TransactionID` INT NOT NULL,
+  `ComputerID` INT NOT NULL,
+  `OrderID` INT NOT NULL DEFAULT 0,
+  `ProductID` INT NOT NULL DEFAULT 0,
+  `CashOutPrice` DECIMAL(18,4) NOT NULL DEFAULT 0,
+  `CashOutType` INT NOT NULL DEFAULT 0,
+  `StatusID` INT NOT NULL DEFAULT 0,
+  KEY `ix_Transaction` (`TransactionID`, `ComputerID`)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+-- Stock documents a device sends (POSConvertDataFromMPOS), with their product lines
+CREATE TABLE `InventoryDocument` (
+  `DocumentID` INT NOT NULL,
+  `ShopID` INT NOT NULL,
+  `UDID` VARCHAR(100) NULL,
+  `DocumentTypeID` INT NOT NULL DEFAULT 0,
+  `DocumentYear` INT NOT NULL DEFAULT 0,
+  `DocumentMonth` INT NOT NULL DEFAULT 0,
+  `DocumentNo` INT NOT NULL DEFAULT 0,
+  `DocumentDate` DATETIME NULL,
+  `UpdateBy` INT NOT NULL DEFAULT 0,
+  `UpdateDate` DATETIME NULL,
+  `DocumentStatus` INT NOT NULL DEFAULT 0,
+  `DocumentRemark` VARCHAR(255) NULL,
+  PRIMARY KEY (`DocumentID`, `ShopID`)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+CREATE TABLE `InventoryDocumentDetail` (
+  `DocumentID` INT NOT NULL,
+  `ShopID` INT NOT NULL,
+  `LineNo` INT NOT NULL,
+  `ProductID` INT NOT NULL DEFAULT 0,
+  `ProductUnit` INT NOT NULL DEFAULT 0,
+  `ProductAmount` DECIMAL(18,4) NOT NULL DEFAULT 0,
+  PRIMARY KEY (`DocumentID`, `ShopID`, `LineNo`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;

@@ -154,6 +154,7 @@ namespace WebService_mPOS
 
 
                     iTransID = ClassLibPOS.GetMaxTransactionID(conn, dbFunc, iComputerID) + 1;
+                    iCompID = iComputerID;
                     szSql = "INSERT INTO OrderTransactionFront (TransactionID, ComputerID, OpenTime, OpenStaffID, MemberDiscountID, NoCustomer, " +
                         "SaleDate, ShopID, SaleMode, TableID, TransactionStatusID, QueueName, TransactionName, TransactionNote) VALUES " +
                         "({0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}, {8}, {9}, {10}, '{11}', '{12}', '{13}')";

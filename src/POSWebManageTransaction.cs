@@ -118,6 +118,81 @@ namespace WebManageTransaction
         }
 
         /// <summary>
+        /// The shop's product tables for the sale date: ProductGroup (its own groups and those
+        /// linked to it in ProductLevelLinkProductGroup), ProductDept and Products under them, and
+        /// ProductPrice with the prices valid on that date. Deleted rows are left out.
+        /// </summary>
+        public static bool ExportProductDataToDataSet(CDBUtil dbUtil, MySqlConnection conn, DateTime dtSaleDate, int iShopID, ref DataSet ds, ref string szError)
+        {
+            try
+            {
+                string szGroups = "SELECT ProductGroupID FROM ProductGroup WHERE Deleted=0 AND (ProductLevelID=@shopId "
+                    + "OR ProductGroupID IN (SELECT ProductGroupID FROM ProductLevelLinkProductGroup WHERE ProductLevelID=@shopId))";
+                string szDepts = "SELECT ProductDeptID FROM ProductDept WHERE Deleted=0 AND ProductGroupID IN (" + szGroups + ")";
+                string szProducts = "SELECT ProductID FROM Products WHERE Deleted=0 AND ProductDeptID IN (" + szDepts + ")";
+                string[,] tables = {
+                    { "ProductGroup", "SELECT * FROM ProductGroup WHERE ProductGroupID IN (" + szGroups + ") ORDER BY ProductGroupOrdering, ProductGroupID" },
+                    { "ProductDept", "SELECT * FROM ProductDept WHERE ProductDeptID IN (" + szDepts + ") ORDER BY ProductDeptOrdering, ProductDeptID" },
+                    { "Products", "SELECT * FROM Products WHERE ProductID IN (" + szProducts + ") ORDER BY ProductOrdering, ProductID" },
+                    { "ProductPrice", "SELECT * FROM ProductPrice WHERE ProductID IN (" + szProducts + ") AND FromDate<=@saleDate AND ToDate>=@saleDate ORDER BY ProductID, SaleMode" } };
+
+                ds = new DataSet("ProductData");
+                for (int i = 0; i < tables.GetLength(0); i++)
+                {
+                    DataTable dt = dbUtil.List(tables[i, 1], conn, new MySqlParameter("@shopId", iShopID), new MySqlParameter("@saleDate", dtSaleDate.Date));
+                    dt.TableName = tables[i, 0];
+                    ds.Tables.Add(dt);
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LogInfo.WriteLogInfo("- Error ExportProductDataToDataSet : " + ex);
+                szError = ex.Message;
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Gives each live line of the bill whose product allows a discount the best discount of the
+        /// shop's promotions running now (PromotionProductDiscount of the product in its sale mode,
+        /// or in sale mode 0 for all; AmountOrPercent 1 a percent, otherwise an amount a unit), in
+        /// OrderDiscountDetailFront.PricePromotionDiscount, and returns the bill.
+        /// </summary>
+        public static int CalculateTransactionCurrentDiscount(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID,
+            int iTransID, int iCompID, ref Data_TransactionDetail trans, ref Data_TableDetail table, ref string szMessage)
+        {
+            try
+            {
+                DataTable dtLines = dbUtil.List("SELECT A.OrderDetailID, A.ProductID, A.Amount, A.Price, MAX(IF(D.AmountOrPercent=1, A.Amount*A.Price*D.DiscountPercent/100, A.Amount*D.DiscountAmount)) AS Discount "
+                    + "FROM OrderDetailFront A JOIN PromotionProductDiscount D ON D.ProductID=A.ProductID AND D.SaleMode IN (0, A.SaleMode) "
+                    + "JOIN PromotionPriceGroup P ON P.PriceGroupID=D.PriceGroupID AND P.ProductLevelID=@shopId AND P.Activated=1 AND P.Deleted=0 "
+                    + "AND DATE(P.PriceFromDate)<=@today AND (P.PriceToDate IS NULL OR DATE(P.PriceToDate)>=@today) "
+                    + "WHERE A.TransactionID=@transId AND A.ComputerID=@compId AND A.OrderStatusID<3 AND A.DiscountAllow=1 GROUP BY A.OrderDetailID", conn,
+                    new MySqlParameter("@shopId", iShopID), new MySqlParameter("@today", dtNow.Date), new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID));
+                foreach (DataRow dr in dtLines.Rows)
+                {
+                    decimal fTotal = Convert.ToDecimal(dr["Amount"]) * Convert.ToDecimal(dr["Price"]);
+                    MySqlParameter[] Line() => new[] { new MySqlParameter("@discount", Math.Round(Math.Min(Convert.ToDecimal(dr["Discount"]), fTotal), 2)),
+                        new MySqlParameter("@orderId", dr["OrderDetailID"]), new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID),
+                        new MySqlParameter("@productId", dr["ProductID"]), new MySqlParameter("@total", fTotal) };
+                    // Lines written without a discount row (the fast-food order) get one.
+                    if (dbUtil.sqlExecute("UPDATE OrderDiscountDetailFront SET PricePromotionDiscount=@discount, SalePrice=TotalRetailPrice-MemberDiscount-StaffDiscount-CouponDiscount"
+                        + "-OtherPercentDiscount-EachProductOtherDiscount-VoucherDiscount-@discount WHERE OrderDetailID=@orderId AND TransactionID=@transId AND ComputerID=@compId", conn, Line()) == 0)
+                        dbUtil.sqlExecute("INSERT INTO OrderDiscountDetailFront (OrderDetailID, TransactionID, ComputerID, FoodID, PricePromotionDiscount, SalePrice, TotalRetailPrice, TotalPrice) "
+                            + "VALUES (@orderId, @transId, @compId, @productId, @discount, @total-@discount, @total, @total)", conn, Line());
+                }
+                return GetTransactionDetailFromTransactionID(dbUtil, conn, dtNow, iShopID, iComputerID, iStaffID, iTransID, iCompID, ref trans, ref table, ref szMessage);
+            }
+            catch (Exception ex)
+            {
+                LogInfo.WriteLogInfo("- Error CalculateTransactionCurrentDiscount : " + ex);
+                szMessage = ex.Message;
+                return -99;
+            }
+        }
+
+        /// <summary>
         /// Puts a member on a bill (OrderTransactionFront.MemberDiscountID); member 0 takes it
         /// off. An unknown or deleted member, or a bill that is not there, is refused.
         /// </summary>

@@ -7,7 +7,6 @@ namespace WebService_mPOS
     using FrontCenterObjectLib;
     using POSControl = POSMySQL.POSControl;
     using POSConvertDataFrommPOS = POSConvertDataFromMPOS.POSConvertDataFromMPOS;
-    using POSDataEngineMySQL = POSMySQL.POSDataEngineMySQL;
     using POSWebManageTransaction = WebManageTransaction.POSWebManageTransaction;
     using System.Globalization;
     using MySql.Data.MySqlClient;

@@ -37,6 +37,23 @@ namespace WebService_mPOS.Tests
             return XDocument.Parse(body).Root.Value;
         }
 
+        /// <summary>
+        /// A SOAP 1.1 call, for the methods whose ref parameters HTTP POST cannot carry; the
+        /// answer's body.
+        /// </summary>
+        public static XElement Soap(string method, params (string Name, object Value)[] args)
+        {
+            XNamespace ns = "http://tempuri.org/", soap = "http://schemas.xmlsoap.org/soap/envelope/";
+            var envelope = new XElement(soap + "Envelope", new XElement(soap + "Body",
+                new XElement(ns + method, args.Select(a => new XElement(ns + a.Name, a.Value)))));
+            var request = new HttpRequestMessage(HttpMethod.Post, url) { Content = new StringContent(envelope.ToString(), System.Text.Encoding.UTF8, "text/xml") };
+            request.Headers.Add("SOAPAction", "\"http://tempuri.org/" + method + "\"");
+            HttpResponseMessage response = http.SendAsync(request).Result;
+            string body = response.Content.ReadAsStringAsync().Result;
+            Assert.True(response.IsSuccessStatusCode, method + ": " + body);
+            return XDocument.Parse(body).Root.Element(soap + "Body").Elements().First();
+        }
+
         public static JsonElement Json(string method, params (string Name, object Value)[] args)
         {
             return JsonDocument.Parse(Call(method, args)).RootElement;
