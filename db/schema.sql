@@ -1266,3 +1266,14 @@ CREATE TABLE `InventoryDocumentDetail` (
   `ProductAmount` DECIMAL(18,4) NOT NULL DEFAULT 0,
   PRIMARY KEY (`DocumentID`, `ShopID`, `LineNo`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+-- Order lines in an order summary that the tablet prints itself (POSWebManageTransaction.JobOrder_*):
+-- a summary group a fetch, marked printed when the tablet reports it
+CREATE TABLE `JobOrderSummary` (
+  `TransactionID` INT NOT NULL,
+  `ComputerID` INT NOT NULL,
+  `GroupNo` INT NOT NULL,
+  `OrderDetailID` INT NOT NULL,
+  `IsPrinted` TINYINT NOT NULL DEFAULT 0,
+  PRIMARY KEY (`TransactionID`, `ComputerID`, `GroupNo`, `OrderDetailID`)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;

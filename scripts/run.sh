@@ -40,6 +40,7 @@ socket=$RUN/mysqld.sock
 pid-file=$RUN/mysqld.pid
 log-error=$RUN/mysqld.err
 lower_case_table_names=1
+skip-name-resolve
 EOF
 if [ ! -d "$RUN/mysql/mysql" ]; then
   mariadb-install-db --defaults-file="$RUN/my.cnf" --user=root --auth-root-authentication-method=socket >/dev/null
@@ -54,6 +55,12 @@ if [ "$MODE" = test ] || ! $SQL -e "USE mpos" 2>/dev/null; then
     CREATE USER IF NOT EXISTS 'mpos'@'localhost' IDENTIFIED BY 'mpos';
     GRANT ALL ON mpos.* TO 'mpos'@'127.0.0.1'; GRANT ALL ON mpos.* TO 'mpos'@'localhost';"
   $SQL mpos < "$ROOT/db/schema.sql"
+  # the register database, which the service opens as root with the password its code names
+  $SQL -e "DROP DATABASE IF EXISTS promiseregister; CREATE DATABASE promiseregister CHARACTER SET utf8mb4;
+    CREATE USER IF NOT EXISTS 'root'@'127.0.0.1' IDENTIFIED BY 'YOUR_DB_PASSWORD';
+    GRANT ALL ON promiseregister.* TO 'root'@'127.0.0.1';
+    GRANT ALL ON promiseregister.* TO 'mpos'@'127.0.0.1'; GRANT ALL ON promiseregister.* TO 'mpos'@'localhost';"
+  $SQL promiseregister < "$ROOT/db/register.sql"
 fi
 
 # --- the service: bin/ beside WebService_mPOS.asmx and Web.config

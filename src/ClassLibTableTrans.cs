@@ -256,19 +256,7 @@ namespace WebService_mPOS
                 if (iTransID == iToTransID && iCompID == iToCompID)
                     return Fail(conn, dbFunc, "Both tables hold the same bill.", ref szError) > 0;
 
-                int iOffset = GetLastOrderDetailID(conn, dbFunc, iToTransID, iToCompID);
-                string szMove = "SET TransactionID=" + iToTransID + ", ComputerID=" + iToCompID + ", OrderDetailID=OrderDetailID+" + iOffset;
-                string szBill = " WHERE TransactionID=" + iTransID + " AND ComputerID=" + iCompID;
-                dbFunc.sqlExecute("UPDATE OrderDetailFront " + szMove + ", OrderTableID=" + iMergeToTableID + szBill, conn);
-                dbFunc.sqlExecute("UPDATE OrderDiscountDetailFront " + szMove + szBill, conn);
-                dbFunc.sqlExecute("UPDATE OrderCommentLinkFront " + szMove + ", CommentForOrderID=CommentForOrderID+" + iOffset + szBill, conn);
-                dbFunc.sqlExecute("UPDATE OrderProductSetLinkDetailFront " + szMove + ", OrderLinkID=OrderLinkID+" + iOffset + szBill, conn);
-                dbFunc.sqlExecute("UPDATE OrderTransactionFront A JOIN OrderTransactionFront B ON B.TransactionID=@transId AND B.ComputerID=@compId "
-                    + "SET A.NoCustomer=A.NoCustomer+B.NoCustomer, A.UpdateDate=@now WHERE A.TransactionID=@toTransId AND A.ComputerID=@toCompId", conn,
-                    new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@now", DateTime.Now),
-                    new MySqlParameter("@toTransId", iToTransID), new MySqlParameter("@toCompId", iToCompID));
-                dbFunc.sqlExecute("DELETE FROM OrderTransactionFront" + szBill, conn);
-                dbFunc.sqlExecute("DELETE FROM TableNoForOrder" + szBill, conn);
+                JoinBill(conn, dbFunc, iTransID, iCompID, iToTransID, iToCompID, iMergeToTableID);
                 dbFunc.sqlExecute("UPDATE TableNo SET Status=0 WHERE TableID=@tableId", conn, new MySqlParameter("@tableId", iCurTableID));
                 AddReasons(conn, dbFunc, iToTransID, iToCompID, 0, iCurTableID, iReasonIDs, szReason, iStaffID);
 
@@ -504,6 +492,28 @@ namespace WebService_mPOS
         }
 
         /// <summary>
+        /// One bill joins another: its lines, discounts, comment and set links are numbered on
+        /// after the other bill's last line, its customers are added, and the empty bill and its
+        /// table links leave the front tables.
+        /// </summary>
+        internal static void JoinBill(MySqlConnection conn, CDBUtil dbFunc, int iTransID, int iCompID, int iToTransID, int iToCompID, int iToTableID)
+        {
+            int iOffset = GetLastOrderDetailID(conn, dbFunc, iToTransID, iToCompID);
+            string szMove = "SET TransactionID=" + iToTransID + ", ComputerID=" + iToCompID + ", OrderDetailID=OrderDetailID+" + iOffset;
+            string szBill = " WHERE TransactionID=" + iTransID + " AND ComputerID=" + iCompID;
+            dbFunc.sqlExecute("UPDATE OrderDetailFront " + szMove + ", OrderTableID=" + iToTableID + szBill, conn);
+            dbFunc.sqlExecute("UPDATE OrderDiscountDetailFront " + szMove + szBill, conn);
+            dbFunc.sqlExecute("UPDATE OrderCommentLinkFront " + szMove + ", CommentForOrderID=CommentForOrderID+" + iOffset + szBill, conn);
+            dbFunc.sqlExecute("UPDATE OrderProductSetLinkDetailFront " + szMove + ", OrderLinkID=OrderLinkID+" + iOffset + szBill, conn);
+            dbFunc.sqlExecute("UPDATE OrderTransactionFront A JOIN OrderTransactionFront B ON B.TransactionID=@transId AND B.ComputerID=@compId "
+                + "SET A.NoCustomer=A.NoCustomer+B.NoCustomer, A.UpdateDate=@now WHERE A.TransactionID=@toTransId AND A.ComputerID=@toCompId", conn,
+                new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@now", DateTime.Now),
+                new MySqlParameter("@toTransId", iToTransID), new MySqlParameter("@toCompId", iToCompID));
+            dbFunc.sqlExecute("DELETE FROM OrderTransactionFront" + szBill, conn);
+            dbFunc.sqlExecute("DELETE FROM TableNoForOrder" + szBill, conn);
+        }
+
+        /// <summary>
         /// The last number a bill's lines and comment links use.
         /// </summary>
         private static int GetLastOrderDetailID(MySqlConnection conn, CDBUtil dbFunc, int iTransID, int iCompID)
@@ -518,7 +528,7 @@ namespace WebService_mPOS
         /// The reasons of a move or void in OrderReasonFront: a row a reason ID, each with the text
         /// (one row for the text alone when no ID is given).
         /// </summary>
-        private static void AddReasons(MySqlConnection conn, CDBUtil dbFunc, int iTransID, int iCompID, int iOrderDetailID, int iTableID, int[] iReasonIDs, string szReason, int iStaffID)
+        internal static void AddReasons(MySqlConnection conn, CDBUtil dbFunc, int iTransID, int iCompID, int iOrderDetailID, int iTableID, int[] iReasonIDs, string szReason, int iStaffID)
         {
             foreach (int iReasonID in (iReasonIDs == null || iReasonIDs.Length == 0) ? new int[] { 0 } : iReasonIDs)
             {

@@ -76,4 +76,16 @@ namespace POSTypeClass
         public int iOrderID;
         public decimal fAmount;
     }
+
+    /// <summary>
+    /// One printed line: text on the left, an amount on the right (may be empty), where the line
+    /// sits (0 left, 1 centre) and whether it is bold.
+    /// </summary>
+    public class PrintDataListToPrinter_Data
+    {
+        public string szLeftText;
+        public string szRightText;
+        public int iAlignment;
+        public bool bBold;
+    }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
+using System.Linq;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -154,34 +155,15 @@ namespace WebManageTransaction
         }
 
         /// <summary>
-        /// Gives each live line of the bill whose product allows a discount the best discount of the
-        /// shop's promotions running now (PromotionProductDiscount of the product in its sale mode,
-        /// or in sale mode 0 for all; AmountOrPercent 1 a percent, otherwise an amount a unit), in
-        /// OrderDiscountDetailFront.PricePromotionDiscount, and returns the bill.
+        /// Gives the bill the discounts of the shop's promotions running now
+        /// (ApplyPromotionDiscounts) and returns the bill.
         /// </summary>
         public static int CalculateTransactionCurrentDiscount(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID,
             int iTransID, int iCompID, ref Data_TransactionDetail trans, ref Data_TableDetail table, ref string szMessage)
         {
             try
             {
-                DataTable dtLines = dbUtil.List("SELECT A.OrderDetailID, A.ProductID, A.Amount, A.Price, MAX(IF(D.AmountOrPercent=1, A.Amount*A.Price*D.DiscountPercent/100, A.Amount*D.DiscountAmount)) AS Discount "
-                    + "FROM OrderDetailFront A JOIN PromotionProductDiscount D ON D.ProductID=A.ProductID AND D.SaleMode IN (0, A.SaleMode) "
-                    + "JOIN PromotionPriceGroup P ON P.PriceGroupID=D.PriceGroupID AND P.ProductLevelID=@shopId AND P.Activated=1 AND P.Deleted=0 "
-                    + "AND DATE(P.PriceFromDate)<=@today AND (P.PriceToDate IS NULL OR DATE(P.PriceToDate)>=@today) "
-                    + "WHERE A.TransactionID=@transId AND A.ComputerID=@compId AND A.OrderStatusID<3 AND A.DiscountAllow=1 GROUP BY A.OrderDetailID", conn,
-                    new MySqlParameter("@shopId", iShopID), new MySqlParameter("@today", dtNow.Date), new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID));
-                foreach (DataRow dr in dtLines.Rows)
-                {
-                    decimal fTotal = Convert.ToDecimal(dr["Amount"]) * Convert.ToDecimal(dr["Price"]);
-                    MySqlParameter[] Line() => new[] { new MySqlParameter("@discount", Math.Round(Math.Min(Convert.ToDecimal(dr["Discount"]), fTotal), 2)),
-                        new MySqlParameter("@orderId", dr["OrderDetailID"]), new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID),
-                        new MySqlParameter("@productId", dr["ProductID"]), new MySqlParameter("@total", fTotal) };
-                    // Lines written without a discount row (the fast-food order) get one.
-                    if (dbUtil.sqlExecute("UPDATE OrderDiscountDetailFront SET PricePromotionDiscount=@discount, SalePrice=TotalRetailPrice-MemberDiscount-StaffDiscount-CouponDiscount"
-                        + "-OtherPercentDiscount-EachProductOtherDiscount-VoucherDiscount-@discount WHERE OrderDetailID=@orderId AND TransactionID=@transId AND ComputerID=@compId", conn, Line()) == 0)
-                        dbUtil.sqlExecute("INSERT INTO OrderDiscountDetailFront (OrderDetailID, TransactionID, ComputerID, FoodID, PricePromotionDiscount, SalePrice, TotalRetailPrice, TotalPrice) "
-                            + "VALUES (@orderId, @transId, @compId, @productId, @discount, @total-@discount, @total, @total)", conn, Line());
-                }
+                ApplyPromotionDiscounts(dbUtil, conn, dtNow, iShopID, iTransID, iCompID, null, null);
                 return GetTransactionDetailFromTransactionID(dbUtil, conn, dtNow, iShopID, iComputerID, iStaffID, iTransID, iCompID, ref trans, ref table, ref szMessage);
             }
             catch (Exception ex)
@@ -189,6 +171,197 @@ namespace WebManageTransaction
                 LogInfo.WriteLogInfo("- Error CalculateTransactionCurrentDiscount : " + ex);
                 szMessage = ex.Message;
                 return -99;
+            }
+        }
+
+        /// <summary>
+        /// The bill as it would be with the given promotions (and coupon counts) applied, for
+        /// display: the discounts are written and the bill computed inside a transaction that is
+        /// rolled back, so nothing is saved.
+        /// </summary>
+        public static int AppliedTempDiscountForDisplayTransactionSummary(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iComputerID, int iShopID, int iStaffID,
+            int iTransID, int iCompID, int[] iListPromotionID, int[] iListNoOfCoupons, ref Data_TransactionDetail trans, ref Data_TableDetail table, ref string szMessage)
+        {
+            dbUtil.sqlExecute("START TRANSACTION", conn);
+            try
+            {
+                ApplyPromotionDiscounts(dbUtil, conn, dtNow, iShopID, iTransID, iCompID, iListPromotionID ?? new int[0], iListNoOfCoupons);
+                return GetTransactionDetailFromTransactionID(dbUtil, conn, dtNow, iShopID, iComputerID, iStaffID, iTransID, iCompID, ref trans, ref table, ref szMessage);
+            }
+            catch (Exception ex)
+            {
+                LogInfo.WriteLogInfo("- Error AppliedTempDiscountForDisplayTransactionSummary : " + ex);
+                szMessage = ex.Message;
+                return -99;
+            }
+            finally
+            {
+                dbUtil.sqlExecute("ROLLBACK", conn);
+            }
+        }
+
+        /// <summary>
+        /// Gives each live line of the bill whose product allows a discount the best discount of
+        /// the shop's promotions running now (all, or those of iPromotionIDs): its
+        /// PromotionProductDiscount for the product in the line's sale mode, or in sale mode 0 for
+        /// all; AmountOrPercent 1 a percent, otherwise an amount a unit. A coupon count above 0
+        /// (iCouponCounts, beside its promotion) limits the promotion to that many units. The
+        /// discount goes to OrderDiscountDetailFront.PricePromotionDiscount.
+        /// </summary>
+        private static void ApplyPromotionDiscounts(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iTransID, int iCompID, int[] iPromotionIDs, int[] iCouponCounts)
+        {
+            string szChosen = iPromotionIDs == null ? "" : " AND P.PriceGroupID IN (" + string.Join(",", iPromotionIDs.Select(x => x.ToString()).DefaultIfEmpty("NULL")) + ")";
+            DataTable dtDiscounts = dbUtil.List("SELECT D.* FROM PromotionProductDiscount D JOIN PromotionPriceGroup P ON P.PriceGroupID=D.PriceGroupID "
+                + "WHERE P.ProductLevelID=@shopId AND P.Activated=1 AND P.Deleted=0 AND DATE(P.PriceFromDate)<=@today AND (P.PriceToDate IS NULL OR DATE(P.PriceToDate)>=@today)"
+                + szChosen + " ORDER BY D.PriceGroupID", conn, new MySqlParameter("@shopId", iShopID), new MySqlParameter("@today", dtNow.Date));
+            DataTable dtLines = dbUtil.List("SELECT OrderDetailID, ProductID, SaleMode, Amount, Price FROM OrderDetailFront "
+                + "WHERE TransactionID=@transId AND ComputerID=@compId AND OrderStatusID<3 AND DiscountAllow=1 ORDER BY OrderDetailID", conn,
+                new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID));
+
+            Dictionary<int, decimal> unitsLeft = new Dictionary<int, decimal>();
+            for (int i = 0; iPromotionIDs != null && iCouponCounts != null && i < Math.Min(iPromotionIDs.Length, iCouponCounts.Length); i++)
+                if (iCouponCounts[i] > 0) unitsLeft[iPromotionIDs[i]] = iCouponCounts[i];
+
+            Dictionary<DataRow, decimal> bestDiscount = new Dictionary<DataRow, decimal>();
+            foreach (DataRow drDiscount in dtDiscounts.Rows)
+            {
+                int iPriceGroupID = Convert.ToInt32(drDiscount["PriceGroupID"]);
+                foreach (DataRow drLine in dtLines.Rows)
+                {
+                    if (Convert.ToInt32(drLine["ProductID"]) != Convert.ToInt32(drDiscount["ProductID"])) continue;
+                    int iSaleMode = Convert.ToInt32(drDiscount["SaleMode"]);
+                    if (iSaleMode != 0 && iSaleMode != Convert.ToInt32(drLine["SaleMode"])) continue;
+
+                    decimal fUnits = Convert.ToDecimal(drLine["Amount"]);
+                    if (unitsLeft.ContainsKey(iPriceGroupID))
+                    {
+                        fUnits = Math.Min(fUnits, unitsLeft[iPriceGroupID]);
+                        unitsLeft[iPriceGroupID] -= fUnits;
+                    }
+                    decimal fDiscount = Convert.ToInt32(drDiscount["AmountOrPercent"]) == 1
+                        ? fUnits * Convert.ToDecimal(drLine["Price"]) * Convert.ToDecimal(drDiscount["DiscountPercent"]) / 100
+                        : fUnits * Convert.ToDecimal(drDiscount["DiscountAmount"]);
+                    bestDiscount[drLine] = Math.Max(bestDiscount.ContainsKey(drLine) ? bestDiscount[drLine] : 0, fDiscount);
+                }
+            }
+
+            foreach (KeyValuePair<DataRow, decimal> xLine in bestDiscount)
+            {
+                decimal fTotal = Convert.ToDecimal(xLine.Key["Amount"]) * Convert.ToDecimal(xLine.Key["Price"]);
+                MySqlParameter[] Line() => new[] { new MySqlParameter("@discount", Math.Round(Math.Min(xLine.Value, fTotal), 2)),
+                    new MySqlParameter("@orderId", xLine.Key["OrderDetailID"]), new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID),
+                    new MySqlParameter("@productId", xLine.Key["ProductID"]), new MySqlParameter("@total", fTotal) };
+                // Lines written without a discount row (the fast-food order) get one.
+                if (dbUtil.sqlExecute("UPDATE OrderDiscountDetailFront SET PricePromotionDiscount=@discount, SalePrice=TotalRetailPrice-MemberDiscount-StaffDiscount-CouponDiscount"
+                    + "-OtherPercentDiscount-EachProductOtherDiscount-VoucherDiscount-@discount WHERE OrderDetailID=@orderId AND TransactionID=@transId AND ComputerID=@compId", conn, Line()) == 0)
+                    dbUtil.sqlExecute("INSERT INTO OrderDiscountDetailFront (OrderDetailID, TransactionID, ComputerID, FoodID, PricePromotionDiscount, SalePrice, TotalRetailPrice, TotalPrice) "
+                        + "VALUES (@orderId, @transId, @compId, @productId, @discount, @total-@discount, @total, @total)", conn, Line());
+            }
+        }
+
+        /// <summary>
+        /// Closes a table whose open bill holds no live line: the empty bill and its table links
+        /// leave the front tables and the table is free. A bill with ordered lines is refused.
+        /// </summary>
+        public static int CloseTable(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID, int iTableID, ref string szMessage)
+        {
+            int iTransID = 0, iCompID = 0;
+            int iResult = GetOpenTransactionIDComputerIDFromTableID(dbUtil, conn, iShopID, iTableID, ref iTransID, ref iCompID, ref szMessage);
+            if (iResult != 0) return iResult;
+
+            MySqlParameter[] Bill() => new[] { new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID) };
+            if (dbUtil.List("SELECT OrderDetailID FROM OrderDetailFront WHERE TransactionID=@transId AND ComputerID=@compId AND OrderStatusID<3", conn, Bill()).Rows.Count > 0)
+            {
+                szMessage = "This table has ordered items, it cannot be closed.";
+                return -3;
+            }
+            foreach (string szTable in new[] { "OrderDetailFront", "OrderDiscountDetailFront", "OrderCommentLinkFront", "TableNoForOrder", "OrderTransactionFront" })
+                dbUtil.sqlExecute("DELETE FROM " + szTable + " WHERE TransactionID=@transId AND ComputerID=@compId", conn, Bill());
+            dbUtil.sqlExecute("UPDATE TableNo SET Status=0, CurrentAccessComputer=0 WHERE TableID=@tableId", conn, new MySqlParameter("@tableId", iTableID));
+            return 0;
+        }
+
+        /// <summary>
+        /// Combines tables: the bills of the listed tables join the current table's bill, and the
+        /// current table with the listed ones are recorded in TableNoForOrder under the bill's next
+        /// HistoryTrack, so that each of them leads to the one bill.
+        /// </summary>
+        public static int CombineTableFromTableID(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID, int iCurTableID,
+            int[] iListMergeTableID, string szReason, int[] iListReasonID, ref string szMessage)
+        {
+            int iTransID = 0, iCompID = 0;
+            int iResult = GetOpenTransactionIDComputerIDFromTableID(dbUtil, conn, iShopID, iCurTableID, ref iTransID, ref iCompID, ref szMessage);
+            if (iResult != 0) return iResult;
+
+            List<int> listTableID = new List<int> { iCurTableID };
+            foreach (int iTableID in iListMergeTableID ?? new int[0])
+            {
+                if (listTableID.Contains(iTableID)) continue;
+                if (dbUtil.List("SELECT TableID FROM TableNo WHERE TableID=@tableId AND Deleted=0", conn, new MySqlParameter("@tableId", iTableID)).Rows.Count == 0)
+                {
+                    szMessage = "TableID not found : " + iTableID;
+                    return -3;
+                }
+                int iTableTransID = 0, iTableCompID = 0;
+                string szNoBill = "";
+                if (GetOpenTransactionIDComputerIDFromTableID(dbUtil, conn, iShopID, iTableID, ref iTableTransID, ref iTableCompID, ref szNoBill) == 0
+                    && (iTableTransID != iTransID || iTableCompID != iCompID))
+                    ClassLibTableTrans.JoinBill(conn, dbUtil, iTableTransID, iTableCompID, iTransID, iCompID, iCurTableID);
+                listTableID.Add(iTableID);
+            }
+            RecordTables(dbUtil, conn, iTransID, iCompID, listTableID);
+            ClassLibTableTrans.AddReasons(conn, dbUtil, iTransID, iCompID, 0, iCurTableID, iListReasonID, szReason, iStaffID);
+            return 0;
+        }
+
+        /// <summary>
+        /// Splits combined tables: the listed tables leave the bill (a new HistoryTrack without
+        /// them) and are free again. The bill's own table stays with it.
+        /// </summary>
+        public static int SplitCombinedTableFromTableID(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID, int iTransID, int iCompID,
+            int[] iListSplitTableID, string szReason, int[] iListReasonID, ref string szMessage)
+        {
+            MySqlParameter[] Bill() => new[] { new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID) };
+            DataTable dtBill = dbUtil.List("SELECT TableID FROM OrderTransactionFront WHERE TransactionID=@transId AND ComputerID=@compId", conn, Bill());
+            if (dtBill.Rows.Count == 0)
+            {
+                szMessage = "Transaction not found : " + iTransID + "/" + iCompID;
+                return -1;
+            }
+            int iBillTableID = Convert.ToInt32(dtBill.Rows[0][0]);
+            List<int> listTableID = dbUtil.List("SELECT TableNo FROM TableNoForOrder WHERE TransactionID=@transId AND ComputerID=@compId "
+                + "AND HistoryTrack=(SELECT MAX(HistoryTrack) FROM TableNoForOrder WHERE TransactionID=@transId AND ComputerID=@compId)", conn, Bill())
+                .Rows.Cast<DataRow>().Select(dr => Convert.ToInt32(dr[0])).ToList();
+            foreach (int iTableID in iListSplitTableID ?? new int[0])
+            {
+                if (iTableID == iBillTableID || !listTableID.Contains(iTableID))
+                {
+                    szMessage = "TableID " + iTableID + " cannot be split from this bill.";
+                    return -3;
+                }
+            }
+            foreach (int iTableID in iListSplitTableID ?? new int[0])
+            {
+                listTableID.Remove(iTableID);
+                dbUtil.sqlExecute("UPDATE TableNo SET Status=0, CurrentAccessComputer=0 WHERE TableID=@tableId", conn, new MySqlParameter("@tableId", iTableID));
+            }
+            RecordTables(dbUtil, conn, iTransID, iCompID, listTableID);
+            ClassLibTableTrans.AddReasons(conn, dbUtil, iTransID, iCompID, 0, iBillTableID, iListReasonID, szReason, iStaffID);
+            return 0;
+        }
+
+        /// <summary>
+        /// The tables of a bill as its next HistoryTrack in TableNoForOrder, each occupied.
+        /// </summary>
+        private static void RecordTables(CDBUtil dbUtil, MySqlConnection conn, int iTransID, int iCompID, List<int> listTableID)
+        {
+            int iHistoryTrack = Convert.ToInt32(dbUtil.List("SELECT COALESCE(MAX(HistoryTrack), 0) + 1 FROM TableNoForOrder WHERE TransactionID=@transId AND ComputerID=@compId", conn,
+                new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID)).Rows[0][0]);
+            foreach (int iTableID in listTableID)
+            {
+                dbUtil.sqlExecute("INSERT INTO TableNoForOrder (TransactionID, ComputerID, TableNo, HistoryTrack) VALUES (@transId, @compId, @tableId, @track)", conn,
+                    new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@tableId", iTableID), new MySqlParameter("@track", iHistoryTrack));
+                dbUtil.sqlExecute("UPDATE TableNo SET Status=1 WHERE TableID=@tableId", conn, new MySqlParameter("@tableId", iTableID));
             }
         }
 
@@ -459,6 +632,113 @@ namespace WebManageTransaction
                 szMessage = ex.Message;
                 return -99;
             }
+        }
+
+        /// <summary>
+        /// Sets the bill's customer count to the amount of its live buffet-package lines (products
+        /// listed in ProductBuffetSetting). False, with the reason, for an unknown bill.
+        /// </summary>
+        public static bool Buffet_SetNoCustomerByBuffetProduct(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID,
+            int iTransID, int iCompID, ref string szMessage)
+        {
+            if (dbUtil.sqlExecute("UPDATE OrderTransactionFront SET UpdateDate=@now, NoCustomer=(SELECT COALESCE(SUM(A.Amount), 0) FROM OrderDetailFront A "
+                + "JOIN ProductBuffetSetting B ON B.ProductBuffetID=A.ProductID WHERE A.TransactionID=@transId AND A.ComputerID=@compId AND A.OrderStatusID<3) "
+                + "WHERE TransactionID=@transId AND ComputerID=@compId", conn,
+                new MySqlParameter("@now", dtNow), new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID)) == 0)
+            {
+                szMessage = "Transaction not found : " + iTransID + "/" + iCompID;
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The bill as print lines for a tablet that prints it itself: the shop, table and time,
+        /// each line with its amount, then the totals. The print layout file (szConfigFileName)
+        /// is the print server's and is not read here.
+        /// </summary>
+        public static int RetrievePrintBillDetailList(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID, string szConfigFileName,
+            int iTransID, int iCompID, string szPrinterName, object oPrintOption, ref List<PrintDataListToPrinter_Data> list, ref string szMessage)
+        {
+            Data_TransactionDetail trans = null;
+            Data_TableDetail table = null;
+            int iResult = GetTransactionDetailFromTransactionID(dbUtil, conn, dtNow, iShopID, iComputerID, iStaffID, iTransID, iCompID, ref trans, ref table, ref szMessage);
+            if (iResult != 0) return iResult;
+
+            DataTable dtShop = dbUtil.List("SELECT ProductLevelName FROM ProductLevel WHERE ProductLevelID=@shopId", conn, new MySqlParameter("@shopId", trans.ShopID));
+            list = new List<PrintDataListToPrinter_Data>();
+            list.Add(PrintLine(dtShop.Rows.Count == 0 ? "" : dtShop.Rows[0][0].ToString(), "", 1, true));
+            list.Add(PrintLine(trans.xTransaction.szTransName, dtNow.ToString("yyyy-MM-dd HH:mm"), 0, false));
+            foreach (POSTable_OrderDetailInfo xLine in trans.xListOrderDetail)
+            {
+                list.Add(PrintLine(xLine.fItemQty.ToString("0.##") + " x " + xLine.szProductName, Money(xLine.fItemQty * xLine.fItemPrice), 0, false));
+                if (xLine.fItemDiscount != 0) list.Add(PrintLine("  Discount", Money(-xLine.fItemDiscount), 0, false));
+            }
+            list.Add(PrintLine("Subtotal", Money(trans.xTransaction.fGrandTotalPrice), 0, false));
+            if (trans.fServiceChargeAmount != 0) list.Add(PrintLine("Service charge " + trans.fServiceChargePercent.ToString("0.##") + "%", Money(trans.fServiceChargeAmount), 0, false));
+            if (trans.fVatAmount != 0) list.Add(PrintLine("VAT " + trans.fVatPercent.ToString("0.##") + "%", Money(trans.fVatAmount), 0, false));
+            list.Add(PrintLine("Total", Money(trans.fTotalPayAmount), 0, true));
+            return 0;
+        }
+
+        /// <summary>
+        /// The bill's live lines not yet in a printed order summary, one list a printer (the
+        /// printer's name, then "quantity x name" lines), kept as summary group szGroupOfPrintNo
+        /// (JobOrderSummary) until JobOrder_MoveJobOrderSummaryAfterFinishPrint marks it printed.
+        /// An empty array when everything is printed.
+        /// </summary>
+        public static int JobOrder_RetrievePrintJobOrderSummaryList(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID, string szConfigFileName,
+            int iTransID, int iCompID, ref List<PrintDataListToPrinter_Data>[] printLists, ref string szGroupOfPrintNo, ref string szMessage)
+        {
+            MySqlParameter[] Bill() => new[] { new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID) };
+            DataTable dtLines = dbUtil.List("SELECT A.OrderDetailID, A.Amount, A.PrinterID, COALESCE((SELECT MIN(M.MenuName_0) FROM MenuItem M WHERE M.ProductID=A.ProductID), P.ProductName) AS ProductName, "
+                + "COALESCE(R.PrinterName, '') AS PrinterName FROM OrderDetailFront A LEFT JOIN Products P ON P.ProductID=A.ProductID LEFT JOIN Printers R ON R.PrinterID=A.PrinterID "
+                + "WHERE A.TransactionID=@transId AND A.ComputerID=@compId AND A.OrderStatusID<3 AND A.OrderDetailID NOT IN "
+                + "(SELECT OrderDetailID FROM JobOrderSummary WHERE TransactionID=@transId AND ComputerID=@compId AND IsPrinted=1) ORDER BY A.PrinterID, A.OrderDetailID", conn, Bill());
+
+            int iGroupNo = Convert.ToInt32(dbUtil.List("SELECT COALESCE(MAX(GroupNo), 0) + 1 FROM JobOrderSummary WHERE TransactionID=@transId AND ComputerID=@compId", conn, Bill()).Rows[0][0]);
+            List<List<PrintDataListToPrinter_Data>> lists = new List<List<PrintDataListToPrinter_Data>>();
+            string szPrinterID = null;
+            foreach (DataRow dr in dtLines.Rows)
+            {
+                if (dr["PrinterID"].ToString() != szPrinterID)
+                {
+                    szPrinterID = dr["PrinterID"].ToString();
+                    lists.Add(new List<PrintDataListToPrinter_Data> { PrintLine(dr["PrinterName"].ToString(), "#" + iGroupNo, 1, true) });
+                }
+                lists[lists.Count - 1].Add(PrintLine(Convert.ToDecimal(dr["Amount"]).ToString("0.##") + " x " + dr["ProductName"], "", 0, false));
+                dbUtil.sqlExecute("INSERT INTO JobOrderSummary (TransactionID, ComputerID, GroupNo, OrderDetailID, IsPrinted) VALUES (@transId, @compId, @groupNo, @orderId, 0)", conn,
+                    Bill().Concat(new[] { new MySqlParameter("@groupNo", iGroupNo), new MySqlParameter("@orderId", dr["OrderDetailID"]) }).ToArray());
+            }
+            printLists = lists.ToArray();
+            szGroupOfPrintNo = lists.Count == 0 ? "" : iGroupNo.ToString();
+            return 0;
+        }
+
+        /// <summary>
+        /// Marks order-summary group szGroupOfPrintNo of the bill printed.
+        /// </summary>
+        public static int JobOrder_MoveJobOrderSummaryAfterFinishPrint(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID, string szConfigFileName,
+            int iTransID, int iCompID, string szGroupOfPrintNo, ref string szMessage)
+        {
+            int iGroupNo;
+            if (!int.TryParse(szGroupOfPrintNo, out iGroupNo) || dbUtil.sqlExecute("UPDATE JobOrderSummary SET IsPrinted=1 WHERE TransactionID=@transId AND ComputerID=@compId AND GroupNo=@groupNo", conn,
+                new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@groupNo", iGroupNo)) == 0)
+            {
+                szMessage = "Print group not found : " + szGroupOfPrintNo;
+                return -1;
+            }
+            return 0;
+        }
+
+        private static PrintDataListToPrinter_Data PrintLine(string szLeftText, string szRightText, int iAlignment, bool bBold)
+        {
+            return new PrintDataListToPrinter_Data { szLeftText = szLeftText, szRightText = szRightText, iAlignment = iAlignment, bBold = bBold };
+        }
+
+        private static string Money(decimal fAmount)
+        {
+            return fAmount.ToString("#,0.00", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>
