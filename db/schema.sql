@@ -827,6 +827,8 @@ CREATE TABLE `PayDetail` (
   `BankName` INT NOT NULL DEFAULT 0,
   `CreditCardType` INT NOT NULL DEFAULT 0,
   `PaymentVat` DECIMAL(18,4) NOT NULL DEFAULT 0,
+  `CardHolderName` VARCHAR(255) NULL,
+  `ApproveCode` VARCHAR(50) NULL,
   PRIMARY KEY (`PayDetailID`, `TransactionID`, `ComputerID`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
@@ -1276,4 +1278,15 @@ CREATE TABLE `JobOrderSummary` (
   `OrderDetailID` INT NOT NULL,
   `IsPrinted` TINYINT NOT NULL DEFAULT 0,
   PRIMARY KEY (`TransactionID`, `ComputerID`, `GroupNo`, `OrderDetailID`)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+
+-- The barcodes printed on tables (POSWebManageTransaction.TableBarCode_*)
+CREATE TABLE `TableBarCode` (
+  `TableBarCodeID` INT NOT NULL,
+  `BarCode` VARCHAR(100) NOT NULL,
+  `TableID` INT NOT NULL DEFAULT 0,
+  `ShopID` INT NOT NULL DEFAULT 0,
+  `Deleted` TINYINT NOT NULL DEFAULT 0,
+  PRIMARY KEY (`TableBarCodeID`),
+  KEY `ix_BarCode` (`BarCode`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;

@@ -402,35 +402,7 @@ namespace WebService_mPOS
                 int iTransID = 0, iCompID = 0;
                 if (WebManageTransaction.POSWebManageTransaction.GetOpenTransactionIDComputerIDFromTableID(dbFunc, conn, iShopID, iTableID, ref iTransID, ref iCompID, ref szError) != 0)
                     return Fail(conn, dbFunc, szError, ref szError) > 0;
-                DataTable dtLines = dbFunc.List("SELECT A.*, COALESCE((SELECT MIN(M.MenuName_0) FROM MenuItem M WHERE M.ProductID=A.ProductID), P.ProductName) AS ProductName, "
-                    + "E.ProcessStatusID, E.SubmitOrderDateTime AS ProcessSubmitDateTime, E.FinishDateTime "
-                    + "FROM OrderDetailFront A LEFT JOIN Products P ON P.ProductID=A.ProductID LEFT JOIN OrderProcessDetailFront E ON E.ProcessID=A.ProcessID "
-                    + "WHERE A.TransactionID=@transId AND A.ComputerID=@compId AND A.OrderStatusID<3 "
-                    + (iSortBy == 1 ? "ORDER BY A.SubmitOrderDateTime, A.OrderDetailID" : "ORDER BY A.OrderDetailID"), conn,
-                    new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID));
-
-                listProcess = new List<KDSData_OrderProcessInfo>();
-                foreach (DataRow dr in dtLines.Rows)
-                {
-                    KDSData_OrderProcessInfo xProcess = new KDSData_OrderProcessInfo();
-                    xProcess.iProcessID = int.Parse(dr["ProcessID"].ToString());
-                    xProcess.iOrderDetailID = int.Parse(dr["OrderDetailID"].ToString());
-                    xProcess.iProductID = int.Parse(dr["ProductID"].ToString());
-                    xProcess.szProductName = dr["ProductName"].ToString();
-                    xProcess.iProductType = int.Parse(dr["ProductSetType"].ToString());
-                    xProcess.iOrderStatusID = int.Parse(dr["OrderStatusID"].ToString());
-                    xProcess.fOrderQty = decimal.Parse(dr["Amount"].ToString());
-                    xProcess.szStaffOrder = ClassLibPOS.GetStaffNameByStaffID(conn, dbFunc, int.Parse(dr["OrderStaffID"].ToString()));
-                    xProcess.iPrintStatus = int.Parse(dr["PrintStatus"].ToString());
-                    xProcess.iIsSendKDS = dr["ProcessStatusID"] == DBNull.Value ? 0 : 1;
-                    xProcess.iProcessStatusID = dr["ProcessStatusID"] == DBNull.Value ? 0 : int.Parse(dr["ProcessStatusID"].ToString());
-                    object oSubmit = dr["ProcessSubmitDateTime"] != DBNull.Value ? dr["ProcessSubmitDateTime"] : dr["SubmitOrderDateTime"];
-                    xProcess.szSubmitOrderDateTime = oSubmit == DBNull.Value ? "" : Convert.ToDateTime(oSubmit).ToString(POSFuncLib.szFmtDateTime);
-                    xProcess.szFinishOrderDateTime = dr["FinishDateTime"] == DBNull.Value ? "" : Convert.ToDateTime(dr["FinishDateTime"]).ToString(POSFuncLib.szFmtDateTime);
-                    if (oSubmit != DBNull.Value)
-                        xProcess.iWaitMinTime = (int)((dr["FinishDateTime"] == DBNull.Value ? DateTime.Now : Convert.ToDateTime(dr["FinishDateTime"])) - Convert.ToDateTime(oSubmit)).TotalMinutes;
-                    listProcess.Add(xProcess);
-                }
+                listProcess = ReadOrderProcess<KDSData_OrderProcessInfo>(conn, dbFunc, iTransID, iCompID, iSortBy == 1);
 
                 dbFunc.CloseConnection(conn);
                 conn.Close();
@@ -441,6 +413,47 @@ namespace WebService_mPOS
                 LogInfo.WriteLogInfo("- Error!...GetKdsOrderProcessDetail\r\n" + ex);
                 return Fail(conn, dbFunc, ex.Message, ref szError) > 0;
             }
+        }
+
+        /// <summary>
+        /// The live lines of a bill with their kitchen state (OrderDetailFront's ProcessID in
+        /// OrderProcessDetailFront), by line or by the time they were sent; a line's order round
+        /// counts the bill's send times up to its own.
+        /// </summary>
+        internal static List<T> ReadOrderProcess<T>(MySqlConnection conn, CDBUtil dbFunc, int iTransID, int iCompID, bool bBySubmitTime) where T : KDSData_OrderProcessInfo, new()
+        {
+            DataTable dtLines = dbFunc.List("SELECT A.*, COALESCE((SELECT MIN(M.MenuName_0) FROM MenuItem M WHERE M.ProductID=A.ProductID), P.ProductName) AS ProductName, "
+                + "E.ProcessStatusID, E.SubmitOrderDateTime AS ProcessSubmitDateTime, E.FinishDateTime, (SELECT COUNT(DISTINCT B.SubmitOrderDateTime) FROM OrderDetailFront B "
+                + "WHERE B.TransactionID=A.TransactionID AND B.ComputerID=A.ComputerID AND B.SubmitOrderDateTime<=A.SubmitOrderDateTime) AS RoundNo "
+                + "FROM OrderDetailFront A LEFT JOIN Products P ON P.ProductID=A.ProductID LEFT JOIN OrderProcessDetailFront E ON E.ProcessID=A.ProcessID "
+                + "WHERE A.TransactionID=@transId AND A.ComputerID=@compId AND A.OrderStatusID<3 "
+                + (bBySubmitTime ? "ORDER BY A.SubmitOrderDateTime, A.OrderDetailID" : "ORDER BY A.OrderDetailID"), conn,
+                new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID));
+
+            List<T> listProcess = new List<T>();
+            foreach (DataRow dr in dtLines.Rows)
+            {
+                T xProcess = new T();
+                xProcess.iProcessID = int.Parse(dr["ProcessID"].ToString());
+                xProcess.iOrderDetailID = int.Parse(dr["OrderDetailID"].ToString());
+                xProcess.iProductID = int.Parse(dr["ProductID"].ToString());
+                xProcess.szProductName = dr["ProductName"].ToString();
+                xProcess.iProductType = int.Parse(dr["ProductSetType"].ToString());
+                xProcess.iOrderStatusID = int.Parse(dr["OrderStatusID"].ToString());
+                xProcess.fOrderQty = decimal.Parse(dr["Amount"].ToString());
+                xProcess.szStaffOrder = ClassLibPOS.GetStaffNameByStaffID(conn, dbFunc, int.Parse(dr["OrderStaffID"].ToString()));
+                xProcess.iPrintStatus = int.Parse(dr["PrintStatus"].ToString());
+                xProcess.iIsSendKDS = dr["ProcessStatusID"] == DBNull.Value ? 0 : 1;
+                xProcess.iProcessStatusID = dr["ProcessStatusID"] == DBNull.Value ? 0 : int.Parse(dr["ProcessStatusID"].ToString());
+                object oSubmit = dr["ProcessSubmitDateTime"] != DBNull.Value ? dr["ProcessSubmitDateTime"] : dr["SubmitOrderDateTime"];
+                xProcess.szSubmitOrderDateTime = oSubmit == DBNull.Value ? "" : Convert.ToDateTime(oSubmit).ToString(POSFuncLib.szFmtDateTime);
+                xProcess.szFinishOrderDateTime = dr["FinishDateTime"] == DBNull.Value ? "" : Convert.ToDateTime(dr["FinishDateTime"]).ToString(POSFuncLib.szFmtDateTime);
+                if (oSubmit != DBNull.Value)
+                    xProcess.iWaitMinTime = (int)((dr["FinishDateTime"] == DBNull.Value ? DateTime.Now : Convert.ToDateTime(dr["FinishDateTime"])) - Convert.ToDateTime(oSubmit)).TotalMinutes;
+                if (xProcess is Data_OrderAndProcessDetail xDetail) xDetail.iRoundNo = Convert.ToInt32(dr["RoundNo"]);
+                listProcess.Add(xProcess);
+            }
+            return listProcess;
         }
 
         /// <summary>

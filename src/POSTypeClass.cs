@@ -88,4 +88,30 @@ namespace POSTypeClass
         public int iAlignment;
         public bool bBold;
     }
+
+    /// <summary>
+    /// An order line with its kitchen process state, and the order round it was sent in (1 for
+    /// the bill's first order).
+    /// </summary>
+    public class Data_OrderAndProcessDetail : KDSData_OrderProcessInfo
+    {
+        public int iRoundNo;
+    }
+
+    /// <summary>
+    /// What a table's barcode leads to: the table, its open bill (TransactionID 0 when it has
+    /// none), the bill's lines with their kitchen state and the current order round.
+    /// </summary>
+    public class Data_TableBarCodeAndTransactionOrderDetail
+    {
+        public int iTableBarCodeID;
+        public string szTableBarCode;
+        public int iTableID;
+        public string szTableName;
+        public int iTransactionID;
+        public int iComputerID;
+        public int iCurrentRoundNo;
+        public Data_TransactionDetail xTransactionDetail;
+        public List<Data_OrderAndProcessDetail> xListOrderProcess;
+    }
 }

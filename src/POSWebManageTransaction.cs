@@ -556,12 +556,21 @@ namespace WebManageTransaction
                 szMessage = "Not found current sale date. (Shop is end day already / Shop is not opening now.)";
                 return -2;
             }
-            if (ClassLibPOS.GetTransactionIDFromTableID(conn, dbUtil, iTableID, dtSaleDate, ref iTransID, ref iCompID))
+            if (!ClassLibPOS.GetTransactionIDFromTableID(conn, dbUtil, iTableID, dtSaleDate, ref iTransID, ref iCompID)) return 0;
+
+            // A paid table (status 3) still leads to its bill, closed by Payment_PaymentTransaction,
+            // until WSiOrder_JSON_ClosePaidTable frees it.
+            DataTable dtPaid = dbUtil.List("SELECT O.TransactionID, O.ComputerID FROM TableNoForOrder O JOIN TableNo N ON N.TableID=O.TableNo "
+                + "JOIN OrderTransaction T ON T.TransactionID=O.TransactionID AND T.ComputerID=O.ComputerID "
+                + "WHERE O.TableNo=@tableId AND N.Status=3 AND T.TransactionStatusID=2 ORDER BY O.InputID DESC", conn, new MySqlParameter("@tableId", iTableID));
+            if (dtPaid.Rows.Count > 0)
             {
-                szMessage = "No open transaction for TableID=" + iTableID;
-                return -1;
+                iTransID = Convert.ToInt32(dtPaid.Rows[0]["TransactionID"]);
+                iCompID = Convert.ToInt32(dtPaid.Rows[0]["ComputerID"]);
+                return 0;
             }
-            return 0;
+            szMessage = "No open transaction for TableID=" + iTableID;
+            return -1;
         }
 
         /// <summary>
@@ -739,6 +748,132 @@ namespace WebManageTransaction
         private static string Money(decimal fAmount)
         {
             return fAmount.ToString("#,0.00", System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Pays the bill's total (its bill as GetTransactionDetailFromTransactionID computes it)
+        /// with the pay type and card details given: the bill is closed into OrderTransaction
+        /// (status 2, paid now, the shop's next receipt number), OrderDetail, OrderDiscountDetail
+        /// and PayDetail, its front rows go, and its table is marked paid (TableNo.Status 3) until
+        /// WSiOrder_JSON_ClosePaidTable frees it. 0, or a negative code and the reason.
+        /// </summary>
+        public static int Payment_PaymentTransaction(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID, string szFrontResPath,
+            int iTransID, int iCompID, int iPayTypeID, string szCreditCardNoOrPaymentNote, int iCardTypeID, int iBankID, int iExpireMonth, int iExpireYear,
+            string szCardHolderName, string szCreditCardApproveCode, out string szMessage)
+        {
+            szMessage = "";
+            Data_TransactionDetail trans = null;
+            Data_TableDetail table = null;
+            int iResult = GetTransactionDetailFromTransactionID(dbUtil, conn, dtNow, iShopID, iComputerID, iStaffID, iTransID, iCompID, ref trans, ref table, ref szMessage);
+            if (iResult != 0) return iResult;
+            if (trans.TransactionStatusID != (int)POSData_ModuleProgram.TransactionStatus.NotComplete)
+            {
+                szMessage = "This bill is not open : " + iTransID + "/" + iCompID;
+                return -3;
+            }
+
+            MySqlParameter[] Bill() => new[] { new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@shopId", trans.ShopID),
+                new MySqlParameter("@now", dtNow), new MySqlParameter("@staffId", iStaffID), new MySqlParameter("@computerId", iComputerID),
+                new MySqlParameter("@year", dtNow.Year + 543), new MySqlParameter("@month", dtNow.Month) };
+            dbUtil.sqlExecute("INSERT INTO OrderTransaction (TransactionID, ComputerID, OpenTime, OpenStaffID, DocType, ReceiptYear, ReceiptMonth, ReceiptID, SessionID, CloseComputerID, "
+                + "HasOrder, NoCustomer, SaleDate, ShopID, TransactionStatusID, SaleMode, MemberDiscountID, QueueName, TransactionNote, UpdateDate, PaidTime, PaidStaffID, "
+                + "TransactionVat, ServiceCharge, VatPercent, ServiceChargePercent, IsCalculateServiceCharge) "
+                + "SELECT TransactionID, ComputerID, OpenTime, OpenStaffID, 8, @year, @month, "
+                + "(SELECT COALESCE(MAX(ReceiptID), 0) + 1 FROM OrderTransaction WHERE ShopID=@shopId AND ReceiptYear=@year AND ReceiptMonth=@month), "
+                + "(SELECT COALESCE(MAX(SessionID), 0) FROM Session WHERE ProductLevelID=@shopId AND SessionDate=F.SaleDate), @computerId, "
+                + "HasOrder, NoCustomer, SaleDate, ShopID, 2, SaleMode, MemberDiscountID, QueueName, TransactionNote, @now, @now, @staffId, "
+                + "@vat, @serviceCharge, @vatPercent, @serviceChargePercent, 1 FROM OrderTransactionFront F WHERE TransactionID=@transId AND ComputerID=@compId", conn,
+                Bill().Concat(new[] { new MySqlParameter("@vat", trans.fVatAmount), new MySqlParameter("@serviceCharge", trans.fServiceChargeAmount),
+                    new MySqlParameter("@vatPercent", trans.fVatPercent), new MySqlParameter("@serviceChargePercent", trans.fServiceChargePercent) }).ToArray());
+            dbUtil.sqlExecute("INSERT INTO OrderDetail (OrderDetailID, TransactionID, ComputerID, ProductID, ProductSetType, OrderStatusID, SaleMode, Amount, Price, RetailPrice, "
+                + "OrderStaffID, OrderComputerID) SELECT OrderDetailID, TransactionID, ComputerID, ProductID, ProductSetType, OrderStatusID, SaleMode, Amount, Price, RetailPrice, "
+                + "OrderStaffID, OrderComputerID FROM OrderDetailFront WHERE TransactionID=@transId AND ComputerID=@compId", conn, Bill());
+            dbUtil.sqlExecute("INSERT INTO OrderDiscountDetail (OrderDetailID, TransactionID, ComputerID, FoodID, MemberDiscount, StaffDiscount, CouponDiscount, OtherPercentDiscount, "
+                + "EachProductOtherDiscount, VoucherDiscount, PricePromotionDiscount, SalePrice, TotalRetailPrice, TotalPrice) SELECT OrderDetailID, TransactionID, ComputerID, FoodID, "
+                + "MemberDiscount, StaffDiscount, CouponDiscount, OtherPercentDiscount, EachProductOtherDiscount, VoucherDiscount, PricePromotionDiscount, SalePrice, TotalRetailPrice, "
+                + "TotalPrice FROM OrderDiscountDetailFront WHERE TransactionID=@transId AND ComputerID=@compId", conn, Bill());
+            dbUtil.sqlExecute("INSERT INTO PayDetail (PayDetailID, TransactionID, ComputerID, PayTypeID, Amount, CreditCardNo, ExpireMonth, ExpireYear, BankName, CreditCardType, "
+                + "CardHolderName, ApproveCode) VALUES (1, @transId, @compId, @payTypeId, @amount, @cardNo, @expireMonth, @expireYear, @bankId, @cardTypeId, @holder, @approveCode)", conn,
+                Bill().Concat(new[] { new MySqlParameter("@payTypeId", iPayTypeID), new MySqlParameter("@amount", trans.fTotalPayAmount),
+                    new MySqlParameter("@cardNo", szCreditCardNoOrPaymentNote), new MySqlParameter("@expireMonth", iExpireMonth), new MySqlParameter("@expireYear", iExpireYear),
+                    new MySqlParameter("@bankId", iBankID), new MySqlParameter("@cardTypeId", iCardTypeID), new MySqlParameter("@holder", szCardHolderName),
+                    new MySqlParameter("@approveCode", szCreditCardApproveCode) }).ToArray());
+            foreach (string szFront in new[] { "OrderDetailFront", "OrderDiscountDetailFront", "OrderCommentLinkFront", "OrderProductSetLinkDetailFront", "OrderTransactionFront" })
+                dbUtil.sqlExecute("DELETE FROM " + szFront + " WHERE TransactionID=@transId AND ComputerID=@compId", conn, Bill());
+            dbUtil.sqlExecute("UPDATE TableNo SET Status=3 WHERE TableID=@tableId", conn, new MySqlParameter("@tableId", trans.TableID));
+            return 0;
+        }
+
+        /// <summary>
+        /// The order lines of the table's open bill with their kitchen state: every round, or
+        /// only the last (bListAllProcessData false).
+        /// </summary>
+        public static int ListLastOrderDetailAndCheckerProcessFromTableID(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID, int iTableID,
+            bool bListAllProcessData, ref List<Data_OrderAndProcessDetail> list, out string szMessage)
+        {
+            szMessage = "";
+            int iTransID = 0, iCompID = 0;
+            int iResult = GetOpenTransactionIDComputerIDFromTableID(dbUtil, conn, iShopID, iTableID, ref iTransID, ref iCompID, ref szMessage);
+            if (iResult != 0) return iResult;
+
+            list = ClassLibTableTrans.ReadOrderProcess<Data_OrderAndProcessDetail>(conn, dbUtil, iTransID, iCompID, true);
+            int iLastRound = list.Count == 0 ? 0 : list.Max(x => x.iRoundNo);
+            if (!bListAllProcessData) list = list.Where(x => x.iRoundNo == iLastRound).ToList();
+            return 0;
+        }
+
+        /// <summary>
+        /// The order lines of a bill with their kitchen state and order round.
+        /// </summary>
+        public static int ListOrderDetailAndCheckerProcessFromTransactionID(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID,
+            int iTransID, int iCompID, out List<Data_OrderAndProcessDetail> list, out string szMessage)
+        {
+            szMessage = "";
+            list = ClassLibTableTrans.ReadOrderProcess<Data_OrderAndProcessDetail>(conn, dbUtil, iTransID, iCompID, true);
+            return 0;
+        }
+
+        /// <summary>
+        /// What a table's barcode (TableBarCode) leads to: the table, its open bill with its lines
+        /// and their kitchen state, and the bill's current order round. -1 for an unknown code.
+        /// </summary>
+        public static int TableBarCode_GetTransactionDetailAndCheckerProcess(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID,
+            string szTableBarCode, out Data_TableBarCodeAndTransactionOrderDetail data, out string szMessage)
+        {
+            szMessage = "";
+            data = new Data_TableBarCodeAndTransactionOrderDetail { szTableBarCode = szTableBarCode, xListOrderProcess = new List<Data_OrderAndProcessDetail>() };
+            DataTable dtCode = dbUtil.List("SELECT A.TableBarCodeID, A.TableID, B.TableName FROM TableBarCode A JOIN TableNo B ON B.TableID=A.TableID "
+                + "WHERE A.BarCode=@barCode AND A.ShopID=@shopId AND A.Deleted=0", conn, new MySqlParameter("@barCode", szTableBarCode ?? ""), new MySqlParameter("@shopId", iShopID));
+            if (dtCode.Rows.Count == 0)
+            {
+                szMessage = "Table barcode not found : " + szTableBarCode;
+                return -1;
+            }
+            data.iTableBarCodeID = Convert.ToInt32(dtCode.Rows[0]["TableBarCodeID"]);
+            data.iTableID = Convert.ToInt32(dtCode.Rows[0]["TableID"]);
+            data.szTableName = dtCode.Rows[0]["TableName"].ToString();
+
+            int iTransID = 0, iCompID = 0;
+            string szNoBill = "";
+            if (GetOpenTransactionIDComputerIDFromTableID(dbUtil, conn, iShopID, data.iTableID, ref iTransID, ref iCompID, ref szNoBill) != 0) return 0;
+            Data_TableDetail table = null;
+            int iResult = GetTransactionDetailFromTransactionID(dbUtil, conn, dtNow, iShopID, iComputerID, iStaffID, iTransID, iCompID, ref data.xTransactionDetail, ref table, ref szMessage);
+            if (iResult != 0) return iResult;
+            data.iTransactionID = iTransID;
+            data.iComputerID = iCompID;
+            data.xListOrderProcess = ClassLibTableTrans.ReadOrderProcess<Data_OrderAndProcessDetail>(conn, dbUtil, iTransID, iCompID, true);
+            data.iCurrentRoundNo = TableBarCode_GetCurrentNoForProcessOrder(dbUtil, conn, dtNow, iShopID, iComputerID, iStaffID, iTransID, iCompID, data.iTableBarCodeID);
+            return 0;
+        }
+
+        /// <summary>
+        /// The current order round of a bill: how many times orders were sent to it.
+        /// </summary>
+        public static int TableBarCode_GetCurrentNoForProcessOrder(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID,
+            int iTransID, int iCompID, int iTableBarCodeID)
+        {
+            return Convert.ToInt32(dbUtil.List("SELECT COUNT(DISTINCT SubmitOrderDateTime) FROM OrderDetailFront WHERE TransactionID=@transId AND ComputerID=@compId", conn,
+                new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID)).Rows[0][0]);
         }
 
         /// <summary>
