@@ -90,6 +90,17 @@ namespace POSTypeClass
     }
 
     /// <summary>
+    /// A promotion running now (PromotionPriceGroup) as a discount button.
+    /// </summary>
+    public class Data_DiscountButtonForMobilePOS
+    {
+        public int iPromotionID;
+        public string szPromotionCode;
+        public string szPromotionName;
+        public string szButtonName;
+    }
+
+    /// <summary>
     /// An order line with its kitchen process state, and the order round it was sent in (1 for
     /// the bill's first order).
     /// </summary>

@@ -201,19 +201,87 @@ namespace WebManageTransaction
         }
 
         /// <summary>
-        /// Gives each live line of the bill whose product allows a discount the best discount of
-        /// the shop's promotions running now (all, or those of iPromotionIDs): its
+        /// Applies the chosen promotions to the chosen lines of the bill (szListItem holds their
+        /// OrderDetailIDs; null for every line) and saves the discounts with it
+        /// (ApplyPromotionDiscounts); returns the recomputed bill.
+        /// </summary>
+        public static int AppliedDiscountForThisTransaction(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iComputerID, int iShopID, int iStaffID,
+            int iTransID, int iCompID, int[] iListPromotionID, string[] szListItem, ref Data_TransactionDetail trans, ref Data_TableDetail table, ref string szMessage)
+        {
+            try
+            {
+                ApplyPromotionDiscounts(dbUtil, conn, dtNow, iShopID, iTransID, iCompID, iListPromotionID ?? new int[0], null, szListItem);
+                return GetTransactionDetailFromTransactionID(dbUtil, conn, dtNow, iShopID, iComputerID, iStaffID, iTransID, iCompID, ref trans, ref table, ref szMessage);
+            }
+            catch (Exception ex)
+            {
+                LogInfo.WriteLogInfo("- Error AppliedDiscountForThisTransaction : " + ex);
+                szMessage = ex.Message;
+                return -99;
+            }
+        }
+
+        /// <summary>
+        /// The shop's promotions running now as discount buttons.
+        /// </summary>
+        public static int GetDiscountButtonList(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID,
+            ref List<Data_DiscountButtonForMobilePOS> list, ref string szMessage)
+        {
+            return ListDiscountButtons(dbUtil, conn, dtNow, iShopID, "", 0, 0, ref list, ref szMessage);
+        }
+
+        /// <summary>
+        /// The shop's promotions running now that give a discount to a live line of the bill
+        /// whose product allows one (the product in the line's sale mode, or sale mode 0 for all).
+        /// </summary>
+        public static int GetDiscountButtonListForTransaction(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID,
+            int iTransID, int iCompID, ref List<Data_DiscountButtonForMobilePOS> list, ref string szMessage)
+        {
+            return ListDiscountButtons(dbUtil, conn, dtNow, iShopID, " AND EXISTS (SELECT 1 FROM PromotionProductDiscount D JOIN OrderDetailFront L ON L.ProductID=D.ProductID "
+                + "AND (D.SaleMode=0 OR D.SaleMode=L.SaleMode) WHERE D.PriceGroupID=P.PriceGroupID AND L.TransactionID=@transId AND L.ComputerID=@compId "
+                + "AND L.OrderStatusID<3 AND L.DiscountAllow=1)", iTransID, iCompID, ref list, ref szMessage);
+        }
+
+        private static int ListDiscountButtons(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, string szCondition, int iTransID, int iCompID,
+            ref List<Data_DiscountButtonForMobilePOS> list, ref string szMessage)
+        {
+            try
+            {
+                DataTable dt = dbUtil.List("SELECT P.PriceGroupID, P.PromotionCode, P.PromotionName, P.ButtonName FROM PromotionPriceGroup P WHERE " + szPromotionRunning
+                    + szCondition + " ORDER BY P.PriceGroupID", conn, new MySqlParameter("@shopId", iShopID), new MySqlParameter("@today", dtNow.Date),
+                    new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID));
+                list = new List<Data_DiscountButtonForMobilePOS>();
+                foreach (DataRow dr in dt.Rows)
+                    list.Add(new Data_DiscountButtonForMobilePOS { iPromotionID = Convert.ToInt32(dr["PriceGroupID"]), szPromotionCode = dr["PromotionCode"].ToString(),
+                        szPromotionName = dr["PromotionName"].ToString(), szButtonName = dr["ButtonName"].ToString() });
+                return 0;
+            }
+            catch (Exception ex)
+            {
+                LogInfo.WriteLogInfo("- Error ListDiscountButtons : " + ex);
+                szMessage = ex.Message;
+                return -99;
+            }
+        }
+
+        private const string szPromotionRunning = "P.ProductLevelID=@shopId AND P.Activated=1 AND P.Deleted=0 AND DATE(P.PriceFromDate)<=@today "
+            + "AND (P.PriceToDate IS NULL OR DATE(P.PriceToDate)>=@today)";
+
+        /// <summary>
+        /// Gives each live line of the bill (or those of szOrderDetailIDs) whose product allows a
+        /// discount the best discount of the shop's promotions running now (all, or those of
+        /// iPromotionIDs): its
         /// PromotionProductDiscount for the product in the line's sale mode, or in sale mode 0 for
         /// all; AmountOrPercent 1 a percent, otherwise an amount a unit. A coupon count above 0
         /// (iCouponCounts, beside its promotion) limits the promotion to that many units. The
         /// discount goes to OrderDiscountDetailFront.PricePromotionDiscount.
         /// </summary>
-        private static void ApplyPromotionDiscounts(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iTransID, int iCompID, int[] iPromotionIDs, int[] iCouponCounts)
+        private static void ApplyPromotionDiscounts(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iTransID, int iCompID, int[] iPromotionIDs, int[] iCouponCounts,
+            string[] szOrderDetailIDs = null)
         {
             string szChosen = iPromotionIDs == null ? "" : " AND P.PriceGroupID IN (" + string.Join(",", iPromotionIDs.Select(x => x.ToString()).DefaultIfEmpty("NULL")) + ")";
             DataTable dtDiscounts = dbUtil.List("SELECT D.* FROM PromotionProductDiscount D JOIN PromotionPriceGroup P ON P.PriceGroupID=D.PriceGroupID "
-                + "WHERE P.ProductLevelID=@shopId AND P.Activated=1 AND P.Deleted=0 AND DATE(P.PriceFromDate)<=@today AND (P.PriceToDate IS NULL OR DATE(P.PriceToDate)>=@today)"
-                + szChosen + " ORDER BY D.PriceGroupID", conn, new MySqlParameter("@shopId", iShopID), new MySqlParameter("@today", dtNow.Date));
+                + "WHERE " + szPromotionRunning + szChosen + " ORDER BY D.PriceGroupID", conn, new MySqlParameter("@shopId", iShopID), new MySqlParameter("@today", dtNow.Date));
             DataTable dtLines = dbUtil.List("SELECT OrderDetailID, ProductID, SaleMode, Amount, Price FROM OrderDetailFront "
                 + "WHERE TransactionID=@transId AND ComputerID=@compId AND OrderStatusID<3 AND DiscountAllow=1 ORDER BY OrderDetailID", conn,
                 new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID));
@@ -229,6 +297,7 @@ namespace WebManageTransaction
                 foreach (DataRow drLine in dtLines.Rows)
                 {
                     if (Convert.ToInt32(drLine["ProductID"]) != Convert.ToInt32(drDiscount["ProductID"])) continue;
+                    if (szOrderDetailIDs != null && !szOrderDetailIDs.Any(x => x.Trim() == drLine["OrderDetailID"].ToString())) continue;
                     int iSaleMode = Convert.ToInt32(drDiscount["SaleMode"]);
                     if (iSaleMode != 0 && iSaleMode != Convert.ToInt32(drLine["SaleMode"])) continue;
 
@@ -598,6 +667,30 @@ namespace WebManageTransaction
                 xSummary.fItemPrice += xLine.fTotalPrice;
             }
             return 0;
+        }
+
+        /// <summary>
+        /// Whether the staff may print the bill's detail now: the bill must be open, and once it
+        /// is printed (NoPrintBillDetail) a shop that locks the bill after that print
+        /// (ProductLevel.LockEditOrderAfterPrintBillDetail) prints it again only for a staff who
+        /// may still edit it (ClassLibPOS.CanEditOrderAfterPrintBill).
+        /// </summary>
+        public static int CheckAuthorizeForPrintBillDetail(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID,
+            int iTransID, int iCompID, ref string szMessage)
+        {
+            DataTable dtBill = dbUtil.List("SELECT NoPrintBillDetail FROM OrderTransactionFront WHERE TransactionID=@transId AND ComputerID=@compId AND TransactionStatusID=@open", conn,
+                new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@open", (int)POSData_ModuleProgram.TransactionStatus.NotComplete));
+            if (dtBill.Rows.Count == 0)
+            {
+                szMessage = "This bill is not open : " + iTransID + "/" + iCompID;
+                return -1;
+            }
+            if (Convert.ToInt32(dtBill.Rows[0]["NoPrintBillDetail"]) > 0 && !ClassLibPOS.CanEditOrderAfterPrintBill(conn, dbUtil, iShopID, iStaffID))
+            {
+                szMessage = "The bill detail is printed already; this staff may not print it again.";
+                return -2;
+            }
+            return (int)POS_ERROR_CHECK.OK;
         }
 
         /// <summary>

@@ -4,7 +4,6 @@ using System.IO.Ports;
 using System.Web.Services;
 using WebManageTransaction;
 using FrontCenterObjectLib;
-using POSMySQL.Properties;
 using POSControl = POSMySQL.POSControl;
 using POSTypeClass;
 using pRoMiSeProgramProperty;

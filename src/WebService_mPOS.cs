@@ -556,6 +556,40 @@ namespace WebService_mPOS
         Comment = 14,
         CommentWithPrice = 15
     }
+    /// <summary>
+    /// OrderDetailFront.ProductSetType of a comment line: a comment product (ProductSet 14).
+    /// </summary>
+    public enum ProductSetType
+    {
+        ProductSetType_Detail = 14
+    }
+    /// <summary>
+    /// OrderDetailFront.PrintStatus: 1 once the line is printed.
+    /// </summary>
+    public enum OrderPrintStatus
+    {
+        OrderPrintStatus_NotPrinted = 0
+    }
+    /// <summary>
+    /// KDSTransactionDetailFront.KDSStatus (KDSStatus.KDSStatusID).
+    /// </summary>
+    public enum KDSStatusID
+    {
+        New = 0,
+        Preparing = 1,
+        Finish = 2
+    }
+    /// <summary>
+    /// Printers.PrinterTypeID.
+    /// </summary>
+    public enum PrinterPropertyType
+    {
+        LongBillPrinterType = 3
+    }
+    public enum POS_ERROR_CHECK
+    {
+        OK = 0
+    }
     public enum eQueueSignaneCmdType
     {
         QueueData = 1,
