@@ -107,7 +107,7 @@ namespace WebService_mPOS
                 return decimal.Parse(objTable.Rows[0]["ProductPrice"].ToString());
         }
 
-        private static int GetMaxReceiptID(MySql.Data.MySqlClient.MySqlConnection conn, CDBUtil dbFunc, int iShopID)
+        internal static int GetMaxReceiptID(MySql.Data.MySqlClient.MySqlConnection conn, CDBUtil dbFunc, int iShopID)
         {
             string szSql = "SELECT MAX(ReceiptID) FROM OrderTransaction WHERE ShopID={0} AND ReceiptYear={1} AND ReceiptMonth={2}";
 

@@ -40,10 +40,7 @@ namespace WebService_mPOS
                 if (ClassLibPOS.GetTransactionIDFromTableID(conn, dbFunc, iTableID, dtSaleDate, ref iTransID, ref iCompID))
                 {
                     iCompID = iComputerID;
-                    iTransID = NewTransaction(conn, dbFunc, iShopID, iComputerID, iMemberID, iStaffID, iTableID, iCustomerQty, 1, dtSaleDate, 1, "", xOrderTrans.szTransNote);
-                    dbFunc.sqlExecute("INSERT INTO TableNoForOrder (TransactionID, ComputerID, TableNo, HistoryTrack) VALUES (@transId, @compId, @tableId, 0)", conn,
-                        new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@tableId", iTableID));
-                    dbFunc.sqlExecute("UPDATE TableNo SET Status=1 WHERE TableID=@tableId", conn, new MySqlParameter("@tableId", iTableID));
+                    iTransID = NewTableTransaction(conn, dbFunc, iShopID, iComputerID, iMemberID, iStaffID, iTableID, iCustomerQty, dtSaleDate, xOrderTrans.szTransNote);
                 }
 
                 int iPrintToKitchen = ClassLibPOS.GetPrintToKitchen(conn, dbFunc, iComputerID);
@@ -297,10 +294,7 @@ namespace WebService_mPOS
                 if (ClassLibPOS.GetTransactionIDFromTableID(conn, dbFunc, iToTableID, dtSaleDate, ref iToTransID, ref iToCompID))
                 {
                     iToCompID = iComputerID;
-                    iToTransID = NewTransaction(conn, dbFunc, iShopID, iComputerID, 0, iStaffID, iToTableID, 1, 1, dtSaleDate, 1, "", "");
-                    dbFunc.sqlExecute("INSERT INTO TableNoForOrder (TransactionID, ComputerID, TableNo, HistoryTrack) VALUES (@transId, @compId, @tableId, 0)", conn,
-                        new MySqlParameter("@transId", iToTransID), new MySqlParameter("@compId", iToCompID), new MySqlParameter("@tableId", iToTableID));
-                    dbFunc.sqlExecute("UPDATE TableNo SET Status=1 WHERE TableID=@tableId", conn, new MySqlParameter("@tableId", iToTableID));
+                    iToTransID = NewTableTransaction(conn, dbFunc, iShopID, iComputerID, 0, iStaffID, iToTableID, 1, dtSaleDate, "");
                 }
 
                 int iNewOrderID = GetLastOrderDetailID(conn, dbFunc, iToTransID, iToCompID);
@@ -569,6 +563,20 @@ namespace WebService_mPOS
                 new MySqlParameter("@tableId", iTableID), new MySqlParameter("@statusId", iTransactionStatusID),
                 new MySqlParameter("@queueName", szQueueName), new MySqlParameter("@note", szTransNote ?? ""));
             LogInfo.WriteLogInfo("+ New Order Transaction : TransactionID=" + iTransID + ", ComputerID=" + iComputerID);
+            return iTransID;
+        }
+
+        /// <summary>
+        /// Opens an eat-in bill on a table (NewTransaction), links the table to it
+        /// (TableNoForOrder) and marks the table occupied.
+        /// </summary>
+        private static int NewTableTransaction(MySqlConnection conn, CDBUtil dbFunc, int iShopID, int iComputerID, int iMemberID, int iStaffID, int iTableID,
+            int iCustomerQty, DateTime dtSaleDate, string szTransNote)
+        {
+            int iTransID = NewTransaction(conn, dbFunc, iShopID, iComputerID, iMemberID, iStaffID, iTableID, iCustomerQty, 1, dtSaleDate, 1, "", szTransNote);
+            dbFunc.sqlExecute("INSERT INTO TableNoForOrder (TransactionID, ComputerID, TableNo, HistoryTrack) VALUES (@transId, @compId, @tableId, 0)", conn,
+                new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iComputerID), new MySqlParameter("@tableId", iTableID));
+            dbFunc.sqlExecute("UPDATE TableNo SET Status=1 WHERE TableID=@tableId", conn, new MySqlParameter("@tableId", iTableID));
             return iTransID;
         }
 

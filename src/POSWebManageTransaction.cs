@@ -865,18 +865,20 @@ namespace WebManageTransaction
                 return -3;
             }
 
-            MySqlParameter[] Bill() => new[] { new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@shopId", trans.ShopID),
-                new MySqlParameter("@now", dtNow), new MySqlParameter("@staffId", iStaffID), new MySqlParameter("@computerId", iComputerID),
-                new MySqlParameter("@year", dtNow.Year + 543), new MySqlParameter("@month", dtNow.Month) };
+            MySqlParameter[] Bill() => new[] { new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID) };
+            // The receipt number as ClassLibOrderTrans numbers a closed bill: the shop's next in
+            // this month of the Buddhist-era year.
             dbUtil.sqlExecute("INSERT INTO OrderTransaction (TransactionID, ComputerID, OpenTime, OpenStaffID, DocType, ReceiptYear, ReceiptMonth, ReceiptID, SessionID, CloseComputerID, "
                 + "HasOrder, NoCustomer, SaleDate, ShopID, TransactionStatusID, SaleMode, MemberDiscountID, QueueName, TransactionNote, UpdateDate, PaidTime, PaidStaffID, "
                 + "TransactionVat, ServiceCharge, VatPercent, ServiceChargePercent, IsCalculateServiceCharge) "
                 + "SELECT TransactionID, ComputerID, OpenTime, OpenStaffID, 8, @year, @month, "
-                + "(SELECT COALESCE(MAX(ReceiptID), 0) + 1 FROM OrderTransaction WHERE ShopID=@shopId AND ReceiptYear=@year AND ReceiptMonth=@month), "
-                + "(SELECT COALESCE(MAX(SessionID), 0) FROM Session WHERE ProductLevelID=@shopId AND SessionDate=F.SaleDate), @computerId, "
+                + "@receiptId, (SELECT COALESCE(MAX(SessionID), 0) FROM Session WHERE ProductLevelID=@shopId AND SessionDate=F.SaleDate), @computerId, "
                 + "HasOrder, NoCustomer, SaleDate, ShopID, 2, SaleMode, MemberDiscountID, QueueName, TransactionNote, @now, @now, @staffId, "
                 + "@vat, @serviceCharge, @vatPercent, @serviceChargePercent, 1 FROM OrderTransactionFront F WHERE TransactionID=@transId AND ComputerID=@compId", conn,
-                Bill().Concat(new[] { new MySqlParameter("@vat", trans.fVatAmount), new MySqlParameter("@serviceCharge", trans.fServiceChargeAmount),
+                Bill().Concat(new[] { new MySqlParameter("@shopId", trans.ShopID), new MySqlParameter("@now", dtNow), new MySqlParameter("@staffId", iStaffID),
+                    new MySqlParameter("@computerId", iComputerID), new MySqlParameter("@year", DateTime.Today.Year + 543), new MySqlParameter("@month", DateTime.Today.Month),
+                    new MySqlParameter("@receiptId", ClassLibOrderTrans.GetMaxReceiptID(conn, dbUtil, trans.ShopID) + 1),
+                    new MySqlParameter("@vat", trans.fVatAmount), new MySqlParameter("@serviceCharge", trans.fServiceChargeAmount),
                     new MySqlParameter("@vatPercent", trans.fVatPercent), new MySqlParameter("@serviceChargePercent", trans.fServiceChargePercent) }).ToArray());
             dbUtil.sqlExecute("INSERT INTO OrderDetail (OrderDetailID, TransactionID, ComputerID, ProductID, ProductSetType, OrderStatusID, SaleMode, Amount, Price, RetailPrice, "
                 + "OrderStaffID, OrderComputerID) SELECT OrderDetailID, TransactionID, ComputerID, ProductID, ProductSetType, OrderStatusID, SaleMode, Amount, Price, RetailPrice, "
