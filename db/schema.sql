@@ -551,7 +551,7 @@ CREATE TABLE `SessionEndDayDetail` (
   `EndDayDateTime` DATETIME NULL,
   `TotalQtyReceipt` INT NOT NULL DEFAULT 0,
   `TotalAmountReceipt` DECIMAL(18,4) NOT NULL DEFAULT 0,
-  PRIMARY KEY (`SessionDate`, `ProductLevelID`)
+  KEY (`SessionDate`, `ProductLevelID`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
 CREATE TABLE `Session` (

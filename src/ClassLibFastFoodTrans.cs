@@ -519,7 +519,7 @@ namespace WebService_mPOS
                                     sbSql.Append(sqlIns_OrderDetailForComment + ",");
                                     fPriceTotal += fAmountPriceComment;
                                     String sCommentCode = ClassLibPOS.GetProductCodeFromProductID(conn, dbFunc, xCommentTemp.iCommentID);
-                                    sql = string.Format(szSqlIns_OrderCommentLink, iTransID, iComputerID, iOrderDetailID, xCommentTemp.iCommentID, sCommentCode, xCommentTemp.fCommentQty, iProductTypeTemp, iShopID, iForProdOrderID);
+                                    sql = string.Format(szSqlIns_OrderCommentLink, iTransID, iCompID, iOrderDetailID, xCommentTemp.iCommentID, sCommentCode, xCommentTemp.fCommentQty, iProductTypeTemp, iShopID, iForProdOrderID);
                                     LogInfo.WriteLogInfo(sql);
                                     dbFunc.sqlExecute(sql, conn);
                                 }
@@ -574,7 +574,7 @@ namespace WebService_mPOS
                                     }
 
                                     sql = string.Format(szSqlIns_OrderProductSetLinkDetailFront,
-                                        iOrderDetailID, iTransID, iComputerID, xType7Temp.iProductID, iProdID, xType7Temp.iPGroupID, xType7Temp.iSetGroupNo);
+                                        iOrderDetailID, iTransID, iCompID, xType7Temp.iProductID, iProdID, xType7Temp.iPGroupID, xType7Temp.iSetGroupNo);
                                     LogInfo.WriteLogInfo(sql);
                                     dbFunc.sqlExecute(sql, conn);
 
@@ -619,7 +619,7 @@ namespace WebService_mPOS
 
                                                 fPriceTotal += fAmountPriceComment;
                                                 String sCommentCode = ClassLibPOS.GetProductCodeFromProductID(conn, dbFunc, xCommentForChildTemp.iCommentID);
-                                                sql = string.Format(szSqlIns_OrderCommentLink, iTransID, iComputerID, iOrderDetailID, xCommentForChildTemp.iCommentID, sCommentCode, xCommentForChildTemp.fCommentQty, iProductTypeTemp, iShopID, iForProdOrderID);
+                                                sql = string.Format(szSqlIns_OrderCommentLink, iTransID, iCompID, iOrderDetailID, xCommentForChildTemp.iCommentID, sCommentCode, xCommentForChildTemp.fCommentQty, iProductTypeTemp, iShopID, iForProdOrderID);
                                                 LogInfo.WriteLogInfo(sql);
                                                 dbFunc.sqlExecute(sql, conn);
                                             }
@@ -686,8 +686,8 @@ namespace WebService_mPOS
                     //[add in Ver7 [SetMemberViaWebAPI] [2009-06-25]]
 
                     string szErrorText = "";
-                    LogInfo.WriteLogInfo("+ Set Member : MemberID=" + iMemberID + ", TransID=" + iTransID + ", CompID=" + iComputerID);
-                    if (WebManageTransaction.POSWebManageTransaction.Member_SetMemberToTransaction(dbFunc, conn, System.DateTime.Now, iShopID, iComputerID, iStaffID, iTransID, iComputerID, iMemberID, ref szErrorText) == 0)
+                    LogInfo.WriteLogInfo("+ Set Member : MemberID=" + iMemberID + ", TransID=" + iTransID + ", CompID=" + iCompID);
+                    if (WebManageTransaction.POSWebManageTransaction.Member_SetMemberToTransaction(dbFunc, conn, System.DateTime.Now, iShopID, iComputerID, iStaffID, iTransID, iCompID, iMemberID, ref szErrorText) == 0)
                     {
                         LogInfo.WriteLogInfo("+ Success WSiOrder_JSON_SetMemberIDToTransaction");
                     }

@@ -149,6 +149,9 @@ namespace WebService_mPOS
                     dbFunc.sqlExecute("UPDATE QueueCustomerFront SET TransactionID=@transId, ComputerID=@compId, UpdateDateTime=@now WHERE ShopID=@shopId AND QueueID=@queueId", conn,
                         new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@now", DateTime.Now),
                         new MySqlParameter("@shopId", iShopID), new MySqlParameter("@queueId", drQueue["QueueID"]));
+                    // No table yet: seating the party points this row at its table.
+                    dbFunc.sqlExecute("INSERT INTO TableNoForOrder (TransactionID, ComputerID, TableNo, HistoryTrack) VALUES (@transId, @compId, 0, 0)", conn,
+                        new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID));
                 }
 
                 int iPrintToKitchen = iTableID > 0 ? ClassLibPOS.GetPrintToKitchen(conn, dbFunc, iComputerID) : 0;

@@ -164,7 +164,7 @@ namespace POSConvertDataFromMPOS
                 {
                     SaleData_CashInOutTransaction xCash = new SaleData_CashInOutTransaction
                     {
-                        iTransID = Int(dr["TransactionID"]), iCompID = Int(dr["ComputerID"]), szCashOutDate = Text(dr["CashOutDate"], "yyyy-MM-dd"), iStaffID = Int(dr["StaffID"]),
+                        iTransID = Int(dr["TransactionID"]), iCompID = Int(dr["ComputerID"]), szUDDID = dr["UDID"].ToString(), szCashOutDate = Text(dr["CashOutDate"], "yyyy-MM-dd"), iStaffID = Int(dr["StaffID"]),
                         szCashOutDateTime = Text(dr["CashOutDateTime"]), iDocType = Int(dr["DocType"]), iReceiptYear = Int(dr["ReceiptYear"]), iReceiptMonth = Int(dr["ReceiptMonth"]),
                         iReceiptID = Int(dr["ReceiptID"]), szReceiptNo = dr["ReceiptNo"].ToString(), iSessionID = Int(dr["SessionID"]), fTotalPrice = Dec(dr["TotalPrice"]),
                         iStatusID = Int(dr["StatusID"]), iMovement = Int(dr["Movement"]), szCashOutNote = dr["CashOutNote"].ToString(), iVoidStaffID = Int(dr["VoidStaffID"]),

@@ -362,15 +362,18 @@ namespace WebManageTransaction
             int iResult = GetOpenTransactionIDComputerIDFromTableID(dbUtil, conn, iShopID, iCurTableID, ref iTransID, ref iCompID, ref szMessage);
             if (iResult != 0) return iResult;
 
-            List<int> listTableID = new List<int> { iCurTableID };
             foreach (int iTableID in iListMergeTableID ?? new int[0])
             {
-                if (listTableID.Contains(iTableID)) continue;
                 if (dbUtil.List("SELECT TableID FROM TableNo WHERE TableID=@tableId AND Deleted=0", conn, new MySqlParameter("@tableId", iTableID)).Rows.Count == 0)
                 {
                     szMessage = "TableID not found : " + iTableID;
                     return -3;
                 }
+            }
+            List<int> listTableID = new List<int> { iCurTableID };
+            foreach (int iTableID in iListMergeTableID ?? new int[0])
+            {
+                if (listTableID.Contains(iTableID)) continue;
                 int iTableTransID = 0, iTableCompID = 0;
                 string szNoBill = "";
                 if (GetOpenTransactionIDComputerIDFromTableID(dbUtil, conn, iShopID, iTableID, ref iTableTransID, ref iTableCompID, ref szNoBill) == 0

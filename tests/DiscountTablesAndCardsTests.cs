@@ -88,6 +88,10 @@ namespace WebService_mPOS.Tests
         {
             ShopWithBill(1230);
             Bill(1230, 12302, 2);
+            JsonElement unknown = Json("WSiOrder_JSON_MergeMultiTable", ("iShopID", 1230), ("iComputerID", 1230), ("iStaffID", 1), ("iCurTableID", 12301),
+                ("szListMergeTableID", "[12302,12399]"), ("szListReasonID", "[]"), ("szReasonMergeTable", "party"), ("szDeviceCode", "TAB"));
+            Assert.Contains("TableID not found : 12399", unknown.GetProperty("szResultData").GetString());
+            Assert.Equal("1|1", Scalar("SELECT CONCAT_WS('|', COUNT(*), MAX(OrderDetailID)) FROM OrderDetailFront WHERE TransactionID=2 AND ComputerID=1230"));
             JsonElement merged = Json("WSiOrder_JSON_MergeMultiTable", ("iShopID", 1230), ("iComputerID", 1230), ("iStaffID", 1), ("iCurTableID", 12301),
                 ("szListMergeTableID", "[12302,12303]"), ("szListReasonID", "[]"), ("szReasonMergeTable", "party"), ("szDeviceCode", "TAB"));
             Assert.Equal(0, merged.GetProperty("iResultID").GetInt32());

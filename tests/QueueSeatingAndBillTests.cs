@@ -115,7 +115,6 @@ namespace WebService_mPOS.Tests
         public void BillPreview_TotalsAndNothingLeftBehind()
         {
             Shop(940);
-            Sql("INSERT INTO Session (SessionID, ComputerID, SessionDate, ProductLevelID) VALUES (1, 940, CURDATE(), 940);");
             JsonElement preview = Result("WSiOrder_JSON_CheckSummaryBillDummy", ("iShopID", 940), ("iComputerID", 940), ("iMemberID", 0), ("iStaffID", 5),
                 ("szDeviceCode", "TAB"), ("szJSon_OrderTransData", Latte(940)));
             Assert.Equal(110m, preview.GetProperty("xTransaction").GetProperty("fTotalItemPrice").GetDecimal());

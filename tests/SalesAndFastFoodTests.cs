@@ -85,6 +85,17 @@ namespace WebService_mPOS.Tests
             Assert.Equal(2, Convert.ToInt32(Scalar("SELECT SaleMode FROM OrderTransactionFront WHERE TransactionID=4 AND ComputerID=1110")));
             Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM OrderDetailFront WHERE ComputerID=0"));
 
+            // A named queue whose bill another computer opened: the comment link and the member go to that bill.
+            Sql(@"UPDATE ProductLevel SET FastFoodType=1 WHERE ProductLevelID=1110;
+                  INSERT INTO Products (ProductID, ProductDeptID, ProductName, ProductSet) VALUES (11102, 1110, 'No sugar', 14);
+                  INSERT INTO OrderTransactionFront (TransactionID, ComputerID, SaleDate, ShopID, TransactionStatusID, QueueName) VALUES (1, 1119, CURDATE(), 1110, 9, 'A7');");
+            string withComment = JsonSerializer.Serialize(new { xListOrderItem = new[] { new { iProductID = 11101, fProductPrice = 55m, fProductQty = 1m, szOrderComment = "", iSaleMode = 0,
+                xListCommentInfo = new[] { new { iCommentID = 11102, fCommentQty = 1m, fCommentPrice = 0m } } } }, szTransNote = "" });
+            Assert.Equal(0, Json("WSiOrder_JSON_SendFastFoodOrderTransactionDataWithMemberID", ("iShopID", 1110), ("iComputerID", 1110), ("iMemberID", 1110), ("iStaffID", 1),
+                ("szQueueName", "A7"), ("iCustQty", 1), ("szDeviceCode", "POS"), ("szJSon_OrderTransData", withComment)).GetProperty("iResultID").GetInt32());
+            Assert.Equal("1110|1", Scalar("SELECT CONCAT_WS('|', MemberDiscountID, (SELECT COUNT(*) FROM OrderCommentLinkFront WHERE TransactionID=1 AND ComputerID=1119)) "
+                + "FROM OrderTransactionFront WHERE TransactionID=1 AND ComputerID=1119"));
+
             // A table-service shop takes no fast-food order.
             Sql("UPDATE ProductLevel SET ShopType=1 WHERE ProductLevelID=1110;");
             Assert.Equal(-1, Json("WSiOrder_JSON_SendFastFoodOrderTransactionData", common.Append(("szJSon_OrderTransData", Latte(1110))).ToArray()).GetProperty("iResultID").GetInt32());
@@ -129,7 +140,7 @@ namespace WebService_mPOS.Tests
                 dtCloseSessionDateTime = "2026-03-01 22:00:00", fOpenSessionAmount = 500m, fCloseSessionAmount = 900m, iOpenStaffID = 1, iCloseStaffID = 2 } },
             xTableSessionEndDay = new { dtSessionDate = "2026-03-01", dtEndDayDateTime = "2026-03-01 22:05:00", iTotalQtyReceipt = bills.Length, fTotalAmountReceipt = 400m },
             xArySaleTransaction = bills,
-            xAryCashInOutTransaction = new[] { new { iTransID = 1, iCompID = comp, szCashOutDate = "2026-03-01", iStaffID = 1, szCashOutDateTime = "2026-03-01 12:00:00",
+            xAryCashInOutTransaction = new[] { new { iTransID = 1, iCompID = comp, szUDDID = "U1", szCashOutDate = "2026-03-01", iStaffID = 1, szCashOutDateTime = "2026-03-01 12:00:00",
                 iSessionID = 5, fTotalPrice = 100m, iMovement = 0, szCashOutNote = "ice", xListCashInOutDetail = new[] { new { iOrderID = 1, iProductID = 3, fCashOutPrice = 100m } } } }
         });
 
@@ -165,6 +176,7 @@ namespace WebService_mPOS.Tests
             Assert.Equal(158m, day.GetProperty("xArySaleTransaction")[1].GetProperty("xAryPaymentDetail")[0].GetProperty("fPayAmount").GetDecimal());
             Assert.Equal("2026-03-01 22:05:00", day.GetProperty("xTableSessionEndDay").GetProperty("dtEndDayDateTime").GetString());
             Assert.Equal(100m, day.GetProperty("xAryCashInOutTransaction")[0].GetProperty("xListCashInOutDetail")[0].GetProperty("fCashOutPrice").GetDecimal());
+            Assert.Equal("U1", day.GetProperty("xAryCashInOutTransaction")[0].GetProperty("szUDDID").GetString());
         }
 
         [Fact]

@@ -132,9 +132,9 @@ namespace WebService_mPOS.Tests
             Assert.Equal(1L, Scalar("SELECT COUNT(*) FROM OrderTransactionFront WHERE ShopID=240"));
             Assert.Equal(5, Convert.ToInt32(Scalar("SELECT MAX(OrderDetailID) FROM OrderDetailFront WHERE TransactionID=1 AND ComputerID=240")));
 
-            // Seated at T1 (the pre-order bill goes to the table), the next order is printed.
-            Sql("UPDATE OrderTransactionFront SET TableID=2401 WHERE ShopID=240; UPDATE TableNo SET Status=1 WHERE TableID=2401;"
-                + "INSERT INTO TableNoForOrder (TransactionID, ComputerID, TableNo) VALUES (1, 240, 2401);");
+            // Seated at T1, the pre-order bill is the table's and the next order is printed.
+            Assert.Equal("0", Call("WSiQueue_JSON_SetTableIDFromQueueID", ("iShopID", 240), ("iQueueID", 1), ("iTableID", 2401), ("szDeviceCode", "TAB")));
+            Assert.Equal(JsonValueKind.Object, Json("WSiOrder_JSON_LoadCurrentOrderFromTableID", ("iShopID", 240), ("iTableID", 2401), ("szDeviceCode", "TAB")).GetProperty("xTransaction").ValueKind);
             messages = DeviceMessagesDuring(() => Assert.Equal(0, Json("WSiOrder_JSON_SendTableOrderTransactionFromQueueID", ("iShopID", 240), ("iComputerID", 240), ("iQueueID", 1),
                 ("szDeviceCode", "KIOSK"), ("szJSon_OrderTransData", LatteOrder(240))).GetProperty("iResultID").GetInt32()), 1);
             Assert.Contains("6005 100|240|2401|1|240|0|", messages);
