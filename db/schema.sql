@@ -158,7 +158,7 @@ CREATE TABLE `ProductType` (
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
 -- also spelled: ProductlevelLinkProductGroup
--- optional: every query on it is behind ChkProductGroupLinkShop, which first runs SHOW TABLES LIKE (ClassLibPOS.cs:260); with no rows for the shop, ProductGroup.ProductLevelID is used instead
+-- optional: every query on it is behind ChkProductGroupLinkShop, which first runs SHOW TABLES LIKE; with no rows for the shop, ProductGroup.ProductLevelID is used instead
 CREATE TABLE `ProductLevelLinkProductGroup` (
   `ProductLevelID` INT NOT NULL,
   `ProductGroupID` INT NOT NULL,
@@ -707,7 +707,7 @@ CREATE TABLE `OrderDetail` (
   PRIMARY KEY (`OrderDetailID`, `TransactionID`, `ComputerID`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
--- the seven *Discount columns are summed in WebService_mPOS.3.asmx.cs:314; only EachProductOtherDiscount is inserted, so they need DEFAULT 0 or the sum is NULL
+-- the seven *Discount columns are summed in the bill totals; only EachProductOtherDiscount is inserted, so they need DEFAULT 0 or the sum is NULL
 CREATE TABLE `OrderDiscountDetailFront` (
   `OrderDetailID` INT NOT NULL,
   `TransactionID` INT NOT NULL,
@@ -746,18 +746,6 @@ CREATE TABLE `OrderDiscountDetail` (
   PRIMARY KEY (`OrderDetailID`, `TransactionID`, `ComputerID`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
--- INSERT template defined but never executed (ClassLibOrderTrans.cs:229)
-CREATE TABLE `OrderPromotionDiscountDetail` (
-  `OrderDetailID` INT NOT NULL,
-  `TransactionID` INT NOT NULL,
-  `ComputerID` INT NOT NULL,
-  `TypeID` INT NOT NULL DEFAULT 0,
-  `PriceGroupID` INT NOT NULL DEFAULT 0,
-  `DiscountPrice` DECIMAL(18,4) NOT NULL DEFAULT 0,
-  `PriceAfterDiscount` DECIMAL(18,4) NOT NULL DEFAULT 0,
-  KEY `ix_TransactionID_ComputerID_OrderDetailID` (`TransactionID`, `ComputerID`, `OrderDetailID`)
-) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
-
 CREATE TABLE `OrderCommentLinkFront` (
   `TransactionID` INT NOT NULL,
   `ComputerID` INT NOT NULL,
@@ -771,19 +759,7 @@ CREATE TABLE `OrderCommentLinkFront` (
   PRIMARY KEY (`TransactionID`, `ComputerID`, `OrderDetailID`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
--- INSERT template defined twice, never executed
-CREATE TABLE `OrderCommentDetail` (
-  `TransactionID` INT NOT NULL,
-  `ComputerID` INT NOT NULL,
-  `OrderDetailID` INT NOT NULL,
-  `CommentID` INT NOT NULL DEFAULT 0,
-  `CommentCode` VARCHAR(50) NULL,
-  `Amount` DECIMAL(18,4) NOT NULL DEFAULT 0,
-  `ShopID` INT NOT NULL DEFAULT 0,
-  KEY `ix_TransactionID_ComputerID_OrderDetailID` (`TransactionID`, `ComputerID`, `OrderDetailID`)
-) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
-
--- INSERT template never executed; the SELECT in ClassLibTableQueue.cs:1614 reads Amount and Price
+-- INSERT template never executed; ClassLibTableQueue reads its Amount and Price
 CREATE TABLE `OrderCommentWithPriceDetail` (
   `TransactionID` INT NOT NULL,
   `ComputerID` INT NOT NULL,
@@ -829,16 +805,6 @@ CREATE TABLE `PayDetail` (
   `PaymentVat` DECIMAL(18,4) NOT NULL DEFAULT 0,
   `CardHolderName` VARCHAR(255) NULL,
   `ApproveCode` VARCHAR(50) NULL,
-  PRIMARY KEY (`PayDetailID`, `TransactionID`, `ComputerID`)
-) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
-
--- INSERT template defined but never executed (ClassLibOrderTrans.cs:33)
-CREATE TABLE `PayDetailFront` (
-  `PayDetailID` INT NOT NULL,
-  `TransactionID` INT NOT NULL,
-  `ComputerID` INT NOT NULL,
-  `PayTypeID` INT NOT NULL DEFAULT 0,
-  `Amount` DECIMAL(18,4) NOT NULL DEFAULT 0,
   PRIMARY KEY (`PayDetailID`, `TransactionID`, `ComputerID`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 

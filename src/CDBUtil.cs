@@ -29,36 +29,9 @@ namespace POSMySQL.POSControl
         }
 
         /// <summary>
-        /// Runs a query and returns its rows. A closed connection is opened first, since some
-        /// callers hand in one that was only built.
-        /// </summary>
-        public DataTable List(string szSql, MySqlConnection conn)
-        {
-            if (conn.State != ConnectionState.Open) conn.Open();
-
-            DataTable dtResult = new DataTable();
-            using (MySqlDataAdapter adapter = new MySqlDataAdapter(szSql, conn))
-            {
-                adapter.Fill(dtResult);
-            }
-            return dtResult;
-        }
-
-        /// <summary>
-        /// Runs a statement that returns no rows and gives the number of rows it changed.
-        /// </summary>
-        public int sqlExecute(string szSql, MySqlConnection conn)
-        {
-            if (conn.State != ConnectionState.Open) conn.Open();
-
-            using (MySqlCommand cmd = new MySqlCommand(szSql, conn))
-            {
-                return cmd.ExecuteNonQuery();
-            }
-        }
-
-        /// <summary>
-        /// List with the statement's values passed as parameters (@name in the SQL).
+        /// Runs a query and returns its rows, with the statement's values passed as parameters
+        /// (@name in the SQL). A closed connection is opened first, since some callers hand in
+        /// one that was only built.
         /// </summary>
         public DataTable List(string szSql, MySqlConnection conn, params MySqlParameter[] parameters)
         {
@@ -77,7 +50,8 @@ namespace POSMySQL.POSControl
         }
 
         /// <summary>
-        /// sqlExecute with the statement's values passed as parameters (@name in the SQL).
+        /// Runs a statement that returns no rows and gives the number of rows it changed, with the
+        /// statement's values passed as parameters (@name in the SQL).
         /// </summary>
         public int sqlExecute(string szSql, MySqlConnection conn, params MySqlParameter[] parameters)
         {

@@ -23,7 +23,7 @@ namespace WebService_mPOS
         {
             return "INSERT INTO OrderDetailFront (OrderDetailID, TransactionID, ComputerID, ProductID, ProductSetType, OrderStatusID, SaleMode, Amount, Price, RetailPrice, DiscountAllow, PrinterID, OrderStaffID, OrderComputerID, OrderTableID, VATType, HasServiceCharge, PrintStatus, Comment, StaffID, OrderGroupID, SubmitOrderDateTime) VALUES ";
         }
-        private static string szSql_GetProductInfo = "SELECT * FROM Products WHERE ProductID={0}";
+        internal static string szSql_GetProductInfo = "SELECT * FROM Products WHERE ProductID={0}";
 
         private static string szSql_InsPayDetail = "INSERT INTO PayDetailFront (PayDetailID, TransactionID, ComputerID, PayTypeID, Amount) VALUES ({0}, {1}, {2}, {3}, {4})";
 

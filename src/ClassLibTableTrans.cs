@@ -14,7 +14,22 @@ namespace WebService_mPOS
     /// </summary>
     public class ClassLibTableTrans
     {
-        private static string szSql_GetProductInfo = "SELECT * FROM Products WHERE ProductID={0}";
+        /// <summary>
+        /// A line's product name: its MenuItem name in the language column given ({0}, e.g.
+        /// M.MenuName_0), else MenuName_0, else the product's name (A the line, P its product).
+        /// </summary>
+        internal const string szSql_ProductName = "COALESCE((SELECT MIN(COALESCE(NULLIF({0}, ''), NULLIF(M.MenuName_0, ''))) FROM MenuItem M WHERE M.ProductID=A.ProductID), P.ProductName) AS ProductName";
+
+        /// <summary>
+        /// The bill an order goes to (CreateOrder).
+        /// </summary>
+        private enum OrderBill
+        {
+            Table,
+            SaleMode,
+            QueueTable,
+            QueuePreOrder
+        }
 
         /// <summary>
         /// Adds the order to the table's open bill, or opens one (the caller's computer, the
@@ -23,39 +38,7 @@ namespace WebService_mPOS
         /// </summary>
         public static int CreateTableOrderTransaction(int iShopID, int iComputerID, int iMemberID, int iStaffID, int iTableID, int iCustomerQty, POSData_OderTransInfo xOrderTrans, ref string szError)
         {
-            LogInfo.WriteLogInfo("+ CreateTableOrderTransaction : iShopID=" + iShopID + ", iComputerID=" + iComputerID + ", iTableID=" + iTableID);
-            MySqlConnection conn = ClassLibPOS.GetDatabaseConnection();
-            CDBUtil dbFunc = new CDBUtil();
-            try
-            {
-                DateTime dtSaleDate = ClassLibPOS.GetCurrentSaleDate(conn, dbFunc, iShopID);
-                if (dtSaleDate == DateTime.MinValue)
-                    return Fail(conn, dbFunc, "Not found current sale date. (Shop is end day already / Shop is not opening now.)", ref szError);
-                if (dbFunc.List("SELECT TableID FROM TableNo WHERE TableID=@tableId AND Deleted=0", conn, new MySqlParameter("@tableId", iTableID)).Rows.Count == 0)
-                    return Fail(conn, dbFunc, "TableID not found : " + iTableID, ref szError);
-                if (!CheckProducts(conn, dbFunc, xOrderTrans, ref szError))
-                    return Fail(conn, dbFunc, szError, ref szError);
-
-                int iTransID = 0, iCompID = 0;
-                if (ClassLibPOS.GetTransactionIDFromTableID(conn, dbFunc, iTableID, dtSaleDate, ref iTransID, ref iCompID))
-                {
-                    iCompID = iComputerID;
-                    iTransID = NewTableTransaction(conn, dbFunc, iShopID, iComputerID, iMemberID, iStaffID, iTableID, iCustomerQty, dtSaleDate, xOrderTrans.szTransNote);
-                }
-
-                int iPrintToKitchen = ClassLibPOS.GetPrintToKitchen(conn, dbFunc, iComputerID);
-                AddOrderLines(conn, dbFunc, iShopID, iComputerID, iStaffID, iTableID, iTransID, iCompID, 1, iPrintToKitchen, xOrderTrans);
-                if (iPrintToKitchen == 1) PrintToKitchen(iComputerID, iTableID, iTransID, iCompID, iStaffID);
-
-                dbFunc.CloseConnection(conn);
-                conn.Close();
-                return iTransID;
-            }
-            catch (Exception ex)
-            {
-                LogInfo.WriteLogInfo("- Error!...CreateTableOrderTransaction\r\n" + ex);
-                return Fail(conn, dbFunc, ex.Message, ref szError);
-            }
+            return CreateOrder(OrderBill.Table, iShopID, iComputerID, iMemberID, iStaffID, iTableID, 1, iCustomerQty, "", 0, xOrderTrans, ref szError);
         }
 
         /// <summary>
@@ -63,31 +46,7 @@ namespace WebService_mPOS
         /// </summary>
         public static int CreateSaleModeOrderTransaction(int iShopID, int iComputerID, int iMemberID, int iStaffID, int iSaleMode, int iCustomerQty, POSData_OderTransInfo xOrderTrans, ref string szError)
         {
-            LogInfo.WriteLogInfo("+ CreateSaleModeOrderTransaction : iShopID=" + iShopID + ", iComputerID=" + iComputerID + ", iSaleMode=" + iSaleMode);
-            MySqlConnection conn = ClassLibPOS.GetDatabaseConnection();
-            CDBUtil dbFunc = new CDBUtil();
-            try
-            {
-                DateTime dtSaleDate = ClassLibPOS.GetCurrentSaleDate(conn, dbFunc, iShopID);
-                if (dtSaleDate == DateTime.MinValue)
-                    return Fail(conn, dbFunc, "Not found current sale date. (Shop is end day already / Shop is not opening now.)", ref szError);
-                if (!CheckProducts(conn, dbFunc, xOrderTrans, ref szError))
-                    return Fail(conn, dbFunc, szError, ref szError);
-
-                int iTransID = NewTransaction(conn, dbFunc, iShopID, iComputerID, iMemberID, iStaffID, 0, iCustomerQty, iSaleMode, dtSaleDate, 1, "", xOrderTrans.szTransNote);
-                int iPrintToKitchen = iSaleMode > 1 ? ClassLibPOS.GetSaleModePrintToKitchen(conn, dbFunc, iShopID, iSaleMode) : ClassLibPOS.GetPrintToKitchen(conn, dbFunc, iComputerID);
-                AddOrderLines(conn, dbFunc, iShopID, iComputerID, iStaffID, 0, iTransID, iComputerID, iSaleMode, iPrintToKitchen, xOrderTrans);
-                if (iPrintToKitchen == 1) PrintToKitchen(iComputerID, 0, iTransID, iComputerID, iStaffID);
-
-                dbFunc.CloseConnection(conn);
-                conn.Close();
-                return iTransID;
-            }
-            catch (Exception ex)
-            {
-                LogInfo.WriteLogInfo("- Error!...CreateSaleModeOrderTransaction\r\n" + ex);
-                return Fail(conn, dbFunc, ex.Message, ref szError);
-            }
+            return CreateOrder(OrderBill.SaleMode, iShopID, iComputerID, iMemberID, iStaffID, 0, iSaleMode, iCustomerQty, "", 0, xOrderTrans, ref szError);
         }
 
         /// <summary>
@@ -97,7 +56,7 @@ namespace WebService_mPOS
         /// </summary>
         public static int CreateTableOrderTransactionFromQueueID(int iShopID, int iComputerID, string szRefCode, int iQueueID, POSData_OderTransInfo xOrderTrans, ref string szError)
         {
-            return CreateQueueOrder(iShopID, iComputerID, 0, szRefCode, iQueueID, true, xOrderTrans, ref szError);
+            return CreateOrder(OrderBill.QueueTable, iShopID, iComputerID, 0, 0, 0, 1, 0, szRefCode, iQueueID, xOrderTrans, ref szError);
         }
 
         /// <summary>
@@ -108,54 +67,109 @@ namespace WebService_mPOS
         /// </summary>
         public static int CreatePreOrderTableTransactionFromQueueID(int iShopID, int iComputerID, int iStaffID, string szRefCode, int iQueueID, POSData_OderTransInfo xOrderTrans, ref string szError)
         {
-            return CreateQueueOrder(iShopID, iComputerID, iStaffID, szRefCode, iQueueID, false, xOrderTrans, ref szError);
+            return CreateOrder(OrderBill.QueuePreOrder, iShopID, iComputerID, 0, iStaffID, 0, 1, 0, szRefCode, iQueueID, xOrderTrans, ref szError);
         }
 
-        private static int CreateQueueOrder(int iShopID, int iComputerID, int iStaffID, string szRefCode, int iQueueID, bool bToTable, POSData_OderTransInfo xOrderTrans, ref string szError)
+        /// <summary>
+        /// Writes an order on the shop's sale date, once its table or queue and its products are
+        /// found, to the bill that eBill names, and prints it to the kitchen where the computer
+        /// or the sale mode asks for it. The bill's transaction ID, or -1 and the reason in szError.
+        /// </summary>
+        private static int CreateOrder(OrderBill eBill, int iShopID, int iComputerID, int iMemberID, int iStaffID, int iTableID, int iSaleMode, int iCustomerQty,
+            string szRefCode, int iQueueID, POSData_OderTransInfo xOrderTrans, ref string szError)
         {
-            LogInfo.WriteLogInfo("+ CreateQueueOrder : iShopID=" + iShopID + ", szRefCode=" + szRefCode + ", iQueueID=" + iQueueID + ", bToTable=" + bToTable);
+            LogInfo.WriteLogInfo("+ CreateOrder (" + eBill + ") : iShopID=" + iShopID + ", iComputerID=" + iComputerID + ", iTableID=" + iTableID + ", iSaleMode=" + iSaleMode
+                + ", szRefCode=" + szRefCode + ", iQueueID=" + iQueueID);
             MySqlConnection conn = ClassLibPOS.GetDatabaseConnection();
             CDBUtil dbFunc = new CDBUtil();
             try
             {
+                string szReason = "";
+                DataTable dtQueue = null;
                 DateTime dtSaleDate = ClassLibPOS.GetCurrentSaleDate(conn, dbFunc, iShopID);
                 if (dtSaleDate == DateTime.MinValue)
-                    return Fail(conn, dbFunc, "Not found current sale date. (Shop is end day already / Shop is not opening now.)", ref szError);
-                DataTable dtQueue = !string.IsNullOrEmpty(szRefCode)
-                    ? dbFunc.List("SELECT * FROM QueueCustomerFront WHERE ShopID=@shopId AND QueueNote=@refCode", conn, new MySqlParameter("@shopId", iShopID), new MySqlParameter("@refCode", szRefCode))
-                    : dbFunc.List("SELECT * FROM QueueCustomerFront WHERE ShopID=@shopId AND QueueID=@queueId", conn, new MySqlParameter("@shopId", iShopID), new MySqlParameter("@queueId", iQueueID));
-                if (dtQueue.Rows.Count == 0)
-                    return Fail(conn, dbFunc, "Queue not found : " + (!string.IsNullOrEmpty(szRefCode) ? szRefCode : iQueueID.ToString()), ref szError);
-                if (!CheckProducts(conn, dbFunc, xOrderTrans, ref szError))
-                    return Fail(conn, dbFunc, szError, ref szError);
-
-                DataRow drQueue = dtQueue.Rows[0];
-                int iTransID = int.Parse(drQueue["TransactionID"].ToString());
-                int iCompID = int.Parse(drQueue["ComputerID"].ToString());
-                int iTableID = 0;
-                if (iTransID > 0 && bToTable)
                 {
-                    DataTable dtTrans = dbFunc.List("SELECT TableID FROM OrderTransactionFront WHERE TransactionID=@transId AND ComputerID=@compId", conn,
-                        new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID));
-                    if (dtTrans.Rows.Count > 0) iTableID = int.Parse(dtTrans.Rows[0][0].ToString());
-                    if (iTableID > 0) ClassLibPOS.GetTransactionIDFromTableID(conn, dbFunc, iTableID, dtSaleDate, ref iTransID, ref iCompID);
+                    szReason = "Not found current sale date. (Shop is end day already / Shop is not opening now.)";
                 }
-                else if (iTransID == 0)
+                else if (eBill == OrderBill.Table)
                 {
-                    iCompID = iComputerID;
-                    string szQueueName = ClassLibTableQueue.szListGroupPrefix[int.Parse(drQueue["QueueGroupID"].ToString())] + drQueue["QueueIndex"];
-                    iTransID = NewTransaction(conn, dbFunc, iShopID, iComputerID, 0, iStaffID, 0, int.Parse(drQueue["NoOfCustomer"].ToString()), 1, dtSaleDate,
-                        (int)POSData_ModuleProgram.TransactionStatus.NotComplete, szQueueName, drQueue["QueueNote"].ToString());
-                    dbFunc.sqlExecute("UPDATE QueueCustomerFront SET TransactionID=@transId, ComputerID=@compId, UpdateDateTime=@now WHERE ShopID=@shopId AND QueueID=@queueId", conn,
-                        new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@now", DateTime.Now),
-                        new MySqlParameter("@shopId", iShopID), new MySqlParameter("@queueId", drQueue["QueueID"]));
-                    // No table yet: seating the party points this row at its table.
-                    dbFunc.sqlExecute("INSERT INTO TableNoForOrder (TransactionID, ComputerID, TableNo, HistoryTrack) VALUES (@transId, @compId, 0, 0)", conn,
-                        new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID));
+                    if (dbFunc.List("SELECT TableID FROM TableNo WHERE TableID=@tableId AND Deleted=0", conn, new MySqlParameter("@tableId", iTableID)).Rows.Count == 0)
+                        szReason = "TableID not found : " + iTableID;
+                }
+                else if (eBill != OrderBill.SaleMode)
+                {
+                    if (!string.IsNullOrEmpty(szRefCode))
+                    {
+                        dtQueue = dbFunc.List("SELECT * FROM QueueCustomerFront WHERE ShopID=@shopId AND QueueNote=@refCode", conn,
+                            new MySqlParameter("@shopId", iShopID), new MySqlParameter("@refCode", szRefCode));
+                        if (dtQueue.Rows.Count == 0) szReason = "Queue not found : " + szRefCode;
+                    }
+                    else
+                    {
+                        dtQueue = dbFunc.List("SELECT * FROM QueueCustomerFront WHERE ShopID=@shopId AND QueueID=@queueId", conn,
+                            new MySqlParameter("@shopId", iShopID), new MySqlParameter("@queueId", iQueueID));
+                        if (dtQueue.Rows.Count == 0) szReason = "Queue not found : " + iQueueID;
+                    }
+                }
+                if (szReason == "") szReason = CheckProducts(conn, dbFunc, xOrderTrans);
+                if (szReason != "")
+                {
+                    LogInfo.WriteLogInfo("- Error!..." + szReason);
+                    szError = szReason;
+                    dbFunc.CloseConnection(conn);
+                    conn.Close();
+                    return -1;
                 }
 
-                int iPrintToKitchen = iTableID > 0 ? ClassLibPOS.GetPrintToKitchen(conn, dbFunc, iComputerID) : 0;
-                AddOrderLines(conn, dbFunc, iShopID, iComputerID, iStaffID, iTableID, iTransID, iCompID, 1, iPrintToKitchen, xOrderTrans);
+                int iTransID = 0;
+                int iCompID = iComputerID;
+                int iPrintToKitchen = 0;
+                if (eBill == OrderBill.Table)
+                {
+                    if (ClassLibPOS.GetTransactionIDFromTableID(conn, dbFunc, iTableID, dtSaleDate, ref iTransID, ref iCompID))
+                    {
+                        iCompID = iComputerID;
+                        iTransID = NewTableTransaction(conn, dbFunc, iShopID, iComputerID, iMemberID, iStaffID, iTableID, iCustomerQty, dtSaleDate, xOrderTrans.szTransNote);
+                    }
+                    iPrintToKitchen = ClassLibPOS.GetPrintToKitchen(conn, dbFunc, iComputerID);
+                }
+                else if (eBill == OrderBill.SaleMode)
+                {
+                    iTransID = NewTransaction(conn, dbFunc, iShopID, iComputerID, iMemberID, iStaffID, 0, iCustomerQty, iSaleMode, dtSaleDate, 1, "", xOrderTrans.szTransNote);
+                    if (iSaleMode > 1)
+                        iPrintToKitchen = ClassLibPOS.GetSaleModePrintToKitchen(conn, dbFunc, iShopID, iSaleMode);
+                    else
+                        iPrintToKitchen = ClassLibPOS.GetPrintToKitchen(conn, dbFunc, iComputerID);
+                }
+                else
+                {
+                    DataRow drQueue = dtQueue.Rows[0];
+                    iTransID = int.Parse(drQueue["TransactionID"].ToString());
+                    iCompID = int.Parse(drQueue["ComputerID"].ToString());
+                    if (iTransID > 0 && eBill == OrderBill.QueueTable)
+                    {
+                        DataTable dtTrans = dbFunc.List("SELECT TableID FROM OrderTransactionFront WHERE TransactionID=@transId AND ComputerID=@compId", conn,
+                            new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID));
+                        if (dtTrans.Rows.Count > 0) iTableID = int.Parse(dtTrans.Rows[0]["TableID"].ToString());
+                        if (iTableID > 0) ClassLibPOS.GetTransactionIDFromTableID(conn, dbFunc, iTableID, dtSaleDate, ref iTransID, ref iCompID);
+                    }
+                    else if (iTransID == 0)
+                    {
+                        iCompID = iComputerID;
+                        string szQueueName = ClassLibTableQueue.szListGroupPrefix[int.Parse(drQueue["QueueGroupID"].ToString())] + drQueue["QueueIndex"].ToString();
+                        iTransID = NewTransaction(conn, dbFunc, iShopID, iComputerID, 0, iStaffID, 0, int.Parse(drQueue["NoOfCustomer"].ToString()), 1, dtSaleDate,
+                            (int)POSData_ModuleProgram.TransactionStatus.NotComplete, szQueueName, drQueue["QueueNote"].ToString());
+                        dbFunc.sqlExecute("UPDATE QueueCustomerFront SET TransactionID=@transId, ComputerID=@compId, UpdateDateTime=@now WHERE ShopID=@shopId AND QueueID=@queueId", conn,
+                            new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@now", DateTime.Now),
+                            new MySqlParameter("@shopId", iShopID), new MySqlParameter("@queueId", drQueue["QueueID"]));
+                        // No table yet: seating the party points this row at its table.
+                        dbFunc.sqlExecute("INSERT INTO TableNoForOrder (TransactionID, ComputerID, TableNo, HistoryTrack) VALUES (@transId, @compId, 0, 0)", conn,
+                            new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID));
+                    }
+                    if (iTableID > 0) iPrintToKitchen = ClassLibPOS.GetPrintToKitchen(conn, dbFunc, iComputerID);
+                }
+
+                AddOrderLines(conn, dbFunc, iShopID, iComputerID, iStaffID, iTableID, iTransID, iCompID, iSaleMode, iPrintToKitchen, xOrderTrans);
                 if (iPrintToKitchen == 1) PrintToKitchen(iComputerID, iTableID, iTransID, iCompID, iStaffID);
 
                 dbFunc.CloseConnection(conn);
@@ -164,8 +178,11 @@ namespace WebService_mPOS
             }
             catch (Exception ex)
             {
-                LogInfo.WriteLogInfo("- Error!...CreateQueueOrder\r\n" + ex);
-                return Fail(conn, dbFunc, ex.Message, ref szError);
+                LogInfo.WriteLogInfo("- Error!...CreateOrder\r\n" + ex);
+                szError = ex.Message;
+                dbFunc.CloseConnection(conn);
+                conn.Close();
+                return -1;
             }
         }
 
@@ -214,14 +231,25 @@ namespace WebService_mPOS
             {
                 int iTransID = 0, iCompID = 0;
                 if (WebManageTransaction.POSWebManageTransaction.GetOpenTransactionIDComputerIDFromTableID(dbFunc, conn, iShopID, iCurTableID, ref iTransID, ref iCompID, ref szError) != 0)
-                    return Fail(conn, dbFunc, szError, ref szError) > 0;
+                {
+                    LogInfo.WriteLogInfo("- Error!...ChangeMoveTable : " + szError);
+                    dbFunc.CloseConnection(conn);
+                    conn.Close();
+                    return false;
+                }
                 DataTable dtTable = dbFunc.List("SELECT Status FROM TableNo WHERE TableID=@tableId AND Deleted=0", conn, new MySqlParameter("@tableId", iMoveToTableID));
-                if (dtTable.Rows.Count == 0 || int.Parse(dtTable.Rows[0][0].ToString()) != 0)
-                    return Fail(conn, dbFunc, "TableID " + iMoveToTableID + " is not free.", ref szError) > 0;
+                if (dtTable.Rows.Count == 0 || int.Parse(dtTable.Rows[0]["Status"].ToString()) != 0)
+                {
+                    szError = "TableID " + iMoveToTableID + " is not free.";
+                    LogInfo.WriteLogInfo("- Error!...ChangeMoveTable : " + szError);
+                    dbFunc.CloseConnection(conn);
+                    conn.Close();
+                    return false;
+                }
 
-                string szBill = "WHERE TransactionID=" + iTransID + " AND ComputerID=" + iCompID;
-                dbFunc.sqlExecute("UPDATE OrderTransactionFront SET TableID=@tableId " + szBill, conn, new MySqlParameter("@tableId", iMoveToTableID));
-                dbFunc.sqlExecute("UPDATE TableNoForOrder SET TableNo=@tableId " + szBill, conn, new MySqlParameter("@tableId", iMoveToTableID));
+                MySqlParameter[] pMove = new MySqlParameter[] { new MySqlParameter("@tableId", iMoveToTableID), new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID) };
+                dbFunc.sqlExecute("UPDATE OrderTransactionFront SET TableID=@tableId WHERE TransactionID=@transId AND ComputerID=@compId", conn, pMove);
+                dbFunc.sqlExecute("UPDATE TableNoForOrder SET TableNo=@tableId WHERE TransactionID=@transId AND ComputerID=@compId", conn, pMove);
                 dbFunc.sqlExecute("UPDATE TableNo SET Status=1 WHERE TableID=@tableId", conn, new MySqlParameter("@tableId", iMoveToTableID));
                 dbFunc.sqlExecute("UPDATE TableNo SET Status=0 WHERE TableID=@tableId", conn, new MySqlParameter("@tableId", iCurTableID));
                 AddReasons(conn, dbFunc, iTransID, iCompID, 0, iCurTableID, iReasonIDs, szReason, iStaffID);
@@ -233,7 +261,10 @@ namespace WebService_mPOS
             catch (Exception ex)
             {
                 LogInfo.WriteLogInfo("- Error!...ChangeMoveTable\r\n" + ex);
-                return Fail(conn, dbFunc, ex.Message, ref szError) > 0;
+                szError = ex.Message;
+                dbFunc.CloseConnection(conn);
+                conn.Close();
+                return false;
             }
         }
 
@@ -252,9 +283,20 @@ namespace WebService_mPOS
                 int iTransID = 0, iCompID = 0, iToTransID = 0, iToCompID = 0;
                 if (WebManageTransaction.POSWebManageTransaction.GetOpenTransactionIDComputerIDFromTableID(dbFunc, conn, iShopID, iCurTableID, ref iTransID, ref iCompID, ref szError) != 0
                     || WebManageTransaction.POSWebManageTransaction.GetOpenTransactionIDComputerIDFromTableID(dbFunc, conn, iShopID, iMergeToTableID, ref iToTransID, ref iToCompID, ref szError) != 0)
-                    return Fail(conn, dbFunc, szError, ref szError) > 0;
+                {
+                    LogInfo.WriteLogInfo("- Error!...MergeTable : " + szError);
+                    dbFunc.CloseConnection(conn);
+                    conn.Close();
+                    return false;
+                }
                 if (iTransID == iToTransID && iCompID == iToCompID)
-                    return Fail(conn, dbFunc, "Both tables hold the same bill.", ref szError) > 0;
+                {
+                    szError = "Both tables hold the same bill.";
+                    LogInfo.WriteLogInfo("- Error!...MergeTable : " + szError);
+                    dbFunc.CloseConnection(conn);
+                    conn.Close();
+                    return false;
+                }
 
                 JoinBill(conn, dbFunc, iTransID, iCompID, iToTransID, iToCompID, iMergeToTableID);
                 dbFunc.sqlExecute("UPDATE TableNo SET Status=0 WHERE TableID=@tableId", conn, new MySqlParameter("@tableId", iCurTableID));
@@ -267,7 +309,10 @@ namespace WebService_mPOS
             catch (Exception ex)
             {
                 LogInfo.WriteLogInfo("- Error!...MergeTable\r\n" + ex);
-                return Fail(conn, dbFunc, ex.Message, ref szError) > 0;
+                szError = ex.Message;
+                dbFunc.CloseConnection(conn);
+                conn.Close();
+                return false;
             }
         }
 
@@ -286,12 +331,24 @@ namespace WebService_mPOS
             {
                 int iTransID = 0, iCompID = 0, iToTransID = 0, iToCompID = 0;
                 if (WebManageTransaction.POSWebManageTransaction.GetOpenTransactionIDComputerIDFromTableID(dbFunc, conn, iShopID, iFromTableID, ref iTransID, ref iCompID, ref szError) != 0)
-                    return Fail(conn, dbFunc, szError, ref szError) > 0;
-                string szBill = " WHERE TransactionID=" + iTransID + " AND ComputerID=" + iCompID + " AND OrderDetailID=@orderId";
+                {
+                    LogInfo.WriteLogInfo("- Error!...MoveSomeMenuToOtherTable : " + szError);
+                    dbFunc.CloseConnection(conn);
+                    conn.Close();
+                    return false;
+                }
+                string szLine = " WHERE TransactionID=@transId AND ComputerID=@compId AND OrderDetailID=@orderId";
                 foreach (Data_OrderAndAmount xItem in listMoveItem)
                 {
-                    if (dbFunc.List("SELECT OrderDetailID FROM OrderDetailFront" + szBill + " AND OrderStatusID<3", conn, new MySqlParameter("@orderId", xItem.iOrderID)).Rows.Count == 0)
-                        return Fail(conn, dbFunc, "Order line not found : " + xItem.iOrderID, ref szError) > 0;
+                    if (dbFunc.List("SELECT OrderDetailID FROM OrderDetailFront" + szLine + " AND OrderStatusID<3", conn,
+                        new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@orderId", xItem.iOrderID)).Rows.Count == 0)
+                    {
+                        szError = "Order line not found : " + xItem.iOrderID;
+                        LogInfo.WriteLogInfo("- Error!...MoveSomeMenuToOtherTable : " + szError);
+                        dbFunc.CloseConnection(conn);
+                        conn.Close();
+                        return false;
+                    }
                 }
                 DateTime dtSaleDate = ClassLibPOS.GetCurrentSaleDate(conn, dbFunc, iShopID);
                 if (ClassLibPOS.GetTransactionIDFromTableID(conn, dbFunc, iToTableID, dtSaleDate, ref iToTransID, ref iToCompID))
@@ -301,37 +358,42 @@ namespace WebService_mPOS
                 }
 
                 int iNewOrderID = GetLastOrderDetailID(conn, dbFunc, iToTransID, iToCompID);
-                string szTo = "TransactionID=" + iToTransID + ", ComputerID=" + iToCompID;
                 foreach (Data_OrderAndAmount xItem in listMoveItem)
                 {
-                    decimal fLineAmount = decimal.Parse(dbFunc.List("SELECT Amount FROM OrderDetailFront" + szBill, conn, new MySqlParameter("@orderId", xItem.iOrderID)).Rows[0][0].ToString());
-                    int iOrderID = xItem.iOrderID, iNewID = ++iNewOrderID;
-                    decimal fPart = xItem.fAmount / fLineAmount;
-                    MySqlParameter[] Keys() => new[] { new MySqlParameter("@orderId", iOrderID), new MySqlParameter("@newId", iNewID), new MySqlParameter("@part", fPart) };
+                    DataTable dtLine = dbFunc.List("SELECT Amount FROM OrderDetailFront" + szLine, conn,
+                        new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@orderId", xItem.iOrderID));
+                    decimal fLineAmount = decimal.Parse(dtLine.Rows[0]["Amount"].ToString());
+                    int iNewID = ++iNewOrderID;
+                    MySqlParameter[] pMove = new MySqlParameter[] {
+                        new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@orderId", xItem.iOrderID),
+                        new MySqlParameter("@toTransId", iToTransID), new MySqlParameter("@toCompId", iToCompID), new MySqlParameter("@toTableId", iToTableID),
+                        new MySqlParameter("@newId", iNewID), new MySqlParameter("@part", xItem.fAmount / fLineAmount) };
                     if (xItem.fAmount <= 0 || xItem.fAmount >= fLineAmount)
                     {
-                        dbFunc.sqlExecute("UPDATE OrderDetailFront SET " + szTo + ", OrderDetailID=@newId, OrderTableID=" + iToTableID + szBill, conn, Keys());
-                        dbFunc.sqlExecute("UPDATE OrderDiscountDetailFront SET " + szTo + ", OrderDetailID=@newId" + szBill, conn, Keys());
-                        foreach (DataRow drComment in dbFunc.List("SELECT OrderDetailID FROM OrderCommentLinkFront WHERE TransactionID=" + iTransID + " AND ComputerID=" + iCompID
-                            + " AND CommentForOrderID=@orderId", conn, Keys()).Rows)
+                        dbFunc.sqlExecute("UPDATE OrderDetailFront SET TransactionID=@toTransId, ComputerID=@toCompId, OrderDetailID=@newId, OrderTableID=@toTableId" + szLine, conn, pMove);
+                        dbFunc.sqlExecute("UPDATE OrderDiscountDetailFront SET TransactionID=@toTransId, ComputerID=@toCompId, OrderDetailID=@newId" + szLine, conn, pMove);
+                        DataTable dtComment = dbFunc.List("SELECT OrderDetailID FROM OrderCommentLinkFront WHERE TransactionID=@transId AND ComputerID=@compId AND CommentForOrderID=@orderId", conn, pMove);
+                        foreach (DataRow drComment in dtComment.Rows)
                         {
-                            dbFunc.sqlExecute("UPDATE OrderCommentLinkFront SET " + szTo + ", OrderDetailID=@newCommentId, CommentForOrderID=@newId" + szBill, conn,
-                                new MySqlParameter("@orderId", drComment[0]), new MySqlParameter("@newCommentId", ++iNewOrderID), new MySqlParameter("@newId", iNewID));
+                            dbFunc.sqlExecute("UPDATE OrderCommentLinkFront SET TransactionID=@toTransId, ComputerID=@toCompId, OrderDetailID=@newCommentId, CommentForOrderID=@newId" + szLine, conn,
+                                new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@orderId", drComment["OrderDetailID"]),
+                                new MySqlParameter("@toTransId", iToTransID), new MySqlParameter("@toCompId", iToCompID),
+                                new MySqlParameter("@newCommentId", ++iNewOrderID), new MySqlParameter("@newId", iNewID));
                         }
                     }
                     else
                     {
                         dbFunc.sqlExecute("INSERT INTO OrderDetailFront (OrderDetailID, TransactionID, ComputerID, ProductID, ProductSetType, OrderStatusID, SaleMode, Amount, Price, "
                             + "RetailPrice, OrderStaffID, OrderComputerID, DiscountAllow, PrinterID, OrderTableID, VATType, HasServiceCharge, PrintStatus, Comment, StaffID, OrderGroupID, "
-                            + "SubmitOrderDateTime, ProcessID) SELECT @newId, " + iToTransID + ", " + iToCompID + ", ProductID, ProductSetType, OrderStatusID, SaleMode, Amount*@part, Price, "
-                            + "RetailPrice, OrderStaffID, OrderComputerID, DiscountAllow, PrinterID, " + iToTableID + ", VATType, HasServiceCharge, PrintStatus, Comment, StaffID, OrderGroupID, "
-                            + "SubmitOrderDateTime, ProcessID FROM OrderDetailFront" + szBill, conn, Keys());
+                            + "SubmitOrderDateTime, ProcessID) SELECT @newId, @toTransId, @toCompId, ProductID, ProductSetType, OrderStatusID, SaleMode, Amount*@part, Price, "
+                            + "RetailPrice, OrderStaffID, OrderComputerID, DiscountAllow, PrinterID, @toTableId, VATType, HasServiceCharge, PrintStatus, Comment, StaffID, OrderGroupID, "
+                            + "SubmitOrderDateTime, ProcessID FROM OrderDetailFront" + szLine, conn, pMove);
                         dbFunc.sqlExecute("INSERT INTO OrderDiscountDetailFront (OrderDetailID, TransactionID, ComputerID, FoodID, EachProductOtherDiscount, SalePrice, TotalRetailPrice, TotalPrice) "
-                            + "SELECT @newId, " + iToTransID + ", " + iToCompID + ", FoodID, EachProductOtherDiscount*@part, SalePrice*@part, TotalRetailPrice*@part, TotalPrice*@part "
-                            + "FROM OrderDiscountDetailFront" + szBill, conn, Keys());
-                        dbFunc.sqlExecute("UPDATE OrderDetailFront SET Amount=Amount*(1-@part)" + szBill, conn, Keys());
+                            + "SELECT @newId, @toTransId, @toCompId, FoodID, EachProductOtherDiscount*@part, SalePrice*@part, TotalRetailPrice*@part, TotalPrice*@part "
+                            + "FROM OrderDiscountDetailFront" + szLine, conn, pMove);
+                        dbFunc.sqlExecute("UPDATE OrderDetailFront SET Amount=Amount*(1-@part)" + szLine, conn, pMove);
                         dbFunc.sqlExecute("UPDATE OrderDiscountDetailFront SET EachProductOtherDiscount=EachProductOtherDiscount*(1-@part), SalePrice=SalePrice*(1-@part), "
-                            + "TotalRetailPrice=TotalRetailPrice*(1-@part), TotalPrice=TotalPrice*(1-@part)" + szBill, conn, Keys());
+                            + "TotalRetailPrice=TotalRetailPrice*(1-@part), TotalPrice=TotalPrice*(1-@part)" + szLine, conn, pMove);
                     }
                     AddReasons(conn, dbFunc, iToTransID, iToCompID, iNewID, iFromTableID, iReasonIDs, szReason, iStaffID);
                 }
@@ -343,7 +405,10 @@ namespace WebService_mPOS
             catch (Exception ex)
             {
                 LogInfo.WriteLogInfo("- Error!...MoveSomeMenuToOtherTable\r\n" + ex);
-                return Fail(conn, dbFunc, ex.Message, ref szError) > 0;
+                szError = ex.Message;
+                dbFunc.CloseConnection(conn);
+                conn.Close();
+                return false;
             }
         }
 
@@ -360,17 +425,31 @@ namespace WebService_mPOS
             {
                 int iTransID = 0, iCompID = 0;
                 if (WebManageTransaction.POSWebManageTransaction.GetOpenTransactionIDComputerIDFromTableID(dbFunc, conn, iShopID, iTableID, ref iTransID, ref iCompID, ref szError) != 0)
-                    return Fail(conn, dbFunc, szError, ref szError) > 0;
-                string szLine = "FROM OrderDetailFront WHERE TransactionID=" + iTransID + " AND ComputerID=" + iCompID + " AND OrderDetailID=@orderId AND OrderStatusID<3";
-                foreach (int iOrderID in iOrderIDs ?? new int[0])
                 {
-                    if (dbFunc.List("SELECT OrderDetailID " + szLine, conn, new MySqlParameter("@orderId", iOrderID)).Rows.Count == 0)
-                        return Fail(conn, dbFunc, "Order line not found : " + iOrderID, ref szError) > 0;
+                    LogInfo.WriteLogInfo("- Error!...TableDeleteMenuItems : " + szError);
+                    dbFunc.CloseConnection(conn);
+                    conn.Close();
+                    return false;
                 }
-                foreach (int iOrderID in iOrderIDs ?? new int[0])
+                // The caller passes null for an empty list.
+                if (iOrderIDs == null) iOrderIDs = new int[] { };
+                string szLine = " WHERE TransactionID=@transId AND ComputerID=@compId AND OrderDetailID=@orderId";
+                foreach (int iOrderID in iOrderIDs)
                 {
-                    dbFunc.sqlExecute("UPDATE OrderDetailFront SET OrderStatusID=99 WHERE TransactionID=" + iTransID + " AND ComputerID=" + iCompID + " AND OrderDetailID=@orderId", conn,
-                        new MySqlParameter("@orderId", iOrderID));
+                    if (dbFunc.List("SELECT OrderDetailID FROM OrderDetailFront" + szLine + " AND OrderStatusID<3", conn,
+                        new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@orderId", iOrderID)).Rows.Count == 0)
+                    {
+                        szError = "Order line not found : " + iOrderID;
+                        LogInfo.WriteLogInfo("- Error!...TableDeleteMenuItems : " + szError);
+                        dbFunc.CloseConnection(conn);
+                        conn.Close();
+                        return false;
+                    }
+                }
+                foreach (int iOrderID in iOrderIDs)
+                {
+                    dbFunc.sqlExecute("UPDATE OrderDetailFront SET OrderStatusID=99" + szLine, conn,
+                        new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@orderId", iOrderID));
                     AddReasons(conn, dbFunc, iTransID, iCompID, iOrderID, iTableID, iReasonIDs, szReason, iStaffID);
                 }
 
@@ -381,7 +460,10 @@ namespace WebService_mPOS
             catch (Exception ex)
             {
                 LogInfo.WriteLogInfo("- Error!...TableDeleteMenuItems\r\n" + ex);
-                return Fail(conn, dbFunc, ex.Message, ref szError) > 0;
+                szError = ex.Message;
+                dbFunc.CloseConnection(conn);
+                conn.Close();
+                return false;
             }
         }
 
@@ -398,8 +480,19 @@ namespace WebService_mPOS
             {
                 int iTransID = 0, iCompID = 0;
                 if (WebManageTransaction.POSWebManageTransaction.GetOpenTransactionIDComputerIDFromTableID(dbFunc, conn, iShopID, iTableID, ref iTransID, ref iCompID, ref szError) != 0)
-                    return Fail(conn, dbFunc, szError, ref szError) > 0;
-                listProcess = ReadOrderProcess<KDSData_OrderProcessInfo>(conn, dbFunc, iTransID, iCompID, iSortBy == 1);
+                {
+                    LogInfo.WriteLogInfo("- Error!...GetKdsOrderProcessDetail : " + szError);
+                    dbFunc.CloseConnection(conn);
+                    conn.Close();
+                    return false;
+                }
+                listProcess = new List<KDSData_OrderProcessInfo>();
+                foreach (DataRow dr in ListOrderProcess(conn, dbFunc, iTransID, iCompID, iSortBy == 1).Rows)
+                {
+                    KDSData_OrderProcessInfo xProcess = new KDSData_OrderProcessInfo();
+                    SetOrderProcess(conn, dbFunc, dr, xProcess);
+                    listProcess.Add(xProcess);
+                }
 
                 dbFunc.CloseConnection(conn);
                 conn.Close();
@@ -408,49 +501,53 @@ namespace WebService_mPOS
             catch (Exception ex)
             {
                 LogInfo.WriteLogInfo("- Error!...GetKdsOrderProcessDetail\r\n" + ex);
-                return Fail(conn, dbFunc, ex.Message, ref szError) > 0;
+                szError = ex.Message;
+                dbFunc.CloseConnection(conn);
+                conn.Close();
+                return false;
             }
         }
 
         /// <summary>
         /// The live lines of a bill with their kitchen state (OrderDetailFront's ProcessID in
         /// OrderProcessDetailFront), by line or by the time they were sent; a line's order round
-        /// counts the bill's send times up to its own.
+        /// (RoundNo) counts the bill's send times up to its own.
         /// </summary>
-        internal static List<T> ReadOrderProcess<T>(MySqlConnection conn, CDBUtil dbFunc, int iTransID, int iCompID, bool bBySubmitTime) where T : KDSData_OrderProcessInfo, new()
+        internal static DataTable ListOrderProcess(MySqlConnection conn, CDBUtil dbFunc, int iTransID, int iCompID, bool bBySubmitTime)
         {
-            DataTable dtLines = dbFunc.List("SELECT A.*, COALESCE((SELECT MIN(M.MenuName_0) FROM MenuItem M WHERE M.ProductID=A.ProductID), P.ProductName) AS ProductName, "
+            string szOrderBy = bBySubmitTime ? "ORDER BY A.SubmitOrderDateTime, A.OrderDetailID" : "ORDER BY A.OrderDetailID";
+            return dbFunc.List("SELECT A.*, " + string.Format(szSql_ProductName, "M.MenuName_0") + ", "
                 + "E.ProcessStatusID, E.SubmitOrderDateTime AS ProcessSubmitDateTime, E.FinishDateTime, (SELECT COUNT(DISTINCT B.SubmitOrderDateTime) FROM OrderDetailFront B "
                 + "WHERE B.TransactionID=A.TransactionID AND B.ComputerID=A.ComputerID AND B.SubmitOrderDateTime<=A.SubmitOrderDateTime) AS RoundNo "
                 + "FROM OrderDetailFront A LEFT JOIN Products P ON P.ProductID=A.ProductID LEFT JOIN OrderProcessDetailFront E ON E.ProcessID=A.ProcessID "
-                + "WHERE A.TransactionID=@transId AND A.ComputerID=@compId AND A.OrderStatusID<3 "
-                + (bBySubmitTime ? "ORDER BY A.SubmitOrderDateTime, A.OrderDetailID" : "ORDER BY A.OrderDetailID"), conn,
+                + "WHERE A.TransactionID=@transId AND A.ComputerID=@compId AND A.OrderStatusID<3 " + szOrderBy, conn,
                 new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID));
+        }
 
-            List<T> listProcess = new List<T>();
-            foreach (DataRow dr in dtLines.Rows)
+        /// <summary>
+        /// A line of ListOrderProcess with its kitchen state.
+        /// </summary>
+        internal static void SetOrderProcess(MySqlConnection conn, CDBUtil dbFunc, DataRow dr, KDSData_OrderProcessInfo xProcess)
+        {
+            xProcess.iProcessID = int.Parse(dr["ProcessID"].ToString());
+            xProcess.iOrderDetailID = int.Parse(dr["OrderDetailID"].ToString());
+            xProcess.iProductID = int.Parse(dr["ProductID"].ToString());
+            xProcess.szProductName = dr["ProductName"].ToString();
+            xProcess.iProductType = int.Parse(dr["ProductSetType"].ToString());
+            xProcess.iOrderStatusID = int.Parse(dr["OrderStatusID"].ToString());
+            xProcess.fOrderQty = decimal.Parse(dr["Amount"].ToString());
+            xProcess.szStaffOrder = ClassLibPOS.GetStaffNameByStaffID(conn, dbFunc, int.Parse(dr["OrderStaffID"].ToString()));
+            xProcess.iPrintStatus = int.Parse(dr["PrintStatus"].ToString());
+            xProcess.iIsSendKDS = dr["ProcessStatusID"] == DBNull.Value ? 0 : 1;
+            xProcess.iProcessStatusID = dr["ProcessStatusID"] == DBNull.Value ? 0 : int.Parse(dr["ProcessStatusID"].ToString());
+            object oSubmit = dr["ProcessSubmitDateTime"] != DBNull.Value ? dr["ProcessSubmitDateTime"] : dr["SubmitOrderDateTime"];
+            xProcess.szSubmitOrderDateTime = oSubmit == DBNull.Value ? "" : Convert.ToDateTime(oSubmit).ToString(POSFuncLib.szFmtDateTime);
+            xProcess.szFinishOrderDateTime = dr["FinishDateTime"] == DBNull.Value ? "" : Convert.ToDateTime(dr["FinishDateTime"]).ToString(POSFuncLib.szFmtDateTime);
+            if (oSubmit != DBNull.Value)
             {
-                T xProcess = new T();
-                xProcess.iProcessID = int.Parse(dr["ProcessID"].ToString());
-                xProcess.iOrderDetailID = int.Parse(dr["OrderDetailID"].ToString());
-                xProcess.iProductID = int.Parse(dr["ProductID"].ToString());
-                xProcess.szProductName = dr["ProductName"].ToString();
-                xProcess.iProductType = int.Parse(dr["ProductSetType"].ToString());
-                xProcess.iOrderStatusID = int.Parse(dr["OrderStatusID"].ToString());
-                xProcess.fOrderQty = decimal.Parse(dr["Amount"].ToString());
-                xProcess.szStaffOrder = ClassLibPOS.GetStaffNameByStaffID(conn, dbFunc, int.Parse(dr["OrderStaffID"].ToString()));
-                xProcess.iPrintStatus = int.Parse(dr["PrintStatus"].ToString());
-                xProcess.iIsSendKDS = dr["ProcessStatusID"] == DBNull.Value ? 0 : 1;
-                xProcess.iProcessStatusID = dr["ProcessStatusID"] == DBNull.Value ? 0 : int.Parse(dr["ProcessStatusID"].ToString());
-                object oSubmit = dr["ProcessSubmitDateTime"] != DBNull.Value ? dr["ProcessSubmitDateTime"] : dr["SubmitOrderDateTime"];
-                xProcess.szSubmitOrderDateTime = oSubmit == DBNull.Value ? "" : Convert.ToDateTime(oSubmit).ToString(POSFuncLib.szFmtDateTime);
-                xProcess.szFinishOrderDateTime = dr["FinishDateTime"] == DBNull.Value ? "" : Convert.ToDateTime(dr["FinishDateTime"]).ToString(POSFuncLib.szFmtDateTime);
-                if (oSubmit != DBNull.Value)
-                    xProcess.iWaitMinTime = (int)((dr["FinishDateTime"] == DBNull.Value ? DateTime.Now : Convert.ToDateTime(dr["FinishDateTime"])) - Convert.ToDateTime(oSubmit)).TotalMinutes;
-                if (xProcess is Data_OrderAndProcessDetail xDetail) xDetail.iRoundNo = Convert.ToInt32(dr["RoundNo"]);
-                listProcess.Add(xProcess);
+                DateTime dtFinish = dr["FinishDateTime"] == DBNull.Value ? DateTime.Now : Convert.ToDateTime(dr["FinishDateTime"]);
+                xProcess.iWaitMinTime = (int)(dtFinish - Convert.ToDateTime(oSubmit)).TotalMinutes;
             }
-            return listProcess;
         }
 
         /// <summary>
@@ -508,19 +605,20 @@ namespace WebService_mPOS
         /// </summary>
         internal static void JoinBill(MySqlConnection conn, CDBUtil dbFunc, int iTransID, int iCompID, int iToTransID, int iToCompID, int iToTableID)
         {
-            int iOffset = GetLastOrderDetailID(conn, dbFunc, iToTransID, iToCompID);
-            string szMove = "SET TransactionID=" + iToTransID + ", ComputerID=" + iToCompID + ", OrderDetailID=OrderDetailID+" + iOffset;
-            string szBill = " WHERE TransactionID=" + iTransID + " AND ComputerID=" + iCompID;
-            dbFunc.sqlExecute("UPDATE OrderDetailFront " + szMove + ", OrderTableID=" + iToTableID + szBill, conn);
-            dbFunc.sqlExecute("UPDATE OrderDiscountDetailFront " + szMove + szBill, conn);
-            dbFunc.sqlExecute("UPDATE OrderCommentLinkFront " + szMove + ", CommentForOrderID=CommentForOrderID+" + iOffset + szBill, conn);
-            dbFunc.sqlExecute("UPDATE OrderProductSetLinkDetailFront " + szMove + ", OrderLinkID=OrderLinkID+" + iOffset + szBill, conn);
+            MySqlParameter[] pJoin = new MySqlParameter[] {
+                new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@toTransId", iToTransID),
+                new MySqlParameter("@toCompId", iToCompID), new MySqlParameter("@toTableId", iToTableID),
+                new MySqlParameter("@offset", GetLastOrderDetailID(conn, dbFunc, iToTransID, iToCompID)), new MySqlParameter("@now", DateTime.Now) };
+            string szMove = " SET TransactionID=@toTransId, ComputerID=@toCompId, OrderDetailID=OrderDetailID+@offset";
+            string szBill = " WHERE TransactionID=@transId AND ComputerID=@compId";
+            dbFunc.sqlExecute("UPDATE OrderDetailFront" + szMove + ", OrderTableID=@toTableId" + szBill, conn, pJoin);
+            dbFunc.sqlExecute("UPDATE OrderDiscountDetailFront" + szMove + szBill, conn, pJoin);
+            dbFunc.sqlExecute("UPDATE OrderCommentLinkFront" + szMove + ", CommentForOrderID=CommentForOrderID+@offset" + szBill, conn, pJoin);
+            dbFunc.sqlExecute("UPDATE OrderProductSetLinkDetailFront" + szMove + ", OrderLinkID=OrderLinkID+@offset" + szBill, conn, pJoin);
             dbFunc.sqlExecute("UPDATE OrderTransactionFront A JOIN OrderTransactionFront B ON B.TransactionID=@transId AND B.ComputerID=@compId "
-                + "SET A.NoCustomer=A.NoCustomer+B.NoCustomer, A.UpdateDate=@now WHERE A.TransactionID=@toTransId AND A.ComputerID=@toCompId", conn,
-                new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@now", DateTime.Now),
-                new MySqlParameter("@toTransId", iToTransID), new MySqlParameter("@toCompId", iToCompID));
-            dbFunc.sqlExecute("DELETE FROM OrderTransactionFront" + szBill, conn);
-            dbFunc.sqlExecute("DELETE FROM TableNoForOrder" + szBill, conn);
+                + "SET A.NoCustomer=A.NoCustomer+B.NoCustomer, A.UpdateDate=@now WHERE A.TransactionID=@toTransId AND A.ComputerID=@toCompId", conn, pJoin);
+            dbFunc.sqlExecute("DELETE FROM OrderTransactionFront" + szBill, conn, pJoin);
+            dbFunc.sqlExecute("DELETE FROM TableNoForOrder" + szBill, conn, pJoin);
         }
 
         /// <summary>
@@ -528,10 +626,11 @@ namespace WebService_mPOS
         /// </summary>
         private static int GetLastOrderDetailID(MySqlConnection conn, CDBUtil dbFunc, int iTransID, int iCompID)
         {
-            return Convert.ToInt32(dbFunc.List("SELECT GREATEST("
+            DataTable dtLast = dbFunc.List("SELECT GREATEST("
                 + "(SELECT COALESCE(MAX(OrderDetailID), 0) FROM OrderDetailFront WHERE TransactionID=@transId AND ComputerID=@compId), "
                 + "(SELECT COALESCE(MAX(OrderDetailID), 0) FROM OrderCommentLinkFront WHERE TransactionID=@transId AND ComputerID=@compId))", conn,
-                new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID)).Rows[0][0]);
+                new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID));
+            return int.Parse(dtLast.Rows[0][0].ToString());
         }
 
         /// <summary>
@@ -540,12 +639,13 @@ namespace WebService_mPOS
         /// </summary>
         internal static void AddReasons(MySqlConnection conn, CDBUtil dbFunc, int iTransID, int iCompID, int iOrderDetailID, int iTableID, int[] iReasonIDs, string szReason, int iStaffID)
         {
-            foreach (int iReasonID in (iReasonIDs == null || iReasonIDs.Length == 0) ? new int[] { 0 } : iReasonIDs)
+            if (iReasonIDs == null || iReasonIDs.Length == 0) iReasonIDs = new int[] { 0 };
+            foreach (int iReasonID in iReasonIDs)
             {
                 dbFunc.sqlExecute("INSERT INTO OrderReasonFront (TransactionID, ComputerID, OrderDetailID, TableID, ReasonID, ReasonText, StaffID, InsertDateTime) "
                     + "VALUES (@transId, @compId, @orderId, @tableId, @reasonId, @reasonText, @staffId, @now)", conn,
                     new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@orderId", iOrderDetailID),
-                    new MySqlParameter("@tableId", iTableID), new MySqlParameter("@reasonId", iReasonID), new MySqlParameter("@reasonText", szReason ?? ""),
+                    new MySqlParameter("@tableId", iTableID), new MySqlParameter("@reasonId", iReasonID), new MySqlParameter("@reasonText", szReason),
                     new MySqlParameter("@staffId", iStaffID), new MySqlParameter("@now", DateTime.Now));
             }
         }
@@ -564,7 +664,7 @@ namespace WebService_mPOS
                 new MySqlParameter("@staffId", iStaffID), new MySqlParameter("@memberId", iMemberID), new MySqlParameter("@customers", iCustomerQty),
                 new MySqlParameter("@saleDate", dtSaleDate.Date), new MySqlParameter("@shopId", iShopID), new MySqlParameter("@saleMode", iSaleMode),
                 new MySqlParameter("@tableId", iTableID), new MySqlParameter("@statusId", iTransactionStatusID),
-                new MySqlParameter("@queueName", szQueueName), new MySqlParameter("@note", szTransNote ?? ""));
+                new MySqlParameter("@queueName", szQueueName), new MySqlParameter("@note", szTransNote));
             LogInfo.WriteLogInfo("+ New Order Transaction : TransactionID=" + iTransID + ", ComputerID=" + iComputerID);
             return iTransID;
         }
@@ -584,31 +684,33 @@ namespace WebService_mPOS
         }
 
         /// <summary>
-        /// True when every product of the order (items, their comments and set children) exists.
+        /// "" when every product of the order (items, their comments and set children) exists,
+        /// else the reason.
         /// </summary>
-        private static bool CheckProducts(MySqlConnection conn, CDBUtil dbFunc, POSData_OderTransInfo xOrderTrans, ref string szError)
+        private static string CheckProducts(MySqlConnection conn, CDBUtil dbFunc, POSData_OderTransInfo xOrderTrans)
         {
             List<int> listProductID = new List<int>();
             foreach (POSData_OrderItemInfo xItem in xOrderTrans.xListOrderItem)
             {
                 listProductID.Add(xItem.iProductID);
-                if (xItem.xListCommentInfo != null) foreach (POSData_CommentInfo xComment in xItem.xListCommentInfo) listProductID.Add(xComment.iCommentID);
+                if (xItem.xListCommentInfo != null)
+                {
+                    foreach (POSData_CommentInfo xComment in xItem.xListCommentInfo) listProductID.Add(xComment.iCommentID);
+                }
                 if (xItem.xListChildOrderSetLinkType7 == null) continue;
                 foreach (POSData_ChildOrderSetLinkType7Info xChild in xItem.xListChildOrderSetLinkType7)
                 {
                     listProductID.Add(xChild.iProductID);
-                    if (xChild.xListCommentInfo != null) foreach (POSData_CommentInfo xComment in xChild.xListCommentInfo) listProductID.Add(xComment.iCommentID);
+                    if (xChild.xListCommentInfo == null) continue;
+                    foreach (POSData_CommentInfo xComment in xChild.xListCommentInfo) listProductID.Add(xComment.iCommentID);
                 }
             }
             foreach (int iProductID in listProductID)
             {
-                if (dbFunc.List(string.Format(szSql_GetProductInfo, iProductID), conn).Rows.Count == 0)
-                {
-                    szError = "ProductID not found : " + iProductID;
-                    return false;
-                }
+                if (dbFunc.List(string.Format(ClassLibOrderTrans.szSql_GetProductInfo, iProductID), conn).Rows.Count == 0)
+                    return "ProductID not found : " + iProductID;
             }
-            return true;
+            return "";
         }
 
         /// <summary>
@@ -631,7 +733,7 @@ namespace WebService_mPOS
             {
                 int iItemSaleMode = xItem.iSaleMode == 0 ? iSaleMode : xItem.iSaleMode;
                 int iItemOrderID = ++iOrderDetailID;
-                AddOrderLine(conn, dbFunc, sbOrderDetail, sbOrderDiscount, iItemOrderID, iTransID, iCompID, xItem.iProductID, null, iItemSaleMode,
+                AddOrderLine(conn, dbFunc, sbOrderDetail, sbOrderDiscount, iItemOrderID, iTransID, iCompID, xItem.iProductID, false, iItemSaleMode,
                     xItem.fProductQty, xItem.fProductPrice, xItem.fDiscountPrice, xItem.szOrderComment, iStaffID, iComputerID, iTableID, iPrintToKitchen, xItem.iSeatID, xItem.iCourseID, szDateTime);
                 AddComments(conn, dbFunc, sbOrderDetail, sbOrderDiscount, ref iOrderDetailID, iItemOrderID, iShopID, iTransID, iCompID, xItem.xListCommentInfo, xItem, iItemSaleMode,
                     iAddCommentQtyType, iStaffID, iComputerID, iTableID, iPrintToKitchen, szDateTime);
@@ -640,7 +742,7 @@ namespace WebService_mPOS
                 foreach (POSData_ChildOrderSetLinkType7Info xChild in xItem.xListChildOrderSetLinkType7)
                 {
                     int iChildOrderID = ++iOrderDetailID;
-                    AddOrderLine(conn, dbFunc, sbOrderDetail, sbOrderDiscount, iChildOrderID, iTransID, iCompID, xChild.iProductID, -6, iItemSaleMode,
+                    AddOrderLine(conn, dbFunc, sbOrderDetail, sbOrderDiscount, iChildOrderID, iTransID, iCompID, xChild.iProductID, true, iItemSaleMode,
                         xChild.fProductQty * xItem.fProductQty, xChild.fProductPrice, xChild.fDiscountPrice, xChild.szOrderComment, iStaffID, iComputerID, iTableID, iPrintToKitchen,
                         xItem.iSeatID, xItem.iCourseID, szDateTime);
                     dbFunc.sqlExecute("INSERT INTO OrderProductSetLinkDetailFront (OrderDetailID, TransactionID, ComputerID, ProductID, OrderLinkID, PGroupID, SetGroupNo) "
@@ -673,7 +775,7 @@ namespace WebService_mPOS
                 decimal fCommentQty = ClassLibOrderTrans.GetAddCommentQty(iAddCommentQtyType, xComment.fCommentQty, xItem.fProductQty);
                 if (iCommentType == (int)MPOSOrderProductSetType.CommentWithPrice)
                 {
-                    AddOrderLine(conn, dbFunc, sbOrderDetail, sbOrderDiscount, ++iOrderDetailID, iTransID, iCompID, xComment.iCommentID, iCommentType, iSaleMode,
+                    AddOrderLine(conn, dbFunc, sbOrderDetail, sbOrderDiscount, ++iOrderDetailID, iTransID, iCompID, xComment.iCommentID, false, iSaleMode,
                         fCommentQty, xComment.fCommentPrice, xComment.fDiscountPrice, "", iStaffID, iComputerID, iTableID, iPrintToKitchen, xItem.iSeatID, xItem.iCourseID, szDateTime);
                 }
                 else
@@ -688,22 +790,22 @@ namespace WebService_mPOS
 
         /// <summary>
         /// One OrderDetailFront line (its product's printer, VAT and discount settings) and its
-        /// OrderDiscountDetailFront row. A null iProductSetType takes the product's own type.
+        /// OrderDiscountDetailFront row, of the product's own type or, for a set's child, -6.
         /// </summary>
         private static void AddOrderLine(MySqlConnection conn, CDBUtil dbFunc, StringBuilder sbOrderDetail, StringBuilder sbOrderDiscount, int iOrderDetailID,
-            int iTransID, int iCompID, int iProductID, int? iProductSetType, int iSaleMode, decimal fQty, decimal fPrice, decimal fDiscountPrice, string szComment,
+            int iTransID, int iCompID, int iProductID, bool bSetChild, int iSaleMode, decimal fQty, decimal fPrice, decimal fDiscountPrice, string szComment,
             int iStaffID, int iComputerID, int iTableID, int iPrintToKitchen, int iSeatID, int iCourseID, string szDateTime)
         {
-            DataRow drProduct = dbFunc.List(string.Format(szSql_GetProductInfo, iProductID), conn).Rows[0];
+            DataRow drProduct = dbFunc.List(string.Format(ClassLibOrderTrans.szSql_GetProductInfo, iProductID), conn).Rows[0];
             int iPrinterID = drProduct["PrinterID"].ToString() == "" ? -1 : int.Parse(drProduct["PrinterID"].ToString());
             int iHasServiceCharge = iSaleMode == 1 ? int.Parse(drProduct["HasServiceCharge"].ToString()) : ClassLibPOS.GetHasServiceChargeSaleMode(conn, dbFunc, iSaleMode);
             decimal fTotal = fQty * fPrice;
             decimal fDiscount = fDiscountPrice * fQty;
 
             sbOrderDetail.Append(ClassLibOrderTrans.StringforAddNewOrderDetailFront(iOrderDetailID, iTransID, iCompID, iProductID,
-                iProductSetType ?? int.Parse(drProduct["ProductSet"].ToString()), iPrintToKitchen == 1 ? 2 : 1, iSaleMode, fQty, fPrice, fPrice,
+                bSetChild ? -6 : int.Parse(drProduct["ProductSet"].ToString()), iPrintToKitchen == 1 ? 2 : 1, iSaleMode, fQty, fPrice, fPrice,
                 int.Parse(drProduct["DiscountAllow"].ToString()), iPrinterID, iStaffID, iComputerID, iTableID, int.Parse(drProduct["VATType"].ToString()),
-                iHasServiceCharge, iPrinterID == -1 ? 0 : 1, MySqlHelper.EscapeString(szComment ?? ""), iSeatID, iCourseID, szDateTime) + ",");
+                iHasServiceCharge, iPrinterID == -1 ? 0 : 1, szComment == null ? "" : MySqlHelper.EscapeString(szComment), iSeatID, iCourseID, szDateTime) + ",");
             sbOrderDiscount.Append(string.Format(ClassLibOrderTrans.szSqlIns_OrderDiscount1, iOrderDetailID, iTransID, iCompID, iProductID,
                 fDiscount, fTotal - fDiscount, fTotal, fTotal) + ",");
         }
@@ -713,15 +815,6 @@ namespace WebService_mPOS
             string szPrintError = "";
             if (!ClassLibPOS.SendToPrintManager(iComputerID, iTableID, iTransID, iCompID, iStaffID, ref szPrintError))
                 LogInfo.WriteLogInfo("- Error!...SendToPrintManager : " + szPrintError);
-        }
-
-        private static int Fail(MySqlConnection conn, CDBUtil dbFunc, string szReason, ref string szError)
-        {
-            LogInfo.WriteLogInfo("- Error!..." + szReason);
-            szError = szReason;
-            dbFunc.CloseConnection(conn);
-            conn.Close();
-            return -1;
         }
 
     }

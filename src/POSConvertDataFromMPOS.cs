@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
-using System.Linq;
 using MySql.Data.MySqlClient;
 using POSMySQL.POSControl;
 using WebService_mPOS;
@@ -27,22 +26,41 @@ namespace POSConvertDataFromMPOS
             try
             {
                 Dictionary<int, int> sessionIDs = new Dictionary<int, int>();
-                foreach (SaleTable_Session xSession in saleTrans.xAryTableSession ?? new List<SaleTable_Session>())
+                foreach (SaleTable_Session xSession in saleTrans.xAryTableSession)
                     sessionIDs[xSession.iSessionID] = StoreSession(dbUtil, conn, xSession, iShopID);
 
-                foreach (IGrouping<int, SaleData_SaleTransaction> xSessionBills in (saleTrans.xArySaleTransaction ?? new List<SaleData_SaleTransaction>())
-                    .Where(x => !IsStored(dbUtil, conn, "OrderTransaction", x.xOrderTransaction.iTransactionID, x.xOrderTransaction.iComputerID))
-                    .GroupBy(x => x.xOrderTransaction.iSessionID))
+                // The bills not stored yet, by their device session, in the order the sessions come.
+                List<int> listSessionKey = new List<int>();
+                Dictionary<int, List<SaleData_SaleTransaction>> sessionBills = new Dictionary<int, List<SaleData_SaleTransaction>>();
+                foreach (SaleData_SaleTransaction xBill in saleTrans.xArySaleTransaction)
                 {
-                    POSData_SaleTransaction xSessionSale = new POSData_SaleTransaction { xArySaleTransaction = xSessionBills.ToList() };
-                    SaleTable_Session xSession = (saleTrans.xAryTableSession ?? new List<SaleTable_Session>()).FirstOrDefault(x => x.iSessionID == xSessionBills.Key);
-                    if (!ClassLibOrderTrans.PerformEndDaySaleTransaction(xSessionSale, iShopID, xSessionBills.First().xOrderTransaction.iComputerID,
-                        xSession == null ? 0 : xSession.iCloseStaffID, ref szError))
+                    if (IsStored(dbUtil, conn, "OrderTransaction", xBill.xOrderTransaction.iTransactionID, xBill.xOrderTransaction.iComputerID)) continue;
+                    int iKey = xBill.xOrderTransaction.iSessionID;
+                    if (!sessionBills.ContainsKey(iKey))
+                    {
+                        sessionBills[iKey] = new List<SaleData_SaleTransaction>();
+                        listSessionKey.Add(iKey);
+                    }
+                    sessionBills[iKey].Add(xBill);
+                }
+
+                foreach (int iKey in listSessionKey)
+                {
+                    POSData_SaleTransaction xSessionSale = new POSData_SaleTransaction();
+                    xSessionSale.xArySaleTransaction = sessionBills[iKey];
+                    int iCloseStaffID = 0;
+                    foreach (SaleTable_Session xSession in saleTrans.xAryTableSession)
+                    {
+                        if (xSession.iSessionID != iKey) continue;
+                        iCloseStaffID = xSession.iCloseStaffID;
+                        break;
+                    }
+                    if (!ClassLibOrderTrans.PerformEndDaySaleTransaction(xSessionSale, iShopID, xSessionSale.xArySaleTransaction[0].xOrderTransaction.iComputerID, iCloseStaffID, ref szError))
                         return false;
 
                     int iSessionID;
-                    sessionIDs.TryGetValue(xSessionBills.Key, out iSessionID);
-                    foreach (SaleData_SaleTransaction xBill in xSessionBills)
+                    sessionIDs.TryGetValue(iKey, out iSessionID);
+                    foreach (SaleData_SaleTransaction xBill in xSessionSale.xArySaleTransaction)
                     {
                         dbUtil.sqlExecute("UPDATE OrderTransaction SET SessionID=@sessionId WHERE TransactionID=@transId AND ComputerID=@compId", conn,
                             new MySqlParameter("@sessionId", iSessionID), new MySqlParameter("@transId", xBill.xOrderTransaction.iTransactionID),
@@ -50,7 +68,7 @@ namespace POSConvertDataFromMPOS
                     }
                 }
 
-                foreach (SaleData_CashInOutTransaction xCash in saleTrans.xAryCashInOutTransaction ?? new List<SaleData_CashInOutTransaction>())
+                foreach (SaleData_CashInOutTransaction xCash in saleTrans.xAryCashInOutTransaction)
                 {
                     if (IsStored(dbUtil, conn, "CashInOutTransaction", xCash.iTransID, xCash.iCompID)) continue;
                     int iSessionID;
@@ -86,98 +104,166 @@ namespace POSConvertDataFromMPOS
         {
             try
             {
-                MySqlParameter[] Day() => new[] { new MySqlParameter("@shopId", iShopID), new MySqlParameter("@compId", iComputerID), new MySqlParameter("@saleDate", dtSaleDate.Date) };
+                MySqlParameter[] pDay = new MySqlParameter[] { new MySqlParameter("@shopId", iShopID), new MySqlParameter("@compId", iComputerID), new MySqlParameter("@saleDate", dtSaleDate.Date) };
                 data = new POSData_EndDaySaleTransaction();
 
                 data.xAryTableSession = new List<SaleTable_Session>();
-                foreach (DataRow dr in dbUtil.List("SELECT * FROM Session WHERE ProductLevelID=@shopId AND ComputerID=@compId AND SessionDate=@saleDate ORDER BY SessionID", conn, Day()).Rows)
+                DataTable dtSession = dbUtil.List("SELECT * FROM Session WHERE ProductLevelID=@shopId AND ComputerID=@compId AND SessionDate=@saleDate ORDER BY SessionID", conn, pDay);
+                foreach (DataRow dr in dtSession.Rows)
                 {
-                    data.xAryTableSession.Add(new SaleTable_Session
-                    {
-                        iSessionID = Int(dr["SessionID"]), iComputerID = Int(dr["ComputerID"]), iShopID = iShopID,
-                        dtSessionDate = Text(dr["SessionDate"], "yyyy-MM-dd"), dtOpenSessionDateTime = Text(dr["OpenSessionDateTime"]), dtCloseSessionDateTime = Text(dr["CloseSessionDateTime"]),
-                        fOpenSessionAmount = Dec(dr["OpenSessionAmount"]), fCloseSessionAmount = Dec(dr["CloseSessionAmount"]),
-                        iOpenStaffID = Int(dr["OpenStaffID"]), iCloseStaffID = Int(dr["CloseStaffID"]), iIsEndDaySession = Int(dr["IsEndDaySession"])
-                    });
+                    SaleTable_Session xSession = new SaleTable_Session();
+                    xSession.iSessionID = int.Parse(dr["SessionID"].ToString());
+                    xSession.iComputerID = int.Parse(dr["ComputerID"].ToString());
+                    xSession.iShopID = iShopID;
+                    xSession.dtSessionDate = dr["SessionDate"] == DBNull.Value ? "" : Convert.ToDateTime(dr["SessionDate"]).ToString("yyyy-MM-dd");
+                    xSession.dtOpenSessionDateTime = dr["OpenSessionDateTime"] == DBNull.Value ? "" : Convert.ToDateTime(dr["OpenSessionDateTime"]).ToString(POSFuncLib.szFmtDateTime);
+                    xSession.dtCloseSessionDateTime = dr["CloseSessionDateTime"] == DBNull.Value ? "" : Convert.ToDateTime(dr["CloseSessionDateTime"]).ToString(POSFuncLib.szFmtDateTime);
+                    xSession.fOpenSessionAmount = decimal.Parse(dr["OpenSessionAmount"].ToString());
+                    xSession.fCloseSessionAmount = decimal.Parse(dr["CloseSessionAmount"].ToString());
+                    xSession.iOpenStaffID = int.Parse(dr["OpenStaffID"].ToString());
+                    xSession.iCloseStaffID = int.Parse(dr["CloseStaffID"].ToString());
+                    xSession.iIsEndDaySession = int.Parse(dr["IsEndDaySession"].ToString());
+                    data.xAryTableSession.Add(xSession);
                 }
 
-                DataTable dtEndDay = dbUtil.List("SELECT * FROM SessionEndDayDetail WHERE ProductLevelID=@shopId AND SessionDate=@saleDate", conn, Day());
+                DataTable dtEndDay = dbUtil.List("SELECT * FROM SessionEndDayDetail WHERE ProductLevelID=@shopId AND SessionDate=@saleDate", conn, pDay);
                 if (dtEndDay.Rows.Count > 0)
                 {
-                    data.xTableSessionEndDay = new SaleTable_SessionEndDay
-                    {
-                        dtSessionDate = Text(dtEndDay.Rows[0]["SessionDate"], "yyyy-MM-dd"), dtEndDayDateTime = Text(dtEndDay.Rows[0]["EndDayDateTime"]),
-                        iTotalQtyReceipt = Int(dtEndDay.Rows[0]["TotalQtyReceipt"]), fTotalAmountReceipt = Dec(dtEndDay.Rows[0]["TotalAmountReceipt"])
-                    };
+                    DataRow dr = dtEndDay.Rows[0];
+                    data.xTableSessionEndDay = new SaleTable_SessionEndDay();
+                    data.xTableSessionEndDay.dtSessionDate = Convert.ToDateTime(dr["SessionDate"]).ToString("yyyy-MM-dd");
+                    data.xTableSessionEndDay.dtEndDayDateTime = dr["EndDayDateTime"] == DBNull.Value ? "" : Convert.ToDateTime(dr["EndDayDateTime"]).ToString(POSFuncLib.szFmtDateTime);
+                    data.xTableSessionEndDay.iTotalQtyReceipt = int.Parse(dr["TotalQtyReceipt"].ToString());
+                    data.xTableSessionEndDay.fTotalAmountReceipt = decimal.Parse(dr["TotalAmountReceipt"].ToString());
                 }
 
                 data.xArySaleTransaction = new List<SaleData_SaleTransaction>();
-                foreach (DataRow dr in dbUtil.List("SELECT * FROM OrderTransaction WHERE ShopID=@shopId AND ComputerID=@compId AND SaleDate=@saleDate ORDER BY TransactionID", conn, Day()).Rows)
+                DataTable dtBill = dbUtil.List("SELECT * FROM OrderTransaction WHERE ShopID=@shopId AND ComputerID=@compId AND SaleDate=@saleDate ORDER BY TransactionID", conn, pDay);
+                foreach (DataRow dr in dtBill.Rows)
                 {
                     SaleData_SaleTransaction xBill = new SaleData_SaleTransaction();
-                    xBill.xOrderTransaction = new SaleTable_OrderTransaction
-                    {
-                        iTransactionID = Int(dr["TransactionID"]), iComputerID = Int(dr["ComputerID"]), iShopID = iShopID, iOpenStaffID = Int(dr["OpenStaffID"]),
-                        dtOpenTime = Text(dr["OpenTime"]), dtCloseTime = Text(dr["PaidTime"]), iSaleMode = Int(dr["SaleMode"]), szQueueName = dr["QueueName"].ToString(),
-                        iNoCust = Int(dr["NoCustomer"]), iDocType = Int(dr["DocType"]), iTransactionStatusID = Int(dr["TransactionStatusID"]),
-                        iReceiptYear = Int(dr["ReceiptYear"]), iReceiptMonth = Int(dr["ReceiptMonth"]), iReceiptID = Int(dr["ReceiptID"]),
-                        dtSaleDate = Text(dr["SaleDate"], "yyyy-MM-dd"), fTransVAT = Dec(dr["TransactionVat"]), fServiceCharge = Dec(dr["ServiceCharge"]),
-                        fServiceChargeVAT = Dec(dr["ServiceChargeVat"]), fTransactionVatable = Dec(dr["TransactionVatable"]), fVatPercent = Dec(dr["VatPercent"]),
-                        fServiceChargePercent = Dec(dr["ServiceChargePercent"]), iIsCalcServiceCharge = Int(dr["IsCalculateServiceCharge"]), iSessionID = Int(dr["SessionID"]),
-                        iVoidStaffID = Int(dr["VoidStaffID"]), szVoidReason = dr["VoidReason"].ToString(), dtVoidTime = Text(dr["VoidTime"]),
-                        iMemberID = Int(dr["MemberDiscountID"]), szTransactionNote = dr["TransactionNote"].ToString()
-                    };
-                    MySqlParameter[] Bill() => new[] { new MySqlParameter("@transId", dr["TransactionID"]), new MySqlParameter("@compId", dr["ComputerID"]) };
+                    SaleTable_OrderTransaction xTrans = new SaleTable_OrderTransaction();
+                    xTrans.iTransactionID = int.Parse(dr["TransactionID"].ToString());
+                    xTrans.iComputerID = int.Parse(dr["ComputerID"].ToString());
+                    xTrans.iShopID = iShopID;
+                    xTrans.iOpenStaffID = int.Parse(dr["OpenStaffID"].ToString());
+                    xTrans.dtOpenTime = dr["OpenTime"] == DBNull.Value ? "" : Convert.ToDateTime(dr["OpenTime"]).ToString(POSFuncLib.szFmtDateTime);
+                    xTrans.dtCloseTime = dr["PaidTime"] == DBNull.Value ? "" : Convert.ToDateTime(dr["PaidTime"]).ToString(POSFuncLib.szFmtDateTime);
+                    xTrans.iSaleMode = int.Parse(dr["SaleMode"].ToString());
+                    xTrans.szQueueName = dr["QueueName"].ToString();
+                    xTrans.iNoCust = int.Parse(dr["NoCustomer"].ToString());
+                    xTrans.iDocType = int.Parse(dr["DocType"].ToString());
+                    xTrans.iTransactionStatusID = int.Parse(dr["TransactionStatusID"].ToString());
+                    xTrans.iReceiptYear = int.Parse(dr["ReceiptYear"].ToString());
+                    xTrans.iReceiptMonth = int.Parse(dr["ReceiptMonth"].ToString());
+                    xTrans.iReceiptID = int.Parse(dr["ReceiptID"].ToString());
+                    xTrans.dtSaleDate = dr["SaleDate"] == DBNull.Value ? "" : Convert.ToDateTime(dr["SaleDate"]).ToString("yyyy-MM-dd");
+                    xTrans.fTransVAT = decimal.Parse(dr["TransactionVat"].ToString());
+                    xTrans.fServiceCharge = decimal.Parse(dr["ServiceCharge"].ToString());
+                    xTrans.fServiceChargeVAT = decimal.Parse(dr["ServiceChargeVat"].ToString());
+                    xTrans.fTransactionVatable = decimal.Parse(dr["TransactionVatable"].ToString());
+                    xTrans.fVatPercent = decimal.Parse(dr["VatPercent"].ToString());
+                    xTrans.fServiceChargePercent = decimal.Parse(dr["ServiceChargePercent"].ToString());
+                    xTrans.iIsCalcServiceCharge = int.Parse(dr["IsCalculateServiceCharge"].ToString());
+                    xTrans.iSessionID = int.Parse(dr["SessionID"].ToString());
+                    xTrans.iVoidStaffID = int.Parse(dr["VoidStaffID"].ToString());
+                    xTrans.szVoidReason = dr["VoidReason"].ToString();
+                    xTrans.dtVoidTime = dr["VoidTime"] == DBNull.Value ? "" : Convert.ToDateTime(dr["VoidTime"]).ToString(POSFuncLib.szFmtDateTime);
+                    xTrans.iMemberID = int.Parse(dr["MemberDiscountID"].ToString());
+                    xTrans.szTransactionNote = dr["TransactionNote"].ToString();
+                    xBill.xOrderTransaction = xTrans;
+                    MySqlParameter[] pBill = new MySqlParameter[] { new MySqlParameter("@transId", dr["TransactionID"]), new MySqlParameter("@compId", dr["ComputerID"]) };
 
                     xBill.xAryOrderDetail = new List<SaleTable_OrderDetail>();
-                    foreach (DataRow drLine in dbUtil.List("SELECT A.*, D.MemberDiscount, D.EachProductOtherDiscount, D.SalePrice, D.SaleVat FROM OrderDetail A "
+                    DataTable dtLine = dbUtil.List("SELECT A.*, D.MemberDiscount, D.EachProductOtherDiscount, D.SalePrice, D.SaleVat FROM OrderDetail A "
                         + "LEFT JOIN OrderDiscountDetail D ON D.OrderDetailID=A.OrderDetailID AND D.TransactionID=A.TransactionID AND D.ComputerID=A.ComputerID "
-                        + "WHERE A.TransactionID=@transId AND A.ComputerID=@compId ORDER BY A.OrderDetailID", conn, Bill()).Rows)
+                        + "WHERE A.TransactionID=@transId AND A.ComputerID=@compId ORDER BY A.OrderDetailID", conn, pBill);
+                    foreach (DataRow drLine in dtLine.Rows)
                     {
-                        decimal fQty = Dec(drLine["Amount"]);
-                        xBill.xAryOrderDetail.Add(new SaleTable_OrderDetail
+                        SaleTable_OrderDetail xLine = new SaleTable_OrderDetail();
+                        xLine.iOrderDetailID = int.Parse(drLine["OrderDetailID"].ToString());
+                        xLine.iTransactionID = int.Parse(drLine["TransactionID"].ToString());
+                        xLine.iComputerID = int.Parse(drLine["ComputerID"].ToString());
+                        xLine.iShopID = iShopID;
+                        xLine.iProductID = int.Parse(drLine["ProductID"].ToString());
+                        xLine.iProductTypeID = int.Parse(drLine["ProductSetType"].ToString());
+                        xLine.iSaleMode = int.Parse(drLine["SaleMode"].ToString());
+                        xLine.fQty = decimal.Parse(drLine["Amount"].ToString());
+                        xLine.fPricePerUnit = decimal.Parse(drLine["Price"].ToString());
+                        xLine.fRetailPrice = decimal.Parse(drLine["RetailPrice"].ToString());
+                        xLine.iStatusID = int.Parse(drLine["OrderStatusID"].ToString());
+                        // A line without its discount row has no discount and sells at 0.
+                        if (drLine["SalePrice"] != DBNull.Value && xLine.fQty != 0)
                         {
-                            iOrderDetailID = Int(drLine["OrderDetailID"]), iTransactionID = Int(drLine["TransactionID"]), iComputerID = Int(drLine["ComputerID"]), iShopID = iShopID,
-                            iProductID = Int(drLine["ProductID"]), iProductTypeID = Int(drLine["ProductSetType"]), iSaleMode = Int(drLine["SaleMode"]), fQty = fQty,
-                            fPricePerUnit = Dec(drLine["Price"]), fRetailPrice = Dec(drLine["RetailPrice"]), iStatusID = Int(drLine["OrderStatusID"]),
-                            fSalePrice = fQty == 0 ? 0 : Dec(drLine["SalePrice"]) / fQty, fTotalVatAmount = Dec(drLine["SaleVat"]),
-                            fMemberDiscountAmount = Dec(drLine["MemberDiscount"]), fPriceDiscountAmount = fQty == 0 ? 0 : Dec(drLine["EachProductOtherDiscount"]) / fQty
-                        });
+                            xLine.fSalePrice = decimal.Parse(drLine["SalePrice"].ToString()) / xLine.fQty;
+                            xLine.fPriceDiscountAmount = decimal.Parse(drLine["EachProductOtherDiscount"].ToString()) / xLine.fQty;
+                        }
+                        if (drLine["SalePrice"] != DBNull.Value)
+                        {
+                            xLine.fTotalVatAmount = decimal.Parse(drLine["SaleVat"].ToString());
+                            xLine.fMemberDiscountAmount = decimal.Parse(drLine["MemberDiscount"].ToString());
+                        }
+                        xBill.xAryOrderDetail.Add(xLine);
                     }
 
                     xBill.xAryPaymentDetail = new List<SaleTable_PaymentDetail>();
-                    foreach (DataRow drPay in dbUtil.List("SELECT * FROM PayDetail WHERE TransactionID=@transId AND ComputerID=@compId ORDER BY PayDetailID", conn, Bill()).Rows)
+                    DataTable dtPay = dbUtil.List("SELECT * FROM PayDetail WHERE TransactionID=@transId AND ComputerID=@compId ORDER BY PayDetailID", conn, pBill);
+                    foreach (DataRow drPay in dtPay.Rows)
                     {
-                        xBill.xAryPaymentDetail.Add(new SaleTable_PaymentDetail
-                        {
-                            iPaymentDetailID = Int(drPay["PayDetailID"]), iTransactionID = Int(drPay["TransactionID"]), iComputerID = Int(drPay["ComputerID"]), iShopID = iShopID,
-                            iPayTypeID = Int(drPay["PayTypeID"]), fPayAmount = Dec(drPay["Amount"]), szCreditCardNo = drPay["CreditCardNo"].ToString(),
-                            iExpireMonth = Int(drPay["ExpireMonth"]), iExpireYear = Int(drPay["ExpireYear"]), iBankNameID = Int(drPay["BankName"]),
-                            iCreditCardType = Int(drPay["CreditCardType"]), fPaymentVat = Dec(drPay["PaymentVat"])
-                        });
+                        SaleTable_PaymentDetail xPay = new SaleTable_PaymentDetail();
+                        xPay.iPaymentDetailID = int.Parse(drPay["PayDetailID"].ToString());
+                        xPay.iTransactionID = int.Parse(drPay["TransactionID"].ToString());
+                        xPay.iComputerID = int.Parse(drPay["ComputerID"].ToString());
+                        xPay.iShopID = iShopID;
+                        xPay.iPayTypeID = int.Parse(drPay["PayTypeID"].ToString());
+                        xPay.fPayAmount = decimal.Parse(drPay["Amount"].ToString());
+                        xPay.szCreditCardNo = drPay["CreditCardNo"].ToString();
+                        xPay.iExpireMonth = int.Parse(drPay["ExpireMonth"].ToString());
+                        xPay.iExpireYear = int.Parse(drPay["ExpireYear"].ToString());
+                        xPay.iBankNameID = int.Parse(drPay["BankName"].ToString());
+                        xPay.iCreditCardType = int.Parse(drPay["CreditCardType"].ToString());
+                        xPay.fPaymentVat = decimal.Parse(drPay["PaymentVat"].ToString());
+                        xBill.xAryPaymentDetail.Add(xPay);
                     }
                     data.xArySaleTransaction.Add(xBill);
                 }
 
                 data.xAryCashInOutTransaction = new List<SaleData_CashInOutTransaction>();
-                foreach (DataRow dr in dbUtil.List("SELECT * FROM CashInOutTransaction WHERE ShopID=@shopId AND ComputerID=@compId AND CashOutDate=@saleDate ORDER BY TransactionID", conn, Day()).Rows)
+                DataTable dtCash = dbUtil.List("SELECT * FROM CashInOutTransaction WHERE ShopID=@shopId AND ComputerID=@compId AND CashOutDate=@saleDate ORDER BY TransactionID", conn, pDay);
+                foreach (DataRow dr in dtCash.Rows)
                 {
-                    SaleData_CashInOutTransaction xCash = new SaleData_CashInOutTransaction
+                    SaleData_CashInOutTransaction xCash = new SaleData_CashInOutTransaction();
+                    xCash.iTransID = int.Parse(dr["TransactionID"].ToString());
+                    xCash.iCompID = int.Parse(dr["ComputerID"].ToString());
+                    xCash.szUDDID = dr["UDID"].ToString();
+                    xCash.szCashOutDate = dr["CashOutDate"] == DBNull.Value ? "" : Convert.ToDateTime(dr["CashOutDate"]).ToString("yyyy-MM-dd");
+                    xCash.iStaffID = int.Parse(dr["StaffID"].ToString());
+                    xCash.szCashOutDateTime = dr["CashOutDateTime"] == DBNull.Value ? "" : Convert.ToDateTime(dr["CashOutDateTime"]).ToString(POSFuncLib.szFmtDateTime);
+                    xCash.iDocType = int.Parse(dr["DocType"].ToString());
+                    xCash.iReceiptYear = int.Parse(dr["ReceiptYear"].ToString());
+                    xCash.iReceiptMonth = int.Parse(dr["ReceiptMonth"].ToString());
+                    xCash.iReceiptID = int.Parse(dr["ReceiptID"].ToString());
+                    xCash.szReceiptNo = dr["ReceiptNo"].ToString();
+                    xCash.iSessionID = int.Parse(dr["SessionID"].ToString());
+                    xCash.fTotalPrice = decimal.Parse(dr["TotalPrice"].ToString());
+                    xCash.iStatusID = int.Parse(dr["StatusID"].ToString());
+                    xCash.iMovement = int.Parse(dr["Movement"].ToString());
+                    xCash.szCashOutNote = dr["CashOutNote"].ToString();
+                    xCash.iVoidStaffID = int.Parse(dr["VoidStaffID"].ToString());
+                    xCash.szVoidReason = dr["VoidReason"].ToString();
+                    xCash.szVoidDateTime = dr["VoidDateTime"] == DBNull.Value ? "" : Convert.ToDateTime(dr["VoidDateTime"]).ToString(POSFuncLib.szFmtDateTime);
+                    xCash.xListCashInOutDetail = new List<SaleData_CashInOutDetail>();
+                    DataTable dtDetail = dbUtil.List("SELECT * FROM CashInOutDetail WHERE TransactionID=@transId AND ComputerID=@compId ORDER BY OrderID", conn,
+                        new MySqlParameter("@transId", xCash.iTransID), new MySqlParameter("@compId", xCash.iCompID));
+                    foreach (DataRow drDetail in dtDetail.Rows)
                     {
-                        iTransID = Int(dr["TransactionID"]), iCompID = Int(dr["ComputerID"]), szUDDID = dr["UDID"].ToString(), szCashOutDate = Text(dr["CashOutDate"], "yyyy-MM-dd"), iStaffID = Int(dr["StaffID"]),
-                        szCashOutDateTime = Text(dr["CashOutDateTime"]), iDocType = Int(dr["DocType"]), iReceiptYear = Int(dr["ReceiptYear"]), iReceiptMonth = Int(dr["ReceiptMonth"]),
-                        iReceiptID = Int(dr["ReceiptID"]), szReceiptNo = dr["ReceiptNo"].ToString(), iSessionID = Int(dr["SessionID"]), fTotalPrice = Dec(dr["TotalPrice"]),
-                        iStatusID = Int(dr["StatusID"]), iMovement = Int(dr["Movement"]), szCashOutNote = dr["CashOutNote"].ToString(), iVoidStaffID = Int(dr["VoidStaffID"]),
-                        szVoidReason = dr["VoidReason"].ToString(), szVoidDateTime = Text(dr["VoidDateTime"]), xListCashInOutDetail = new List<SaleData_CashInOutDetail>()
-                    };
-                    foreach (DataRow drDetail in dbUtil.List("SELECT * FROM CashInOutDetail WHERE TransactionID=@transId AND ComputerID=@compId ORDER BY OrderID", conn,
-                        new MySqlParameter("@transId", xCash.iTransID), new MySqlParameter("@compId", xCash.iCompID)).Rows)
-                    {
-                        xCash.xListCashInOutDetail.Add(new SaleData_CashInOutDetail
-                        {
-                            iOrderID = Int(drDetail["OrderID"]), iProductID = Int(drDetail["ProductID"]), fCashOutPrice = Dec(drDetail["CashOutPrice"]),
-                            iCashOutType = Int(drDetail["CashOutType"]), iStatusID = Int(drDetail["StatusID"])
-                        });
+                        SaleData_CashInOutDetail xDetail = new SaleData_CashInOutDetail();
+                        xDetail.iOrderID = int.Parse(drDetail["OrderID"].ToString());
+                        xDetail.iProductID = int.Parse(drDetail["ProductID"].ToString());
+                        xDetail.fCashOutPrice = decimal.Parse(drDetail["CashOutPrice"].ToString());
+                        xDetail.iCashOutType = int.Parse(drDetail["CashOutType"].ToString());
+                        xDetail.iStatusID = int.Parse(drDetail["StatusID"].ToString());
+                        xCash.xListCashInOutDetail.Add(xDetail);
                     }
                     data.xAryCashInOutTransaction.Add(xCash);
                 }
@@ -202,23 +288,25 @@ namespace POSConvertDataFromMPOS
                 foreach (POSData_InventoryDocument xDocument in listDocument)
                 {
                     POSData_Document xHeader = xDocument.xInvDocument;
-                    MySqlParameter[] Key() => new[] { new MySqlParameter("@docId", xHeader.iDocumentID), new MySqlParameter("@shopId", iShopID) };
-                    dbUtil.sqlExecute("DELETE FROM InventoryDocumentDetail WHERE DocumentID=@docId AND ShopID=@shopId", conn, Key());
-                    dbUtil.sqlExecute("DELETE FROM InventoryDocument WHERE DocumentID=@docId AND ShopID=@shopId", conn, Key());
+                    MySqlParameter[] pDocument = new MySqlParameter[] { new MySqlParameter("@docId", xHeader.iDocumentID), new MySqlParameter("@shopId", iShopID) };
+                    dbUtil.sqlExecute("DELETE FROM InventoryDocumentDetail WHERE DocumentID=@docId AND ShopID=@shopId", conn, pDocument);
+                    dbUtil.sqlExecute("DELETE FROM InventoryDocument WHERE DocumentID=@docId AND ShopID=@shopId", conn, pDocument);
                     dbUtil.sqlExecute("INSERT INTO InventoryDocument (DocumentID, ShopID, UDID, DocumentTypeID, DocumentYear, DocumentMonth, DocumentNo, DocumentDate, "
                         + "UpdateBy, UpdateDate, DocumentStatus, DocumentRemark) VALUES (@docId, @shopId, @udid, @typeId, @year, @month, @no, @date, @updateBy, @updateDate, @status, @remark)", conn,
-                        Key().Concat(new[] { new MySqlParameter("@udid", xHeader.szUDID), new MySqlParameter("@typeId", xHeader.iDocumentTypeID),
-                            new MySqlParameter("@year", xHeader.iDocumentYear), new MySqlParameter("@month", xHeader.iDocumentMonth), new MySqlParameter("@no", xHeader.iDocumentNo),
-                            new MySqlParameter("@date", Date(xHeader.szDocumentDate)), new MySqlParameter("@updateBy", xHeader.iUpdateBy),
-                            new MySqlParameter("@updateDate", Date(xHeader.szUpdateDate)), new MySqlParameter("@status", xHeader.iDocumentStatus),
-                            new MySqlParameter("@remark", xHeader.szDocumentRemark) }).ToArray());
+                        new MySqlParameter("@docId", xHeader.iDocumentID), new MySqlParameter("@shopId", iShopID),
+                        new MySqlParameter("@udid", xHeader.szUDID), new MySqlParameter("@typeId", xHeader.iDocumentTypeID),
+                        new MySqlParameter("@year", xHeader.iDocumentYear), new MySqlParameter("@month", xHeader.iDocumentMonth), new MySqlParameter("@no", xHeader.iDocumentNo),
+                        new MySqlParameter("@date", Date(xHeader.szDocumentDate)), new MySqlParameter("@updateBy", xHeader.iUpdateBy),
+                        new MySqlParameter("@updateDate", Date(xHeader.szUpdateDate)), new MySqlParameter("@status", xHeader.iDocumentStatus),
+                        new MySqlParameter("@remark", xHeader.szDocumentRemark));
                     int iLineNo = 0;
-                    foreach (POSData_DocDetail xLine in xDocument.xAryInvDocDetail ?? new List<POSData_DocDetail>())
+                    foreach (POSData_DocDetail xLine in xDocument.xAryInvDocDetail)
                     {
                         dbUtil.sqlExecute("INSERT INTO InventoryDocumentDetail (DocumentID, ShopID, LineNo, ProductID, ProductUnit, ProductAmount) "
                             + "VALUES (@docId, @shopId, @lineNo, @productId, @unit, @amount)", conn,
-                            Key().Concat(new[] { new MySqlParameter("@lineNo", ++iLineNo), new MySqlParameter("@productId", xLine.iProductID),
-                                new MySqlParameter("@unit", xLine.iProductUnit), new MySqlParameter("@amount", xLine.fProductAmount) }).ToArray());
+                            new MySqlParameter("@docId", xHeader.iDocumentID), new MySqlParameter("@shopId", iShopID),
+                            new MySqlParameter("@lineNo", ++iLineNo), new MySqlParameter("@productId", xLine.iProductID),
+                            new MySqlParameter("@unit", xLine.iProductUnit), new MySqlParameter("@amount", xLine.fProductAmount));
                     }
                 }
                 return true;
@@ -237,43 +325,47 @@ namespace POSConvertDataFromMPOS
         /// </summary>
         private static int StoreSession(CDBUtil dbUtil, MySqlConnection conn, SaleTable_Session xSession, int iShopID)
         {
-            MySqlParameter[] Key() => new[] { new MySqlParameter("@shopId", iShopID), new MySqlParameter("@compId", xSession.iComputerID),
+            MySqlParameter[] pSession = new MySqlParameter[] { new MySqlParameter("@shopId", iShopID), new MySqlParameter("@compId", xSession.iComputerID),
                 new MySqlParameter("@sessionDate", Date(xSession.dtSessionDate)), new MySqlParameter("@openTime", Date(xSession.dtOpenSessionDateTime)) };
             DataTable dtSession = dbUtil.List("SELECT SessionID FROM Session WHERE ProductLevelID=@shopId AND ComputerID=@compId AND SessionDate=@sessionDate "
-                + "AND OpenSessionDateTime<=>@openTime", conn, Key());
-            if (dtSession.Rows.Count > 0) return Int(dtSession.Rows[0][0]);
+                + "AND OpenSessionDateTime<=>@openTime", conn, pSession);
+            if (dtSession.Rows.Count > 0) return int.Parse(dtSession.Rows[0]["SessionID"].ToString());
 
-            int iSessionID = Convert.ToInt32(dbUtil.List("SELECT COALESCE(MAX(SessionID), 0) + 1 FROM Session WHERE ProductLevelID=@shopId", conn, Key()).Rows[0][0]);
+            dtSession = dbUtil.List("SELECT COALESCE(MAX(SessionID), 0) + 1 FROM Session WHERE ProductLevelID=@shopId", conn, pSession);
+            int iSessionID = int.Parse(dtSession.Rows[0][0].ToString());
             dbUtil.sqlExecute("INSERT INTO Session (SessionID, ComputerID, OpenStaffID, CloseStaffID, OpenSessionDateTime, CloseSessionDateTime, SessionDate, OpenSessionAmount, "
                 + "CloseSessionAmount, SessionUpdateDate, ProductLevelID, IsEndDaySession) VALUES (@sessionId, @compId, @openStaffId, @closeStaffId, @openTime, @closeTime, "
                 + "@sessionDate, @openAmount, @closeAmount, @now, @shopId, @isEndDay)", conn,
-                Key().Concat(new[] { new MySqlParameter("@sessionId", iSessionID), new MySqlParameter("@openStaffId", xSession.iOpenStaffID),
-                    new MySqlParameter("@closeStaffId", xSession.iCloseStaffID), new MySqlParameter("@closeTime", Date(xSession.dtCloseSessionDateTime)),
-                    new MySqlParameter("@openAmount", xSession.fOpenSessionAmount), new MySqlParameter("@closeAmount", xSession.fCloseSessionAmount),
-                    new MySqlParameter("@now", DateTime.Now), new MySqlParameter("@isEndDay", xSession.iIsEndDaySession) }).ToArray());
+                new MySqlParameter("@shopId", iShopID), new MySqlParameter("@compId", xSession.iComputerID),
+                new MySqlParameter("@sessionDate", Date(xSession.dtSessionDate)), new MySqlParameter("@openTime", Date(xSession.dtOpenSessionDateTime)),
+                new MySqlParameter("@sessionId", iSessionID), new MySqlParameter("@openStaffId", xSession.iOpenStaffID),
+                new MySqlParameter("@closeStaffId", xSession.iCloseStaffID), new MySqlParameter("@closeTime", Date(xSession.dtCloseSessionDateTime)),
+                new MySqlParameter("@openAmount", xSession.fOpenSessionAmount), new MySqlParameter("@closeAmount", xSession.fCloseSessionAmount),
+                new MySqlParameter("@now", DateTime.Now), new MySqlParameter("@isEndDay", xSession.iIsEndDaySession));
             return iSessionID;
         }
 
         private static void StoreCashInOut(CDBUtil dbUtil, MySqlConnection conn, SaleData_CashInOutTransaction xCash, int iShopID, int iSessionID)
         {
-            MySqlParameter[] Key() => new[] { new MySqlParameter("@transId", xCash.iTransID), new MySqlParameter("@compId", xCash.iCompID) };
             dbUtil.sqlExecute("INSERT INTO CashInOutTransaction (TransactionID, ComputerID, ShopID, UDID, CashOutDate, StaffID, CashOutDateTime, DocType, ReceiptYear, ReceiptMonth, "
                 + "ReceiptID, ReceiptNo, SessionID, TotalPrice, StatusID, Movement, CashOutNote, VoidStaffID, VoidReason, VoidDateTime) VALUES (@transId, @compId, @shopId, @udid, "
                 + "@date, @staffId, @dateTime, @docType, @year, @month, @receiptId, @receiptNo, @sessionId, @total, @statusId, @movement, @note, @voidStaffId, @voidReason, @voidTime)", conn,
-                Key().Concat(new[] { new MySqlParameter("@shopId", iShopID), new MySqlParameter("@udid", xCash.szUDDID), new MySqlParameter("@date", Date(xCash.szCashOutDate)),
-                    new MySqlParameter("@staffId", xCash.iStaffID), new MySqlParameter("@dateTime", Date(xCash.szCashOutDateTime)), new MySqlParameter("@docType", xCash.iDocType),
-                    new MySqlParameter("@year", xCash.iReceiptYear), new MySqlParameter("@month", xCash.iReceiptMonth), new MySqlParameter("@receiptId", xCash.iReceiptID),
-                    new MySqlParameter("@receiptNo", xCash.szReceiptNo), new MySqlParameter("@sessionId", iSessionID), new MySqlParameter("@total", xCash.fTotalPrice),
-                    new MySqlParameter("@statusId", xCash.iStatusID), new MySqlParameter("@movement", xCash.iMovement), new MySqlParameter("@note", xCash.szCashOutNote),
-                    new MySqlParameter("@voidStaffId", xCash.iVoidStaffID), new MySqlParameter("@voidReason", xCash.szVoidReason),
-                    new MySqlParameter("@voidTime", Date(xCash.szVoidDateTime)) }).ToArray());
-            foreach (SaleData_CashInOutDetail xDetail in xCash.xListCashInOutDetail ?? new List<SaleData_CashInOutDetail>())
+                new MySqlParameter("@transId", xCash.iTransID), new MySqlParameter("@compId", xCash.iCompID),
+                new MySqlParameter("@shopId", iShopID), new MySqlParameter("@udid", xCash.szUDDID), new MySqlParameter("@date", Date(xCash.szCashOutDate)),
+                new MySqlParameter("@staffId", xCash.iStaffID), new MySqlParameter("@dateTime", Date(xCash.szCashOutDateTime)), new MySqlParameter("@docType", xCash.iDocType),
+                new MySqlParameter("@year", xCash.iReceiptYear), new MySqlParameter("@month", xCash.iReceiptMonth), new MySqlParameter("@receiptId", xCash.iReceiptID),
+                new MySqlParameter("@receiptNo", xCash.szReceiptNo), new MySqlParameter("@sessionId", iSessionID), new MySqlParameter("@total", xCash.fTotalPrice),
+                new MySqlParameter("@statusId", xCash.iStatusID), new MySqlParameter("@movement", xCash.iMovement), new MySqlParameter("@note", xCash.szCashOutNote),
+                new MySqlParameter("@voidStaffId", xCash.iVoidStaffID), new MySqlParameter("@voidReason", xCash.szVoidReason),
+                new MySqlParameter("@voidTime", Date(xCash.szVoidDateTime)));
+            foreach (SaleData_CashInOutDetail xDetail in xCash.xListCashInOutDetail)
             {
                 dbUtil.sqlExecute("INSERT INTO CashInOutDetail (TransactionID, ComputerID, OrderID, ProductID, CashOutPrice, CashOutType, StatusID) "
                     + "VALUES (@transId, @compId, @orderId, @productId, @price, @type, @statusId)", conn,
-                    Key().Concat(new[] { new MySqlParameter("@orderId", xDetail.iOrderID), new MySqlParameter("@productId", xDetail.iProductID),
-                        new MySqlParameter("@price", xDetail.fCashOutPrice), new MySqlParameter("@type", xDetail.iCashOutType),
-                        new MySqlParameter("@statusId", xDetail.iStatusID) }).ToArray());
+                    new MySqlParameter("@transId", xCash.iTransID), new MySqlParameter("@compId", xCash.iCompID),
+                    new MySqlParameter("@orderId", xDetail.iOrderID), new MySqlParameter("@productId", xDetail.iProductID),
+                    new MySqlParameter("@price", xDetail.fCashOutPrice), new MySqlParameter("@type", xDetail.iCashOutType),
+                    new MySqlParameter("@statusId", xDetail.iStatusID));
             }
         }
 
@@ -282,15 +374,15 @@ namespace POSConvertDataFromMPOS
         /// </summary>
         private static void StoreEndDay(CDBUtil dbUtil, MySqlConnection conn, SaleTable_SessionEndDay xEndDay, int iShopID)
         {
-            MySqlParameter[] Day() => new[] { new MySqlParameter("@sessionDate", Date(xEndDay.dtSessionDate)), new MySqlParameter("@shopId", iShopID),
+            MySqlParameter[] pDay = new MySqlParameter[] { new MySqlParameter("@sessionDate", Date(xEndDay.dtSessionDate)), new MySqlParameter("@shopId", iShopID),
                 new MySqlParameter("@endDayTime", Date(xEndDay.dtEndDayDateTime)), new MySqlParameter("@qty", xEndDay.iTotalQtyReceipt),
                 new MySqlParameter("@amount", xEndDay.fTotalAmountReceipt) };
-            if (dbUtil.List("SELECT IsEndDay FROM SessionEndDayDetail WHERE SessionDate=@sessionDate AND ProductLevelID=@shopId", conn, Day()).Rows.Count == 0)
+            if (dbUtil.List("SELECT IsEndDay FROM SessionEndDayDetail WHERE SessionDate=@sessionDate AND ProductLevelID=@shopId", conn, pDay).Rows.Count == 0)
                 dbUtil.sqlExecute("INSERT INTO SessionEndDayDetail (SessionDate, ProductLevelID, IsEndDay, EndDayDateTime, TotalQtyReceipt, TotalAmountReceipt) "
-                    + "VALUES (@sessionDate, @shopId, 1, @endDayTime, @qty, @amount)", conn, Day());
+                    + "VALUES (@sessionDate, @shopId, 1, @endDayTime, @qty, @amount)", conn, pDay);
             else
                 dbUtil.sqlExecute("UPDATE SessionEndDayDetail SET IsEndDay=1, EndDayDateTime=@endDayTime, TotalQtyReceipt=@qty, TotalAmountReceipt=@amount "
-                    + "WHERE SessionDate=@sessionDate AND ProductLevelID=@shopId", conn, Day());
+                    + "WHERE SessionDate=@sessionDate AND ProductLevelID=@shopId", conn, pDay);
         }
 
         private static bool IsStored(CDBUtil dbUtil, MySqlConnection conn, string szTable, int iTransID, int iCompID)
@@ -302,22 +394,8 @@ namespace POSConvertDataFromMPOS
         /// <summary>A device's date text ("yyyy-MM-dd HH:mm:ss" or "yyyy-MM-dd"); empty text is NULL.</summary>
         private static object Date(string szDate)
         {
-            return string.IsNullOrEmpty(szDate) ? (object)DBNull.Value : DateTime.Parse(szDate, CultureInfo.InvariantCulture);
-        }
-
-        private static string Text(object oDate, string szFormat = "yyyy-MM-dd HH:mm:ss")
-        {
-            return oDate == DBNull.Value ? "" : Convert.ToDateTime(oDate).ToString(szFormat, CultureInfo.InvariantCulture);
-        }
-
-        private static int Int(object oValue)
-        {
-            return oValue == DBNull.Value ? 0 : Convert.ToInt32(oValue);
-        }
-
-        private static decimal Dec(object oValue)
-        {
-            return oValue == DBNull.Value ? 0 : Convert.ToDecimal(oValue);
+            if (string.IsNullOrEmpty(szDate)) return DBNull.Value;
+            return DateTime.Parse(szDate, CultureInfo.InvariantCulture);
         }
     }
 }

@@ -35,7 +35,7 @@ namespace POSPrepaidCardModule
         {
             DataTable dtCard = dbUtil.List("SELECT A.TransactionID, A.ComputerID, A.SaleDate, A.TranUUID, C.CardID FROM FC_TransactionFront A "
                 + "JOIN FC_TranDetailFront B ON A.TransactionID=B.TransactionID AND A.ComputerID=B.ComputerID LEFT JOIN FC_CardInfo C ON C.CardNo=B.CardNo "
-                + "WHERE A.TranStatus=1 AND B.CardNo=@cardNo ORDER BY A.SaleDate DESC", conn, new MySqlParameter("@cardNo", szCardNo ?? ""));
+                + "WHERE A.TranStatus=1 AND B.CardNo=@cardNo ORDER BY A.SaleDate DESC", conn, new MySqlParameter("@cardNo", szCardNo));
             if (dtCard.Rows.Count == 0)
             {
                 szMessage = "Card not found : " + szCardNo;
@@ -43,13 +43,13 @@ namespace POSPrepaidCardModule
             }
 
             DataRow dr = dtCard.Rows[0];
-            DateTime dtSaleDate = Convert.ToDateTime(dr["SaleDate"]);
+            DateTime dtSaleDate = Convert.ToDateTime(dr["SaleDate"].ToString());
             info = new Data_PrepaidCardInfo();
             info.szCardNo = szCardNo;
-            info.iCardID = dr["CardID"] == DBNull.Value ? 0 : Convert.ToInt32(dr["CardID"]);
+            info.iCardID = dr["CardID"] == DBNull.Value ? 0 : int.Parse(dr["CardID"].ToString());
             info.szTranUUID = dr["TranUUID"].ToString();
-            info.iTransactionID = Convert.ToInt32(dr["TransactionID"]);
-            info.iComputerID = Convert.ToInt32(dr["ComputerID"]);
+            info.iTransactionID = int.Parse(dr["TransactionID"].ToString());
+            info.iComputerID = int.Parse(dr["ComputerID"].ToString());
             info.szSaleDate = dtSaleDate.ToString("yyyy-MM-dd");
             info.fBalanceAmount = ClassLibPOS.GetBalaceAmountFromCardNo(conn, dbUtil, szCardNo, dtSaleDate);
             return true;

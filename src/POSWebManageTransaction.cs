@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
-using System.Linq;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -163,7 +162,7 @@ namespace WebManageTransaction
         {
             try
             {
-                ApplyPromotionDiscounts(dbUtil, conn, dtNow, iShopID, iTransID, iCompID, null, null);
+                ApplyPromotionDiscounts(dbUtil, conn, dtNow, iShopID, iTransID, iCompID, null, null, null);
                 return GetTransactionDetailFromTransactionID(dbUtil, conn, dtNow, iShopID, iComputerID, iStaffID, iTransID, iCompID, ref trans, ref table, ref szMessage);
             }
             catch (Exception ex)
@@ -185,7 +184,9 @@ namespace WebManageTransaction
             dbUtil.sqlExecute("START TRANSACTION", conn);
             try
             {
-                ApplyPromotionDiscounts(dbUtil, conn, dtNow, iShopID, iTransID, iCompID, iListPromotionID ?? new int[0], iListNoOfCoupons);
+                // The caller passes null when no promotion is chosen.
+                if (iListPromotionID == null) iListPromotionID = new int[] { };
+                ApplyPromotionDiscounts(dbUtil, conn, dtNow, iShopID, iTransID, iCompID, iListPromotionID, iListNoOfCoupons, null);
                 return GetTransactionDetailFromTransactionID(dbUtil, conn, dtNow, iShopID, iComputerID, iStaffID, iTransID, iCompID, ref trans, ref table, ref szMessage);
             }
             catch (Exception ex)
@@ -210,7 +211,9 @@ namespace WebManageTransaction
         {
             try
             {
-                ApplyPromotionDiscounts(dbUtil, conn, dtNow, iShopID, iTransID, iCompID, iListPromotionID ?? new int[0], null, szListItem);
+                // The caller passes null when no promotion is chosen.
+                if (iListPromotionID == null) iListPromotionID = new int[] { };
+                ApplyPromotionDiscounts(dbUtil, conn, dtNow, iShopID, iTransID, iCompID, iListPromotionID, null, szListItem);
                 return GetTransactionDetailFromTransactionID(dbUtil, conn, dtNow, iShopID, iComputerID, iStaffID, iTransID, iCompID, ref trans, ref table, ref szMessage);
             }
             catch (Exception ex)
@@ -252,8 +255,14 @@ namespace WebManageTransaction
                     new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID));
                 list = new List<Data_DiscountButtonForMobilePOS>();
                 foreach (DataRow dr in dt.Rows)
-                    list.Add(new Data_DiscountButtonForMobilePOS { iPromotionID = Convert.ToInt32(dr["PriceGroupID"]), szPromotionCode = dr["PromotionCode"].ToString(),
-                        szPromotionName = dr["PromotionName"].ToString(), szButtonName = dr["ButtonName"].ToString() });
+                {
+                    Data_DiscountButtonForMobilePOS xButton = new Data_DiscountButtonForMobilePOS();
+                    xButton.iPromotionID = int.Parse(dr["PriceGroupID"].ToString());
+                    xButton.szPromotionCode = dr["PromotionCode"].ToString();
+                    xButton.szPromotionName = dr["PromotionName"].ToString();
+                    xButton.szButtonName = dr["ButtonName"].ToString();
+                    list.Add(xButton);
+                }
                 return 0;
             }
             catch (Exception ex)
@@ -277,54 +286,84 @@ namespace WebManageTransaction
         /// discount goes to OrderDiscountDetailFront.PricePromotionDiscount.
         /// </summary>
         private static void ApplyPromotionDiscounts(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iTransID, int iCompID, int[] iPromotionIDs, int[] iCouponCounts,
-            string[] szOrderDetailIDs = null)
+            string[] szOrderDetailIDs)
         {
-            string szChosen = iPromotionIDs == null ? "" : " AND P.PriceGroupID IN (" + string.Join(",", iPromotionIDs.Select(x => x.ToString()).DefaultIfEmpty("NULL")) + ")";
+            List<MySqlParameter> listParam = new List<MySqlParameter>();
+            listParam.Add(new MySqlParameter("@shopId", iShopID));
+            listParam.Add(new MySqlParameter("@today", dtNow.Date));
+            string szChosen = "";
+            if (iPromotionIDs != null)
+            {
+                string szPromotionList = "";
+                for (int i = 0; i < iPromotionIDs.Length; i++)
+                {
+                    szPromotionList += (i == 0 ? "" : ",") + "@p" + i;
+                    listParam.Add(new MySqlParameter("@p" + i, iPromotionIDs[i]));
+                }
+                if (szPromotionList == "") szPromotionList = "NULL";
+                szChosen = " AND P.PriceGroupID IN (" + szPromotionList + ")";
+            }
             DataTable dtDiscounts = dbUtil.List("SELECT D.* FROM PromotionProductDiscount D JOIN PromotionPriceGroup P ON P.PriceGroupID=D.PriceGroupID "
-                + "WHERE " + szPromotionRunning + szChosen + " ORDER BY D.PriceGroupID", conn, new MySqlParameter("@shopId", iShopID), new MySqlParameter("@today", dtNow.Date));
+                + "WHERE " + szPromotionRunning + szChosen + " ORDER BY D.PriceGroupID", conn, listParam.ToArray());
             DataTable dtLines = dbUtil.List("SELECT OrderDetailID, ProductID, SaleMode, Amount, Price FROM OrderDetailFront "
                 + "WHERE TransactionID=@transId AND ComputerID=@compId AND OrderStatusID<3 AND DiscountAllow=1 ORDER BY OrderDetailID", conn,
                 new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID));
 
             Dictionary<int, decimal> unitsLeft = new Dictionary<int, decimal>();
-            for (int i = 0; iPromotionIDs != null && iCouponCounts != null && i < Math.Min(iPromotionIDs.Length, iCouponCounts.Length); i++)
+            for (int i = 0; iPromotionIDs != null && iCouponCounts != null && i < iPromotionIDs.Length && i < iCouponCounts.Length; i++)
+            {
                 if (iCouponCounts[i] > 0) unitsLeft[iPromotionIDs[i]] = iCouponCounts[i];
+            }
 
-            Dictionary<DataRow, decimal> bestDiscount = new Dictionary<DataRow, decimal>();
+            if (szOrderDetailIDs != null)
+            {
+                for (int i = 0; i < szOrderDetailIDs.Length; i++) szOrderDetailIDs[i] = szOrderDetailIDs[i].Trim();
+            }
+
+            // The best discount of each line that a promotion gives one, by its row in dtLines.
+            bool[] bDiscounted = new bool[dtLines.Rows.Count];
+            decimal[] fBestDiscount = new decimal[dtLines.Rows.Count];
             foreach (DataRow drDiscount in dtDiscounts.Rows)
             {
-                int iPriceGroupID = Convert.ToInt32(drDiscount["PriceGroupID"]);
-                foreach (DataRow drLine in dtLines.Rows)
+                int iPriceGroupID = int.Parse(drDiscount["PriceGroupID"].ToString());
+                int iSaleMode = int.Parse(drDiscount["SaleMode"].ToString());
+                for (int iLine = 0; iLine < dtLines.Rows.Count; iLine++)
                 {
-                    if (Convert.ToInt32(drLine["ProductID"]) != Convert.ToInt32(drDiscount["ProductID"])) continue;
-                    if (szOrderDetailIDs != null && !szOrderDetailIDs.Any(x => x.Trim() == drLine["OrderDetailID"].ToString())) continue;
-                    int iSaleMode = Convert.ToInt32(drDiscount["SaleMode"]);
-                    if (iSaleMode != 0 && iSaleMode != Convert.ToInt32(drLine["SaleMode"])) continue;
+                    DataRow drLine = dtLines.Rows[iLine];
+                    if (drLine["ProductID"].ToString() != drDiscount["ProductID"].ToString()) continue;
+                    if (szOrderDetailIDs != null && Array.IndexOf(szOrderDetailIDs, drLine["OrderDetailID"].ToString()) < 0) continue;
+                    if (iSaleMode != 0 && iSaleMode != int.Parse(drLine["SaleMode"].ToString())) continue;
 
-                    decimal fUnits = Convert.ToDecimal(drLine["Amount"]);
+                    decimal fUnits = decimal.Parse(drLine["Amount"].ToString());
                     if (unitsLeft.ContainsKey(iPriceGroupID))
                     {
                         fUnits = Math.Min(fUnits, unitsLeft[iPriceGroupID]);
                         unitsLeft[iPriceGroupID] -= fUnits;
                     }
-                    decimal fDiscount = Convert.ToInt32(drDiscount["AmountOrPercent"]) == 1
-                        ? fUnits * Convert.ToDecimal(drLine["Price"]) * Convert.ToDecimal(drDiscount["DiscountPercent"]) / 100
-                        : fUnits * Convert.ToDecimal(drDiscount["DiscountAmount"]);
-                    bestDiscount[drLine] = Math.Max(bestDiscount.ContainsKey(drLine) ? bestDiscount[drLine] : 0, fDiscount);
+                    decimal fDiscount;
+                    if (int.Parse(drDiscount["AmountOrPercent"].ToString()) == 1)
+                        fDiscount = fUnits * decimal.Parse(drLine["Price"].ToString()) * decimal.Parse(drDiscount["DiscountPercent"].ToString()) / 100;
+                    else
+                        fDiscount = fUnits * decimal.Parse(drDiscount["DiscountAmount"].ToString());
+                    fBestDiscount[iLine] = Math.Max(fBestDiscount[iLine], fDiscount);
+                    bDiscounted[iLine] = true;
                 }
             }
 
-            foreach (KeyValuePair<DataRow, decimal> xLine in bestDiscount)
+            for (int iLine = 0; iLine < dtLines.Rows.Count; iLine++)
             {
-                decimal fTotal = Convert.ToDecimal(xLine.Key["Amount"]) * Convert.ToDecimal(xLine.Key["Price"]);
-                MySqlParameter[] Line() => new[] { new MySqlParameter("@discount", Math.Round(Math.Min(xLine.Value, fTotal), 2)),
-                    new MySqlParameter("@orderId", xLine.Key["OrderDetailID"]), new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID),
-                    new MySqlParameter("@productId", xLine.Key["ProductID"]), new MySqlParameter("@total", fTotal) };
+                if (!bDiscounted[iLine]) continue;
+                DataRow drLine = dtLines.Rows[iLine];
+                decimal fTotal = decimal.Parse(drLine["Amount"].ToString()) * decimal.Parse(drLine["Price"].ToString());
+                MySqlParameter[] pLine = new MySqlParameter[] {
+                    new MySqlParameter("@discount", Math.Round(Math.Min(fBestDiscount[iLine], fTotal), 2)), new MySqlParameter("@orderId", drLine["OrderDetailID"]),
+                    new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID),
+                    new MySqlParameter("@productId", drLine["ProductID"]), new MySqlParameter("@total", fTotal) };
                 // Lines written without a discount row (the fast-food order) get one.
                 if (dbUtil.sqlExecute("UPDATE OrderDiscountDetailFront SET PricePromotionDiscount=@discount, SalePrice=TotalRetailPrice-MemberDiscount-StaffDiscount-CouponDiscount"
-                    + "-OtherPercentDiscount-EachProductOtherDiscount-VoucherDiscount-@discount WHERE OrderDetailID=@orderId AND TransactionID=@transId AND ComputerID=@compId", conn, Line()) == 0)
+                    + "-OtherPercentDiscount-EachProductOtherDiscount-VoucherDiscount-@discount WHERE OrderDetailID=@orderId AND TransactionID=@transId AND ComputerID=@compId", conn, pLine) == 0)
                     dbUtil.sqlExecute("INSERT INTO OrderDiscountDetailFront (OrderDetailID, TransactionID, ComputerID, FoodID, PricePromotionDiscount, SalePrice, TotalRetailPrice, TotalPrice) "
-                        + "VALUES (@orderId, @transId, @compId, @productId, @discount, @total-@discount, @total, @total)", conn, Line());
+                        + "VALUES (@orderId, @transId, @compId, @productId, @discount, @total-@discount, @total, @total)", conn, pLine);
             }
         }
 
@@ -338,14 +377,15 @@ namespace WebManageTransaction
             int iResult = GetOpenTransactionIDComputerIDFromTableID(dbUtil, conn, iShopID, iTableID, ref iTransID, ref iCompID, ref szMessage);
             if (iResult != 0) return iResult;
 
-            MySqlParameter[] Bill() => new[] { new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID) };
-            if (dbUtil.List("SELECT OrderDetailID FROM OrderDetailFront WHERE TransactionID=@transId AND ComputerID=@compId AND OrderStatusID<3", conn, Bill()).Rows.Count > 0)
+            MySqlParameter[] pBill = new MySqlParameter[] { new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID) };
+            if (dbUtil.List("SELECT OrderDetailID FROM OrderDetailFront WHERE TransactionID=@transId AND ComputerID=@compId AND OrderStatusID<3", conn, pBill).Rows.Count > 0)
             {
                 szMessage = "This table has ordered items, it cannot be closed.";
                 return -3;
             }
-            foreach (string szTable in new[] { "OrderDetailFront", "OrderDiscountDetailFront", "OrderCommentLinkFront", "TableNoForOrder", "OrderTransactionFront" })
-                dbUtil.sqlExecute("DELETE FROM " + szTable + " WHERE TransactionID=@transId AND ComputerID=@compId", conn, Bill());
+            string[] szFrontTables = new string[] { "OrderDetailFront", "OrderDiscountDetailFront", "OrderCommentLinkFront", "TableNoForOrder", "OrderTransactionFront" };
+            foreach (string szTable in szFrontTables)
+                dbUtil.sqlExecute("DELETE FROM " + szTable + " WHERE TransactionID=@transId AND ComputerID=@compId", conn, pBill);
             dbUtil.sqlExecute("UPDATE TableNo SET Status=0, CurrentAccessComputer=0 WHERE TableID=@tableId", conn, new MySqlParameter("@tableId", iTableID));
             return 0;
         }
@@ -362,7 +402,9 @@ namespace WebManageTransaction
             int iResult = GetOpenTransactionIDComputerIDFromTableID(dbUtil, conn, iShopID, iCurTableID, ref iTransID, ref iCompID, ref szMessage);
             if (iResult != 0) return iResult;
 
-            foreach (int iTableID in iListMergeTableID ?? new int[0])
+            // The caller passes null for an empty list.
+            if (iListMergeTableID == null) iListMergeTableID = new int[] { };
+            foreach (int iTableID in iListMergeTableID)
             {
                 if (dbUtil.List("SELECT TableID FROM TableNo WHERE TableID=@tableId AND Deleted=0", conn, new MySqlParameter("@tableId", iTableID)).Rows.Count == 0)
                 {
@@ -370,8 +412,9 @@ namespace WebManageTransaction
                     return -3;
                 }
             }
-            List<int> listTableID = new List<int> { iCurTableID };
-            foreach (int iTableID in iListMergeTableID ?? new int[0])
+            List<int> listTableID = new List<int>();
+            listTableID.Add(iCurTableID);
+            foreach (int iTableID in iListMergeTableID)
             {
                 if (listTableID.Contains(iTableID)) continue;
                 int iTableTransID = 0, iTableCompID = 0;
@@ -393,18 +436,23 @@ namespace WebManageTransaction
         public static int SplitCombinedTableFromTableID(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID, int iTransID, int iCompID,
             int[] iListSplitTableID, string szReason, int[] iListReasonID, ref string szMessage)
         {
-            MySqlParameter[] Bill() => new[] { new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID) };
-            DataTable dtBill = dbUtil.List("SELECT TableID FROM OrderTransactionFront WHERE TransactionID=@transId AND ComputerID=@compId", conn, Bill());
+            MySqlParameter[] pBill = new MySqlParameter[] { new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID) };
+            DataTable dtBill = dbUtil.List("SELECT TableID FROM OrderTransactionFront WHERE TransactionID=@transId AND ComputerID=@compId", conn, pBill);
             if (dtBill.Rows.Count == 0)
             {
                 szMessage = "Transaction not found : " + iTransID + "/" + iCompID;
                 return -1;
             }
-            int iBillTableID = Convert.ToInt32(dtBill.Rows[0][0]);
-            List<int> listTableID = dbUtil.List("SELECT TableNo FROM TableNoForOrder WHERE TransactionID=@transId AND ComputerID=@compId "
-                + "AND HistoryTrack=(SELECT MAX(HistoryTrack) FROM TableNoForOrder WHERE TransactionID=@transId AND ComputerID=@compId)", conn, Bill())
-                .Rows.Cast<DataRow>().Select(dr => Convert.ToInt32(dr[0])).ToList();
-            foreach (int iTableID in iListSplitTableID ?? new int[0])
+            int iBillTableID = int.Parse(dtBill.Rows[0]["TableID"].ToString());
+            DataTable dtTables = dbUtil.List("SELECT TableNo FROM TableNoForOrder WHERE TransactionID=@transId AND ComputerID=@compId "
+                + "AND HistoryTrack=(SELECT MAX(HistoryTrack) FROM TableNoForOrder WHERE TransactionID=@transId AND ComputerID=@compId)", conn, pBill);
+            List<int> listTableID = new List<int>();
+            foreach (DataRow dr in dtTables.Rows)
+                listTableID.Add(int.Parse(dr["TableNo"].ToString()));
+
+            // The caller passes null for an empty list.
+            if (iListSplitTableID == null) iListSplitTableID = new int[] { };
+            foreach (int iTableID in iListSplitTableID)
             {
                 if (iTableID == iBillTableID || !listTableID.Contains(iTableID))
                 {
@@ -412,7 +460,7 @@ namespace WebManageTransaction
                     return -3;
                 }
             }
-            foreach (int iTableID in iListSplitTableID ?? new int[0])
+            foreach (int iTableID in iListSplitTableID)
             {
                 listTableID.Remove(iTableID);
                 dbUtil.sqlExecute("UPDATE TableNo SET Status=0, CurrentAccessComputer=0 WHERE TableID=@tableId", conn, new MySqlParameter("@tableId", iTableID));
@@ -427,8 +475,9 @@ namespace WebManageTransaction
         /// </summary>
         private static void RecordTables(CDBUtil dbUtil, MySqlConnection conn, int iTransID, int iCompID, List<int> listTableID)
         {
-            int iHistoryTrack = Convert.ToInt32(dbUtil.List("SELECT COALESCE(MAX(HistoryTrack), 0) + 1 FROM TableNoForOrder WHERE TransactionID=@transId AND ComputerID=@compId", conn,
-                new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID)).Rows[0][0]);
+            DataTable dtTrack = dbUtil.List("SELECT COALESCE(MAX(HistoryTrack), 0) + 1 FROM TableNoForOrder WHERE TransactionID=@transId AND ComputerID=@compId", conn,
+                new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID));
+            int iHistoryTrack = int.Parse(dtTrack.Rows[0][0].ToString());
             foreach (int iTableID in listTableID)
             {
                 dbUtil.sqlExecute("INSERT INTO TableNoForOrder (TransactionID, ComputerID, TableNo, HistoryTrack) VALUES (@transId, @compId, @tableId, @track)", conn,
@@ -546,7 +595,7 @@ namespace WebManageTransaction
                 trans.fServiceChargePercent = dtShop.Rows.Count == 0 ? 0 : decimal.Parse(dtShop.Rows[0]["ServiceCharge"].ToString());
                 trans.fVatPercent = (dtShop.Rows.Count == 0 || dtShop.Rows[0]["CompanyVAT"] == DBNull.Value) ? 0 : decimal.Parse(dtShop.Rows[0]["CompanyVAT"].ToString());
 
-                DataTable dtLines = dbUtil.List("SELECT A.*, COALESCE((SELECT MIN(COALESCE(NULLIF(" + szMenuName + ", ''), NULLIF(M.MenuName_0, ''))) FROM MenuItem M WHERE M.ProductID=A.ProductID), P.ProductName) AS ProductName, "
+                DataTable dtLines = dbUtil.List("SELECT A.*, " + string.Format(ClassLibTableTrans.szSql_ProductName, szMenuName) + ", "
                     + "(D.MemberDiscount+D.StaffDiscount+D.CouponDiscount+D.OtherPercentDiscount+D.EachProductOtherDiscount+D.VoucherDiscount+D.PricePromotionDiscount) AS SumDiscount "
                     + "FROM OrderDetailFront A LEFT JOIN Products P ON P.ProductID=A.ProductID "
                     + "LEFT JOIN OrderDiscountDetailFront D ON D.OrderDetailID=A.OrderDetailID AND D.TransactionID=A.TransactionID AND D.ComputerID=A.ComputerID "
@@ -637,8 +686,8 @@ namespace WebManageTransaction
                 + "WHERE O.TableNo=@tableId AND N.Status=3 AND T.TransactionStatusID=2 ORDER BY O.InputID DESC", conn, new MySqlParameter("@tableId", iTableID));
             if (dtPaid.Rows.Count > 0)
             {
-                iTransID = Convert.ToInt32(dtPaid.Rows[0]["TransactionID"]);
-                iCompID = Convert.ToInt32(dtPaid.Rows[0]["ComputerID"]);
+                iTransID = int.Parse(dtPaid.Rows[0]["TransactionID"].ToString());
+                iCompID = int.Parse(dtPaid.Rows[0]["ComputerID"].ToString());
                 return 0;
             }
             szMessage = "No open transaction for TableID=" + iTableID;
@@ -660,10 +709,17 @@ namespace WebManageTransaction
             displayOrderSummary = new List<Data_OrderDetail>();
             foreach (POSTable_OrderDetailInfo xLine in trans.xListOrderDetail)
             {
-                Data_OrderDetail xSummary = displayOrderSummary.Find(x => x.szItemName == xLine.szProductName);
+                Data_OrderDetail xSummary = null;
+                foreach (Data_OrderDetail xName in displayOrderSummary)
+                {
+                    if (xName.szItemName == xLine.szProductName) xSummary = xName;
+                }
                 if (xSummary == null)
                 {
-                    xSummary = new Data_OrderDetail { iOrderID = xLine.iOrderID, iItemID = xLine.iProductID, szItemName = xLine.szProductName };
+                    xSummary = new Data_OrderDetail();
+                    xSummary.iOrderID = xLine.iOrderID;
+                    xSummary.iItemID = xLine.iProductID;
+                    xSummary.szItemName = xLine.szProductName;
                     displayOrderSummary.Add(xSummary);
                 }
                 xSummary.fItemQty += xLine.fItemQty;
@@ -688,7 +744,7 @@ namespace WebManageTransaction
                 szMessage = "This bill is not open : " + iTransID + "/" + iCompID;
                 return -1;
             }
-            if (Convert.ToInt32(dtBill.Rows[0]["NoPrintBillDetail"]) > 0 && !ClassLibPOS.CanEditOrderAfterPrintBill(conn, dbUtil, iShopID, iStaffID))
+            if (int.Parse(dtBill.Rows[0]["NoPrintBillDetail"].ToString()) > 0 && !ClassLibPOS.CanEditOrderAfterPrintBill(conn, dbUtil, iShopID, iStaffID))
             {
                 szMessage = "The bill detail is printed already; this staff may not print it again.";
                 return -2;
@@ -709,23 +765,24 @@ namespace WebManageTransaction
             try
             {
                 string szIPServer = ConfigurationManager.AppSettings["PrintIPServer"];
-                string szPortServer = ConfigurationManager.AppSettings["PrintPortServer"];
-                if (string.IsNullOrEmpty(szIPServer))
-                {
-                    szMessage = "No print server (PrintIPServer) is set.";
+                if (szIPServer == "")
                     return -1;
-                }
+                IPAddress ipPrintServer = IPAddress.Parse(szIPServer);
 
+                TcpClient tcpClientConnection = new TcpClient();
+                string szPortServer = ConfigurationManager.AppSettings["PrintPortServer"];
+                int iPortServer = szPortServer == "" ? 5005 : int.Parse(szPortServer);
+                tcpClientConnection.Connect(new IPEndPoint(ipPrintServer, iPortServer));
+                NetworkStream networkStream = tcpClientConnection.GetStream();
+                StreamWriter streamWriter = new StreamWriter((Stream)networkStream);
                 string szPrintMessage = ClassLibPOS.CMD_PRINT_BILLDETAIL + pSep + iComputerID + pSep + iTransID + pSep + iCompID + pSep + iStaffID + pSep + "\0";
-                using (TcpClient tcpClientConnection = new TcpClient())
-                {
-                    tcpClientConnection.Connect(new IPEndPoint(IPAddress.Parse(szIPServer), string.IsNullOrEmpty(szPortServer) ? 5005 : int.Parse(szPortServer)));
-                    using (StreamWriter streamWriter = new StreamWriter(tcpClientConnection.GetStream()))
-                    {
-                        streamWriter.WriteLine(szPrintMessage);
-                    }
-                }
+                streamWriter.WriteLine(szPrintMessage);
+                streamWriter.Flush();
                 LogInfo.WriteLogInfo("Message : " + szPrintMessage);
+                System.Threading.Thread.Sleep(ClassLibPOS.CMD_PRINTORDER);
+                streamWriter.Close();
+                networkStream.Close();
+                tcpClientConnection.Close();
 
                 dbUtil.sqlExecute("UPDATE OrderTransactionFront SET NoPrintBillDetail=NoPrintBillDetail+1, UpdateDate=@now WHERE TransactionID=@transId AND ComputerID=@compId", conn,
                     new MySqlParameter("@now", dtNow), new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID));
@@ -795,13 +852,14 @@ namespace WebManageTransaction
         public static int JobOrder_RetrievePrintJobOrderSummaryList(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID, string szConfigFileName,
             int iTransID, int iCompID, ref List<PrintDataListToPrinter_Data>[] printLists, ref string szGroupOfPrintNo, ref string szMessage)
         {
-            MySqlParameter[] Bill() => new[] { new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID) };
-            DataTable dtLines = dbUtil.List("SELECT A.OrderDetailID, A.Amount, A.PrinterID, COALESCE((SELECT MIN(M.MenuName_0) FROM MenuItem M WHERE M.ProductID=A.ProductID), P.ProductName) AS ProductName, "
+            MySqlParameter[] pBill = new MySqlParameter[] { new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID) };
+            DataTable dtLines = dbUtil.List("SELECT A.OrderDetailID, A.Amount, A.PrinterID, " + string.Format(ClassLibTableTrans.szSql_ProductName, "M.MenuName_0") + ", "
                 + "COALESCE(R.PrinterName, '') AS PrinterName FROM OrderDetailFront A LEFT JOIN Products P ON P.ProductID=A.ProductID LEFT JOIN Printers R ON R.PrinterID=A.PrinterID "
                 + "WHERE A.TransactionID=@transId AND A.ComputerID=@compId AND A.OrderStatusID<3 AND A.OrderDetailID NOT IN "
-                + "(SELECT OrderDetailID FROM JobOrderSummary WHERE TransactionID=@transId AND ComputerID=@compId AND IsPrinted=1) ORDER BY A.PrinterID, A.OrderDetailID", conn, Bill());
+                + "(SELECT OrderDetailID FROM JobOrderSummary WHERE TransactionID=@transId AND ComputerID=@compId AND IsPrinted=1) ORDER BY A.PrinterID, A.OrderDetailID", conn, pBill);
 
-            int iGroupNo = Convert.ToInt32(dbUtil.List("SELECT COALESCE(MAX(GroupNo), 0) + 1 FROM JobOrderSummary WHERE TransactionID=@transId AND ComputerID=@compId", conn, Bill()).Rows[0][0]);
+            DataTable dtGroup = dbUtil.List("SELECT COALESCE(MAX(GroupNo), 0) + 1 FROM JobOrderSummary WHERE TransactionID=@transId AND ComputerID=@compId", conn, pBill);
+            int iGroupNo = int.Parse(dtGroup.Rows[0][0].ToString());
             List<List<PrintDataListToPrinter_Data>> lists = new List<List<PrintDataListToPrinter_Data>>();
             string szPrinterID = null;
             foreach (DataRow dr in dtLines.Rows)
@@ -809,11 +867,13 @@ namespace WebManageTransaction
                 if (dr["PrinterID"].ToString() != szPrinterID)
                 {
                     szPrinterID = dr["PrinterID"].ToString();
-                    lists.Add(new List<PrintDataListToPrinter_Data> { PrintLine(dr["PrinterName"].ToString(), "#" + iGroupNo, 1, true) });
+                    lists.Add(new List<PrintDataListToPrinter_Data>());
+                    lists[lists.Count - 1].Add(PrintLine(dr["PrinterName"].ToString(), "#" + iGroupNo, 1, true));
                 }
-                lists[lists.Count - 1].Add(PrintLine(Convert.ToDecimal(dr["Amount"]).ToString("0.##") + " x " + dr["ProductName"], "", 0, false));
+                lists[lists.Count - 1].Add(PrintLine(decimal.Parse(dr["Amount"].ToString()).ToString("0.##") + " x " + dr["ProductName"].ToString(), "", 0, false));
                 dbUtil.sqlExecute("INSERT INTO JobOrderSummary (TransactionID, ComputerID, GroupNo, OrderDetailID, IsPrinted) VALUES (@transId, @compId, @groupNo, @orderId, 0)", conn,
-                    Bill().Concat(new[] { new MySqlParameter("@groupNo", iGroupNo), new MySqlParameter("@orderId", dr["OrderDetailID"]) }).ToArray());
+                    new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@groupNo", iGroupNo),
+                    new MySqlParameter("@orderId", dr["OrderDetailID"]));
             }
             printLists = lists.ToArray();
             szGroupOfPrintNo = lists.Count == 0 ? "" : iGroupNo.ToString();
@@ -838,7 +898,12 @@ namespace WebManageTransaction
 
         private static PrintDataListToPrinter_Data PrintLine(string szLeftText, string szRightText, int iAlignment, bool bBold)
         {
-            return new PrintDataListToPrinter_Data { szLeftText = szLeftText, szRightText = szRightText, iAlignment = iAlignment, bBold = bBold };
+            PrintDataListToPrinter_Data xLine = new PrintDataListToPrinter_Data();
+            xLine.szLeftText = szLeftText;
+            xLine.szRightText = szRightText;
+            xLine.iAlignment = iAlignment;
+            xLine.bBold = bBold;
+            return xLine;
         }
 
         private static string Money(decimal fAmount)
@@ -868,7 +933,7 @@ namespace WebManageTransaction
                 return -3;
             }
 
-            MySqlParameter[] Bill() => new[] { new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID) };
+            MySqlParameter[] pBill = new MySqlParameter[] { new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID) };
             // The receipt number as ClassLibOrderTrans numbers a closed bill: the shop's next in
             // this month of the Buddhist-era year.
             dbUtil.sqlExecute("INSERT INTO OrderTransaction (TransactionID, ComputerID, OpenTime, OpenStaffID, DocType, ReceiptYear, ReceiptMonth, ReceiptID, SessionID, CloseComputerID, "
@@ -878,26 +943,29 @@ namespace WebManageTransaction
                 + "@receiptId, (SELECT COALESCE(MAX(SessionID), 0) FROM Session WHERE ProductLevelID=@shopId AND SessionDate=F.SaleDate), @computerId, "
                 + "HasOrder, NoCustomer, SaleDate, ShopID, 2, SaleMode, MemberDiscountID, QueueName, TransactionNote, @now, @now, @staffId, "
                 + "@vat, @serviceCharge, @vatPercent, @serviceChargePercent, 1 FROM OrderTransactionFront F WHERE TransactionID=@transId AND ComputerID=@compId", conn,
-                Bill().Concat(new[] { new MySqlParameter("@shopId", trans.ShopID), new MySqlParameter("@now", dtNow), new MySqlParameter("@staffId", iStaffID),
-                    new MySqlParameter("@computerId", iComputerID), new MySqlParameter("@year", DateTime.Today.Year + 543), new MySqlParameter("@month", DateTime.Today.Month),
-                    new MySqlParameter("@receiptId", ClassLibOrderTrans.GetMaxReceiptID(conn, dbUtil, trans.ShopID) + 1),
-                    new MySqlParameter("@vat", trans.fVatAmount), new MySqlParameter("@serviceCharge", trans.fServiceChargeAmount),
-                    new MySqlParameter("@vatPercent", trans.fVatPercent), new MySqlParameter("@serviceChargePercent", trans.fServiceChargePercent) }).ToArray());
+                new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID),
+                new MySqlParameter("@shopId", trans.ShopID), new MySqlParameter("@now", dtNow), new MySqlParameter("@staffId", iStaffID),
+                new MySqlParameter("@computerId", iComputerID), new MySqlParameter("@year", DateTime.Today.Year + 543), new MySqlParameter("@month", DateTime.Today.Month),
+                new MySqlParameter("@receiptId", ClassLibOrderTrans.GetMaxReceiptID(conn, dbUtil, trans.ShopID) + 1),
+                new MySqlParameter("@vat", trans.fVatAmount), new MySqlParameter("@serviceCharge", trans.fServiceChargeAmount),
+                new MySqlParameter("@vatPercent", trans.fVatPercent), new MySqlParameter("@serviceChargePercent", trans.fServiceChargePercent));
             dbUtil.sqlExecute("INSERT INTO OrderDetail (OrderDetailID, TransactionID, ComputerID, ProductID, ProductSetType, OrderStatusID, SaleMode, Amount, Price, RetailPrice, "
                 + "OrderStaffID, OrderComputerID) SELECT OrderDetailID, TransactionID, ComputerID, ProductID, ProductSetType, OrderStatusID, SaleMode, Amount, Price, RetailPrice, "
-                + "OrderStaffID, OrderComputerID FROM OrderDetailFront WHERE TransactionID=@transId AND ComputerID=@compId", conn, Bill());
+                + "OrderStaffID, OrderComputerID FROM OrderDetailFront WHERE TransactionID=@transId AND ComputerID=@compId", conn, pBill);
             dbUtil.sqlExecute("INSERT INTO OrderDiscountDetail (OrderDetailID, TransactionID, ComputerID, FoodID, MemberDiscount, StaffDiscount, CouponDiscount, OtherPercentDiscount, "
                 + "EachProductOtherDiscount, VoucherDiscount, PricePromotionDiscount, SalePrice, TotalRetailPrice, TotalPrice) SELECT OrderDetailID, TransactionID, ComputerID, FoodID, "
                 + "MemberDiscount, StaffDiscount, CouponDiscount, OtherPercentDiscount, EachProductOtherDiscount, VoucherDiscount, PricePromotionDiscount, SalePrice, TotalRetailPrice, "
-                + "TotalPrice FROM OrderDiscountDetailFront WHERE TransactionID=@transId AND ComputerID=@compId", conn, Bill());
+                + "TotalPrice FROM OrderDiscountDetailFront WHERE TransactionID=@transId AND ComputerID=@compId", conn, pBill);
             dbUtil.sqlExecute("INSERT INTO PayDetail (PayDetailID, TransactionID, ComputerID, PayTypeID, Amount, CreditCardNo, ExpireMonth, ExpireYear, BankName, CreditCardType, "
                 + "CardHolderName, ApproveCode) VALUES (1, @transId, @compId, @payTypeId, @amount, @cardNo, @expireMonth, @expireYear, @bankId, @cardTypeId, @holder, @approveCode)", conn,
-                Bill().Concat(new[] { new MySqlParameter("@payTypeId", iPayTypeID), new MySqlParameter("@amount", trans.fTotalPayAmount),
-                    new MySqlParameter("@cardNo", szCreditCardNoOrPaymentNote), new MySqlParameter("@expireMonth", iExpireMonth), new MySqlParameter("@expireYear", iExpireYear),
-                    new MySqlParameter("@bankId", iBankID), new MySqlParameter("@cardTypeId", iCardTypeID), new MySqlParameter("@holder", szCardHolderName),
-                    new MySqlParameter("@approveCode", szCreditCardApproveCode) }).ToArray());
-            foreach (string szFront in new[] { "OrderDetailFront", "OrderDiscountDetailFront", "OrderCommentLinkFront", "OrderProductSetLinkDetailFront", "OrderTransactionFront" })
-                dbUtil.sqlExecute("DELETE FROM " + szFront + " WHERE TransactionID=@transId AND ComputerID=@compId", conn, Bill());
+                new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID),
+                new MySqlParameter("@payTypeId", iPayTypeID), new MySqlParameter("@amount", trans.fTotalPayAmount),
+                new MySqlParameter("@cardNo", szCreditCardNoOrPaymentNote), new MySqlParameter("@expireMonth", iExpireMonth), new MySqlParameter("@expireYear", iExpireYear),
+                new MySqlParameter("@bankId", iBankID), new MySqlParameter("@cardTypeId", iCardTypeID), new MySqlParameter("@holder", szCardHolderName),
+                new MySqlParameter("@approveCode", szCreditCardApproveCode));
+            string[] szFrontTables = new string[] { "OrderDetailFront", "OrderDiscountDetailFront", "OrderCommentLinkFront", "OrderProductSetLinkDetailFront", "OrderTransactionFront" };
+            foreach (string szFront in szFrontTables)
+                dbUtil.sqlExecute("DELETE FROM " + szFront + " WHERE TransactionID=@transId AND ComputerID=@compId", conn, pBill);
             dbUtil.sqlExecute("UPDATE TableNo SET Status=3 WHERE TableID=@tableId", conn, new MySqlParameter("@tableId", trans.TableID));
             return 0;
         }
@@ -914,9 +982,19 @@ namespace WebManageTransaction
             int iResult = GetOpenTransactionIDComputerIDFromTableID(dbUtil, conn, iShopID, iTableID, ref iTransID, ref iCompID, ref szMessage);
             if (iResult != 0) return iResult;
 
-            list = ClassLibTableTrans.ReadOrderProcess<Data_OrderAndProcessDetail>(conn, dbUtil, iTransID, iCompID, true);
-            int iLastRound = list.Count == 0 ? 0 : list.Max(x => x.iRoundNo);
-            if (!bListAllProcessData) list = list.Where(x => x.iRoundNo == iLastRound).ToList();
+            list = ListOrderAndProcessDetail(dbUtil, conn, iTransID, iCompID);
+            if (bListAllProcessData) return 0;
+            int iLastRound = 0;
+            foreach (Data_OrderAndProcessDetail xLine in list)
+            {
+                if (xLine.iRoundNo > iLastRound) iLastRound = xLine.iRoundNo;
+            }
+            List<Data_OrderAndProcessDetail> listLastRound = new List<Data_OrderAndProcessDetail>();
+            foreach (Data_OrderAndProcessDetail xLine in list)
+            {
+                if (xLine.iRoundNo == iLastRound) listLastRound.Add(xLine);
+            }
+            list = listLastRound;
             return 0;
         }
 
@@ -927,8 +1005,25 @@ namespace WebManageTransaction
             int iTransID, int iCompID, out List<Data_OrderAndProcessDetail> list, out string szMessage)
         {
             szMessage = "";
-            list = ClassLibTableTrans.ReadOrderProcess<Data_OrderAndProcessDetail>(conn, dbUtil, iTransID, iCompID, true);
+            list = ListOrderAndProcessDetail(dbUtil, conn, iTransID, iCompID);
             return 0;
+        }
+
+        /// <summary>
+        /// The live lines of a bill with their kitchen state and order round, by the time they
+        /// were sent.
+        /// </summary>
+        private static List<Data_OrderAndProcessDetail> ListOrderAndProcessDetail(CDBUtil dbUtil, MySqlConnection conn, int iTransID, int iCompID)
+        {
+            List<Data_OrderAndProcessDetail> list = new List<Data_OrderAndProcessDetail>();
+            foreach (DataRow dr in ClassLibTableTrans.ListOrderProcess(conn, dbUtil, iTransID, iCompID, true).Rows)
+            {
+                Data_OrderAndProcessDetail xLine = new Data_OrderAndProcessDetail();
+                ClassLibTableTrans.SetOrderProcess(conn, dbUtil, dr, xLine);
+                xLine.iRoundNo = int.Parse(dr["RoundNo"].ToString());
+                list.Add(xLine);
+            }
+            return list;
         }
 
         /// <summary>
@@ -939,16 +1034,18 @@ namespace WebManageTransaction
             string szTableBarCode, out Data_TableBarCodeAndTransactionOrderDetail data, out string szMessage)
         {
             szMessage = "";
-            data = new Data_TableBarCodeAndTransactionOrderDetail { szTableBarCode = szTableBarCode, xListOrderProcess = new List<Data_OrderAndProcessDetail>() };
+            data = new Data_TableBarCodeAndTransactionOrderDetail();
+            data.szTableBarCode = szTableBarCode;
+            data.xListOrderProcess = new List<Data_OrderAndProcessDetail>();
             DataTable dtCode = dbUtil.List("SELECT A.TableBarCodeID, A.TableID, B.TableName FROM TableBarCode A JOIN TableNo B ON B.TableID=A.TableID "
-                + "WHERE A.BarCode=@barCode AND A.ShopID=@shopId AND A.Deleted=0", conn, new MySqlParameter("@barCode", szTableBarCode ?? ""), new MySqlParameter("@shopId", iShopID));
+                + "WHERE A.BarCode=@barCode AND A.ShopID=@shopId AND A.Deleted=0", conn, new MySqlParameter("@barCode", szTableBarCode), new MySqlParameter("@shopId", iShopID));
             if (dtCode.Rows.Count == 0)
             {
                 szMessage = "Table barcode not found : " + szTableBarCode;
                 return -1;
             }
-            data.iTableBarCodeID = Convert.ToInt32(dtCode.Rows[0]["TableBarCodeID"]);
-            data.iTableID = Convert.ToInt32(dtCode.Rows[0]["TableID"]);
+            data.iTableBarCodeID = int.Parse(dtCode.Rows[0]["TableBarCodeID"].ToString());
+            data.iTableID = int.Parse(dtCode.Rows[0]["TableID"].ToString());
             data.szTableName = dtCode.Rows[0]["TableName"].ToString();
 
             int iTransID = 0, iCompID = 0;
@@ -959,7 +1056,7 @@ namespace WebManageTransaction
             if (iResult != 0) return iResult;
             data.iTransactionID = iTransID;
             data.iComputerID = iCompID;
-            data.xListOrderProcess = ClassLibTableTrans.ReadOrderProcess<Data_OrderAndProcessDetail>(conn, dbUtil, iTransID, iCompID, true);
+            data.xListOrderProcess = ListOrderAndProcessDetail(dbUtil, conn, iTransID, iCompID);
             data.iCurrentRoundNo = TableBarCode_GetCurrentNoForProcessOrder(dbUtil, conn, dtNow, iShopID, iComputerID, iStaffID, iTransID, iCompID, data.iTableBarCodeID);
             return 0;
         }
@@ -970,8 +1067,9 @@ namespace WebManageTransaction
         public static int TableBarCode_GetCurrentNoForProcessOrder(CDBUtil dbUtil, MySqlConnection conn, DateTime dtNow, int iShopID, int iComputerID, int iStaffID,
             int iTransID, int iCompID, int iTableBarCodeID)
         {
-            return Convert.ToInt32(dbUtil.List("SELECT COUNT(DISTINCT SubmitOrderDateTime) FROM OrderDetailFront WHERE TransactionID=@transId AND ComputerID=@compId", conn,
-                new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID)).Rows[0][0]);
+            DataTable dtRound = dbUtil.List("SELECT COUNT(DISTINCT SubmitOrderDateTime) FROM OrderDetailFront WHERE TransactionID=@transId AND ComputerID=@compId", conn,
+                new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID));
+            return int.Parse(dtRound.Rows[0][0].ToString());
         }
 
         /// <summary>

@@ -36,13 +36,10 @@ namespace pRoMiSeProgramProperty
         /// </summary>
         public static int GetProgramPropertyValueInDB(CDBUtil dbUtil, MySqlConnection conn, int iProgramSection, int iProgramSubSection, int iPropertyID, int iDefault)
         {
-            using (MySqlCommand cmd = new MySqlCommand("SELECT PropertyValue FROM ProgramPropertyValue WHERE ProgramTypeID=@section AND PropertyID=@propertyId ORDER BY KeyID", conn))
-            {
-                cmd.Parameters.AddWithValue("@section", iProgramSection);
-                cmd.Parameters.AddWithValue("@propertyId", iPropertyID);
-                object oValue = cmd.ExecuteScalar();
-                return oValue == null ? iDefault : int.Parse(oValue.ToString());
-            }
+            DataTable dtValue = dbUtil.List("SELECT PropertyValue FROM ProgramPropertyValue WHERE ProgramTypeID=@section AND PropertyID=@propertyId ORDER BY KeyID", conn,
+                new MySqlParameter("@section", iProgramSection), new MySqlParameter("@propertyId", iPropertyID));
+            if (dtValue.Rows.Count == 0) return iDefault;
+            return int.Parse(dtValue.Rows[0]["PropertyValue"].ToString());
         }
     }
 }

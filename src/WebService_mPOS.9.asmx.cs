@@ -664,6 +664,12 @@ namespace WebService_mPOS
         }
     }
 
+    public enum eQueueSignaneCmdType
+    {
+        QueueData = 1,
+        CallQueue
+    }
+
     public enum eSaleMode
     {
         EatHere = 1,

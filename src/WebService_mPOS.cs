@@ -590,12 +590,6 @@ namespace WebService_mPOS
     {
         OK = 0
     }
-    public enum eQueueSignaneCmdType
-    {
-        QueueData = 1,
-        CallQueue
-    }
-
     public class QueueSignage_QueueData
     {
         public eQueueSignaneCmdType iCmdType;       //คำสั่ง ประเภท
