@@ -59,7 +59,8 @@ namespace WebService_mPOS
             try
             {
                 szDbName = "promiseregister";
-                szDbServer = ConfigurationManager.AppSettings["RegisterDBServer"] ?? "203.0.113.18";
+                szDbServer = ConfigurationManager.AppSettings["RegisterDBServer"];
+                if (szDbServer == null) szDbServer = "203.0.113.18";
                 string szParam = "database={0}; server={1}; user id={2}; password={3}; pooling=true; Port={4}; Max Pool Size=200;Connect Timeout=200";
                 MySqlConnection connNew = new MySqlConnection(string.Format(szParam, szDbName, szDbServer, "root", "YOUR_DB_PASSWORD", 3307));
                 return connNew;

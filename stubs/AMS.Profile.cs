@@ -18,7 +18,8 @@ namespace AMS.Profile
 
         public string GetValue(string szSection, string szEntry, string szDefault)
         {
-            return GetText(szSection, szEntry) ?? szDefault;
+            string szValue = GetText(szSection, szEntry);
+            return szValue == null ? szDefault : szValue;
         }
 
         public int GetValue(string szSection, string szEntry, int iDefault)
