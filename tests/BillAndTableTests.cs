@@ -3,12 +3,13 @@ using System.Linq;
 using System.Text.Json;
 using Xunit;
 using static WebService_mPOS.Tests.Service;
+using static WebService_mPOS.Tests.QueueTests;
 
 namespace WebService_mPOS.Tests
 {
     /// <summary>
-    /// [4/10] Bill detail, printing the check bill, merging tables, moving and voiding items, the
-    /// table layout and the kitchen progress of a table.
+    /// The bill of a table: its detail, the bill preview, the business date, the questionnaire and
+    /// guest count, merging tables, moving and voiding items, and the table layout.
     /// </summary>
     public class BillAndTableTests
     {
@@ -17,39 +18,41 @@ namespace WebService_mPOS.Tests
         /// lattes at 55 with 10 off (VAT inside, service charge) and a cake at 40 (VAT added, no
         /// service charge).
         /// </summary>
-        static void ShopWithBill(int shop)
+        internal static void ShopWithVatBill(int shop)
         {
             int t = shop * 10;
-            Sql($@"INSERT INTO ProductLevel (ProductLevelID, ProductLevelName, ShopType, ServiceCharge) VALUES ({shop}, 'Shop {shop}', 1, 10);
-                   INSERT INTO CompanyProfile (CompanyID, CompanyVAT) VALUES ({shop}, 7);
-                   INSERT INTO SessionEndDayDetail (SessionDate, ProductLevelID, IsEndDay) VALUES (CURDATE(), {shop}, 0);
-                   INSERT INTO TableNo (TableID, ZoneID, TableName, Capacity, Status) VALUES ({t + 1}, 0, 'T1', 4, 1), ({t + 2}, 0, 'T2', 4, 0), ({t + 3}, 0, 'T3', 4, 0);
-                   INSERT INTO Products (ProductID, ProductName) VALUES ({t + 1}, 'Latte'), ({t + 2}, 'Cake');
-                   INSERT INTO MenuItem (MenuItemID, ProductID, MenuName_0, MenuName_1, MenuName_2) VALUES ({t + 1}, {t + 1}, 'Latte', '', 'Cafe latte');
-                   INSERT INTO Staffs (StaffID, StaffFirstName, StaffLastName) VALUES ({shop}, 'Ann', 'Lee');");
-            Bill(shop, t + 1, 1, 3);
+            OpenShop(shop, "ShopType, ServiceCharge", "1, 10", $@"INSERT INTO CompanyProfile (CompanyID, CompanyVAT) VALUES ({shop}, 7);
+                INSERT INTO TableNo (TableID, ZoneID, TableName, Capacity, Status) VALUES ({t + 1}, 0, 'T1', 4, 1), ({t + 2}, 0, 'T2', 4, 0), ({t + 3}, 0, 'T3', 4, 0);
+                INSERT INTO Products (ProductID, ProductName) VALUES ({t + 1}, 'Latte'), ({t + 2}, 'Cake');
+                INSERT INTO MenuItem (MenuItemID, ProductID, MenuName_0, MenuName_1, MenuName_2) VALUES ({t + 1}, {t + 1}, 'Latte', '', 'Cafe latte');
+                INSERT INTO Staffs (StaffID, StaffFirstName, StaffLastName) VALUES ({shop}, 'Ann', 'Lee');");
+            VatBill(shop, t + 1, 1, 3);
         }
 
-        static void Bill(int shop, int table, int trans, int customers)
+        internal static void VatBill(int shop, int table, int trans, int customers)
         {
             int t = shop * 10;
-            Sql($@"INSERT INTO OrderTransactionFront (TransactionID, ComputerID, OpenTime, OpenStaffID, NoCustomer, SaleDate, ShopID, TransactionStatusID, TableID)
-                     VALUES ({trans}, {shop}, NOW(), {shop}, {customers}, CURDATE(), {shop}, 1, {table});
-                   INSERT INTO TableNoForOrder (TransactionID, ComputerID, TableNo) VALUES ({trans}, {shop}, {table});
-                   UPDATE TableNo SET Status=1 WHERE TableID={table};
-                   INSERT INTO OrderDetailFront (OrderDetailID, TransactionID, ComputerID, ProductID, OrderStatusID, SaleMode, Amount, Price, OrderStaffID, VATType, HasServiceCharge, ProcessID)
+            OpenBill(shop, table, trans, customers);
+            Sql($@"INSERT INTO OrderDetailFront (OrderDetailID, TransactionID, ComputerID, ProductID, OrderStatusID, SaleMode, Amount, Price, OrderStaffID, VATType, HasServiceCharge, ProcessID)
                      VALUES (1, {trans}, {shop}, {t + 1}, 2, 1, 2, 55, {shop}, 2, 1, {trans * 100 + 1}), (2, {trans}, {shop}, {t + 2}, 2, 1, 1, 40, {shop}, 1, 0, 0);
                    INSERT INTO OrderDiscountDetailFront (OrderDetailID, TransactionID, ComputerID, FoodID, EachProductOtherDiscount, SalePrice, TotalRetailPrice, TotalPrice)
                      VALUES (1, {trans}, {shop}, {t + 1}, 10, 100, 110, 110), (2, {trans}, {shop}, {t + 2}, 0, 40, 40, 40);");
         }
 
-        static (string, object)[] Table(int shop, int table, params (string, object)[] more) =>
+        internal static (string, object)[] Table(int shop, int table, params (string, object)[] more) =>
             new (string, object)[] { ("iShopID", shop), ("iComputerID", shop), ("iStaffID", shop), ("iTableID", table) }.Concat(more).ToArray();
+
+        /// <summary>Shop with T1 seated on an open bill (transaction 1, 2 guests).</summary>
+        internal static void SeatedTable(int shop)
+        {
+            ShopWithWaitingParty(shop);
+            OpenBill(shop, shop * 10 + 1, 1, 2);
+        }
 
         [Fact]
         public void BillDetail_LinesTotalsServiceChargeAndVat()
         {
-            ShopWithBill(800);
+            ShopWithVatBill(800);
             JsonElement bill = Result("WSiOrder_JSON_ShowSummaryBillDetail", Table(800, 8001, ("szReason", ""), ("szDeviceCode", "TAB")));
             JsonElement lines = bill.GetProperty("xListOrderDetail");
             Assert.Equal(new[] { "Latte", "Cake" }, lines.EnumerateArray().Select(l => l.GetProperty("szProductName").GetString()));
@@ -73,23 +76,102 @@ namespace WebService_mPOS.Tests
         }
 
         [Fact]
-        public void PrintCheckBill_AndRepeat_ReachThePrintServer()
+        public void BillPreview_TotalsAndNothingLeftBehind()
         {
-            ShopWithBill(810);
-            string[] messages = DeviceMessagesDuring(() =>
-                Assert.Equal(0, Json("WSiOrder_JSON_TablePrintLongBill", Table(810, 8101, ("szReason", ""), ("szDeviceCode", "TAB"))).GetProperty("iResultID").GetInt32()), 1);
-            Assert.Contains("6005 102|810|1|810|810|", messages);
-            messages = DeviceMessagesDuring(() =>
-                Assert.Equal(0, Json("WSiOrder_JSON_RepeatOrderTable", Table(810, 8101, ("szDeviceCode", "TAB"))).GetProperty("iResultID").GetInt32()), 1);
-            Assert.Contains("6005 102|810|1|810|810|", messages);
-            Assert.Equal(2, Convert.ToInt32(Scalar("SELECT NoPrintBillDetail FROM OrderTransactionFront WHERE TransactionID=1 AND ComputerID=810")));
+            ShopWithWaitingParty(940);
+            JsonElement preview = Result("WSiOrder_JSON_CheckSummaryBillDummy", ("iShopID", 940), ("iComputerID", 940), ("iMemberID", 0), ("iStaffID", 5),
+                ("szDeviceCode", "TAB"), ("szJSon_OrderTransData", Latte(940)));
+            Assert.Equal(110m, preview.GetProperty("xTransaction").GetProperty("fTotalItemPrice").GetDecimal());
+            Assert.Equal(10m, preview.GetProperty("xTransaction").GetProperty("fTotalDiscount").GetDecimal());
+            Assert.Equal(100m, preview.GetProperty("fTotalPayAmount").GetDecimal());
+            Assert.Equal(0L, Scalar("SELECT (SELECT COUNT(*) FROM OrderTransactionFront WHERE ComputerID=940) + (SELECT COUNT(*) FROM OrderDetailFront WHERE ComputerID=940) "
+                + "+ (SELECT COUNT(*) FROM OrderDiscountDetailFront WHERE ComputerID=940)"));
+        }
+
+        [Fact]
+        public void BillPreview_RefusesProductsThatMayNotBeOrderedTogether()
+        {
+            ShopWithWaitingParty(950);
+            Sql(@"INSERT INTO Session (SessionID, ComputerID, SessionDate, ProductLevelID) VALUES (1, 950, CURDATE(), 950);
+                  INSERT INTO Products (ProductID, ProductName, ProductSet) VALUES (9502, 'Beer', 1);
+                  INSERT INTO ProductNotOrderTogether (ProductID, NotOrderWithProductID) VALUES (9502, 9501);
+                  INSERT INTO ProgramPropertyValue (ProgramTypeID, PropertyID, KeyID, PropertyValue) VALUES (1, 148, 0, 1);");
+            try
+            {
+                string order = JsonSerializer.Serialize(new
+                {
+                    xListOrderItem = new[] { new { iProductID = 9501, fProductPrice = 55m, fProductQty = 1m, szOrderComment = "", iSaleMode = 1 }, new { iProductID = 9502, fProductPrice = 90m, fProductQty = 1m, szOrderComment = "", iSaleMode = 1 } },
+                    szTransNote = ""
+                });
+                JsonElement refused = Json("WSiOrder_JSON_CheckSummaryBillDummy", ("iShopID", 950), ("iComputerID", 950), ("iMemberID", 0), ("iStaffID", 5),
+                    ("szDeviceCode", "TAB"), ("szJSon_OrderTransData", order));
+                Assert.Equal(-1, refused.GetProperty("iResultID").GetInt32());
+                Assert.Equal("Beer cannot be ordered together with Latte", refused.GetProperty("szResultData").GetString());
+                Assert.Equal(110m, Result("WSiOrder_JSON_CheckSummaryBillDummy", ("iShopID", 950), ("iComputerID", 950), ("iMemberID", 0), ("iStaffID", 5),
+                    ("szDeviceCode", "TAB"), ("szJSon_OrderTransData", Latte(950))).GetProperty("xTransaction").GetProperty("fTotalItemPrice").GetDecimal());
+            }
+            finally
+            {
+                Sql("DELETE FROM ProgramPropertyValue WHERE PropertyID=148;");
+            }
+        }
+
+        [Fact]
+        public void BusinessDate_OpenOrClosed()
+        {
+            ShopWithWaitingParty(960);
+            JsonElement open = Json("WSiOrder_JSON_GetCurrentSaleDate", ("iShopID", 960), ("iComputerID", 960), ("szDeviceCode", "TAB"));
+            Assert.Equal(0, open.GetProperty("iResultID").GetInt32());
+            Assert.Equal(DateTime.Today.ToString("yyyy-MM-dd"), open.GetProperty("szResultData").GetString());
+            Sql("UPDATE SessionEndDayDetail SET IsEndDay=1 WHERE ProductLevelID=960;");
+            Assert.Equal(-1, Json("WSiOrder_JSON_GetCurrentSaleDate", ("iShopID", 960), ("iComputerID", 960), ("szDeviceCode", "TAB")).GetProperty("iResultID").GetInt32());
+        }
+
+        [Fact]
+        public void Questionnaire_AnswersSetTheGuestCount()
+        {
+            SeatedTable(970);
+            Sql(@"INSERT INTO QuestionDefineDataGroup (QDDGID, QDDGName) VALUES (97, 'Guests');
+                  INSERT INTO QuestionDefineData (QDDID, QDDGID, QDDDisplayNameInFront) VALUES (971, 97, 'Adults'), (972, 97, 'Children');
+                  INSERT INTO QuestionShopLink (QDDID, ShopID) VALUES (971, 970), (972, 970);
+                  INSERT INTO ProgramProperty (ProgramTypeID, PropertyID, KeyTypeID) VALUES (1, 1075, 2);
+                  INSERT INTO ProgramPropertyValue (ProgramTypeID, PropertyID, KeyID, PropertyValue) VALUES (1, 1075, 970, 2);");
+            try
+            {
+                string answers = "[{\"iQuestionID\":971,\"iAnsOptionID\":0,\"fAnsValue\":3},{\"iQuestionID\":972,\"iAnsOptionID\":0,\"fAnsValue\":2,\"szAnsText\":\"high chair\"}]";
+                Assert.Equal(0, Json("WSiOrder_JSON_SendAnswerQuestion", ("iShopID", 970), ("iComputerID", 970), ("iStaffID", 5), ("iTableID", 9701),
+                    ("szDeviceCode", "TAB"), ("szJSon_ListAnswerQuestion", answers)).GetProperty("iResultID").GetInt32());
+                Assert.Equal(5, Convert.ToInt32(Scalar("SELECT NoCustomer FROM OrderTransactionFront WHERE TransactionID=1 AND ComputerID=970")));
+
+                JsonElement current = Json("WSiOrder_JSON_GetCurrentAnswerQuestion", ("iShopID", 970), ("iComputerID", 970), ("iStaffID", 5), ("iTableID", 9701), ("szDeviceCode", "TAB"));
+                JsonElement list = JsonDocument.Parse(current.GetProperty("szResultData").GetString()).RootElement;
+                Assert.Equal(new[] { "", "high chair" }, list.EnumerateArray().Select(a => a.GetProperty("szAnsText").GetString()));
+                Assert.Equal("Guests", JsonDocument.Parse(current.GetProperty("szExtraString").GetString()).RootElement[0].GetProperty("szQuestionName").GetString());
+
+                Assert.Equal(-1, Json("WSiOrder_JSON_GetCurrentAnswerQuestion", ("iShopID", 970), ("iComputerID", 970), ("iStaffID", 5), ("iTableID", 9702), ("szDeviceCode", "TAB")).GetProperty("iResultID").GetInt32());
+            }
+            finally
+            {
+                Sql("DELETE FROM ProgramProperty WHERE PropertyID=1075; DELETE FROM ProgramPropertyValue WHERE PropertyID=1075;");
+            }
+        }
+
+        [Fact]
+        public void GuestCount_ReadAndUpdate()
+        {
+            SeatedTable(1000);
+            JsonElement count = Json("WSiOrder_JSON_GetToalCustomerForTableID", ("iShopID", 1000), ("iComputerID", 1000), ("iStaffID", 5), ("iTableID", 10001), ("szDeviceCode", "TAB"));
+            Assert.Equal("2", count.GetProperty("szResultData").GetString());
+            Assert.Equal(0, Json("WSiOrder_JSON_UpdateCustomerNoFromTransaction", ("iShopID", 1000), ("iComputerID", 1000), ("iStaffID", 5), ("iNoCustomer", 6),
+                ("iDbTransID", 1), ("iDbCompID", 1000), ("szDeviceCode", "TAB")).GetProperty("iResultID").GetInt32());
+            Assert.Equal("6", Json("WSiOrder_JSON_GetToalCustomerForTableID", ("iShopID", 1000), ("iComputerID", 1000), ("iStaffID", 5), ("iTableID", 10001), ("szDeviceCode", "TAB")).GetProperty("szResultData").GetString());
         }
 
         [Fact]
         public void MergeTable_TheBillJoinsTheOtherTablesBill()
         {
-            ShopWithBill(820);
-            Bill(820, 8202, 2, 2);
+            ShopWithVatBill(820);
+            VatBill(820, 8202, 2, 2);
             Sql("INSERT INTO OrderCommentLinkFront (TransactionID, ComputerID, OrderDetailID, ProductID, Amount, CommentForOrderID) VALUES (1, 820, 3, 9, 1, 1);");
 
             JsonElement merged = Json("WSiOrder_JSON_MergeTable", ("iShopID", 820), ("iComputerID", 820), ("iStaffID", 820), ("iCurTableID", 8201), ("iMergeToTableID", 8202),
@@ -109,7 +191,7 @@ namespace WebService_mPOS.Tests
         [Fact]
         public void MoveSomeItems_ToAFreeTableOpensABill()
         {
-            ShopWithBill(830);
+            ShopWithVatBill(830);
             string items = "[{\"iOrderID\":1,\"fAmount\":1},{\"iOrderID\":2,\"fAmount\":1}]";
             JsonElement moved = Json("WSiOrder_JSON_TableMoveSomeMenuItemToOtherTable", ("iShopID", 830), ("iComputerID", 830), ("iStaffID", 830), ("iFromTableID", 8301),
                 ("iToTableID", 8303), ("szJSonListMoveMenuObj", items), ("szListReasonID", "[4]"), ("szReasonText", "split"), ("szDeviceCode", "TAB"));
@@ -132,7 +214,7 @@ namespace WebService_mPOS.Tests
         [Fact]
         public void VoidItems_WithAndWithoutTheTableLock()
         {
-            ShopWithBill(840);
+            ShopWithVatBill(840);
             JsonElement voided = Json("WSiOrder_JSON_TableDeleteMenuItems", Table(840, 8401, ("szListOrderID", "[2]"), ("szListReasonID", "[6]"), ("szReasonDelete", "cold"), ("szDeviceCode", "TAB")));
             Assert.Equal(0, voided.GetProperty("iResultID").GetInt32());
             Assert.Equal(99, Convert.ToInt32(Scalar("SELECT OrderStatusID FROM OrderDetailFront WHERE TransactionID=1 AND ComputerID=840 AND OrderDetailID=2")));
@@ -160,28 +242,6 @@ namespace WebService_mPOS.Tests
             Assert.Equal(2, second.GetProperty("iDbTableID").GetInt32());
             Assert.Equal("Round table", second.GetProperty("szTableObjName").GetString());
             Assert.Equal(14, layout.GetProperty("xTableObjSetting").GetProperty("xFontTblObjName").GetProperty("iFontSize").GetInt32());
-        }
-
-        [Fact]
-        public void KitchenProgress_ListAndSetTheCheckerStatus()
-        {
-            ShopWithBill(850);
-            Sql("INSERT INTO OrderProcessDetailFront (ProcessID, SubmitOrderDateTime) VALUES (101, NOW() - INTERVAL 12 MINUTE);");
-
-            JsonElement lines = Result("WSiOrder_JSON_KdsGetKitchenOrderInfoOfTable", ("iShopID", 850), ("iTableID", 8501), ("iSortBy", 0), ("szDeviceCode", "TAB"));
-            JsonElement latte = lines[0];
-            Assert.Equal(101, latte.GetProperty("iProcessID").GetInt32());
-            Assert.Equal(1, latte.GetProperty("iIsSendKDS").GetInt32());
-            Assert.Equal(0, latte.GetProperty("iProcessStatusID").GetInt32());
-            Assert.Equal(12, latte.GetProperty("iWaitMinTime").GetInt32());
-            Assert.Equal(0, lines[1].GetProperty("iIsSendKDS").GetInt32());
-
-            Assert.Equal(0, Json("WSiOrder_JSON_SetCheckerStatus", ("shopId", 850), ("staffId", 1), ("orderProcessJson", "[{\"iProcessID\":101,\"iProcessStatusID\":0}]")).GetProperty("iResultID").GetInt32());
-            Assert.Equal(1L, Scalar("SELECT COUNT(*) FROM OrderProcessDetailFront WHERE ProcessID=101 AND ProcessStatusID=1 AND FinishDateTime IS NOT NULL"));
-            Assert.Equal(1, Result("WSiOrder_JSON_KdsGetKitchenOrderInfoOfTable", ("iShopID", 850), ("iTableID", 8501), ("iSortBy", 1), ("szDeviceCode", "TAB"))[0].GetProperty("iProcessStatusID").GetInt32());
-
-            Assert.Equal(0, Json("WSiOrder_JSON_SetCheckerStatus", ("shopId", 850), ("staffId", 1), ("orderProcessJson", "[{\"iProcessID\":101,\"iProcessStatusID\":1}]")).GetProperty("iResultID").GetInt32());
-            Assert.Equal(1L, Scalar("SELECT COUNT(*) FROM OrderProcessDetailFront WHERE ProcessID=101 AND ProcessStatusID=0 AND FinishDateTime IS NULL"));
         }
     }
 }

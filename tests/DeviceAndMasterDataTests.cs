@@ -1,5 +1,7 @@
 using System;
 using System.Globalization;
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text.Json;
 using Xunit;
@@ -8,8 +10,9 @@ using static WebService_mPOS.Tests.Service;
 namespace WebService_mPOS.Tests
 {
     /// <summary>
-    /// [1/10] Service version, device check and registration, server clock, shop licence and the
-    /// shop, catalogue, menu and table downloads. Each test seeds its own shop.
+    /// Service version, device check and registration, server clock, shop licence, staff
+    /// permissions and the shop, catalogue, menu, table, resource, sold-out and advertisement
+    /// downloads. Each test seeds its own shop.
     /// </summary>
     public class DeviceAndMasterDataTests
     {
@@ -241,6 +244,98 @@ namespace WebService_mPOS.Tests
             Assert.Equal(7, open.GetProperty("iTransactionID").GetInt32());
             Assert.Equal(3, open.GetProperty("iNoCustomer").GetInt32());
             Assert.InRange((DateTime.Now - open.GetProperty("dTableTime").GetDateTime()).TotalMinutes, 29, 31);
+        }
+
+        // An 8 x 8 PNG; the service reads images by their content, whatever their file name says.
+        const string Png8x8 = "iVBORw0KGgoAAAANSUhEUgAAAAgAAAAICAIAAABLbSncAAAAEklEQVR4nGP4z8CAFWEXHbQSACj/P8Fu7N9hAAAAAElFTkSuQmCC";
+
+        static (int Width, int Height) PngSize(ZipArchiveEntry entry)
+        {
+            using var stream = entry.Open();
+            byte[] header = new byte[24];
+            stream.ReadExactly(header);
+            return ((header[16] << 24) | (header[17] << 16) | (header[18] << 8) | header[19], (header[20] << 24) | (header[21] << 16) | (header[22] << 8) | header[23]);
+        }
+
+        [Fact]
+        public void DownloadResources_ResizedMenuImagesInAZipThatCanBeDeleted()
+        {
+            string shopDir = Path.Combine(Site, "Resources", "Shop");
+            string[] folders = { "DefaultImage", "MenuImage", "FrontLayout", "WelcomeImage" };
+            foreach (string folder in folders) Directory.CreateDirectory(Path.Combine(shopDir, folder));
+            File.WriteAllBytes(Path.Combine(shopDir, "DefaultImage", "NoneImage.jpg"), Convert.FromBase64String(Png8x8));
+            File.WriteAllBytes(Path.Combine(shopDir, "MenuImage", "latte.jpg"), Convert.FromBase64String(Png8x8));
+            File.WriteAllText(Path.Combine(shopDir, "WelcomeImage", "welcome.txt"), "hello");
+            Sql("INSERT INTO MenuItem (MenuItemID, ProductID, MenuImageLink, Activate) VALUES (1601, 1601, 'latte.jpg', 1);");
+            try
+            {
+                JsonElement result = Json("WSiOrder_JSON_PrepareDownloadZipResource", ("iShopID", 160), ("iComputerID", 7), ("iResourceType", 0), ("szDeviceCode", "TAB"));
+                Assert.Equal(0, result.GetProperty("iResultID").GetInt32());
+                string zipName = result.GetProperty("szResultData").GetString();
+                using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(Site, "Resources", zipName)))
+                {
+                    Assert.Equal((200, 200), PngSize(zip.GetEntry("DefaultImage/NoneImage_M.jpg")));
+                    Assert.Equal((100, 100), PngSize(zip.GetEntry("MenuImage/1601_S.jpg")));
+                    Assert.Equal((8, 8), PngSize(zip.GetEntry("MenuImage/1601_F.jpg")));
+                    Assert.NotNull(zip.GetEntry("WelcomeImage/welcome.txt"));
+                }
+                Assert.Equal(0, Json("WSiOrder_JSON_DeleteZipResource", ("szZipResourceFileName", zipName), ("szDeviceCode", "TAB")).GetProperty("iResultID").GetInt32());
+                Assert.False(File.Exists(Path.Combine(Site, "Resources", zipName)));
+                Assert.Equal(-1, Json("WSiOrder_JSON_DeleteZipResource", ("szZipResourceFileName", zipName), ("szDeviceCode", "TAB")).GetProperty("iResultID").GetInt32());
+
+                // V2 sends the menu images as they are, named by product.
+                System.Threading.Thread.Sleep(1000);
+                result = Json("WSiOrder_JSON_PrepareDownloadZipResourceV2", ("iShopID", 160), ("iComputerID", 7), ("iResourceType", 1), ("szDeviceCode", "TAB"));
+                zipName = result.GetProperty("szResultData").GetString();
+                using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(Site, "Resources", zipName)))
+                {
+                    Assert.Equal(new[] { "MenuImage/1601" }, zip.Entries.Where(e => e.Length > 0).Select(e => e.FullName));
+                }
+                Assert.Equal(0, Json("WSiOrder_JSON_DeleteZipResource", ("szZipResourceFileName", zipName), ("szDeviceCode", "TAB")).GetProperty("iResultID").GetInt32());
+            }
+            finally
+            {
+                foreach (string folder in new[] { "DefaultImage", "MenuImage", "WelcomeImage" }) Directory.Delete(Path.Combine(shopDir, folder), true);
+            }
+        }
+
+        [Fact]
+        public void SoldOutList_FromProductsOrFromTheShopsStock()
+        {
+            Sql(@"INSERT INTO Products (ProductID, ProductName, IsOutOfStock) VALUES (1801, 'Gone', 1), (1802, 'Here', 0);
+                  INSERT INTO OutOfStockProduct (ShopID, ProductID, CurrentStock) VALUES (180, 1811, 0), (180, 1812, 5);");
+            int[] soldOut = JsonSerializer.Deserialize<int[]>(Call("WSiOrder_JSON_GetOutOfProduct", ("iShopID", 180), ("szDeviceCode", "TAB")));
+            Assert.Contains(1801, soldOut);
+            Assert.DoesNotContain(1802, soldOut);
+
+            // With program property 95 set for the shop, the shop's stock decides.
+            Sql(@"INSERT INTO ProgramProperty (ProgramTypeID, PropertyID, KeyTypeID) VALUES (1, 95, 2);
+                  INSERT INTO ProgramPropertyValue (ProgramTypeID, PropertyID, KeyID, PropertyValue) VALUES (1, 95, 180, 1);");
+            try
+            {
+                Assert.Equal(new[] { 1811 }, JsonSerializer.Deserialize<int[]>(Call("WSiOrder_JSON_GetOutOfProduct", ("iShopID", 180), ("szDeviceCode", "TAB"))));
+            }
+            finally
+            {
+                Sql("DELETE FROM ProgramProperty WHERE PropertyID=95; DELETE FROM ProgramPropertyValue WHERE PropertyID=95;");
+            }
+        }
+
+        [Fact]
+        public void StaffPermissions_OfAnActiveStaff()
+        {
+            Sql(@"INSERT INTO Staffs (StaffID, StaffRoleID, Activated) VALUES (1910, 1910, 1), (1911, 1910, 0);
+                  INSERT INTO StaffPermission (StaffRoleID, PermissionItemID) VALUES (1910, 515), (1910, 30);");
+            JsonElement permissions = JsonDocument.Parse(Call("WSiOrder_JSON_GetStaffPermission", ("iShopID", 1), ("iStaffID", 1910), ("szDeviceCode", "TAB"))).RootElement;
+            Assert.Equal(new[] { 30, 515 }, permissions.EnumerateArray().Select(p => p.GetProperty("PermissionItemID").GetInt32()));
+            Assert.Equal(0, JsonDocument.Parse(Call("WSiOrder_JSON_GetStaffPermission", ("iShopID", 1), ("iStaffID", 1911), ("szDeviceCode", "TAB"))).RootElement.GetArrayLength());
+        }
+
+        [Fact]
+        public void Advertisements()
+        {
+            Sql("INSERT INTO advertisement (AdvertisementID) VALUES (1460);");
+            Assert.Contains(Result("WSiOrder_JSON_LoadAdvertisement").EnumerateArray(), a => a.GetProperty("AdvertisementID").GetInt32() == 1460);
         }
     }
 }

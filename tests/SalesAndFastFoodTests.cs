@@ -8,7 +8,7 @@ using static WebService_mPOS.Tests.Service;
 namespace WebService_mPOS.Tests
 {
     /// <summary>
-    /// [6/10] The master-data package, fast-food and table orders of WebService_mPOS.2, sales
+    /// The master-data package, fast-food and table orders of WebService_mPOS.2, sales
     /// uploads with the end of day, restoring a day, stock documents and the JSON checks.
     /// </summary>
     public class SalesAndFastFoodTests
@@ -20,9 +20,7 @@ namespace WebService_mPOS.Tests
         static void FastFoodShop(int shop)
         {
             int p = shop * 10;
-            Sql($@"INSERT INTO ProductLevel (ProductLevelID, ProductLevelName, ShopType, FastFoodType, OpenHour, CloseHour) VALUES ({shop}, 'Shop {shop}', 2, 2, '2020-01-01 06:00:00', '2020-01-01 23:00:00');
-                   INSERT INTO CompanyProfile (CompanyID, CompanyName) VALUES ({shop}, 'Company {shop}');
-                   INSERT INTO SessionEndDayDetail (SessionDate, ProductLevelID, IsEndDay) VALUES (CURDATE(), {shop}, 0);
+            OpenShop(shop, "ShopType, FastFoodType, OpenHour, CloseHour", "2, 2, '2020-01-01 06:00:00', '2020-01-01 23:00:00'", $@"INSERT INTO CompanyProfile (CompanyID, CompanyName) VALUES ({shop}, 'Company {shop}');
                    INSERT INTO ComputerName (ComputerID, ComputerName, ComputerType, DeviceCode, PrintToKitchen) VALUES ({shop}, 'POS', 2, 'DEV-{shop}', 1);
                    INSERT INTO ComputerAccess (ComputerID, ProductLevelID) VALUES ({shop}, {shop});
                    INSERT INTO TableNo (TableID, ZoneID, TableName, Status) VALUES ({p + 1}, 0, 'T1', 0), ({p + 2}, 0, 'T2', 0);

@@ -67,6 +67,29 @@ namespace WebService_mPOS.Tests
             return JsonDocument.Parse(result.GetProperty("szResultData").GetString()).RootElement;
         }
 
+        /// <summary>
+        /// An open shop: ProductLevel row `shop`, named "Shop shop", with the columns and values
+        /// given (its ShopType among them), its sale day open today, then the statements of sql.
+        /// </summary>
+        public static void OpenShop(int shop, string columns, string values, string sql)
+        {
+            Sql($@"INSERT INTO ProductLevel (ProductLevelID, ProductLevelName, {columns}) VALUES ({shop}, 'Shop {shop}', {values});
+                   INSERT INTO SessionEndDayDetail (SessionDate, ProductLevelID, IsEndDay) VALUES (CURDATE(), {shop}, 0);
+                   {sql}");
+        }
+
+        /// <summary>
+        /// Bill `trans` of computer `shop`, opened now by staff `shop` on table `table`, which is
+        /// occupied, with `customers` guests.
+        /// </summary>
+        public static void OpenBill(int shop, int table, int trans, int customers)
+        {
+            Sql($@"INSERT INTO OrderTransactionFront (TransactionID, ComputerID, OpenTime, OpenStaffID, NoCustomer, SaleDate, ShopID, TransactionStatusID, TableID)
+                     VALUES ({trans}, {shop}, NOW(), {shop}, {customers}, CURDATE(), {shop}, 1, {table});
+                   INSERT INTO TableNoForOrder (TransactionID, ComputerID, TableNo) VALUES ({trans}, {shop}, {table});
+                   UPDATE TableNo SET Status=1 WHERE TableID={table};");
+        }
+
         /// <summary>Runs SQL statements (separated by ';') against the service's database.</summary>
         public static void Sql(string sql)
         {

@@ -3,11 +3,12 @@ using System.Linq;
 using System.Text.Json;
 using Xunit;
 using static WebService_mPOS.Tests.Service;
+using static WebService_mPOS.Tests.PrintingTests;
 
 namespace WebService_mPOS.Tests
 {
     /// <summary>
-    /// [2/10] Table, sale-mode and queued-party orders, the open-order view, the call for the bill
+    /// Table and sale-mode orders, whole-bill comments, the open-order view, the call for the bill
     /// and moving a table.
     /// </summary>
     public class TableOrderTests
@@ -17,26 +18,24 @@ namespace WebService_mPOS.Tests
         /// menu: Latte (55), Oat milk (a priced comment, 10), No sugar (a plain comment) and a
         /// Breakfast set (ProductSet 7) of which Toast is a choice.
         /// </summary>
-        static void Shop(int shop)
+        internal static void ShopWithMenu(int shop)
         {
             int p = shop * 10;
-            Sql($@"INSERT INTO ProductLevel (ProductLevelID, ProductLevelName, ShopType, ServiceCharge) VALUES ({shop}, 'Shop {shop}', 1, 10);
-                   INSERT INTO SessionEndDayDetail (SessionDate, ProductLevelID, IsEndDay) VALUES (CURDATE(), {shop}, 0);
-                   INSERT INTO ComputerName (ComputerID, ComputerName, ComputerType, PrintToKitchen) VALUES ({shop}, 'Tablet', 2, 1);
-                   INSERT INTO TableZone (ZoneID, ZoneName, ShopID) VALUES ({shop}, 'Hall', {shop});
-                   INSERT INTO TableNo (TableID, ZoneID, TableName, Capacity, Status, TableNumber)
-                     VALUES ({p + 1}, {shop}, 'T1', 4, 0, 1), ({p + 2}, {shop}, 'T2', 4, 0, 2), ({p + 3}, {shop}, 'T3', 2, 0, 3);
-                   INSERT IGNORE INTO SaleMode (SaleModeID, SaleModeName, PrefixText) VALUES (1, 'Eat in', ''), (2, 'Take away', 'TW');
-                   INSERT INTO Products (ProductID, ProductCode, ProductName, ProductSet, HasServiceCharge, VATType)
-                     VALUES ({p + 1}, 'LAT', 'Latte', 1, 1, 2), ({p + 2}, 'OAT', 'Oat milk', 15, 1, 2), ({p + 3}, 'NOS', 'No sugar', 14, 0, 0),
-                            ({p + 4}, 'BRK', 'Breakfast', 7, 1, 2), ({p + 5}, 'TST', 'Toast', 1, 1, 2);
-                   INSERT INTO MenuItem (MenuItemID, ProductID, MenuName_0, Activate)
-                     VALUES ({p + 1}, {p + 1}, 'Latte', 1), ({p + 4}, {p + 4}, 'Breakfast', 1), ({p + 5}, {p + 5}, 'Toast', 1);
-                   INSERT INTO MenuComment (MenuCommentID, MenuCommentName_0) VALUES ({p + 2}, 'Oat milk');");
+            OpenShop(shop, "ShopType, ServiceCharge", "1, 10", $@"INSERT INTO ComputerName (ComputerID, ComputerName, ComputerType, PrintToKitchen) VALUES ({shop}, 'Tablet', 2, 1);
+                INSERT INTO TableZone (ZoneID, ZoneName, ShopID) VALUES ({shop}, 'Hall', {shop});
+                INSERT INTO TableNo (TableID, ZoneID, TableName, Capacity, Status, TableNumber)
+                  VALUES ({p + 1}, {shop}, 'T1', 4, 0, 1), ({p + 2}, {shop}, 'T2', 4, 0, 2), ({p + 3}, {shop}, 'T3', 2, 0, 3);
+                INSERT IGNORE INTO SaleMode (SaleModeID, SaleModeName, PrefixText) VALUES (1, 'Eat in', ''), (2, 'Take away', 'TW');
+                INSERT INTO Products (ProductID, ProductCode, ProductName, ProductSet, HasServiceCharge, VATType)
+                  VALUES ({p + 1}, 'LAT', 'Latte', 1, 1, 2), ({p + 2}, 'OAT', 'Oat milk', 15, 1, 2), ({p + 3}, 'NOS', 'No sugar', 14, 0, 0),
+                         ({p + 4}, 'BRK', 'Breakfast', 7, 1, 2), ({p + 5}, 'TST', 'Toast', 1, 1, 2);
+                INSERT INTO MenuItem (MenuItemID, ProductID, MenuName_0, Activate)
+                  VALUES ({p + 1}, {p + 1}, 'Latte', 1), ({p + 4}, {p + 4}, 'Breakfast', 1), ({p + 5}, {p + 5}, 'Toast', 1);
+                INSERT INTO MenuComment (MenuCommentID, MenuCommentName_0) VALUES ({p + 2}, 'Oat milk');");
         }
 
         /// <summary>Two lattes with oat milk and no sugar, 5 off each latte.</summary>
-        static string LatteOrder(int shop, int saleMode = 0)
+        internal static string LatteOrder(int shop, int saleMode = 0)
         {
             int p = shop * 10;
             return JsonSerializer.Serialize(new
@@ -48,7 +47,7 @@ namespace WebService_mPOS.Tests
             });
         }
 
-        static string BreakfastOrder(int shop)
+        internal static string BreakfastOrder(int shop)
         {
             int p = shop * 10;
             return JsonSerializer.Serialize(new
@@ -60,14 +59,14 @@ namespace WebService_mPOS.Tests
             });
         }
 
-        static JsonElement OrderTable(int shop, int table, string order, int member = 0) =>
+        internal static JsonElement OrderTable(int shop, int table, string order, int member = 0) =>
             Json("WSiOrder_JSON_SendTableOrderTransactionDataWithMemberID", ("iShopID", shop), ("iComputerID", shop), ("iMemberID", member), ("iStaffID", 1),
                 ("iTableID", table), ("iCustomerQty", 3), ("szDeviceCode", "TAB"), ("szJSon_OrderTransData", order));
 
         [Fact]
         public void TableOrder_OpensTheBillAddsToItAndPrintsToTheKitchen()
         {
-            Shop(210);
+            ShopWithMenu(210);
             string[] messages = DeviceMessagesDuring(() => Assert.Equal(0, OrderTable(210, 2101, LatteOrder(210), member: 7).GetProperty("iResultID").GetInt32()), 1);
             Assert.Contains("6005 100|210|2101|1|210|1|", messages);
             Assert.Equal(1, Convert.ToInt32(Scalar("SELECT Status FROM TableNo WHERE TableID=2101")));
@@ -90,7 +89,7 @@ namespace WebService_mPOS.Tests
         [Fact]
         public void TableOrder_IsRefusedForALockedTableAClosedDayAnUnknownTableOrProduct()
         {
-            Shop(220);
+            ShopWithMenu(220);
             Sql("UPDATE TableNo SET CurrentAccessComputer=99 WHERE TableID=2201;");
             JsonElement locked = OrderTable(220, 2201, LatteOrder(220));
             Assert.Equal(-1, locked.GetProperty("iResultID").GetInt32());
@@ -106,7 +105,7 @@ namespace WebService_mPOS.Tests
         [Fact]
         public void SaleModeOrder_OpensABillWithoutATable()
         {
-            Shop(230);
+            ShopWithMenu(230);
             JsonElement result = Json("WSiOrder_JSON_SendSaleModeOrderTransactionData", ("iShopID", 230), ("iComputerID", 230), ("iStaffID", 1), ("iSaleMode", 2),
                 ("iCustomerQty", 1), ("szDeviceCode", "TAB"), ("szJSon_OrderTransData", LatteOrder(230)));
             Assert.Equal(0, result.GetProperty("iResultID").GetInt32());
@@ -115,38 +114,25 @@ namespace WebService_mPOS.Tests
         }
 
         [Fact]
-        public void QueuedPartyOrder_PreOrderBillUntilSeatedThenTheTablesBill()
+        public void WholeBillComments_StoredPrintedAndListed()
         {
-            Shop(240);
-            Sql(@"INSERT INTO QueueCustomerFront (QueueID, ShopID, QueueIndex, QueueGroupID, CustomerName, NoOfCustomer, QueueDate, QueueStatusID, QueueNote, InsertDateTime, UpdateDateTime)
-                    VALUES (1, 240, 3, 2, 'Ann', 4, CURDATE(), 1, '2401', NOW(), NOW());");
+            ShopWithLockingBill(1940);
+            Sql("INSERT INTO Products (ProductID, ProductCode, ProductName, ProductSet) VALUES (19411, 'C1', 'No onion', 14);");
+            string[] messages = DeviceMessagesDuring(() => Assert.Equal(0, Json("WSiOrder_JSON_SendCommentTransaction", ("iShopID", 1940), ("iComputerID", 1940), ("iStaffID", 1940),
+                ("iTableID", 19401), ("szDeviceCode", "TAB"), ("szJSon_OrderCmtTransData", "[{\"iCommentID\":19411,\"fCommentQty\":1}]")).GetProperty("iResultID").GetInt32()), 1);
+            Assert.Contains("6005 100|1940|19401|1|1940|1940|", messages);
+            Assert.Equal("14|0|1940|C1", Scalar("SELECT CONCAT_WS('|', D.ProductSetType, D.PrintStatus, D.OrderStaffID, L.ProductCode) FROM OrderDetailFront D "
+                + "JOIN OrderCommentLinkFront L ON L.TransactionID=D.TransactionID AND L.ComputerID=D.ComputerID AND L.OrderDetailID=D.OrderDetailID "
+                + "WHERE D.TransactionID=1 AND D.ComputerID=1940 AND D.OrderDetailID=3"));
 
-            string[] messages = DeviceMessagesDuring(() => Assert.Equal(0, Json("WSiOrder_JSON_SendTableOrderTransactionFromRefCode", ("iShopID", 240), ("iComputerID", 240),
-                ("szRefCode", "2401"), ("szDeviceCode", "KIOSK"), ("szJSon_OrderTransData", LatteOrder(240))).GetProperty("iResultID").GetInt32()), 0);
-            Assert.DoesNotContain(messages, m => m.StartsWith("6005 100|240|"));
-            Assert.Equal("1|B3|2401|4", Scalar("SELECT CONCAT_WS('|', TransactionStatusID, QueueName, TransactionNote, NoCustomer) FROM OrderTransactionFront WHERE TransactionID=1 AND ComputerID=240"));
-            Assert.Equal("1|240", Scalar("SELECT CONCAT_WS('|', TransactionID, ComputerID) FROM QueueCustomerFront WHERE ShopID=240 AND QueueID=1"));
-
-            Assert.Equal(0, Json("WSiOrder_JSON_SendTableOrderTransactionFromQueueID", ("iShopID", 240), ("iComputerID", 240), ("iQueueID", 1),
-                ("szDeviceCode", "KIOSK"), ("szJSon_OrderTransData", BreakfastOrder(240))).GetProperty("iResultID").GetInt32());
-            Assert.Equal(1L, Scalar("SELECT COUNT(*) FROM OrderTransactionFront WHERE ShopID=240"));
-            Assert.Equal(5, Convert.ToInt32(Scalar("SELECT MAX(OrderDetailID) FROM OrderDetailFront WHERE TransactionID=1 AND ComputerID=240")));
-
-            // Seated at T1, the pre-order bill is the table's and the next order is printed.
-            Assert.Equal("0", Call("WSiQueue_JSON_SetTableIDFromQueueID", ("iShopID", 240), ("iQueueID", 1), ("iTableID", 2401), ("szDeviceCode", "TAB")));
-            Assert.Equal(JsonValueKind.Object, Json("WSiOrder_JSON_LoadCurrentOrderFromTableID", ("iShopID", 240), ("iTableID", 2401), ("szDeviceCode", "TAB")).GetProperty("xTransaction").ValueKind);
-            messages = DeviceMessagesDuring(() => Assert.Equal(0, Json("WSiOrder_JSON_SendTableOrderTransactionFromQueueID", ("iShopID", 240), ("iComputerID", 240), ("iQueueID", 1),
-                ("szDeviceCode", "KIOSK"), ("szJSon_OrderTransData", LatteOrder(240))).GetProperty("iResultID").GetInt32()), 1);
-            Assert.Contains("6005 100|240|2401|1|240|0|", messages);
-
-            Assert.Contains("Queue not found", Json("WSiOrder_JSON_SendTableOrderTransactionFromRefCode", ("iShopID", 240), ("iComputerID", 240),
-                ("szRefCode", "0000"), ("szDeviceCode", "KIOSK"), ("szJSon_OrderTransData", LatteOrder(240))).GetProperty("szResultData").GetString());
+            JsonElement comments = JsonDocument.Parse(Call("WSiOrder_JSON_LoadCommentTransaction", ("iShopID", 1940), ("iTableID", 19401), ("szDeviceCode", "TAB"))).RootElement;
+            Assert.Equal("19411|C1|No onion", string.Join("|", new[] { "CommentItemID", "CommentItemCode", "CommentItemName" }.Select(f => comments.EnumerateArray().Single().GetProperty(f).ToString())));
         }
 
         [Fact]
         public void ViewOpenOrder_LinesTablesAndQueues()
         {
-            Shop(250);
+            ShopWithMenu(250);
             OrderTable(250, 2501, LatteOrder(250));
             OrderTable(250, 2501, LatteOrder(250, saleMode: 2));
             Sql("INSERT INTO OrderTransactionFront (TransactionID, ComputerID, SaleDate, ShopID, TransactionStatusID, QueueName, NoCustomer) VALUES (50, 250, CURDATE(), 250, 9, 'A7', 2);");
@@ -173,7 +159,7 @@ namespace WebService_mPOS.Tests
         [Fact]
         public void CallForTheBill_CodesForCalledUnknownVacantAndPaid()
         {
-            Shop(260);
+            ShopWithMenu(260);
             OrderTable(260, 2601, LatteOrder(260));
             Sql("UPDATE TableNo SET Status=3 WHERE TableID=2603;");
             int Code(int table) => Json("WSiOrder_JSON_CallCheckBillFromTableID", ("iShopID", 260), ("iTableID", table), ("szDeviceCode", "TAB")).GetProperty("iResultID").GetInt32();
@@ -188,7 +174,7 @@ namespace WebService_mPOS.Tests
         [Fact]
         public void MoveTable_TheBillGoesToAFreeTable()
         {
-            Shop(270);
+            ShopWithMenu(270);
             OrderTable(270, 2701, LatteOrder(270));
             Sql("INSERT INTO ReasonText (ReasonID, ReasonGroupID, ReasonText) VALUES (27, 1, 'Window seat');");
 

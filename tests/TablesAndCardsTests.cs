@@ -7,63 +7,38 @@ using static WebService_mPOS.Tests.Service;
 namespace WebService_mPOS.Tests
 {
     /// <summary>
-    /// [7/10] Discount preview, closing a table, cash tendered, combining and splitting tables,
-    /// prepaid and food-court cards.
+    /// Closing a table, cash tendered, combining and splitting tables, prepaid and food-court cards.
     /// </summary>
-    public class DiscountTablesAndCardsTests
+    public class TablesAndCardsTests
     {
         /// <summary>
         /// An open shop with tables T1 to T3, T1 on bill 1: two lattes at 55 (discount allowed);
         /// promotions 10 % off (shop*10+1) and 5 off a latte (shop*10+2).
         /// </summary>
-        static void ShopWithBill(int shop)
+        internal static void ShopWithPromotionBill(int shop)
         {
             int t = shop * 10;
-            Sql($@"INSERT INTO ProductLevel (ProductLevelID, ProductLevelName, ShopType) VALUES ({shop}, 'Shop {shop}', 1);
-                   INSERT INTO SessionEndDayDetail (SessionDate, ProductLevelID, IsEndDay) VALUES (CURDATE(), {shop}, 0);
-                   INSERT INTO TableNo (TableID, ZoneID, TableName, TableNumber, Status) VALUES ({t + 1}, 0, 'T1', 1, 0), ({t + 2}, 0, 'T2', 2, 0), ({t + 3}, 0, 'T3', 3, 0);
-                   INSERT INTO Products (ProductID, ProductName, DiscountAllow) VALUES ({t + 1}, 'Latte', 1);
-                   INSERT INTO PromotionPriceGroup (PriceGroupID, ProductLevelID, PriceFromDate) VALUES ({t + 1}, {shop}, NOW() - INTERVAL 1 DAY), ({t + 2}, {shop}, NOW() - INTERVAL 1 DAY);
-                   INSERT INTO PromotionProductDiscount (PriceGroupID, ProductID, SaleMode, DiscountPercent, DiscountAmount, AmountOrPercent)
-                     VALUES ({t + 1}, {t + 1}, 0, 10, 0, 1), ({t + 2}, {t + 1}, 1, 0, 5, 0);");
-            Bill(shop, t + 1, 1);
+            OpenShop(shop, "ShopType", "1", $@"INSERT INTO TableNo (TableID, ZoneID, TableName, TableNumber, Status) VALUES ({t + 1}, 0, 'T1', 1, 0), ({t + 2}, 0, 'T2', 2, 0), ({t + 3}, 0, 'T3', 3, 0);
+                INSERT INTO Products (ProductID, ProductName, DiscountAllow) VALUES ({t + 1}, 'Latte', 1);
+                INSERT INTO PromotionPriceGroup (PriceGroupID, ProductLevelID, PriceFromDate) VALUES ({t + 1}, {shop}, NOW() - INTERVAL 1 DAY), ({t + 2}, {shop}, NOW() - INTERVAL 1 DAY);
+                INSERT INTO PromotionProductDiscount (PriceGroupID, ProductID, SaleMode, DiscountPercent, DiscountAmount, AmountOrPercent)
+                  VALUES ({t + 1}, {t + 1}, 0, 10, 0, 1), ({t + 2}, {t + 1}, 1, 0, 5, 0);");
+            PromotionBill(shop, t + 1, 1);
         }
 
-        static void Bill(int shop, int table, int trans)
+        internal static void PromotionBill(int shop, int table, int trans)
         {
-            Sql($@"INSERT INTO OrderTransactionFront (TransactionID, ComputerID, SaleDate, ShopID, TransactionStatusID, TableID, NoCustomer) VALUES ({trans}, {shop}, CURDATE(), {shop}, 1, {table}, 2);
-                   INSERT INTO TableNoForOrder (TransactionID, ComputerID, TableNo) VALUES ({trans}, {shop}, {table});
-                   UPDATE TableNo SET Status=1 WHERE TableID={table};
-                   INSERT INTO OrderDetailFront (OrderDetailID, TransactionID, ComputerID, ProductID, OrderStatusID, SaleMode, Amount, Price, DiscountAllow)
+            OpenBill(shop, table, trans, 2);
+            Sql($@"INSERT INTO OrderDetailFront (OrderDetailID, TransactionID, ComputerID, ProductID, OrderStatusID, SaleMode, Amount, Price, DiscountAllow)
                      VALUES (1, {trans}, {shop}, {shop * 10 + 1}, 2, 1, 2, 55, 1);
                    INSERT INTO OrderDiscountDetailFront (OrderDetailID, TransactionID, ComputerID, FoodID, SalePrice, TotalRetailPrice, TotalPrice)
                      VALUES (1, {trans}, {shop}, {shop * 10 + 1}, 110, 110, 110);");
         }
 
-        static JsonElement Preview(int shop, string promotions, string coupons) => Json("WSiOrder_JSON_GetSummaryBillWithDiscountItems", ("iShopID", shop), ("iComputerID", shop),
-            ("iStaffID", 1), ("iTableID", shop * 10 + 1), ("szListPromotionID", promotions), ("szListNoOfCoupons", coupons), ("szDeviceCode", "TAB"));
-
-        [Fact]
-        public void DiscountPreview_TheTotalDropsTheStoredBillDoesNot()
-        {
-            ShopWithBill(1200);
-            JsonElement percent = Preview(1200, "[12001]", "[0]");
-            Assert.Equal(0, percent.GetProperty("iResultID").GetInt32());
-            Assert.Equal(99m, JsonDocument.Parse(percent.GetProperty("szResultData").GetString()).RootElement.GetProperty("fTotalPayAmount").GetDecimal());
-
-            // A coupon count limits a promotion to that many units: one latte 5 off.
-            JsonElement coupon = Preview(1200, "[12002]", "[1]");
-            Assert.Equal(105m, JsonDocument.Parse(coupon.GetProperty("szResultData").GetString()).RootElement.GetProperty("fTotalPayAmount").GetDecimal());
-
-            Assert.Equal(0m, Scalar("SELECT PricePromotionDiscount FROM OrderDiscountDetailFront WHERE TransactionID=1 AND ComputerID=1200"));
-            Assert.Equal(110m, Result("WSiOrder_JSON_ShowSummaryBillDetail", ("iShopID", 1200), ("iComputerID", 1200), ("iStaffID", 1), ("iTableID", 12001),
-                ("szReason", ""), ("szDeviceCode", "TAB")).GetProperty("fTotalPayAmount").GetDecimal());
-        }
-
         [Fact]
         public void CloseTable_OnlyWithoutOrderedItems()
         {
-            ShopWithBill(1210);
+            ShopWithPromotionBill(1210);
             JsonElement refused = Json("WSiOrder_JSON_CloseTable", ("iShopID", 1210), ("iComputerID", 1210), ("iStaffID", 1), ("iTableID", 12101), ("szDeviceCode", "TAB"));
             Assert.Equal(-1, refused.GetProperty("iResultID").GetInt32());
             Assert.Equal("This table has ordered items, it cannot be closed.", refused.GetProperty("szResultData").GetString());
@@ -86,8 +61,8 @@ namespace WebService_mPOS.Tests
         [Fact]
         public void CombineTablesThenSplitThem()
         {
-            ShopWithBill(1230);
-            Bill(1230, 12302, 2);
+            ShopWithPromotionBill(1230);
+            PromotionBill(1230, 12302, 2);
             JsonElement unknown = Json("WSiOrder_JSON_MergeMultiTable", ("iShopID", 1230), ("iComputerID", 1230), ("iStaffID", 1), ("iCurTableID", 12301),
                 ("szListMergeTableID", "[12302,12399]"), ("szListReasonID", "[]"), ("szReasonMergeTable", "party"), ("szDeviceCode", "TAB"));
             Assert.Contains("TableID not found : 12399", unknown.GetProperty("szResultData").GetString());

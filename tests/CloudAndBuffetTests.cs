@@ -7,10 +7,10 @@ using static WebService_mPOS.Tests.Service;
 namespace WebService_mPOS.Tests
 {
     /// <summary>
-    /// [8/10] Paying from several food-court cards, merchant and shop lists, buffet, the device
-    /// licence record, bill print lines and the order summary a tablet prints itself.
+    /// Paying from several food-court cards, merchant and shop lists, the buffet and the device
+    /// licence record.
     /// </summary>
-    public class CloudBuffetAndPrintTests
+    public class CloudAndBuffetTests
     {
         [Fact]
         public void PayFromSeveralFoodCourtCards()
@@ -46,29 +46,26 @@ namespace WebService_mPOS.Tests
         }
 
         /// <summary>
-        /// An open shop with T1 on bill 1: two buffet packages (the product listed in
+        /// An open shop with T1 on bill 1: two buffet packages ("Buffet adult" on the menu, in
         /// ProductBuffetSetting, 299 each, printer 1 "Kitchen") and a cola (35, printer 2 "Bar").
         /// </summary>
-        static void ShopWithBill(int shop)
+        internal static void ShopWithBuffetBill(int shop)
         {
             int p = shop * 10;
-            Sql($@"INSERT INTO ProductLevel (ProductLevelID, ProductLevelName, ShopType) VALUES ({shop}, 'Shop {shop}', 1);
-                   INSERT INTO SessionEndDayDetail (SessionDate, ProductLevelID, IsEndDay) VALUES (CURDATE(), {shop}, 0);
-                   INSERT INTO TableNo (TableID, ZoneID, TableName, Status) VALUES ({p + 1}, 0, 'T1', 1);
-                   INSERT INTO Products (ProductID, ProductName) VALUES ({p + 1}, 'Buffet'), ({p + 2}, 'Cola');
-                   INSERT INTO MenuItem (MenuItemID, ProductID, MenuName_0) VALUES ({p + 1}, {p + 1}, 'Buffet adult');
-                   INSERT INTO ProductBuffetSetting (ProductBuffetID) VALUES ({p + 1});
-                   INSERT IGNORE INTO Printers (PrinterID, PrinterName) VALUES (1, 'Kitchen'), (2, 'Bar');
-                   INSERT INTO OrderTransactionFront (TransactionID, ComputerID, SaleDate, ShopID, TransactionStatusID, TableID, NoCustomer) VALUES (1, {shop}, CURDATE(), {shop}, 1, {p + 1}, 1);
-                   INSERT INTO TableNoForOrder (TransactionID, ComputerID, TableNo) VALUES (1, {shop}, {p + 1});
-                   INSERT INTO OrderDetailFront (OrderDetailID, TransactionID, ComputerID, ProductID, OrderStatusID, Amount, Price, PrinterID)
+            OpenShop(shop, "ShopType", "1", $@"INSERT INTO TableNo (TableID, ZoneID, TableName, Status) VALUES ({p + 1}, 0, 'T1', 1);
+                INSERT INTO Products (ProductID, ProductName) VALUES ({p + 1}, 'Buffet'), ({p + 2}, 'Cola');
+                INSERT INTO MenuItem (MenuItemID, ProductID, MenuName_0) VALUES ({p + 1}, {p + 1}, 'Buffet adult');
+                INSERT INTO ProductBuffetSetting (ProductBuffetID) VALUES ({p + 1});
+                INSERT IGNORE INTO Printers (PrinterID, PrinterName) VALUES (1, 'Kitchen'), (2, 'Bar');");
+            OpenBill(shop, p + 1, 1, 1);
+            Sql($@"INSERT INTO OrderDetailFront (OrderDetailID, TransactionID, ComputerID, ProductID, OrderStatusID, Amount, Price, PrinterID)
                      VALUES (1, 1, {shop}, {p + 1}, 2, 2, 299, 1), (2, 1, {shop}, {p + 2}, 2, 1, 35, 2);");
         }
 
         [Fact]
         public void Buffet_MenuAndChangingItsQuantitySetsTheGuests()
         {
-            ShopWithBill(1320);
+            ShopWithBuffetBill(1320);
             JsonElement menu = Result("WSiOrder_JSON_GetBuffetMenuFromTableID", ("iShopID", 1320), ("iComputerID", 1320), ("iStaffID", 1), ("iTableID", 13201), ("szDeviceCode", "TAB"));
             JsonElement item = menu.EnumerateArray().Single();
             Assert.Equal("Buffet adult", item.GetProperty("szItemName").GetString());
@@ -93,36 +90,6 @@ namespace WebService_mPOS.Tests
             Assert.Equal("LIC|KEY|REG|Merchant|Brand|Shop|1", string.Join("|", new[] { "szLicenseCode", "szDeviceKeyCode", "szRegisterCode", "szMerchantName", "szBrandName", "szShopName", "iTotalLicense" }
                 .Select(f => licence.GetProperty(f).ToString())));
             Assert.Equal("", Call("WSiOrder_JSON_GetRegisterLicense", ("szDeviceUUID", "UUID-NONE")));
-        }
-
-        [Fact]
-        public void BillPrintLines()
-        {
-            ShopWithBill(1340);
-            JsonElement lines = Result("WSiOrder_JSON_GetFormatPrintBillDetail", ("iShopID", 1340), ("iComputerID", 1340), ("iStaffID", 1), ("iTableID", 13401), ("szDeviceCode", "TAB"));
-            string[] text = lines.EnumerateArray().Select(l => l.GetProperty("szLeftText").GetString() + "=" + l.GetProperty("szRightText").GetString()).ToArray();
-            Assert.Equal("Shop 1340=", text[0]);
-            Assert.Contains("2 x Buffet adult=598.00", text);
-            Assert.Contains("1 x Cola=35.00", text);
-            Assert.Equal("Total=633.00", text.Last());
-            Assert.True(lines[lines.GetArrayLength() - 1].GetProperty("bBold").GetBoolean());
-        }
-
-        [Fact]
-        public void OrderSummaryPrintedByTheTablet_OnceAPrinter()
-        {
-            ShopWithBill(1350);
-            var table = new (string, object)[] { ("iShopID", 1350), ("iComputerID", 1350), ("iStaffID", 1), ("iTableID", 13501) };
-            JsonElement summary = Json("WSiOrder_JSON_GetPrintOrderSummaryData", table.Append(("szDeviceCode", "TAB")).ToArray());
-            Assert.Equal(0, summary.GetProperty("iResultID").GetInt32());
-            Assert.Equal("1", summary.GetProperty("szExtraString").GetString());
-            JsonElement lists = JsonDocument.Parse(summary.GetProperty("szResultData").GetString()).RootElement;
-            Assert.Equal(new[] { "Kitchen", "Bar" }, lists.EnumerateArray().Select(l => l[0].GetProperty("szLeftText").GetString()));
-            Assert.Equal("2 x Buffet adult", lists[0][1].GetProperty("szLeftText").GetString());
-
-            Assert.Equal(0, Json("WSiOrder_JSON_SuccessPrintOrderSummary", table.Append(("szGroupOfPrintNo", "1")).Append(("szDeviceCode", "TAB")).ToArray()).GetProperty("iResultID").GetInt32());
-            Assert.Equal(-2, Json("WSiOrder_JSON_GetPrintOrderSummaryData", table.Append(("szDeviceCode", "TAB")).ToArray()).GetProperty("iResultID").GetInt32());
-            Assert.Equal(-1, Json("WSiOrder_JSON_SuccessPrintOrderSummary", table.Append(("szGroupOfPrintNo", "7")).Append(("szDeviceCode", "TAB")).ToArray()).GetProperty("iResultID").GetInt32());
         }
     }
 }
