@@ -215,6 +215,27 @@ namespace WebService_mPOS
                 // Update sale transaction to mysql database
                 int iSessionID = GetMaxSessionID(conn, dbFunc, iShopID) + 1;
                 string szSqlIns_Sess = "INSERT INTO Session (SessionID, ComputerID, OpenStaffID, CloseStaffID, OpenSessionDateTime, CloseSessionDateTime, SessionDate, OpenSessionAmount, CloseSessionAmount, SessionUpdateDate, ProductLevelID, IsEndDaySession) VALUES ({0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}, {8}, {9}, {10}, {11})";
+                // The end-of-day upload (POSConvertDataFromMPOS) stores its sessions itself and sends none here.
+                if (xSaleTransData.xTableSession != null)
+                {
+                    SaleTable_Session xSession = xSaleTransData.xTableSession;
+                    szSqlIns_Sess = string.Format(szSqlIns_Sess,
+                        iSessionID,
+                        iComputerID,
+                        xSession.iOpenStaffID,
+                        xSession.iCloseStaffID,
+                        POSFuncLib.FormatDateTime(xSession.dtOpenSessionDateTime),
+                        POSFuncLib.FormatDateTime(xSession.dtCloseSessionDateTime),
+                        POSFuncLib.FormatDate(xSession.dtSessionDate),
+                        xSession.fOpenSessionAmount,
+                        xSession.fCloseSessionAmount,
+                        POSFuncLib.FormatDateTime(DateTime.Now),
+                        iShopID,
+                        xSession.iIsEndDaySession);
+
+                    LogInfo.WriteLogInfo(szSqlIns_Sess);
+                    dbFunc.sqlExecute(szSqlIns_Sess, conn);
+                }
 
                 string szSql = "";
 

@@ -288,6 +288,8 @@ namespace POSConvertDataFromMPOS
                 foreach (POSData_InventoryDocument xDocument in listDocument)
                 {
                     POSData_Document xHeader = xDocument.xInvDocument;
+                    object dtDocumentDate = Date(xHeader.szDocumentDate);
+                    object dtUpdateDate = Date(xHeader.szUpdateDate);
                     MySqlParameter[] pDocument = new MySqlParameter[] { new MySqlParameter("@docId", xHeader.iDocumentID), new MySqlParameter("@shopId", iShopID) };
                     dbUtil.sqlExecute("DELETE FROM InventoryDocumentDetail WHERE DocumentID=@docId AND ShopID=@shopId", conn, pDocument);
                     dbUtil.sqlExecute("DELETE FROM InventoryDocument WHERE DocumentID=@docId AND ShopID=@shopId", conn, pDocument);
@@ -296,8 +298,8 @@ namespace POSConvertDataFromMPOS
                         new MySqlParameter("@docId", xHeader.iDocumentID), new MySqlParameter("@shopId", iShopID),
                         new MySqlParameter("@udid", xHeader.szUDID), new MySqlParameter("@typeId", xHeader.iDocumentTypeID),
                         new MySqlParameter("@year", xHeader.iDocumentYear), new MySqlParameter("@month", xHeader.iDocumentMonth), new MySqlParameter("@no", xHeader.iDocumentNo),
-                        new MySqlParameter("@date", Date(xHeader.szDocumentDate)), new MySqlParameter("@updateBy", xHeader.iUpdateBy),
-                        new MySqlParameter("@updateDate", Date(xHeader.szUpdateDate)), new MySqlParameter("@status", xHeader.iDocumentStatus),
+                        new MySqlParameter("@date", dtDocumentDate), new MySqlParameter("@updateBy", xHeader.iUpdateBy),
+                        new MySqlParameter("@updateDate", dtUpdateDate), new MySqlParameter("@status", xHeader.iDocumentStatus),
                         new MySqlParameter("@remark", xHeader.szDocumentRemark));
                     int iLineNo = 0;
                     foreach (POSData_DocDetail xLine in xDocument.xAryInvDocDetail)

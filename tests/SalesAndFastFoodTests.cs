@@ -143,14 +143,25 @@ namespace WebService_mPOS.Tests
         });
 
         [Fact]
-        public void UploadSession_BillsGoToTheClosedSaleTables()
+        public void UploadSession_StoresTheSessionAndItsBillsInTheClosedSaleTables()
         {
-            string session = JsonSerializer.Serialize(new { xTableSession = new { iSessionID = 1, iComputerID = 1130, dtSessionDate = "2026-03-01" }, xArySaleTransaction = new[] { Bill(1, 1130, 1, 60m) } });
+            string session = JsonSerializer.Serialize(new { xTableSession = new { iSessionID = 1, iComputerID = 1130, dtSessionDate = "2026-03-01", dtOpenSessionDateTime = "2026-03-01 08:00:00",
+                dtCloseSessionDateTime = "2026-03-01 14:00:00", fOpenSessionAmount = 300m, fCloseSessionAmount = 564m, iOpenStaffID = 11, iCloseStaffID = 12 },
+                xArySaleTransaction = new[] { Bill(1, 1130, 1, 60m), Bill(2, 1130, 1, 80m) } });
             Assert.Equal(0, Json("WSmPOS_JSON_SendSaleTransactionData2", ("iShopID", 1130), ("iComputerID", 1130), ("iStaffID", 1), ("szDeviceCode", "POS"),
                 ("szJsonSaleTransData", session)).GetProperty("iResultID").GetInt32());
             Assert.Equal("2|2026-03-01|1130", Scalar("SELECT CONCAT_WS('|', TransactionStatusID, SaleDate, ShopID) FROM OrderTransaction WHERE TransactionID=1 AND ComputerID=1130"));
             Assert.Equal(118m, Scalar("SELECT SalePrice FROM OrderDiscountDetail WHERE TransactionID=1 AND ComputerID=1130"));
             Assert.Equal(118m, Scalar("SELECT Amount FROM PayDetail WHERE TransactionID=1 AND ComputerID=1130"));
+
+            // Another computer's end of day takes a session of its own; each bill stays in its computer's session.
+            Assert.Equal(0, Json("WSmPOS_JSON_SendSaleAllTransactionDataWithEndDay", ("iShopID", 1130), ("iComputerID", 1131), ("iStaffID", 1), ("szDeviceCode", "POS"),
+                ("szJsonSaleTransData", Day(1131, Bill(1, 1131, 5, 60m)))).GetProperty("iResultID").GetInt32());
+            Assert.Equal("2|3", Scalar("SELECT CONCAT_WS('|', (SELECT COUNT(*) FROM Session WHERE ProductLevelID=1130), COUNT(*)) FROM OrderTransaction T "
+                + "JOIN Session S ON S.SessionID=T.SessionID AND S.ProductLevelID=T.ShopID AND S.ComputerID=T.ComputerID WHERE T.ShopID=1130"));
+            JsonElement restored = Result("WSmPOS_GenerateAllSaleTransBackToMPos", ("iShopID", 1130), ("iComputerID", 1130), ("dtSaleDate", "2026-03-01")).GetProperty("xAryTableSession").EnumerateArray().Single();
+            Assert.Equal(("2026-03-01 14:00:00", 300m, 564m, 11, 12), (restored.GetProperty("dtCloseSessionDateTime").GetString(), restored.GetProperty("fOpenSessionAmount").GetDecimal(),
+                restored.GetProperty("fCloseSessionAmount").GetDecimal(), restored.GetProperty("iOpenStaffID").GetInt32(), restored.GetProperty("iCloseStaffID").GetInt32()));
         }
 
         [Fact]
@@ -178,14 +189,15 @@ namespace WebService_mPOS.Tests
         }
 
         [Fact]
-        public void UploadInventoryDocuments_AgainReplacesThem()
+        public void UploadInventoryDocuments_AgainReplacesThemUnlessRefused()
         {
-            string Docs(decimal amount) => JsonSerializer.Serialize(new[] { new {
-                xInvDocument = new { iDocumentID = 1, iShopID = 1150, iDocumentTypeID = 2, iDocumentNo = 11, szDocumentDate = "2026-03-01", szUpdateDate = "2026-03-01 09:00:00", szDocumentRemark = "delivery" },
+            string Docs(decimal amount, string updated = "2026-03-01 09:00:00") => JsonSerializer.Serialize(new[] { new {
+                xInvDocument = new { iDocumentID = 1, iShopID = 1150, iDocumentTypeID = 2, iDocumentNo = 11, szDocumentDate = "2026-03-01", szUpdateDate = updated, szDocumentRemark = "delivery" },
                 xAryInvDocDetail = new[] { new { iProductID = 7, iProductUnit = 1, fProductAmount = amount }, new { iProductID = 8, iProductUnit = 1, fProductAmount = 3m } } } });
             var upload = new (string, object)[] { ("iShopID", 1150), ("iComputerID", 1150), ("iStaffID", 1), ("szDeviceCode", "POS") };
             Assert.Equal(0, Json("WSmPOS_JSON_SendInventoryDocumentData", upload.Append(("szJsonListInvDocData", Docs(12m))).ToArray()).GetProperty("iResultID").GetInt32());
             Assert.Equal(0, Json("WSmPOS_JSON_SendInventoryDocumentData", upload.Append(("szJsonListInvDocData", Docs(10m))).ToArray()).GetProperty("iResultID").GetInt32());
+            Assert.Equal(-1, Json("WSmPOS_JSON_SendInventoryDocumentData", upload.Append(("szJsonListInvDocData", Docs(5m, "yesterday"))).ToArray()).GetProperty("iResultID").GetInt32());
             Assert.Equal("delivery|2", Scalar("SELECT CONCAT_WS('|', DocumentRemark, (SELECT COUNT(*) FROM InventoryDocumentDetail WHERE ShopID=1150)) FROM InventoryDocument WHERE ShopID=1150"));
             Assert.Equal(10m, Scalar("SELECT ProductAmount FROM InventoryDocumentDetail WHERE ShopID=1150 AND ProductID=7"));
         }
