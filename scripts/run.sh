@@ -55,7 +55,7 @@ if [ "$MODE" = test ] || ! $SQL -e "USE mpos" 2>/dev/null; then
     CREATE USER IF NOT EXISTS 'mpos'@'localhost' IDENTIFIED BY 'mpos';
     GRANT ALL ON mpos.* TO 'mpos'@'127.0.0.1'; GRANT ALL ON mpos.* TO 'mpos'@'localhost';"
   $SQL mpos < "$ROOT/db/schema.sql"
-  # the register database, which the service opens as root with the password its code names
+  # the register database, which the service opens with the user (root) and password that Web.config names (RegisterDBUser, RegisterDBPassword)
   $SQL -e "DROP DATABASE IF EXISTS promiseregister; CREATE DATABASE promiseregister CHARACTER SET utf8mb4;
     CREATE USER IF NOT EXISTS 'root'@'127.0.0.1' IDENTIFIED BY 'YOUR_DB_PASSWORD';
     GRANT ALL ON promiseregister.* TO 'root'@'127.0.0.1';

@@ -398,13 +398,12 @@ namespace WebService_mPOS
             string strProductGroupID = bIsProductGroupLinkShop ? GetProductGroupOfShopID(conn, dbFunc, iShopID) : "";
 
             string strQry = "";
-            // The LEFT JOIN keeps products that have no current price, leaving ProductPrice null.
-            // GROUP BY ProductID collapses several current price rows (one per sale mode) to a
-            // single row, and MySQL does not define which row's ProductPrice is kept.
+            // The LEFT JOIN keeps products that have no current sale-mode-1 price, leaving
+            // ProductPrice null; the other modes' prices are read per mode below.
             if (bIsProductGroupLinkShop)
-                strQry = "SELECT A.ProductID, A.ProductDeptID, B.ProductGroupID, A.ProductCode, A.ProductBarCode, A.ProductName, A.ProductSet,D.ProductPrice, A.ProductUnitName, A.ProductDesp, A.DiscountAllow, A.VATType, A.HasServiceCharge, A.ProductActivate, A.SaleMode1, A.SaleMode2, A.SaleMode3, A.SaleMode4, A.SaleMode5, A.ProductOrdering, B.ProductDeptOrdering, C.ProductGroupOrdering FROM Products A JOIN ProductDept B ON A.ProductDeptID=B.ProductDeptID JOIN ProductGroup C ON B.ProductGroupID=C.ProductGroupID LEFT JOIN ProductPrice D ON A.ProductID=D.ProductID AND (FromDate<=DATE(NOW()) AND ToDate>=DATE(NOW())) WHERE C.Deleted=0 AND B.Deleted=0 AND A.Deleted=0 AND A.ProductSet IN (0,1,2,5,7,14,15) AND C.ProductGroupID IN " + strProductGroupID + " GROUP BY A.ProductID ORDER BY ProductGroupOrdering, ProductDeptOrdering, ProductOrdering, ProductID, ProductName";
+                strQry = "SELECT A.ProductID, A.ProductDeptID, B.ProductGroupID, A.ProductCode, A.ProductBarCode, A.ProductName, A.ProductSet,D.ProductPrice, A.ProductUnitName, A.ProductDesp, A.DiscountAllow, A.VATType, A.HasServiceCharge, A.ProductActivate, A.SaleMode1, A.SaleMode2, A.SaleMode3, A.SaleMode4, A.SaleMode5, A.ProductOrdering, B.ProductDeptOrdering, C.ProductGroupOrdering FROM Products A JOIN ProductDept B ON A.ProductDeptID=B.ProductDeptID JOIN ProductGroup C ON B.ProductGroupID=C.ProductGroupID LEFT JOIN ProductPrice D ON A.ProductID=D.ProductID AND D.SaleMode=1 AND (FromDate<=DATE(NOW()) AND ToDate>=DATE(NOW())) WHERE C.Deleted=0 AND B.Deleted=0 AND A.Deleted=0 AND A.ProductSet IN (0,1,2,5,7,14,15) AND C.ProductGroupID IN " + strProductGroupID + " GROUP BY A.ProductID ORDER BY ProductGroupOrdering, ProductDeptOrdering, ProductOrdering, ProductID, ProductName";
             else
-                strQry = "SELECT A.ProductID, A.ProductDeptID, B.ProductGroupID, A.ProductCode, A.ProductBarCode, A.ProductName, A.ProductSet, D.ProductPrice, A.ProductUnitName, A.ProductDesp, A.DiscountAllow, A.VATType, A.HasServiceCharge, A.ProductActivate, A.SaleMode1, A.SaleMode2, A.SaleMode3, A.SaleMode4, A.SaleMode5, A.ProductOrdering, B.ProductDeptOrdering, C.ProductGroupOrdering FROM Products A JOIN ProductDept B ON A.ProductDeptID=B.ProductDeptID JOIN ProductGroup C ON B.ProductGroupID=C.ProductGroupID LEFT JOIN ProductPrice D ON A.ProductID=D.ProductID AND (FromDate<=DATE(NOW()) AND ToDate>=DATE(NOW())) WHERE C.Deleted=0 AND B.Deleted=0 AND A.Deleted=0 AND A.ProductSet IN (0,1,2,5,7,14,15) AND C.ProductLevelID=" + iShopID + " GROUP BY A.ProductID ORDER BY ProductGroupOrdering, ProductDeptOrdering, ProductOrdering, ProductID, ProductName";
+                strQry = "SELECT A.ProductID, A.ProductDeptID, B.ProductGroupID, A.ProductCode, A.ProductBarCode, A.ProductName, A.ProductSet, D.ProductPrice, A.ProductUnitName, A.ProductDesp, A.DiscountAllow, A.VATType, A.HasServiceCharge, A.ProductActivate, A.SaleMode1, A.SaleMode2, A.SaleMode3, A.SaleMode4, A.SaleMode5, A.ProductOrdering, B.ProductDeptOrdering, C.ProductGroupOrdering FROM Products A JOIN ProductDept B ON A.ProductDeptID=B.ProductDeptID JOIN ProductGroup C ON B.ProductGroupID=C.ProductGroupID LEFT JOIN ProductPrice D ON A.ProductID=D.ProductID AND D.SaleMode=1 AND (FromDate<=DATE(NOW()) AND ToDate>=DATE(NOW())) WHERE C.Deleted=0 AND B.Deleted=0 AND A.Deleted=0 AND A.ProductSet IN (0,1,2,5,7,14,15) AND C.ProductLevelID=" + iShopID + " GROUP BY A.ProductID ORDER BY ProductGroupOrdering, ProductDeptOrdering, ProductOrdering, ProductID, ProductName";
 
             LogInfo.WriteLogInfo(strQry);
 
@@ -518,7 +517,7 @@ namespace WebService_mPOS
 
             string strQry = "SELECT a.* FROM PcomponentGroup a, Products b, ProductType c " +
                 "WHERE a.ProductID=b.ProductID AND b.ProductSet=c.ProductTypeID AND c.ComponentLevel=2 AND b.Deleted=0 " +
-                "AND ((a.StartDate < {0} AND a.EndDate IS NULL) OR (a.StartDate < {0} AND a.EndDate >= {0}))";
+                "AND ((a.StartDate <= {0} AND a.EndDate IS NULL) OR (a.StartDate <= {0} AND a.EndDate >= {0}))";
             // Assumes POSFuncLib.FormatDate returns a ready SQL literal, because {0} is inserted
             // without quotes.
             string strQryF = string.Format(strQry, POSFuncLib.FormatDate(DateTime.Today));

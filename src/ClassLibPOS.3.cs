@@ -330,7 +330,7 @@ namespace WebService_mPOS
             // This writes into the stored MenuItem table before reading it, so the MenuName_2 that
             // the select below returns is the value copied from Products.ProductPocketName. Moving
             // this after the read would send the previous stored name.
-            string szSQL2 = "UPDATE MenuItem SET MenuName_2=(SELECT ProductPocketName FROM Products WHERE ProductLevelID={0} AND MenuItemID=ProductID)";
+            string szSQL2 = "UPDATE MenuItem SET MenuName_2=(SELECT ProductPocketName FROM Products WHERE ProductLevelID={0} AND MenuItemID=ProductID) WHERE ProductLevelID={0}";
             string szSQL1 = String.Format(szSQL2, iShopID);
             // This statement runs and changes the database on every call, before the shop's link
             // mode is known.

@@ -242,7 +242,7 @@ namespace WebService_mPOS
             if (LinkChk)
             {
                 ListStatement
-                = "SELECT ProductID, A.ProductDeptID, ProductName, ProductName1, ProductPocketName FROM Products A JOIN ProductDept B on A.ProductDeptID=B.ProductDeptID JOIN ProductGroup C ON C.ProductGroupID=B.ProductGroupID JOIN ProductlevelLinkProductGroup D ON C.ProductLevelID=D.ProductLevelID WHERE C.IsComment=1 AND A.Deleted=0 AND A.ProductActivate=1 AND D.ProductGroupID IN " + listGroupID + " ORDER BY ProductOrdering";
+                = "SELECT ProductID, A.ProductDeptID, ProductName, ProductName1, ProductPocketName FROM Products A JOIN ProductDept B on A.ProductDeptID=B.ProductDeptID JOIN ProductGroup C ON C.ProductGroupID=B.ProductGroupID WHERE C.IsComment=1 AND A.Deleted=0 AND A.ProductActivate=1 AND C.ProductGroupID IN " + listGroupID + " ORDER BY ProductOrdering";
             }
             else
             {
@@ -361,8 +361,6 @@ namespace WebService_mPOS
                 + " on a.ProductDeptID=b.ProductDeptID "
                 + " left join productgroup c "
                 + " on b.ProductGroupID=c.ProductGroupID "
-                + " left join ProductlevelLinkProductGroup d "
-                + " on c.ProductLevelID=d.ProductLevelID "
                 + " where a.Deleted=0 "
                 + " and a.ProductSet in(14, 15) "
                 + " and b.Deleted=0 "
@@ -435,7 +433,7 @@ namespace WebService_mPOS
             if (LinkChk)
             {
                 ListStatement
-                = "SELECT * FROM MenuComment A JOIN ProductlevelLinkProductGroup B ON A.ProductLevelID=B.ProductLevelID WHERE A.ProductLevelID=" + iShopID + " ORDER BY MenuCommentOrdering";
+                = "SELECT DISTINCT A.* FROM MenuComment A JOIN ProductlevelLinkProductGroup B ON A.ProductLevelID=B.ProductLevelID WHERE A.ProductLevelID=" + iShopID + " ORDER BY MenuCommentOrdering";
             }
             else
             {

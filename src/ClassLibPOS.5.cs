@@ -50,6 +50,7 @@ namespace WebService_mPOS
             LogInfo.WriteLogInfo(szSQL);
 
             DataTable dt = dbFunc.List(szSQL, conn);
+            if (dt.Rows.Count == 0) return dataTable;
             DataRow dr = dataTable.NewRow();
             dr["ShopID"] = dt.Rows[0]["ProductLevelID"];
             dr["ShopCode"] = dt.Rows[0]["ProductLevelCode"] == DBNull.Value ? "" : dt.Rows[0]["ProductLevelCode"];

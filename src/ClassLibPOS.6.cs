@@ -411,14 +411,14 @@ namespace WebService_mPOS
                 if (strPayTypeAvailable.Trim() != "")
                 {
                     // Drops the first and last character of PayTypeAvailable, so the column is
-                    // read as one wrapping character on each side of a comma list. A value of one
-                    // character leaves an empty string after this line, and ToIntegerList then
-                    // returns empty, which puts "IN ()" into the SQL.
+                    // read as one wrapping character on each side of a comma list. A list with no
+                    // number in it gives the empty table.
                     strPayTypeAvailable = strPayTypeAvailable.Remove(0, 1);
                     strPayTypeAvailable = strPayTypeAvailable.Remove(strPayTypeAvailable.Length - 1);
                     // Only entries that parse as int survive, so the text built into the IN clause
                     // holds digits and commas alone. Example: " 1, 2,x,3" becomes "1,2,3".
                     strPayTypeAvailable = ToIntegerList(strPayTypeAvailable);
+                    if (strPayTypeAvailable == "") return dt;
 
                     strSQL = "SELECT * FROM PayType WHERE IsAvailable=1 AND Deleted=0 AND IsOtherReceipt=0 AND TypeID IN (" +
                             strPayTypeAvailable + ") ORDER BY PayTypeOrdering";
@@ -637,10 +637,9 @@ namespace WebService_mPOS
                                 objNewRow["PromotionName"] = dt.Rows[i]["PromotionName"];
                                 objNewRow["ButtonName"]=dt.Rows[i]["ButtonName"];
                                 objNewRow["CouponHeader"]=dt.Rows[i]["CouponHeader"];
-                                objNewRow["PriceFromDate"] = dt.Rows[i]["PriceFromDate"];
                                 // Dates are sent as "yyyy-MM-dd HH:mm:ss" strings, and NULL
-                                // becomes "". PriceFromDate is copied as it stands, without this
-                                // formatting.
+                                // becomes "".
+                                objNewRow["PriceFromDate"] = (dt.Rows[i]["PriceFromDate"] == DBNull.Value) ? "" : Convert.ToDateTime(dt.Rows[i]["PriceFromDate"].ToString()).ToString("yyyy-MM-dd HH:mm:ss");
                                 objNewRow["PriceToDate"] = (dt.Rows[i]["PriceToDate"] == DBNull.Value) ? "" : Convert.ToDateTime(dt.Rows[i]["PriceToDate"].ToString()).ToString("yyyy-MM-dd HH:mm:ss");
                                 objNewRow["PriceFromTime"] = (dt.Rows[i]["PriceFromTime"] == DBNull.Value) ? "" : Convert.ToDateTime(dt.Rows[i]["PriceFromTime"].ToString()).ToString("yyyy-MM-dd HH:mm:ss");
                                 objNewRow["PriceToTime"] = (dt.Rows[i]["PriceToTime"] == DBNull.Value) ? "" : Convert.ToDateTime(dt.Rows[i]["PriceToTime"].ToString()).ToString("yyyy-MM-dd HH:mm:ss");

@@ -60,9 +60,9 @@ namespace WebService_mPOS
             {
                 szDbName = "promiseregister";
                 szDbServer = ConfigurationManager.AppSettings["RegisterDBServer"];
-                if (szDbServer == null) szDbServer = "203.0.113.18";
                 string szParam = "database={0}; server={1}; user id={2}; password={3}; pooling=true; Port={4}; Max Pool Size=200;Connect Timeout=200";
-                MySqlConnection connNew = new MySqlConnection(string.Format(szParam, szDbName, szDbServer, "root", "YOUR_DB_PASSWORD", 3307));
+                MySqlConnection connNew = new MySqlConnection(string.Format(szParam, szDbName, szDbServer,
+                    ConfigurationManager.AppSettings["RegisterDBUser"], ConfigurationManager.AppSettings["RegisterDBPassword"], 3307));
                 return connNew;
             }
             catch (Exception e)
@@ -461,9 +461,8 @@ namespace WebService_mPOS
             string szSQL = "";
             if (bCheckShop)
             {
-                // The LEFT JOIN on ProductPrice keeps products with no price valid today; their
-                // price comes back as NULL and is sent as 0. If several price rows cover today,
-                // the product appears once per row.
+                // The LEFT JOIN on ProductPrice keeps products with no sale-mode-1 price valid
+                // today; their price comes back as NULL and is sent as 0.
                 szSQL = "SELECT * "
                     + "FROM ( "
                     + "SELECT A.ProductID, A.ProductDeptID, B.ProductGroupID, A.ProductCode, A.ProductBarCode, A.ProductName, A.ProductSet,D.ProductPrice,  "
@@ -472,7 +471,7 @@ namespace WebService_mPOS
                     + "FROM Products A "
                     + "  JOIN ProductDept B ON A.ProductDeptID=B.ProductDeptID  "
                     + "  JOIN ProductGroup C ON B.ProductGroupID=C.ProductGroupID "
-                    + "  LEFT JOIN ProductPrice D ON A.ProductID=D.ProductID AND (FromDate<=DATE(NOW()) AND ToDate>=DATE(NOW())) "
+                    + "  LEFT JOIN ProductPrice D ON A.ProductID=D.ProductID AND D.SaleMode=1 AND (FromDate<=DATE(NOW()) AND ToDate>=DATE(NOW())) "
                     + "  WHERE C.Deleted=0 "
                     + "  AND B.Deleted=0 "
                     + "  AND A.Deleted=0 "
@@ -487,7 +486,7 @@ namespace WebService_mPOS
                     + "FROM Products A "
                     + "  JOIN ProductDept B ON A.ProductDeptID=B.ProductDeptID "
                     + "  JOIN ProductGroup C ON B.ProductGroupID=C.ProductGroupID "
-                    + "  LEFT JOIN ProductPrice D ON A.ProductID=D.ProductID AND (FromDate<=DATE(NOW()) AND ToDate>=DATE(NOW())) "
+                    + "  LEFT JOIN ProductPrice D ON A.ProductID=D.ProductID AND D.SaleMode=1 AND (FromDate<=DATE(NOW()) AND ToDate>=DATE(NOW())) "
                     + "  WHERE C.Deleted=0 "
                     + "  AND B.Deleted=0 "
                     + "  AND A.Deleted=0 "
@@ -520,7 +519,7 @@ namespace WebService_mPOS
                     + "FROM Products A "
                     + "  JOIN ProductDept B ON A.ProductDeptID=B.ProductDeptID  "
                     + "  JOIN ProductGroup C ON B.ProductGroupID=C.ProductGroupID "
-                    + "  LEFT JOIN ProductPrice D ON A.ProductID=D.ProductID AND (FromDate<=DATE(NOW()) AND ToDate>=DATE(NOW())) "
+                    + "  LEFT JOIN ProductPrice D ON A.ProductID=D.ProductID AND D.SaleMode=1 AND (FromDate<=DATE(NOW()) AND ToDate>=DATE(NOW())) "
                     + "  WHERE C.Deleted=0 AND B.Deleted=0 AND A.Deleted=0 "
                     + "  AND A.ProductSet IN (2,7,14,15) "
                     + " AND C.ProductLevelID=" + iShopID
@@ -533,7 +532,7 @@ namespace WebService_mPOS
                     + "FROM Products A "
                     + "  JOIN ProductDept B ON A.ProductDeptID=B.ProductDeptID "
                     + "  JOIN ProductGroup C ON B.ProductGroupID=C.ProductGroupID "
-                    + "  LEFT JOIN ProductPrice D ON A.ProductID=D.ProductID AND (FromDate<=DATE(NOW()) AND ToDate>=DATE(NOW())) "
+                    + "  LEFT JOIN ProductPrice D ON A.ProductID=D.ProductID AND D.SaleMode=1 AND (FromDate<=DATE(NOW()) AND ToDate>=DATE(NOW())) "
                     + "  WHERE C.Deleted=0 "
                     + "  AND B.Deleted=0 "
                     + "  AND A.Deleted=0 "
@@ -607,8 +606,8 @@ namespace WebService_mPOS
         }
 
         /// <summary>
-        /// Returns set-component groups that started before today and have no end date. Groups
-        /// starting today are left out by the strict comparison. Rows are not filtered by iShopID.
+        /// Returns set-component groups that started by today and have no end date. Rows are not
+        /// filtered by iShopID.
         /// </summary>
         public static DataTable GetPComponentGroup(MySqlConnection conn, CDBUtil dbFunc, int iShopID)
         {
@@ -621,7 +620,7 @@ namespace WebService_mPOS
             dt.Columns.Add("RequireAmount", typeof(int));
             dt.Columns.Add("RequireMinAmount", typeof(int));
 
-            string szSQL = "SELECT * FROM PComponentGroup WHERE StartDate<" + POSFuncLib.FormatDate(DateTime.Today) + " AND EndDate IS NULL";
+            string szSQL = "SELECT * FROM PComponentGroup WHERE StartDate<=" + POSFuncLib.FormatDate(DateTime.Today) + " AND EndDate IS NULL";
             DataTable dtResult = dbFunc.List(szSQL, conn);
             for (int i = 0; i < dtResult.Rows.Count; i++)
             {

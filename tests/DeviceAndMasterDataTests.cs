@@ -136,7 +136,7 @@ namespace WebService_mPOS.Tests
             INSERT INTO Products (ProductID, ProductDeptID, ProductLevelID, ProductCode, ProductName, ProductSet, ProductActivate, SaleMode1)
               VALUES (3001, 300, 30, 'P3001', 'Latte', 1, 1, 1), (3002, 300, 30, 'P3002', 'Mocha', 1, 1, 1);
             INSERT INTO ProductPrice (ProductID, SaleMode, MainPrice, ProductPrice, FromDate, ToDate)
-              VALUES (3001, 1, 1, 55, CURDATE() - INTERVAL 1 DAY, CURDATE() + INTERVAL 1 DAY),
+              VALUES (3001, 1, 1, 55, CURDATE() - INTERVAL 1 DAY, CURDATE() + INTERVAL 1 DAY), (3001, 2, 0, 65, CURDATE() - INTERVAL 1 DAY, CURDATE() + INTERVAL 1 DAY),
                      (3002, 1, 1, 99, CURDATE() - INTERVAL 9 DAY, CURDATE() - INTERVAL 1 DAY);";
 
         [Fact]
@@ -168,6 +168,7 @@ namespace WebService_mPOS.Tests
             JsonElement data = Json("WSmPOS_JSON_LoadProductDataV2", ("iShopID", 31), ("szDeviceCode", "DEV-31"));
             JsonElement promotion = Rows(data, "PromotionPriceGroup").Single();
             Assert.Equal("HAPPY", promotion.GetProperty("PromotionCode").GetString());
+            Assert.Matches("^[0-9]{4}-[0-9]{2}-[0-9]{2} [0-9]{2}:[0-9]{2}:[0-9]{2}$", promotion.GetProperty("PriceFromDate").GetString());
             JsonElement discount = Rows(data, "PromotionProductDiscount").Single();
             Assert.Equal(3101, discount.GetProperty("ProductID").GetInt32());
             Assert.Equal(10m, discount.GetProperty("DiscountPercent").GetDecimal());
@@ -186,7 +187,8 @@ namespace WebService_mPOS.Tests
                   INSERT INTO MenuDept (MenuDeptID, MenuGroupID, MenuDeptName_0, Activate, ProductLevelID) VALUES (400, 40, 'Wok', 1, 40);
                   INSERT INTO MenuItem (MenuItemID, ProductID, MenuDeptID, MenuGroupID, ProductLevelID, MenuName_0,
                       MenuDesc_0, MenuDesc_1, MenuDesc_2, MenuLongDesc_1, Activate)
-                    VALUES (4001, 4001, 400, 40, 40, 'Pad Thai', 'desc 0', 'desc 1', 'desc 2', 'long desc 1', 1);");
+                    VALUES (4001, 4001, 400, 40, 40, 'Pad Thai', 'desc 0', 'desc 1', 'desc 2', 'long desc 1', 1);
+                  INSERT INTO MenuItem (MenuItemID, ProductID, ProductLevelID, MenuName_0, MenuName_2) VALUES (4901, 4901, 49, 'Other shop', 'Keep');");
 
             JsonElement v1 = Json("WSmPOS_JSON_LoadMenuData", ("iShopID", 40), ("szDeviceCode", "DEV-40"));
             Assert.Equal("Mains", Rows(v1, "MenuGroup").Single().GetProperty("MenuGroupName_0").GetString());
@@ -201,9 +203,18 @@ namespace WebService_mPOS.Tests
             Assert.Equal("desc 2", item.GetProperty("MenuDesc_2").GetString());
             Assert.Equal("long desc 1", item.GetProperty("MenuLongDesc_1").GetString());
             Assert.Equal("PT", item.GetProperty("MenuName_2").GetString());
+            Assert.Equal("Keep", Scalar("SELECT MenuName_2 FROM MenuItem WHERE MenuItemID=4901"));
 
             JsonElement v3 = Json("WSmPOS_JSON_LoadMenuDataV3", ("iShopID", 40), ("iComputerID", 401), ("szDeviceCode", "DEV-40"));
             Assert.Equal("desc 2", Rows(v3, "MenuItem").Single().GetProperty("MenuDesc_2").GetString());
+
+            // A shop linked to two product groups gets each of their comments once.
+            Sql(@"INSERT INTO ProductLevelLinkProductGroup (ProductLevelID, ProductGroupID) VALUES (41, 41), (41, 42);
+                  INSERT INTO ProductGroup (ProductGroupID, ProductLevelID, ProductGroupName, IsComment) VALUES (41, 41, 'Notes', 1), (42, 41, 'Food', 0);
+                  INSERT INTO ProductDept (ProductDeptID, ProductGroupID, ProductDeptName) VALUES (410, 41, 'Notes');
+                  INSERT INTO Products (ProductID, ProductDeptID, ProductLevelID, ProductName, ProductSet, ProductActivate) VALUES (4101, 410, 41, 'No ice', 14, 1);");
+            Assert.Single(Rows(Json("WSmPOS_JSON_LoadMenuData", ("iShopID", 41), ("szDeviceCode", "DEV-41")), "MenuComment"));
+            Assert.Single(Rows(Json("WSmPOS_JSON_LoadMenuDataV3", ("iShopID", 41), ("iComputerID", 411), ("szDeviceCode", "DEV-41")), "MenuComment"));
         }
 
         const string Tables50 = @"
