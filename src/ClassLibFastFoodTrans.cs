@@ -35,11 +35,11 @@ namespace WebService_mPOS
             int iCompID = 0;
             int iNoHasCheckerSystem = 0;
 
+            MySql.Data.MySqlClient.MySqlConnection conn = ClassLibPOS.GetDatabaseConnection();
+            POSMySQL.POSControl.CDBUtil dbFunc = new POSMySQL.POSControl.CDBUtil();
             try
             {
-                MySql.Data.MySqlClient.MySqlConnection conn = ClassLibPOS.GetDatabaseConnection();
                 string sql = "";
-                POSMySQL.POSControl.CDBUtil dbFunc = new POSMySQL.POSControl.CDBUtil();
                 int iSetProdQtyZeroOutOfStock = ClassLibPOS.GetProgramPropertyInt(conn, dbFunc, iShopID, 0, 95);
 
                 string sqlGetShopInfo = "SELECT * FROM ProductLevel WHERE ProductLevelID=" + iShopID;
@@ -112,7 +112,10 @@ namespace WebService_mPOS
                         if (xOrderTrans.szTransNote == "")
                         {
                             LogInfo.WriteLogInfo("- Error!...QueueName and TransNote is blank.");
-                            return 1;
+                            szTxtError = "Error!...QueueName and TransNote is blank.";
+                            dbFunc.CloseConnection(conn);
+                            conn.Close();
+                            return -1;
                         }
                         szQueueName = xOrderTrans.szTransNote;
                     }
@@ -204,7 +207,7 @@ namespace WebService_mPOS
                         string sqlIns_OrderTransactionDetail = ClassLibOrderTrans.StringforAddNewOrderDetailFront(
                             iOrderDetailID, iTransID, iCompID, xOrderItemTemp.iProductID, iProductSet,
                             iNoPrintToKitchen, xOrderItemTemp.iSaleMode, xOrderItemTemp.fProductQty, fPrice, fPrice,
-                            iVatTagPrint, int.Parse(dtGetProdInfo.Rows[0]["PrinterID"].ToString()), iStaffID, iComputerID, 0,
+                            iVatTagPrint, (iProdPrinterIDTemp == -1 ? -1 : int.Parse(dtGetProdInfo.Rows[0]["PrinterID"].ToString())), iStaffID, iComputerID, 0,
                             int.Parse(dtGetProdInfo.Rows[0]["VATType"].ToString()), iHasServiceCharge,
                             ((iProdPrinterIDTemp == -1) ? 0 : 1), MySql.Data.MySqlClient.MySqlHelper.EscapeString(xOrderItemTemp.szOrderComment), 0, 0, szCurrentDateTime);
                         sbSql.Append(sqlIns_OrderTransactionDetail + ",");
@@ -247,7 +250,7 @@ namespace WebService_mPOS
                                     string sqlIns_OrderDetailForComment = ClassLibOrderTrans.StringforAddNewOrderDetailFront(
                                         iOrderDetailID, iTransID, iCompID, xCommentTemp.iCommentID, iProductTypeTemp, iNoPrintToKitchen,
                                         xOrderItemTemp.iSaleMode, fCommentQtyTemp, fPrice, fPrice, int.Parse(dtGetProdInfo.Rows[0]["DiscountAllow"].ToString()),
-                                        int.Parse(dtGetProdInfo.Rows[0]["PrinterID"].ToString()), iStaffID, iComputerID, 0, int.Parse(dtGetProdInfo.Rows[0]["VATType"].ToString()),
+                                        (iProdPrinterIDTemp == -1 ? -1 : int.Parse(dtGetProdInfo.Rows[0]["PrinterID"].ToString())), iStaffID, iComputerID, 0, int.Parse(dtGetProdInfo.Rows[0]["VATType"].ToString()),
                                         iHasServiceCharge, ((iProdPrinterIDTemp == -1) ? 0 : 1), "", 0, 0, szCurrentDateTime);
                                     sbSql.Append(sqlIns_OrderDetailForComment + ",");
 
@@ -295,14 +298,14 @@ namespace WebService_mPOS
                                     string sqlIns_OrderDetailForProductChild = ClassLibOrderTrans.StringforAddNewOrderDetailFront(
                                         iOrderDetailID, iTransID, iCompID, xType7Temp.iProductID, -6, iNoPrintToKitchen,
                                         xOrderItemTemp.iSaleMode, (xType7Temp.fProductQty * xOrderItemTemp.fProductQty), fPriceChildItemTemp, fPriceChildItemTemp,
-                                        int.Parse(dtGetProdInfo.Rows[0]["DiscountAllow"].ToString()), int.Parse(dtGetProdInfoType7.Rows[0]["PrinterID"].ToString()),
+                                        int.Parse(dtGetProdInfo.Rows[0]["DiscountAllow"].ToString()), (iProdPrinterIDTemp2 == -1 ? -1 : int.Parse(dtGetProdInfoType7.Rows[0]["PrinterID"].ToString())),
                                         iStaffID, iComputerID, 0, int.Parse(dtGetProdInfoType7.Rows[0]["VATType"].ToString()),
                                         iHasServiceCharge, ((iProdPrinterIDTemp2 == -1) ? 0 : 1), MySql.Data.MySqlClient.MySqlHelper.EscapeString(xType7Temp.szOrderComment), 0, 0, szCurrentDateTime);
                                     sbSql.Append(sqlIns_OrderDetailForProductChild + ",");
 
                                     if (iSetProdQtyZeroOutOfStock == 1)  //[add in Ver 2.1.9.12_E] [10-10-2008]
                                     {
-                                        ClassLibPOS.SetCountDownOutOfStock(conn, dbFunc, iShopID, xOrderItemTemp.iProductID, (int)xOrderItemTemp.fProductQty, iStaffID); //[2009-08-06][VER.3.3.2.2.3]
+                                        ClassLibPOS.SetCountDownOutOfStock(conn, dbFunc, iShopID, xType7Temp.iProductID, (int)(xType7Temp.fProductQty * xOrderItemTemp.fProductQty), iStaffID); //[2009-08-06][VER.3.3.2.2.3]
                                     }
 
                                     sql = string.Format(szSqlIns_OrderProductSetLinkDetailFront,
@@ -345,7 +348,7 @@ namespace WebService_mPOS
                                                 string sqlIns_OrderDetailCommentChild = ClassLibOrderTrans.StringforAddNewOrderDetailFront(
                                                     iOrderDetailID, iTransID, iCompID, xCommentForChildTemp.iCommentID, iProductTypeTemp, iNoPrintToKitchen,
                                                     xOrderItemTemp.iSaleMode, fCommentQtyTemp, fPrice, fPrice, iVatTagPrint,
-                                                    int.Parse(dtGetProdInfo.Rows[0]["PrinterID"].ToString()), iStaffID, iComputerID, 0,
+                                                    (iProdPrinterIDTemp == -1 ? -1 : int.Parse(dtGetProdInfo.Rows[0]["PrinterID"].ToString())), iStaffID, iComputerID, 0,
                                                     int.Parse(dtGetProdInfo.Rows[0]["VATType"].ToString()), iHasServiceCharge, ((iProdPrinterIDTemp == -1) ? 0 : 1), "", 0, 0, szCurrentDateTime);
                                                 sbSql.Append(sqlIns_OrderDetailCommentChild + ",");
 
@@ -470,7 +473,7 @@ namespace WebService_mPOS
 
                         string sqlIns_OrderTransactionDetail = ClassLibOrderTrans.StringforAddNewOrderDetailFront(iOrderDetailID, iTransID, iCompID, xOrderItemTemp.iProductID, iProductSet,
                             iNoPrintToKitchen, xOrderItemTemp.iSaleMode, xOrderItemTemp.fProductQty, fPrice, fPrice, int.Parse(dtGetProdInfo.Rows[0]["DiscountAllow"].ToString()),
-                            int.Parse(dtGetProdInfo.Rows[0]["PrinterID"].ToString()), iStaffID, iComputerID, 0,
+                            (iProdPrinterIDTemp == -1 ? -1 : int.Parse(dtGetProdInfo.Rows[0]["PrinterID"].ToString())), iStaffID, iComputerID, 0,
                             int.Parse(dtGetProdInfo.Rows[0]["VATType"].ToString()), iHasServiceCharge,
                             ((iProdPrinterIDTemp == -1) ? 0 : 1), MySql.Data.MySqlClient.MySqlHelper.EscapeString(xOrderItemTemp.szOrderComment), 0, 0, szCurrentDateTime);
                         sbSql.Append(sqlIns_OrderTransactionDetail + ",");
@@ -514,7 +517,7 @@ namespace WebService_mPOS
                                     string sqlIns_OrderDetailForComment = ClassLibOrderTrans.StringforAddNewOrderDetailFront(
                                         iOrderDetailID, iTransID, iCompID, xCommentTemp.iCommentID, iProductTypeTemp, iNoPrintToKitchen,
                                         xOrderItemTemp.iSaleMode, fCommentQtyTemp, fPrice, fPrice, int.Parse(dtGetProdInfo.Rows[0]["DiscountAllow"].ToString()),
-                                        int.Parse(dtGetProdInfo.Rows[0]["PrinterID"].ToString()), iStaffID, iComputerID, 0, int.Parse(dtGetProdInfo.Rows[0]["VATType"].ToString()),
+                                        (iProdPrinterIDTemp == -1 ? -1 : int.Parse(dtGetProdInfo.Rows[0]["PrinterID"].ToString())), iStaffID, iComputerID, 0, int.Parse(dtGetProdInfo.Rows[0]["VATType"].ToString()),
                                         iHasServiceCharge, ((iProdPrinterIDTemp == -1) ? 0 : 1), "", 0, 0, szCurrentDateTime);
                                     sbSql.Append(sqlIns_OrderDetailForComment + ",");
                                     fPriceTotal += fAmountPriceComment;
@@ -563,14 +566,14 @@ namespace WebService_mPOS
                                     string sqlIns_OrderDetailForProductChild = ClassLibOrderTrans.StringforAddNewOrderDetailFront(
                                         iOrderDetailID, iTransID, iCompID, xType7Temp.iProductID, -6, iNoPrintToKitchen,
                                         xOrderItemTemp.iSaleMode, (xType7Temp.fProductQty * xOrderItemTemp.fProductQty), fPriceChildItemTemp, fPriceChildItemTemp,
-                                        int.Parse(dtGetProdInfo.Rows[0]["DiscountAllow"].ToString()), int.Parse(dtGetProdInfoType7.Rows[0]["PrinterID"].ToString()),
+                                        int.Parse(dtGetProdInfo.Rows[0]["DiscountAllow"].ToString()), (iProdPrinterIDTemp2 == -1 ? -1 : int.Parse(dtGetProdInfoType7.Rows[0]["PrinterID"].ToString())),
                                         iStaffID, iComputerID, 0, int.Parse(dtGetProdInfoType7.Rows[0]["VATType"].ToString()),
                                         iHasServiceCharge, ((iProdPrinterIDTemp2 == -1) ? 0 : 1), MySql.Data.MySqlClient.MySqlHelper.EscapeString(xType7Temp.szOrderComment), 0, 0, szCurrentDateTime);
                                     sbSql.Append(sqlIns_OrderDetailForProductChild + ",");
 
                                     if (iSetProdQtyZeroOutOfStock == 1)  //[add in Ver 2.1.9.12_E] [10-10-2008]
                                     {
-                                        ClassLibPOS.SetCountDownOutOfStock(conn, dbFunc, iShopID, xOrderItemTemp.iProductID, (int)xOrderItemTemp.fProductQty, iStaffID); //[2009-08-06][VER.3.3.2.2.3]
+                                        ClassLibPOS.SetCountDownOutOfStock(conn, dbFunc, iShopID, xType7Temp.iProductID, (int)(xType7Temp.fProductQty * xOrderItemTemp.fProductQty), iStaffID); //[2009-08-06][VER.3.3.2.2.3]
                                     }
 
                                     sql = string.Format(szSqlIns_OrderProductSetLinkDetailFront,
@@ -613,7 +616,7 @@ namespace WebService_mPOS
                                                 string sqlIns_OrderDetailCommentChild = ClassLibOrderTrans.StringforAddNewOrderDetailFront(
                                                     iOrderDetailID, iTransID, iCompID, xCommentForChildTemp.iCommentID, iProductTypeTemp, iNoPrintToKitchen,
                                                     xOrderItemTemp.iSaleMode, fCommentQtyTemp, fPrice, fPrice, iVatTagPrint,
-                                                    int.Parse(dtGetProdInfo.Rows[0]["PrinterID"].ToString()), iStaffID, iComputerID, 0,
+                                                    (iProdPrinterIDTemp == -1 ? -1 : int.Parse(dtGetProdInfo.Rows[0]["PrinterID"].ToString())), iStaffID, iComputerID, 0,
                                                     int.Parse(dtGetProdInfo.Rows[0]["VATType"].ToString()), iHasServiceCharge, ((iProdPrinterIDTemp == -1) ? 0 : 1), "", 0, 0, szCurrentDateTime);
                                                 sbSql.Append(sqlIns_OrderDetailCommentChild + ",");
 
@@ -717,6 +720,7 @@ namespace WebService_mPOS
             {
                 szTxtError = ex.ToString();
                 LogInfo.WriteLogInfo("- Error!...CreateFastFoodOrderTransaction.\r\n" + ex);
+                dbFunc.CloseConnection(conn);
                 return -1;
             }
         }

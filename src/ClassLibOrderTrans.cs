@@ -369,6 +369,10 @@ namespace WebService_mPOS
                 szErrResult = ex.Message;
                 return false;
             }
+            finally
+            {
+                dbFunc.CloseConnection(conn);
+            }
         }
 
         public static POSTypeClass.Data_TransactionDetail GetSummaryBillDummyFromTransaction(int iShopID, int iComputerID, int iMemberID, int iStaffID, POSData_OderTransInfo xOrderTrans, ref string szTxtError)
@@ -505,7 +509,7 @@ namespace WebService_mPOS
                     szSqlOrderDetail = StringforAddNewOrderDetailFront(iTransSeq, iOrderTransactionID, iComputerID, xOrderItem.iProductID,
                             0, 2, xOrderItem.iSaleMode, xOrderItem.fProductQty, fOrderPrice, fOrderPrice,
                             int.Parse(objTableProductInfo.Rows[0]["DiscountAllow"].ToString()),
-                            int.Parse(objTableProductInfo.Rows[0]["PrinterID"].ToString()),
+                            (iCommentPrinter == -1 ? -1 : int.Parse(objTableProductInfo.Rows[0]["PrinterID"].ToString())),
                             iStaffID, iComputerID, 0, int.Parse(objTableProductInfo.Rows[0]["VATType"].ToString()),
                             iHasService,
                             iCommentPrinter == -1 ? 0 : 1, MySql.Data.MySqlClient.MySqlHelper.EscapeString(xOrderItem.szOrderComment), 0, 0, szDateTimeResult);
@@ -554,7 +558,7 @@ namespace WebService_mPOS
                                 szSqlOrderDetail = StringforAddNewOrderDetailFront(iTransSeq, iOrderTransactionID, iComputerID, xComment.iCommentID,
                                         0, 2, 1, xComment.fCommentQty, fOrderPrice, fOrderPrice,
                                         int.Parse(objTableProductInfo.Rows[0]["DiscountAllow"].ToString()),
-                                        int.Parse(objTableProductInfo.Rows[0]["PrinterID"].ToString()),
+                                        (iCommentPrinter == -1 ? -1 : int.Parse(objTableProductInfo.Rows[0]["PrinterID"].ToString())),
                                         iStaffID, iComputerID, 0, int.Parse(objTableProductInfo.Rows[0]["VATType"].ToString()),
                                         iHasService,
                                         iCommentPrinter == -1 ? 0 : 1, "", 0, 0, szDateTimeResult);

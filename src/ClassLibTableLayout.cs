@@ -15,8 +15,8 @@ namespace WebService_mPOS
     {
         /// <summary>
         /// This builds the layout for a single zone, ID 0 "All Zones", from the XML profile file.
-        /// Any exception returns null, so callers must check for null. The connection and dbFunc
-        /// are created but not used by the reading below.
+        /// Any exception is logged and returns null, so callers must check for null. The
+        /// connection and dbFunc are created but not used by the reading below.
         /// </summary>
         public static TaleLayoutDataInfo GetTableLayoutInfo(int iShopID)
         {
@@ -82,8 +82,6 @@ namespace WebService_mPOS
                 else
                 {
                     int iLocalTableID = 1;
-                    // This array is sized to the table count but never filled in this method, so
-                    // it holds zeros.
                     xTableZoneInfo.iAryDbTableID = new int[iTotalTableObject];
                     xTableZoneInfo.xAryTableObjInfo = new ArrayList();
 
@@ -104,6 +102,7 @@ namespace WebService_mPOS
                         xTblObjProp.clBackColor = Color.FromArgb(profilePam.GetValue(szSecLayoutSetting, "BackColor", 0));
                         xTblObjProp.iTableObjID = profilePam.GetValue(szSecLayoutSetting, "TableObjID", 0);
                         xTblObjProp.iDbTableID = profilePam.GetValue(szSecLayoutSetting, "DbTableID", 0);
+                        xTableZoneInfo.iAryDbTableID[iIndexTblObj] = xTblObjProp.iDbTableID;
                         // The name comes from a separate section keyed by TableObjID in two
                         // digits, for example "TableObj_03".
                         xTblObjProp.szTableObjName = profilePam.GetValue("TableObj_" + xTblObjProp.iTableObjID.ToString("00"), "TableObjName", "");
@@ -122,7 +121,12 @@ namespace WebService_mPOS
             }
             catch (Exception exp)
             {
+                LogInfo.WriteLogInfo("- Error!...GetTableLayoutInfo\r\n" + exp);
                 return null;
+            }
+            finally
+            {
+                dbFunc.CloseConnection(conn);
             }
         }
 

@@ -392,12 +392,13 @@ namespace WebService_mPOS
                 }
                 
                 int iNewQueueID = 1;
-                String szSQL = "SELECT MAX(QueueID) FROM QueueCustomerFront WHERE ShopID={0}";
+                String szSQL = "SELECT MAX(QueueID) FROM (SELECT QueueID FROM QueueCustomerFront WHERE ShopID={0} UNION ALL SELECT QueueID FROM QueueCustomer WHERE ShopID={0}) A";
                 String szSQL2 = String.Format(szSQL, iShopID);
                 LogInfo.WriteLogInfo(szSQL2);
                 DataTable dtbSql = dbFunc.List(szSQL2, conn);
                 // MAX over no rows gives DBNull, so the first entry for a shop gets QueueID 1. Ids
-                // are per shop and never reset by day.
+                // are per shop, never reset by day, and counted past the entries already checked
+                // in to the QueueCustomer archive.
                 if (dtbSql.Rows[0][0] == System.DBNull.Value) iNewQueueID = 1; else iNewQueueID = int.Parse(dtbSql.Rows[0][0].ToString()) + 1;
 
                 int iQueueGroupID = 1;
@@ -492,7 +493,7 @@ namespace WebService_mPOS
                 }
 
                 int iNewQueueID = 1;
-                String szSQL = "SELECT MAX(QueueID) FROM QueueCustomerFront WHERE ShopID={0}";
+                String szSQL = "SELECT MAX(QueueID) FROM (SELECT QueueID FROM QueueCustomerFront WHERE ShopID={0} UNION ALL SELECT QueueID FROM QueueCustomer WHERE ShopID={0}) A";
                 String szSQL2 = String.Format(szSQL, iShopID);
                 LogInfo.WriteLogInfo(szSQL2);
                 DataTable dtbSql = dbFunc.List(szSQL2, conn);
@@ -525,9 +526,7 @@ namespace WebService_mPOS
                 xQueueInfo.iQueueID = iNewQueueID;
                 xQueueInfo.iQueueIndex = iMaxQueueIndex;
                 xQueueInfo.iQueueGroupID = iQueueGroupID;
-                // The returned name has single quotes doubled, so it can differ from the stored
-                // name, which was escaped separately.
-                xQueueInfo.szCustomerName = szCustName.Trim().Replace("'", "''");
+                xQueueInfo.szCustomerName = szCustName.Trim();
                 xQueueInfo.szQueueName = ClassLibTableQueue.szListGroupPrefix[xQueueInfo.iQueueGroupID] + iMaxQueueIndex;
                 xQueueInfo.iCustomerQty = iCustQty;
 
@@ -663,11 +662,11 @@ namespace WebService_mPOS
                 System.TimeSpan diffTime = DateTime.Now.Subtract(dtQueue);
                 xQueueInfo.iWaitQueueMinTime = (int)diffTime.TotalMinutes;
 
-                // Counts today's waiting entries in the same group with a lower index. After the
-                // index wraps past the cap, later entries can have lower numbers than earlier
-                // ones.
-                szSQL = "SELECT COUNT(*) FROM QueueCustomerFront WHERE QueueStatusID=1 AND QueueGroupID={0} AND QueueDate={1} AND QueueIndex < {2} ORDER BY QueueGroupID, QueueIndex";
-                szSQL2 = String.Format(szSQL, xQueueInfo.iQueueGroupID, POSFuncLib.FormatDate(DateTime.Today), xQueueInfo.iQueueIndex);
+                // Counts the shop's waiting entries today in the same group with a lower index.
+                // After the index wraps past the cap, later entries can have lower numbers than
+                // earlier ones.
+                szSQL = "SELECT COUNT(*) FROM QueueCustomerFront WHERE ShopID={3} AND QueueStatusID=1 AND QueueGroupID={0} AND QueueDate={1} AND QueueIndex < {2} ORDER BY QueueGroupID, QueueIndex";
+                szSQL2 = String.Format(szSQL, xQueueInfo.iQueueGroupID, POSFuncLib.FormatDate(DateTime.Today), xQueueInfo.iQueueIndex, iShopID);
                 DataTable dtbSql2 = dbFunc.List(szSQL2, conn);
                 xQueueInfo.iWaitQueueCurrentOfGroup = int.Parse(dtbSql2.Rows[0][0].ToString());
 
@@ -1207,9 +1206,8 @@ namespace WebService_mPOS
         }
 
         /// <summary>
-        /// Moves an existing pre-order transaction to the table, marks the table occupied, and
-        /// sends the order to the kitchen and KDS. Always returns true; failures surface as
-        /// exceptions to the caller.
+        /// Moves an existing pre-order transaction to the table and marks the table occupied.
+        /// Always returns true; failures surface as exceptions to the caller.
         /// </summary>
         private static bool UpdateOrderTransactionFromQueue(MySqlConnection conn, CDBUtil dbFunc, int iFromComputerID, int iShopID, int iStaffID, int iTransID, int iCompID, int iTableID)
         {
@@ -1240,58 +1238,7 @@ namespace WebService_mPOS
                 dbFunc.sqlExecute(szSQL2, conn);
             }
 
-            // Print all to kitchen
-            String printStatus = "";
-            int iPrintToKitchen = ClassLibPOS.GetPrintToKitchen(conn, dbFunc, iFromComputerID);
-            if (iPrintToKitchen == 1)
-            {
-                if (!ClassLibPOS.SendToPrintManager(iCompID, iTableID, iTransID, iCompID, 2, ref printStatus))
-                    LogInfo.WriteLogInfo("- Error Printing : " + printStatus);
-            }
-
-            // Send to KDS
-            String PrintErrResult = "";
-            int iHasCheckerSystem = 0;
-            DateTime dtSaleDate = ClassLibPOS.GetCurrentSaleDate(conn, dbFunc, iShopID);
-
-            szSQL = "SELECT * FROM ProductLevel WHERE ProductLevelID=" + iShopID;
-            dtbSql = dbFunc.List(szSQL, conn);
-            iHasCheckerSystem = int.Parse(dtbSql.Rows[0]["HasCheckerSystem"].ToString());
-
-            // Reuses the kitchen setting read above for the calling computer.
-            if (iPrintToKitchen == 1)
-            {
-                if (!ClassLibPOS.SendToPrintManager(iFromComputerID, iTableID, iTransID, iCompID, iStaffID, ref printStatus))
-                {
-                    PrintErrResult = printStatus;
-                    LogInfo.WriteLogInfo("- Error!...SendToPrintManager : " + PrintErrResult);
-                }
-            }
-
-            if (iHasCheckerSystem == 3)
-            {
-                szSQL = "SELECT IPAddress FROM Kds_RefreshDisplayData WHERE RefreshFromComputerID={0} AND DATE(InsertDate)={1}";
-                String szSQL3 = string.Format(szSQL, iFromComputerID, POSFuncLib.FormatDate(dtSaleDate));
-                LogInfo.WriteLogInfo(szSQL3);
-                DataTable dtbSql2 = dbFunc.List(szSQL3, conn);
-                for (int i = 0; i < dtbSql2.Rows.Count; i++)
-                {
-                    if (dtbSql2.Rows[i][0] != DBNull.Value)
-                    {
-                        string szIPForKDS = dtbSql2.Rows[i][0].ToString();
-                        LogInfo.WriteLogInfo("+ Send KDS to : " + szIPForKDS);
-
-                        if (!ClassLibPOS.SendPrintToKDS(iTableID, iShopID, iFromComputerID, iStaffID, iTransID, iCompID, szIPForKDS, ref printStatus))
-                        {
-                            PrintErrResult = printStatus;
-                            LogInfo.WriteLogInfo("- Error!...Send print to KDS : " + PrintErrResult);
-                        }
-                    }
-                }
-                szSQL3 = string.Format("DELETE FROM Kds_RefreshDisplayData WHERE IPAddress IS NULL");
-                dbFunc.sqlExecute(szSQL3, conn);
-            }
-
+            // The caller, CheckInTableFromQueueID, sends the order to the kitchen and KDS.
             ClassLibPOS.SendMessageToAllQueueDisplay(conn, dbFunc, iShopID);
 
             return true;

@@ -79,6 +79,7 @@ namespace WebService_mPOS.Tests
         public void BillPreview_TotalsAndNothingLeftBehind()
         {
             ShopWithWaitingParty(940);
+            Sql("UPDATE Products SET PrinterID=NULL WHERE ProductID=9401;");
             JsonElement preview = Result("WSiOrder_JSON_CheckSummaryBillDummy", ("iShopID", 940), ("iComputerID", 940), ("iMemberID", 0), ("iStaffID", 5),
                 ("szDeviceCode", "TAB"), ("szJSon_OrderTransData", Latte(940)));
             Assert.Equal(110m, preview.GetProperty("xTransaction").GetProperty("fTotalItemPrice").GetDecimal());

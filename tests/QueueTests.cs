@@ -117,6 +117,7 @@ namespace WebService_mPOS.Tests
             ShopWithQueueBoard(120);
             Queue(120, 1, 4, 1, "Ann", "1201");
             Queue(120, 2, 4, 2, "Bob", "1202");
+            Queue(121, 1, 4, 1, "Zed", "1211");
 
             JsonElement info = Json("WSiQueue_JSON_CheckQueueInfo", ("iShopID", 120), ("szRefQueueCode", "1202"), ("szDeviceCode", "PHONE"));
             Assert.Equal("D2", info.GetProperty("szQueueName").GetString());
@@ -199,6 +200,15 @@ namespace WebService_mPOS.Tests
             Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM QueueCustomerFront WHERE ShopID=900"));
 
             Assert.Equal("-1", Call("WSiQueue_JSON_CheckInTableFromQueueID", ("iShopID", 900), ("iQueueID", 1), ("iTableID", 9002), ("iComputerID", 900), ("iStaffID", 5), ("szDeviceCode", "TAB")));
+
+            // A party with a pre-order: its bill goes to the kitchen once.
+            Queue(900, 2, 1, 2, "Bob", "9002", transId: 5, compId: 900);
+            Sql("INSERT INTO OrderTransactionFront (TransactionID, ComputerID, SaleDate, ShopID, TransactionStatusID) VALUES (5, 900, CURDATE(), 900, 9);");
+            messages = DeviceMessagesDuring(() => Assert.Equal("0", Call("WSiQueue_JSON_CheckInTableFromQueueID", ("iShopID", 900), ("iQueueID", 2), ("iTableID", 9002),
+                ("iComputerID", 900), ("iStaffID", 5), ("szDeviceCode", "TAB"))), 3);
+            Assert.Single(messages, m => m.StartsWith("6005 100|"));
+            // The next ticket's QueueID follows those checked in.
+            Assert.Equal(3, Json("WSiQueue_JSON_GenerateNewQueue", ("iShopID", 900), ("iQueueGroupID", 1), ("iCustQty", 2), ("szCustName", "Cat"), ("szDeviceCode", "KIOSK")).GetProperty("iQueueID").GetInt32());
         }
 
         [Fact]

@@ -58,6 +58,7 @@ namespace WebService_mPOS.Tests
         public void FastFoodOrders_QueueNumberLinesOnTheirBillAndThePromotion()
         {
             FastFoodShop(1110);
+            Sql("UPDATE Products SET PrinterID=NULL WHERE ProductID=11101;");
             var common = new (string, object)[] { ("iShopID", 1110), ("iComputerID", 1110), ("iStaffID", 1), ("szQueueName", ""), ("iCustQty", 1), ("szDeviceCode", "POS") };
 
             string[] messages = null;
@@ -93,6 +94,9 @@ namespace WebService_mPOS.Tests
                 ("szQueueName", "A7"), ("iCustQty", 1), ("szDeviceCode", "POS"), ("szJSon_OrderTransData", withComment)).GetProperty("iResultID").GetInt32());
             Assert.Equal("1110|1", Scalar("SELECT CONCAT_WS('|', MemberDiscountID, (SELECT COUNT(*) FROM OrderCommentLinkFront WHERE TransactionID=1 AND ComputerID=1119)) "
                 + "FROM OrderTransactionFront WHERE TransactionID=1 AND ComputerID=1119"));
+
+            // A named queue needs a name or a note.
+            Assert.Equal(-1, Json("WSiOrder_JSON_SendFastFoodOrderTransactionData", common.Append(("szJSon_OrderTransData", Latte(1110))).ToArray()).GetProperty("iResultID").GetInt32());
 
             // A table-service shop takes no fast-food order.
             Sql("UPDATE ProductLevel SET ShopType=1 WHERE ProductLevelID=1110;");
