@@ -382,19 +382,7 @@ namespace WebService_mPOS
                         }
                     }
                     else
-                    {
-                        dbFunc.sqlExecute("INSERT INTO OrderDetailFront (OrderDetailID, TransactionID, ComputerID, ProductID, ProductSetType, OrderStatusID, SaleMode, Amount, Price, "
-                            + "RetailPrice, OrderStaffID, OrderComputerID, DiscountAllow, PrinterID, OrderTableID, VATType, HasServiceCharge, PrintStatus, Comment, StaffID, OrderGroupID, "
-                            + "SubmitOrderDateTime, ProcessID) SELECT @newId, @toTransId, @toCompId, ProductID, ProductSetType, OrderStatusID, SaleMode, Amount*@part, Price, "
-                            + "RetailPrice, OrderStaffID, OrderComputerID, DiscountAllow, PrinterID, @toTableId, VATType, HasServiceCharge, PrintStatus, Comment, StaffID, OrderGroupID, "
-                            + "SubmitOrderDateTime, ProcessID FROM OrderDetailFront" + szLine, conn, pMove);
-                        dbFunc.sqlExecute("INSERT INTO OrderDiscountDetailFront (OrderDetailID, TransactionID, ComputerID, FoodID, EachProductOtherDiscount, SalePrice, TotalRetailPrice, TotalPrice) "
-                            + "SELECT @newId, @toTransId, @toCompId, FoodID, EachProductOtherDiscount*@part, SalePrice*@part, TotalRetailPrice*@part, TotalPrice*@part "
-                            + "FROM OrderDiscountDetailFront" + szLine, conn, pMove);
-                        dbFunc.sqlExecute("UPDATE OrderDetailFront SET Amount=Amount*(1-@part)" + szLine, conn, pMove);
-                        dbFunc.sqlExecute("UPDATE OrderDiscountDetailFront SET EachProductOtherDiscount=EachProductOtherDiscount*(1-@part), SalePrice=SalePrice*(1-@part), "
-                            + "TotalRetailPrice=TotalRetailPrice*(1-@part), TotalPrice=TotalPrice*(1-@part)" + szLine, conn, pMove);
-                    }
+                        SplitOrderLine(conn, dbFunc, szLine, pMove);
                     AddReasons(conn, dbFunc, iToTransID, iToCompID, iNewID, iFromTableID, iReasonIDs, szReason, iStaffID);
                 }
 
@@ -413,8 +401,9 @@ namespace WebService_mPOS
         }
 
         /// <summary>
-        /// Voids the given lines of the table's open bill (OrderStatusID 99), with the reasons.
-        /// Nothing is voided when one of them is not a live line of the bill.
+        /// Voids the given lines of the table's open bill (OrderStatusID 99), with the reasons;
+        /// iDeleteAmounts (by position) may void part of a line. Nothing is voided when one of
+        /// them is not a live line of the bill.
         /// </summary>
         public static bool TableDeleteMenuItems(int iShopID, int iComputerID, int iStaffID, int iTableID, int[] iOrderIDs, int[] iDeleteAmounts, int[] iReasonIDs, string szReason, ref string szError)
         {
@@ -446,11 +435,28 @@ namespace WebService_mPOS
                         return false;
                     }
                 }
-                foreach (int iOrderID in iOrderIDs)
+                for (int i = 0; i < iOrderIDs.Length; i++)
                 {
+                    // An amount below the line's own voids only that many: they are split off into
+                    // a line of their own, which is voided.
+                    int iVoidID = iOrderIDs[i];
+                    if (i < iDeleteAmounts.Length && iDeleteAmounts[i] > 0)
+                    {
+                        DataTable dtLine = dbFunc.List("SELECT Amount FROM OrderDetailFront" + szLine, conn,
+                            new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@orderId", iOrderIDs[i]));
+                        decimal fLineAmount = decimal.Parse(dtLine.Rows[0]["Amount"].ToString());
+                        if (iDeleteAmounts[i] < fLineAmount)
+                        {
+                            iVoidID = GetLastOrderDetailID(conn, dbFunc, iTransID, iCompID) + 1;
+                            SplitOrderLine(conn, dbFunc, szLine, new MySqlParameter[] {
+                                new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@orderId", iOrderIDs[i]),
+                                new MySqlParameter("@toTransId", iTransID), new MySqlParameter("@toCompId", iCompID), new MySqlParameter("@toTableId", iTableID),
+                                new MySqlParameter("@newId", iVoidID), new MySqlParameter("@part", iDeleteAmounts[i] / fLineAmount) });
+                        }
+                    }
                     dbFunc.sqlExecute("UPDATE OrderDetailFront SET OrderStatusID=99" + szLine, conn,
-                        new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@orderId", iOrderID));
-                    AddReasons(conn, dbFunc, iTransID, iCompID, iOrderID, iTableID, iReasonIDs, szReason, iStaffID);
+                        new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@orderId", iVoidID));
+                    AddReasons(conn, dbFunc, iTransID, iCompID, iVoidID, iTableID, iReasonIDs, szReason, iStaffID);
                 }
 
                 dbFunc.CloseConnection(conn);
@@ -637,6 +643,26 @@ namespace WebService_mPOS
         /// The reasons of a move or void in OrderReasonFront: a row a reason ID, each with the text
         /// (one row for the text alone when no ID is given).
         /// </summary>
+        /// <summary>
+        /// Splits the share @part of order line @orderId (szLine's keys) off into line @newId of bill
+        /// @toTransId/@toCompId on table @toTableId, with the same share of its discount detail;
+        /// the line keeps the rest.
+        /// </summary>
+        private static void SplitOrderLine(MySqlConnection conn, CDBUtil dbFunc, string szLine, MySqlParameter[] pSplit)
+        {
+            dbFunc.sqlExecute("INSERT INTO OrderDetailFront (OrderDetailID, TransactionID, ComputerID, ProductID, ProductSetType, OrderStatusID, SaleMode, Amount, Price, "
+                + "RetailPrice, OrderStaffID, OrderComputerID, DiscountAllow, PrinterID, OrderTableID, VATType, HasServiceCharge, PrintStatus, Comment, StaffID, OrderGroupID, "
+                + "SubmitOrderDateTime, ProcessID) SELECT @newId, @toTransId, @toCompId, ProductID, ProductSetType, OrderStatusID, SaleMode, Amount*@part, Price, "
+                + "RetailPrice, OrderStaffID, OrderComputerID, DiscountAllow, PrinterID, @toTableId, VATType, HasServiceCharge, PrintStatus, Comment, StaffID, OrderGroupID, "
+                + "SubmitOrderDateTime, ProcessID FROM OrderDetailFront" + szLine, conn, pSplit);
+            dbFunc.sqlExecute("INSERT INTO OrderDiscountDetailFront (OrderDetailID, TransactionID, ComputerID, FoodID, EachProductOtherDiscount, SalePrice, TotalRetailPrice, TotalPrice) "
+                + "SELECT @newId, @toTransId, @toCompId, FoodID, EachProductOtherDiscount*@part, SalePrice*@part, TotalRetailPrice*@part, TotalPrice*@part "
+                + "FROM OrderDiscountDetailFront" + szLine, conn, pSplit);
+            dbFunc.sqlExecute("UPDATE OrderDetailFront SET Amount=Amount*(1-@part)" + szLine, conn, pSplit);
+            dbFunc.sqlExecute("UPDATE OrderDiscountDetailFront SET EachProductOtherDiscount=EachProductOtherDiscount*(1-@part), SalePrice=SalePrice*(1-@part), "
+                + "TotalRetailPrice=TotalRetailPrice*(1-@part), TotalPrice=TotalPrice*(1-@part)" + szLine, conn, pSplit);
+        }
+
         internal static void AddReasons(MySqlConnection conn, CDBUtil dbFunc, int iTransID, int iCompID, int iOrderDetailID, int iTableID, int[] iReasonIDs, string szReason, int iStaffID)
         {
             if (iReasonIDs == null || iReasonIDs.Length == 0) iReasonIDs = new int[] { 0 };

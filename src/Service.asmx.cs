@@ -129,7 +129,11 @@ namespace WebService_mPOS
                     //    Call method in ClassLibPOS
                     string pszErrMsg = "";
 
-                    ClassLibPOS.SendTableToPrintLongBill(iShopID, iComputerID, iDbTransID, iDbCompID, iStaffID, iPrinterID, ref pszErrMsg);
+                    if (!ClassLibPOS.SendTableToPrintLongBill(iShopID, iComputerID, iDbTransID, iDbCompID, iStaffID, iPrinterID, ref pszErrMsg))
+                    {
+                        ResultInfo.iResultID = -1;
+                        ResultInfo.szResultData = pszErrMsg;
+                    }
                     LogInfo.WriteLogInfo("+ End send to print");
                 }
                 else
@@ -195,7 +199,11 @@ namespace WebService_mPOS
                         //    Call method in ClassLibPOS
                         string pszErrMsg = "";
 
-                        ClassLibPOS.SendTableToPrintLongBill(iShopID, iComputerID, iDbTransID, iDbCompID, iStaffID, iPrinterID, ref pszErrMsg);
+                        if (!ClassLibPOS.SendTableToPrintLongBill(iShopID, iComputerID, iDbTransID, iDbCompID, iStaffID, iPrinterID, ref pszErrMsg))
+                        {
+                            ResultInfo.iResultID = -1;
+                            ResultInfo.szResultData = pszErrMsg;
+                        }
                         LogInfo.WriteLogInfo("+ End send to print");
                     }
                     else
@@ -222,6 +230,7 @@ namespace WebService_mPOS
             }
             else
             {
+                dbUtil.CloseConnection(myConn);
                 ResultInfo.iResultID = -1;
                 ResultInfo.szResultData = "Not found transactionId from table " + iTableID;
             }
@@ -414,6 +423,13 @@ namespace WebService_mPOS
                 String szRtnMessage = "";
                 String szSql = "";
                 int iError = POSWebManageTransaction.GetOpenTransactionIDComputerIDFromTableID(dbUtil, myConn, iShopID, iTableID, ref iDbTransID, ref iDbCompID, ref szRtnMessage);
+                if (iError != 0)
+                {
+                    dbUtil.CloseConnection(myConn);
+                    ResultInfo.iResultID = -1;
+                    ResultInfo.szResultData = szRtnMessage;
+                    return Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
+                }
 
                 String szInsertOrderDetailFront = "INSERT INTO OrderDetailFront (OrderDetailID, TransactionID, ComputerID, ProductID, ProductSetType, Amount, "
                                                 + "OrderStaffID, OrderComputerID, OrderTableID, PrintStatus) VALUES ({0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}, {8}, {9})";
@@ -620,8 +636,8 @@ namespace WebService_mPOS
                 else
                 {
                     ResultInfo.iResultID = -1;
-                    ResultInfo.szResultData = szRtnMessage; 
-                    LogInfo.WriteLogInfo("- Fail AppliedDiscountForThisTransaction : " + szRtnMessage);
+                    ResultInfo.szResultData = szMsg; 
+                    LogInfo.WriteLogInfo("- Fail AppliedDiscountForThisTransaction : " + szMsg);
                 }
 
                 dbUtil.CloseConnection(myConn);

@@ -76,6 +76,10 @@ namespace WebService_mPOS
                 LogInfo.WriteLogInfo("- Error LoadShopMasterData : " + error);
                 return "99";    // cannot load data because program error.
             }
+            finally
+            {
+                utilDB.CloseConnection(linkDB);
+            }
         }
         
         [WebMethod]
@@ -165,6 +169,7 @@ namespace WebService_mPOS
                 }
                 else
                     xResult.iResultID = 0;          // success
+                utilDB.CloseConnection(linkDB);
 
                 string szOutputJSon = JsonConvert.SerializeObject(xResult);
                 return szOutputJSon;
@@ -211,6 +216,7 @@ namespace WebService_mPOS
                 }
                 else
                     xResult.iResultID = 0;          // success
+                utilDB.CloseConnection(linkDB);
 
                 string szOutputJSon = JsonConvert.SerializeObject(xResult);
                 return szOutputJSon;
@@ -261,6 +267,7 @@ namespace WebService_mPOS
                 }
                 else
                     xResult.iResultID = 0;          // success
+                utilDB.CloseConnection(linkDB);
 
                 string szOutputJSon = JsonConvert.SerializeObject(xResult);
                 return szOutputJSon;
@@ -361,6 +368,10 @@ namespace WebService_mPOS
 
                 string szOutputJSon = JsonConvert.SerializeObject(xResult);
                 return szOutputJSon;
+            }
+            finally
+            {
+                utilDB.CloseConnection(linkDB);
             }
         }
         
@@ -627,6 +638,8 @@ namespace WebService_mPOS
                     string szOrderTransJson = JsonConvert.SerializeObject(orderTransInfoMPOS);
                     szReceiptID = CreateTableOrderTransaction(iShopID, iComputerID, iStaffID, iMemberID, orderTransInfoMPOS.iTableID, iCustomerQty,
                         szDeviceCode, szOrderTransJson, true);
+                    // The first table that fails ends the list, and its answer is the reply.
+                    if (JsonConvert.DeserializeObject<WS_ResultInfo>(szReceiptID).iResultID != 0) break;
                 }
                 return szReceiptID;
             }

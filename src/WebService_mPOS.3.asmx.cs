@@ -110,6 +110,10 @@ namespace WebService_mPOS
                 xResult.szResultData = e.ToString();
                 return JsonConvert.SerializeObject(xResult);
             }
+            finally
+            {
+                xDBUtil.CloseConnection(myConn);
+            }
             // set result success
             xResult.iResultID = 0;
 
@@ -564,6 +568,10 @@ namespace WebService_mPOS
                 xResult.szResultData = exx.ToString();
                 string szResultJson = JsonConvert.SerializeObject(xResult);
                 return szResultJson;
+            }
+            finally
+            {
+                xDBUtil.CloseConnection(myConn);
             }
         }
     }

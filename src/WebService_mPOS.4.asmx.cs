@@ -94,6 +94,10 @@ namespace WebService_mPOS
                 ResultInfo.szResultData = exc.ToString();
                 return JsonConvert.SerializeObject(ResultInfo);
             }
+            finally
+            {
+                pCDBUtil.CloseConnection(myConn);
+            }
         }
 
         [WebMethod]
@@ -179,6 +183,10 @@ namespace WebService_mPOS
                 ResultInfo.iResultID = -1;
                 ResultInfo.szResultData = exc.ToString();
                 return JsonConvert.SerializeObject(ResultInfo);
+            }
+            finally
+            {
+                pCDBUtil.CloseConnection(myConn);
             }
         }
 
@@ -278,8 +286,6 @@ namespace WebService_mPOS
                 }
             }
 
-            listDeleteAmountArray = new int[] { };
-
             szErrorMessage = "";
 
             try
@@ -306,8 +312,13 @@ namespace WebService_mPOS
                 ResultInfo.szResultData = exc.ToString();
                 return JsonConvert.SerializeObject(ResultInfo);
             }
+            finally
+            {
+                pCDBUtil.CloseConnection(myConn);
+            }
         }
 
+        [WebMethod]
         public string WSiOrder_JSON_TableDeleteMenuItemsWithAmount(int iShopID, int iComputerID, int iStaffID, int iTableID, string szListOrderID, string szDeleteAmount, string szListReasonID, string szReasonDelete, string szDeviceCode)
         {
             LogInfo.WriteLogInfo(string.Format("+ Call Method - WSiOrder_JSON_TableDeleteMenuItemsWithAmount : iShopID={0}, iComputerID={1}, iStaffID={2}, iTableID={3}, szListOrderID={4}, szDeleteAmount={8}, szListReasonID={5}, szReasonDelete={6}, szDeviceCode={7}", iShopID, iComputerID, iStaffID, iTableID, szListOrderID , szListReasonID, szReasonDelete, szDeviceCode, szDeleteAmount));
@@ -654,7 +665,9 @@ namespace WebService_mPOS
 
                     LogInfo.WriteLogInfo("SetBackwardChecker " + processIds);
 
-                    isSucceed = ClassLibTableTrans.SetCheckerStatus(cDBUtil, conn, shopId, staffId, processIds, iProcessStatusId, ref szErrorMessage);
+                    // A failed forward update stays the answer.
+                    int iBackwardResult = ClassLibTableTrans.SetCheckerStatus(cDBUtil, conn, shopId, staffId, processIds, iProcessStatusId, ref szErrorMessage);
+                    if (forwardOrders.Count == 0 || isSucceed > -1) isSucceed = iBackwardResult;
                 }
 
                 if (isSucceed > -1)

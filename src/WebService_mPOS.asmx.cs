@@ -47,7 +47,11 @@ namespace WebService_mPOS
             szSQL = string.Format(szSQL, MySqlHelper.EscapeString(szDeviceCode));
             DataTable dt1 = objMySQL.List(szSQL, conn);
 
-            if (dt1.Rows.Count == 0) return 0;
+            if (dt1.Rows.Count == 0)
+            {
+                objMySQL.CloseConnection(conn);
+                return 0;
+            }
 
             int iShopType_ForThisComputer = int.Parse(dt1.Rows[0]["ShopTypeForThisComputer"].ToString());
             int iProductLevel_ID = int.Parse(dt1.Rows[0]["ProductLevelID"].ToString());
@@ -56,6 +60,7 @@ namespace WebService_mPOS
             dt1 = objMySQL.List(szSQL, conn);
 
             int iShopType = int.Parse(dt1.Rows[0][0].ToString());
+            objMySQL.CloseConnection(conn);
 
             if (iShopType_ForThisComputer != iShopType)
             {
@@ -462,7 +467,7 @@ namespace WebService_mPOS
 
             dt.TableName = "MyKitchenConfig";
 
-            objResult.szResultData = JsonConvert.SerializeObject(dt);
+            if (objResult.iResultID == 0) objResult.szResultData = JsonConvert.SerializeObject(dt);
 
             return JsonConvert.SerializeObject(objResult);
         }
@@ -504,6 +509,7 @@ namespace WebService_mPOS
             }
             catch (Exception ex)
             {
+                objMySQL.CloseConnection(conn);
                 LogInfo.WriteLogInfo("- Error GetTableListV2 : " + ex);
                 objResult.iResultID = -1;
                 objResult.szResultData = ex.ToString();

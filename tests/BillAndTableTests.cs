@@ -225,10 +225,15 @@ namespace WebService_mPOS.Tests
             Sql("UPDATE TableNo SET CurrentAccessComputer=99 WHERE TableID=8401;");
             Assert.Equal(-1, Json("WSiOrder_JSON_TableDeleteMenuItems", Table(840, 8401, ("szListOrderID", "[1]"), ("szListReasonID", ""), ("szReasonDelete", ""), ("szDeviceCode", "TAB"))).GetProperty("iResultID").GetInt32());
             Assert.Equal(-1, Json("WSiOrder_JSON_TableDeleteMenuItemsByPassAccessComputer", Table(840, 8401, ("szListOrderID", "[2]"), ("szListReasonID", ""), ("szReasonDelete", ""), ("szDeviceCode", "TAB"))).GetProperty("iResultID").GetInt32());
+            // One of the two lattes: it is split off and voided, the line keeps the other.
             Assert.Equal(0, Json("WSiOrder_JSON_TableDeleteMenuItemsWithAmountByPassAccessComputer", Table(840, 8401, ("szListOrderID", "[1]"), ("szDeleteAmount", "[1]"),
                 ("szListReasonID", ""), ("szReasonDelete", ""), ("szDeviceCode", "TAB"))).GetProperty("iResultID").GetInt32());
-            Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM OrderDetailFront WHERE TransactionID=1 AND ComputerID=840 AND OrderStatusID<3"));
+            Assert.Equal("1:1.0000:2|3:1.0000:99", Scalar("SELECT GROUP_CONCAT(CONCAT_WS(':', OrderDetailID, Amount, OrderStatusID) ORDER BY OrderDetailID SEPARATOR '|') "
+                + "FROM OrderDetailFront WHERE TransactionID=1 AND ComputerID=840 AND ProductID=8401"));
             Assert.Equal(0, Convert.ToInt32(Scalar("SELECT CurrentAccessComputer FROM TableNo WHERE TableID=8401")));
+            Assert.Equal(0, Json("WSiOrder_JSON_TableDeleteMenuItemsWithAmount", Table(840, 8401, ("szListOrderID", "[1]"), ("szDeleteAmount", "[1]"),
+                ("szListReasonID", ""), ("szReasonDelete", ""), ("szDeviceCode", "TAB"))).GetProperty("iResultID").GetInt32());
+            Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM OrderDetailFront WHERE TransactionID=1 AND ComputerID=840 AND OrderStatusID<3"));
         }
 
         [Fact]

@@ -121,6 +121,10 @@ namespace WebService_mPOS.Tests
             Assert.Equal(0, Json("WSiOrder_JSON_SendMultiTableOrderTransactionData", ("iShopID", 1120), ("iComputerID", 1120), ("iStaffID", 1), ("iMemberID", 0),
                 ("iCustomerQty", 2), ("szDeviceCode", "TAB"), ("szJSon_OrderTransDataList", both)).GetProperty("iResultID").GetInt32());
             Assert.Equal(2L, Scalar("SELECT COUNT(*) FROM OrderDetailFront D JOIN OrderTransactionFront T ON T.TransactionID=D.TransactionID AND T.ComputerID=D.ComputerID WHERE T.TableID=11202"));
+
+            // A table that fails is the answer, though a later one succeeds.
+            Assert.Equal(-1, Json("WSiOrder_JSON_SendMultiTableOrderTransactionData", ("iShopID", 1120), ("iComputerID", 1120), ("iStaffID", 1), ("iMemberID", 0),
+                ("iCustomerQty", 2), ("szDeviceCode", "TAB"), ("szJSon_OrderTransDataList", "[" + Latte(1120, 11299) + "," + Latte(1120, 11202) + "]")).GetProperty("iResultID").GetInt32());
         }
 
         static object Bill(int trans, int comp, int session, decimal price) => new

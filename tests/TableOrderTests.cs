@@ -127,6 +127,12 @@ namespace WebService_mPOS.Tests
 
             JsonElement comments = JsonDocument.Parse(Call("WSiOrder_JSON_LoadCommentTransaction", ("iShopID", 1940), ("iTableID", 19401), ("szDeviceCode", "TAB"))).RootElement;
             Assert.Equal("19411|C1|No onion", string.Join("|", new[] { "CommentItemID", "CommentItemCode", "CommentItemName" }.Select(f => comments.EnumerateArray().Single().GetProperty(f).ToString())));
+
+            // A table with no open bill takes no comment.
+            Sql("INSERT INTO TableNo (TableID, ZoneID, TableName, Status) VALUES (19402, 0, 'T2', 0);");
+            Assert.Equal(-1, Json("WSiOrder_JSON_SendCommentTransaction", ("iShopID", 1940), ("iComputerID", 1940), ("iStaffID", 1940),
+                ("iTableID", 19402), ("szDeviceCode", "TAB"), ("szJSon_OrderCmtTransData", "[{\"iCommentID\":19411,\"fCommentQty\":1}]")).GetProperty("iResultID").GetInt32());
+            Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM OrderCommentLinkFront WHERE ShopID=1940 AND TransactionID=0"));
         }
 
         [Fact]
