@@ -27,26 +27,31 @@ namespace WebService_mPOS
             string szSQL = "";
             List<int> iProductIDList = new List<int>();
 
-            int iKeepBackProductQty = ClassLibPOS.GetProgramPropertyInt(myConnect, objCDb, iShopID, 0, 95);
-
-            if (iKeepBackProductQty == 0)
+            try
             {
-                szSQL = "SELECT ProductID FROM Products WHERE Deleted=0 AND IsOutOfStock>0 ORDER BY ProductID";
-                DataTable dt = objCDb.List(szSQL, myConnect);
-                for (int i = 0; i < dt.Rows.Count; i++)
-                    iProductIDList.Add(int.Parse(dt.Rows[i][0].ToString()));
-            }
-            else
-            {
-                szSQL = "SELECT ProductID FROM OutOfStockProduct WHERE ShopID={0} AND CurrentStock<=0";
-                szSQL = string.Format(szSQL, iShopID);
-                DataTable dt = objCDb.List(szSQL, myConnect);
-                for (int i = 0; i < dt.Rows.Count; i++)
-                    iProductIDList.Add(int.Parse(dt.Rows[i][0].ToString()));
-            }
+                int iKeepBackProductQty = ClassLibPOS.GetProgramPropertyInt(myConnect, objCDb, iShopID, 0, 95);
 
-            objCDb.CloseConnection(myConnect);
-            myConnect.Close();
+                if (iKeepBackProductQty == 0)
+                {
+                    szSQL = "SELECT ProductID FROM Products WHERE Deleted=0 AND IsOutOfStock>0 ORDER BY ProductID";
+                    DataTable dt = objCDb.List(szSQL, myConnect);
+                    for (int i = 0; i < dt.Rows.Count; i++)
+                        iProductIDList.Add(int.Parse(dt.Rows[i][0].ToString()));
+                }
+                else
+                {
+                    szSQL = "SELECT ProductID FROM OutOfStockProduct WHERE ShopID={0} AND CurrentStock<=0";
+                    szSQL = string.Format(szSQL, iShopID);
+                    DataTable dt = objCDb.List(szSQL, myConnect);
+                    for (int i = 0; i < dt.Rows.Count; i++)
+                        iProductIDList.Add(int.Parse(dt.Rows[i][0].ToString()));
+                }
+            }
+            finally
+            {
+                objCDb.CloseConnection(myConnect);
+                myConnect.Close();
+            }
 
             string szJSON = JsonConvert.SerializeObject(iProductIDList);
             return szJSON;
@@ -94,14 +99,16 @@ namespace WebService_mPOS
                                 string szNoneMediumImageFilePath = szDefaultImagePath + @"\NoneImage_M.jpg";
                                 if (!File.Exists(szNoneMediumImageFilePath))
                                 {
-                                    Bitmap objResizeImage = ClassLibAPI.ResizeImage(new Bitmap(new MemoryStream(File.ReadAllBytes(szNoneSourceImagePath))), 200, 200);
+                                    using (Bitmap objSourceImage = new Bitmap(new MemoryStream(File.ReadAllBytes(szNoneSourceImagePath))))
+                                    using (Bitmap objResizeImage = ClassLibAPI.ResizeImage(objSourceImage, 200, 200))
                                     using (FileStream objImageFile = File.Create(szNoneMediumImageFilePath)) objResizeImage.Save(objImageFile, System.Drawing.Imaging.ImageFormat.Png);
                                 }
 
                                 string szNoneSmallImageFilePath = szDefaultImagePath + @"\NoneImage_S.jpg";
                                 if (!File.Exists(szNoneSmallImageFilePath))
                                 {
-                                    Bitmap objResizeImage = ClassLibAPI.ResizeImage(new Bitmap(new MemoryStream(File.ReadAllBytes(szNoneSourceImagePath))), 100, 100);
+                                    using (Bitmap objSourceImage = new Bitmap(new MemoryStream(File.ReadAllBytes(szNoneSourceImagePath))))
+                                    using (Bitmap objResizeImage = ClassLibAPI.ResizeImage(objSourceImage, 100, 100))
                                     using (FileStream objImageFile = File.Create(szNoneSmallImageFilePath)) objResizeImage.Save(objImageFile, System.Drawing.Imaging.ImageFormat.Png);
                                 }
                             }
@@ -129,11 +136,14 @@ namespace WebService_mPOS
                             {
                                 File.Copy(szMenuImgPath, szTmpFolderImagePath + @"\" + dtbResourceFile.Rows[i][0] + @"_F.jpg");
 
-                                Bitmap objResizeImage = ClassLibAPI.ResizeImage(new Bitmap(new MemoryStream(File.ReadAllBytes(szMenuImgPath))), 200, 200);
-                                using (FileStream objImageFile = File.Create(szTmpFolderImagePath + @"\" + dtbResourceFile.Rows[i][0] + @"_M.jpg")) objResizeImage.Save(objImageFile, System.Drawing.Imaging.ImageFormat.Png);
+                                using (Bitmap objSourceImage = new Bitmap(new MemoryStream(File.ReadAllBytes(szMenuImgPath))))
+                                {
+                                    using (Bitmap objResizeImage = ClassLibAPI.ResizeImage(objSourceImage, 200, 200))
+                                    using (FileStream objImageFile = File.Create(szTmpFolderImagePath + @"\" + dtbResourceFile.Rows[i][0] + @"_M.jpg")) objResizeImage.Save(objImageFile, System.Drawing.Imaging.ImageFormat.Png);
 
-                                objResizeImage = ClassLibAPI.ResizeImage(new Bitmap(new MemoryStream(File.ReadAllBytes(szMenuImgPath))), 100, 100);
-                                using (FileStream objImageFile = File.Create(szTmpFolderImagePath + @"\" + dtbResourceFile.Rows[i][0] + @"_S.jpg")) objResizeImage.Save(objImageFile, System.Drawing.Imaging.ImageFormat.Png);
+                                    using (Bitmap objResizeImage = ClassLibAPI.ResizeImage(objSourceImage, 100, 100))
+                                    using (FileStream objImageFile = File.Create(szTmpFolderImagePath + @"\" + dtbResourceFile.Rows[i][0] + @"_S.jpg")) objResizeImage.Save(objImageFile, System.Drawing.Imaging.ImageFormat.Png);
+                                }
                             }
                         }
 
@@ -154,6 +164,7 @@ namespace WebService_mPOS
             catch (Exception exx)
             {
                 LogInfo.WriteLogInfo("- Error WSiOrder_JSON_PrepareDownloadZipResource : " + exx);
+                if (Directory.Exists(szTmpFolderImagePath)) Directory.Delete(szTmpFolderImagePath, true);
                 objResult.iResultID = -1;
                 objResult.szResultData = exx.ToString();
             }
@@ -239,6 +250,7 @@ namespace WebService_mPOS
             catch (Exception exx)
             {
                 LogInfo.WriteLogInfo("- Error WSiOrder_JSON_PrepareDownloadZipResourceV2 : " + exx);
+                if (Directory.Exists(szTmpFolderImagePath)) Directory.Delete(szTmpFolderImagePath, true);
                 objResult.iResultID = -1;
                 objResult.szResultData = exx.ToString();
             }
@@ -394,10 +406,10 @@ namespace WebService_mPOS
             string szErrMsg = "";
             WS_ResultInfo objResult = new WS_ResultInfo();
 
+            MySqlConnection myConnect = ClassLibPOS.GetDatabaseConnection();
+            CDBUtil objCDb = new CDBUtil();
             try
             {
-                MySqlConnection myConnect = ClassLibPOS.GetDatabaseConnection();
-                CDBUtil objCDb = new CDBUtil();
                 objCDb.sqlExecute(szSQL, myConnect);
                 int iUpdateResult = POSWebManageTransaction.Member_SetMemberToTransaction(objCDb, myConnect, DateTime.Now, iFromShopID, iFromComputerID, iFromStaffID,
                     iToTransactionID, iToComputerID, 0, ref szErrMsg);
@@ -423,6 +435,7 @@ namespace WebService_mPOS
             catch (Exception exx)
             {
                 LogInfo.WriteLogInfo("- Error WSiOrder_JSON_ClearMemberOfTransaction : " + exx);
+                objCDb.CloseConnection(myConnect);
                 objResult.iResultID = -1;
                 objResult.szResultData = exx.ToString();
                 string szReturnJSON = JsonConvert.SerializeObject(objResult);

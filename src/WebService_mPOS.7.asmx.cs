@@ -105,9 +105,9 @@ namespace WebService_mPOS
                 else
                 {
                     oResultInfo.iResultID = -1;
-                    oResultInfo.szResultData = szMessage;
+                    oResultInfo.szResultData = szSQL;
 
-                    LogInfo.WriteLogInfo("- Fail AppliedDiscountForDisplayTransactionSummary : " + szMessage);
+                    LogInfo.WriteLogInfo("- Fail AppliedDiscountForDisplayTransactionSummary : " + szSQL);
                 }
                 #endregion
                 
@@ -124,6 +124,7 @@ namespace WebService_mPOS
                 // +++++ LOG +++++
                 LogInfo.WriteLogInfo("- Error WebManageTransaction.POSWebManageTransaction.AppliedDiscountForDisplayTransactionSummary : " + ex);
                 // ---------------------
+                dbUtil.CloseConnection(conn);
 
                 // Error
                 oResultInfo.iResultID = -1;
@@ -224,6 +225,7 @@ namespace WebService_mPOS
                 // +++++ LOG +++++
                 LogInfo.WriteLogInfo("- WebManageTransaction.POSWebManageTransaction.CloseTable : " + ex);
                 // ---------------------
+                dbUtil.CloseConnection(conn);
 
                 // Error
                 oResultInfo.iResultID = -1;
@@ -292,6 +294,8 @@ namespace WebService_mPOS
                 LogInfo.WriteLogInfo("- Error Insert Pay Cash Detail : " + ex);
                 // ---------------------
             }
+
+            dbUtil.CloseConnection(conn);
 
             // แปลงเป็น JSON
             string szJSONResult = JsonConvert.SerializeObject(oResultInfo);
@@ -467,6 +471,8 @@ namespace WebService_mPOS
                 // ---------------------
             }
 
+            dbUtil.CloseConnection(conn);
+
             // แปลงเป็น JSON
             string szJSONResult = JsonConvert.SerializeObject(oResultInfo);
             return szJSONResult;
@@ -573,6 +579,8 @@ namespace WebService_mPOS
                 LogInfo.WriteLogInfo("- Error Split MultiTable : " + ex);
                 // ---------------------
             }
+
+            dbUtil.CloseConnection(conn);
 
             // แปลงเป็น JSON
             string szJSONResult = JsonConvert.SerializeObject(oResultInfo);

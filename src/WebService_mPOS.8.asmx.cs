@@ -49,6 +49,9 @@ namespace WebService_mPOS
                 string[] szArrListCardNo = szListCardNo.Split(',');
                 string[] szArrListPayAmount = szListPayAmount.Split(',');
 
+                // The cards are paid together or not at all.
+                dbFunc.sqlExecute("START TRANSACTION", conn);
+
                 for (int i = 0; i < szArrListCardNo.Length; i++)
                 {
                     string szSqlString = "SELECT * FROM FC_TransactionFront A " +
@@ -79,6 +82,7 @@ namespace WebService_mPOS
                     result.iResultID = 0;
                     result.szResultData = JsonConvert.SerializeObject(fBalance);
                 }
+                dbFunc.sqlExecute("COMMIT", conn);
 
                 dbFunc.CloseConnection(conn);
                 conn.Close();
@@ -88,6 +92,7 @@ namespace WebService_mPOS
             }
             catch (Exception ex)
             {
+                dbFunc.sqlExecute("ROLLBACK", conn);
                 dbFunc.CloseConnection(conn);
                 conn.Close();
 
@@ -122,73 +127,78 @@ namespace WebService_mPOS
             MySqlConnection conn = ClassLibPOS.GetDatabaseConnection();
             POSControl.CDBUtil dbFunc = new POSControl.CDBUtil();
 
-            DataSet ds = new DataSet("MerchantShopData");
-
-            DataTable dtMerchant = new DataTable("MerchantData");
-            dtMerchant.Columns.Add("MerchantID", typeof(int));
-            dtMerchant.Columns.Add("MerchantCode", typeof(string));
-            dtMerchant.Columns.Add("MerchantName", typeof(string));
-            dtMerchant.Columns.Add("MerchantLicense", typeof(string));
-            dtMerchant.Columns.Add("MerchantPassword", typeof(string));
-
-            string szSqlString = "SELECT * FROM Merchant_Profile WHERE Deleted=0 ORDER BY MerchantID";
-            DataTable dt = dbFunc.List(szSqlString, conn);
-            for (int i = 0; i < dt.Rows.Count; i++)
+            try
             {
-                DataRow dr = dtMerchant.NewRow();
-                dr["MerchantID"] = dt.Rows[i]["MerchantID"];
-                dr["MerchantCode"] = dt.Rows[i]["MerchantCode"];
-                dr["MerchantName"] = (dt.Rows[i]["MerchantName"] == null) ? "" : dt.Rows[i]["MerchantName"].ToString();
-                dr["MerchantLicense"] = dt.Rows[i]["MerchantCode"];
-                dr["MerchantPassword"] = "";
-                dtMerchant.Rows.Add(dr);
+                DataSet ds = new DataSet("MerchantShopData");
+
+                DataTable dtMerchant = new DataTable("MerchantData");
+                dtMerchant.Columns.Add("MerchantID", typeof(int));
+                dtMerchant.Columns.Add("MerchantCode", typeof(string));
+                dtMerchant.Columns.Add("MerchantName", typeof(string));
+                dtMerchant.Columns.Add("MerchantLicense", typeof(string));
+                dtMerchant.Columns.Add("MerchantPassword", typeof(string));
+
+                string szSqlString = "SELECT * FROM Merchant_Profile WHERE Deleted=0 ORDER BY MerchantID";
+                DataTable dt = dbFunc.List(szSqlString, conn);
+                for (int i = 0; i < dt.Rows.Count; i++)
+                {
+                    DataRow dr = dtMerchant.NewRow();
+                    dr["MerchantID"] = dt.Rows[i]["MerchantID"];
+                    dr["MerchantCode"] = dt.Rows[i]["MerchantCode"];
+                    dr["MerchantName"] = (dt.Rows[i]["MerchantName"] == null) ? "" : dt.Rows[i]["MerchantName"].ToString();
+                    dr["MerchantLicense"] = dt.Rows[i]["MerchantCode"];
+                    dr["MerchantPassword"] = "";
+                    dtMerchant.Rows.Add(dr);
+                }
+                ds.Tables.Add(dtMerchant);
+
+                DataTable dtBrand = new DataTable("BrandData");
+                dtBrand.Columns.Add("BrandID", typeof(int));
+                dtBrand.Columns.Add("MerchantID", typeof(int));
+                dtBrand.Columns.Add("BrandCode", typeof(string));
+                dtBrand.Columns.Add("BrandName", typeof(string));
+
+                szSqlString = "SELECT * FROM Brand_Profile WHERE Deleted=0 ORDER BY BrandID";
+                dt = dbFunc.List(szSqlString, conn);
+                for (int i = 0; i < dt.Rows.Count; i++)
+                {
+                    DataRow dr = dtBrand.NewRow();
+                    dr["BrandID"] = dt.Rows[i]["BrandID"];
+                    dr["MerchantID"] = dt.Rows[i]["MerchantID"];
+                    dr["BrandCode"] = dt.Rows[i]["BrandCode"];
+                    dr["BrandName"] = (dt.Rows[i]["BrandName"] == null) ? "" : dt.Rows[i]["BrandName"].ToString();
+                    dtBrand.Rows.Add(dr);
+                }
+                ds.Tables.Add(dtBrand);
+
+                DataTable dtShop = new DataTable("ShopData");
+                dtShop.Columns.Add("ShopID", typeof(int));
+                dtShop.Columns.Add("BrandID", typeof(int));
+                dtShop.Columns.Add("ShopCode", typeof(string));
+                dtShop.Columns.Add("ShopName", typeof(string));
+
+                szSqlString = "SELECT * FROM ProductLevel WHERE Deleted=0 AND Activate=1";
+                dt = dbFunc.List(szSqlString, conn);
+                for (int i = 0; i < dt.Rows.Count; i++)
+                {
+                    DataRow dr = dtShop.NewRow();
+                    dr["ShopID"] = dt.Rows[i]["ProductLevelID"];
+                    dr["BrandID"] = dt.Rows[i]["BrandID"];
+                    dr["ShopCode"] = dt.Rows[i]["ProductLevelCode"];
+                    dr["ShopName"] = dt.Rows[i]["ProductLevelName"];
+                    dtShop.Rows.Add(dr);
+                }
+                ds.Tables.Add(dtShop);
+
+                string JsonString = JsonConvert.SerializeObject(ds);
+
+                return JsonString;
             }
-            ds.Tables.Add(dtMerchant);
-
-            DataTable dtBrand = new DataTable("BrandData");
-            dtBrand.Columns.Add("BrandID", typeof(int));
-            dtBrand.Columns.Add("MerchantID", typeof(int));
-            dtBrand.Columns.Add("BrandCode", typeof(string));
-            dtBrand.Columns.Add("BrandName", typeof(string));
-
-            szSqlString = "SELECT * FROM Brand_Profile WHERE Deleted=0 ORDER BY BrandID";
-            dt = dbFunc.List(szSqlString, conn);
-            for (int i = 0; i < dt.Rows.Count; i++)
+            finally
             {
-                DataRow dr = dtBrand.NewRow();
-                dr["BrandID"] = dt.Rows[i]["BrandID"];
-                dr["MerchantID"] = dt.Rows[i]["MerchantID"];
-                dr["BrandCode"] = dt.Rows[i]["BrandCode"];
-                dr["BrandName"] = (dt.Rows[i]["BrandName"] == null) ? "" : dt.Rows[i]["BrandName"].ToString();
-                dtBrand.Rows.Add(dr);
+                dbFunc.CloseConnection(conn);
+                conn.Close();
             }
-            ds.Tables.Add(dtBrand);
-
-            DataTable dtShop = new DataTable("ShopData");
-            dtShop.Columns.Add("ShopID", typeof(int));
-            dtShop.Columns.Add("BrandID", typeof(int));
-            dtShop.Columns.Add("ShopCode", typeof(string));
-            dtShop.Columns.Add("ShopName", typeof(string));
-
-            szSqlString = "SELECT * FROM ProductLevel WHERE Deleted=0 AND Activate=1";
-            dt = dbFunc.List(szSqlString, conn);
-            for (int i = 0; i < dt.Rows.Count; i++)
-            {
-                DataRow dr = dtShop.NewRow();
-                dr["ShopID"] = dt.Rows[i]["ProductLevelID"];
-                dr["BrandID"] = dt.Rows[i]["BrandID"];
-                dr["ShopCode"] = dt.Rows[i]["ProductLevelCode"];
-                dr["ShopName"] = dt.Rows[i]["ProductLevelName"];
-                dtShop.Rows.Add(dr);
-            }
-            ds.Tables.Add(dtShop);
-
-            string JsonString = JsonConvert.SerializeObject(ds);
-
-            dbFunc.CloseConnection(conn);
-            conn.Close();
-
-            return JsonString;
         }
 
         [WebMethod]
@@ -289,26 +299,29 @@ namespace WebService_mPOS
             MySqlConnection conn = ClassLibPOS.GetDatabaseConnection();
             POSControl.CDBUtil dbFunc = new POSControl.CDBUtil();
 
-            List<Data_OrderDetail> listItems = JsonConvert.DeserializeObject<List<Data_OrderDetail>>(szJSonListBuffetItems);
-            foreach (Data_OrderDetail item in listItems)
+            try
             {
-                string szSqlString = "UPDATE OrderDetailFront SET PrintStatus=1, Amount={3} WHERE TransactionID={0} AND ComputerID={1} AND OrderDetailID={2}";
-                szSqlString = String.Format(szSqlString, iDbTransID, iDbCompID, item.iOrderID, item.fItemQty);
-                dbFunc.sqlExecute(szSqlString, conn);
-            }
+                List<Data_OrderDetail> listItems = JsonConvert.DeserializeObject<List<Data_OrderDetail>>(szJSonListBuffetItems);
+                foreach (Data_OrderDetail item in listItems)
+                {
+                    string szSqlString = "UPDATE OrderDetailFront SET PrintStatus=1, Amount={3} WHERE TransactionID={0} AND ComputerID={1} AND OrderDetailID={2}";
+                    szSqlString = String.Format(szSqlString, iDbTransID, iDbCompID, item.iOrderID, item.fItemQty);
+                    dbFunc.sqlExecute(szSqlString, conn);
+                }
 
-            string szRetMessage = "";
-            if (!POSWebManageTransaction.Buffet_SetNoCustomerByBuffetProduct(dbFunc, conn, DateTime.Now, iShopID, iComputerID, iStaffID, iDbTransID, iDbCompID, ref szRetMessage))
+                string szRetMessage = "";
+                if (!POSWebManageTransaction.Buffet_SetNoCustomerByBuffetProduct(dbFunc, conn, DateTime.Now, iShopID, iComputerID, iStaffID, iDbTransID, iDbCompID, ref szRetMessage))
+                {
+                    return szRetMessage;
+                }
+
+                return "Success";
+            }
+            finally
             {
                 dbFunc.CloseConnection(conn);
                 conn.Close();
-                return szRetMessage;
             }
-
-            dbFunc.CloseConnection(conn);
-            conn.Close();
-
-            return "Success";
         }
 
         [WebMethod]
@@ -363,10 +376,10 @@ namespace WebService_mPOS
 
             WS_ResultInfo result = new WS_ResultInfo();
 
+            MySql.Data.MySqlClient.MySqlConnection conn = ClassLibPOS.GetDatabaseConnection();
+            POSControl.CDBUtil dbFunc = new POSControl.CDBUtil();
             try
             {
-                MySql.Data.MySqlClient.MySqlConnection conn = ClassLibPOS.GetDatabaseConnection();
-                POSControl.CDBUtil dbFunc = new POSControl.CDBUtil();
                 Data_TransactionDetail transInfo = new Data_TransactionDetail();
                 Data_TableDetail tableInfo = new Data_TableDetail();
                 string szRetMessage = "";
@@ -435,6 +448,7 @@ namespace WebService_mPOS
             catch (Exception ex)
             {
                 LogInfo.WriteLogInfo("- Error WebManageTransaction.POSWebManageTransaction.RetrievePrintBillDetailList : " + ex);
+                dbFunc.CloseConnection(conn);
                 result.iResultID = -1;
                 result.szResultData = ex.ToString();
                 string szJsonString = JsonConvert.SerializeObject(result);
@@ -450,10 +464,10 @@ namespace WebService_mPOS
 
             WS_ResultInfo result = new WS_ResultInfo();
 
+            MySql.Data.MySqlClient.MySqlConnection conn = ClassLibPOS.GetDatabaseConnection();
+            POSControl.CDBUtil dbFunc = new POSControl.CDBUtil();
             try
             {
-                MySql.Data.MySqlClient.MySqlConnection conn = ClassLibPOS.GetDatabaseConnection();
-                POSControl.CDBUtil dbFunc = new POSControl.CDBUtil();
                 Data_TransactionDetail transInfo = new Data_TransactionDetail();
                 Data_TableDetail tableInfo = new Data_TableDetail();
                 string szRetMessage = "";
@@ -532,6 +546,7 @@ namespace WebService_mPOS
             catch (Exception ex)
             {
                 LogInfo.WriteLogInfo("- Error WebManageTransaction.POSWebManageTransaction.JobOrder_RetrievePrintJobOrderSummaryList : " + ex);
+                dbFunc.CloseConnection(conn);
                 result.iResultID = -1;
                 result.szResultData = ex.ToString();
                 string szJsonString = JsonConvert.SerializeObject(result);
@@ -547,10 +562,10 @@ namespace WebService_mPOS
 
             WS_ResultInfo result = new WS_ResultInfo();
 
+            MySql.Data.MySqlClient.MySqlConnection conn = ClassLibPOS.GetDatabaseConnection();
+            POSControl.CDBUtil dbFunc = new POSControl.CDBUtil();
             try
             {
-                MySql.Data.MySqlClient.MySqlConnection conn = ClassLibPOS.GetDatabaseConnection();
-                POSControl.CDBUtil dbFunc = new POSControl.CDBUtil();
                 Data_TransactionDetail transInfo = new Data_TransactionDetail();
                 Data_TableDetail tableInfo = new Data_TableDetail();
                 string szRetMessage = "";
@@ -616,6 +631,7 @@ namespace WebService_mPOS
             catch (Exception ex)
             {
                 LogInfo.WriteLogInfo("- Error WebManageTransaction.POSWebManageTransaction.JobOrder_MoveJobOrderSummaryAfterFinishPrint : " + ex);
+                dbFunc.CloseConnection(conn);
                 result.iResultID = -1;
                 result.szResultData = ex.ToString();
                 string szJsonString = JsonConvert.SerializeObject(result);

@@ -27,7 +27,7 @@ namespace WebService_mPOS
                 iShopID, iComputerID, iStaffID, iTableID, szPrinterName, szGroupOfPrintNo, szDeviceCode));
 
             WS_ResultInfo result = new WS_ResultInfo();
-            MySqlConnection dbConn;
+            MySqlConnection dbConn = null;
             CDBUtil dbControl;
             Data_TransactionDetail dataTrans;
             Data_TableDetail dataTable;
@@ -71,7 +71,7 @@ namespace WebService_mPOS
                         LogInfo.WriteLogInfo("- Error!...SendToPrintManager : " + szPrintManagerError);
 
                         result.iResultID = -1;
-                        result.szResultData = szErrorMsg;
+                        result.szResultData = szPrintManagerError;
                     }
                 }
                 else
@@ -106,6 +106,10 @@ namespace WebService_mPOS
 
                 szJson = JsonConvert.SerializeObject(result);
                 return szJson;
+            }
+            finally
+            {
+                if (dbConn != null) dbConn.Close();
             }
         }
 
@@ -337,7 +341,7 @@ namespace WebService_mPOS
         private string GetLastOrderProcessList(int iShopID, int iComputerID, int iStaffID, int iTableID, bool isListAllProcessData)
         {
             WS_ResultInfo result = new WS_ResultInfo();
-            MySqlConnection dbConn;
+            MySqlConnection dbConn = null;
             CDBUtil dbControl;
             string szErrorMsg;
             string szJson;
@@ -401,6 +405,10 @@ namespace WebService_mPOS
                 szJson = JsonConvert.SerializeObject(result);
                 return szJson;
             }
+            finally
+            {
+                if (dbConn != null) dbConn.Close();
+            }
         }
 
         [WebMethod]
@@ -411,7 +419,7 @@ namespace WebService_mPOS
 
 
             WS_ResultInfo result = new WS_ResultInfo();
-            MySqlConnection dbConn;
+            MySqlConnection dbConn = null;
             CDBUtil dbControl;
             string szErrorMsg;
             int iTransactionID;
@@ -494,6 +502,10 @@ namespace WebService_mPOS
 
                 szJson = JsonConvert.SerializeObject(result);
                 return szJson;
+            }
+            finally
+            {
+                if (dbConn != null) dbConn.Close();
             }
         }
 

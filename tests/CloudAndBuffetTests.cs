@@ -25,6 +25,11 @@ namespace WebService_mPOS.Tests
             Assert.Equal(0, paid.GetProperty("iResultID").GetInt32());
             Assert.Equal("70.0000|150.0000", Scalar("SELECT CONCAT_WS('|', (SELECT SUM(TranAmount) FROM FC_CardHistory WHERE TranUUID='U1301'), (SELECT SUM(TranAmount) FROM FC_CardHistory WHERE TranUUID='U1302'))"));
             Assert.Equal(1302, Convert.ToInt32(Scalar("SELECT CardID FROM FC_CardHistory WHERE TranUUID='U1302' AND TranAmount<0")));
+
+            // A card with no open transaction: no card is charged.
+            Assert.Equal(-1, Json("WSiFoodCourt_FC_PayAmountMultiCardNo", ("iShopID", 1300), ("iComputerID", 1300), ("iStaffID", 1), ("szListCardNo", "C1301,C1399"),
+                ("szListPayAmount", "30,50"), ("szDeviceCode", "TAB")).GetProperty("iResultID").GetInt32());
+            Assert.Equal(70m, Scalar("SELECT SUM(TranAmount) FROM FC_CardHistory WHERE TranUUID='U1301'"));
         }
 
         [Fact]
