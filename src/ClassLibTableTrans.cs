@@ -640,10 +640,6 @@ namespace WebService_mPOS
         }
 
         /// <summary>
-        /// The reasons of a move or void in OrderReasonFront: a row a reason ID, each with the text
-        /// (one row for the text alone when no ID is given).
-        /// </summary>
-        /// <summary>
         /// Splits the share @part of order line @orderId (szLine's keys) off into line @newId of bill
         /// @toTransId/@toCompId on table @toTableId, with the same share of its discount detail;
         /// the line keeps the rest.
@@ -663,6 +659,10 @@ namespace WebService_mPOS
                 + "TotalRetailPrice=TotalRetailPrice*(1-@part), TotalPrice=TotalPrice*(1-@part)" + szLine, conn, pSplit);
         }
 
+        /// <summary>
+        /// The reasons of a move or void in OrderReasonFront: a row a reason ID, each with the text
+        /// (one row for the text alone when no ID is given).
+        /// </summary>
         internal static void AddReasons(MySqlConnection conn, CDBUtil dbFunc, int iTransID, int iCompID, int iOrderDetailID, int iTableID, int[] iReasonIDs, string szReason, int iStaffID)
         {
             if (iReasonIDs == null || iReasonIDs.Length == 0) iReasonIDs = new int[] { 0 };
