@@ -165,6 +165,7 @@ namespace WebService_mPOS
 
         public static bool SendMessageToPrintManager(int iTransID, int iCompID, decimal fTotalPaymentAmount)
         {
+            System.Net.Sockets.TcpClient tc = null;
             try
             {
                 IPAddress localAddr = null;
@@ -172,7 +173,7 @@ namespace WebService_mPOS
                 localAddr = IPAddress.Parse("127.0.0.1");
 
                 // TcpClient connected to the server.
-                System.Net.Sockets.TcpClient tc = new System.Net.Sockets.TcpClient();
+                tc = new System.Net.Sockets.TcpClient();
                 tc.Connect(new IPEndPoint(localAddr, ClassLibPOS.iPortPrintServer));
 
                 System.Net.Sockets.NetworkStream ns = tc.GetStream();
@@ -198,6 +199,8 @@ namespace WebService_mPOS
             }
             catch (Exception ex)
             {
+                if (tc != null)
+                    tc.Close();
                 LogInfo.WriteLogInfo(ex.Message);
                 return false;
             }

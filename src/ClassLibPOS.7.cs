@@ -232,6 +232,7 @@ namespace WebService_mPOS
             LogInfo.WriteLogInfo("+ Send to print manager");
             string pSep = "|";
 
+            System.Net.Sockets.TcpClient tcpClientConnection = null;
             try
             {
                 System.Net.IPAddress ipPrintServer = null;
@@ -244,7 +245,7 @@ namespace WebService_mPOS
                     return false;
                 ipPrintServer = System.Net.IPAddress.Parse(szIPServer);
 
-                System.Net.Sockets.TcpClient tcpClientConnection = new System.Net.Sockets.TcpClient();
+                tcpClientConnection = new System.Net.Sockets.TcpClient();
                 string szPortServer = ConfigurationManager.AppSettings["PrintPortServer"];
                 // An empty PrintPortServer setting falls back to port 5005.
                 int iPortServer = szPortServer == "" ? 5005 : Int32.Parse(szPortServer);
@@ -279,6 +280,8 @@ namespace WebService_mPOS
             }
             catch (Exception ex)
             {
+                if (tcpClientConnection != null)
+                    tcpClientConnection.Close();
                 // szResult is only written on failure, so callers read it only when the return
                 // value is false.
                 szResult = ex.ToString();
@@ -291,6 +294,7 @@ namespace WebService_mPOS
         {
             string pSep = "|";
 
+            System.Net.Sockets.TcpClient tcpClientConnection = null;
             try
             {
                 System.Net.IPAddress ipPrintServer = null;
@@ -301,7 +305,7 @@ namespace WebService_mPOS
                     return false;
                 ipPrintServer = System.Net.IPAddress.Parse(szIPServer);
 
-                System.Net.Sockets.TcpClient tcpClientConnection = new System.Net.Sockets.TcpClient();
+                tcpClientConnection = new System.Net.Sockets.TcpClient();
                 string szPortServer = ConfigurationManager.AppSettings["PrintPortServer"];
                 int iPortServer = szPortServer == "" ? 5005 : Int32.Parse(szPortServer);
 
@@ -327,6 +331,8 @@ namespace WebService_mPOS
             }
             catch (Exception ex)
             {
+                if (tcpClientConnection != null)
+                    tcpClientConnection.Close();
                 LogInfo.WriteLogInfo("- Error Print QueueNo ..." + ex);
                 return false;
             }
@@ -335,6 +341,7 @@ namespace WebService_mPOS
         {
             string pSep = "|";
 
+            System.Net.Sockets.TcpClient tcpClientConnection = null;
             try
             {
                 System.Net.IPAddress ipPrintServer = null;
@@ -345,7 +352,7 @@ namespace WebService_mPOS
                     return false;
                 ipPrintServer = System.Net.IPAddress.Parse(szIPServer);
 
-                System.Net.Sockets.TcpClient tcpClientConnection = new System.Net.Sockets.TcpClient();
+                tcpClientConnection = new System.Net.Sockets.TcpClient();
                 string szPortServer = ConfigurationManager.AppSettings["PrintPortServer"];
                 int iPortServer = szPortServer == "" ? 5005 : Int32.Parse(szPortServer);
 
@@ -372,6 +379,8 @@ namespace WebService_mPOS
             }
             catch (Exception ex)
             {
+                if (tcpClientConnection != null)
+                    tcpClientConnection.Close();
                 LogInfo.WriteLogInfo("- Error Print QueueNo with Printer ..." + ex);
                 return false;
             }
@@ -382,6 +391,7 @@ namespace WebService_mPOS
             LogInfo.WriteLogInfo("+ Send reprint to print manager");
             string pSep = "|";
 
+            System.Net.Sockets.TcpClient tcpClientConnection = null;
             try
             {
                 System.Net.IPAddress ipPrintServer = null;
@@ -392,7 +402,7 @@ namespace WebService_mPOS
                     return false;
                 ipPrintServer = System.Net.IPAddress.Parse(szIPServer);
 
-                System.Net.Sockets.TcpClient tcpClientConnection = new System.Net.Sockets.TcpClient();
+                tcpClientConnection = new System.Net.Sockets.TcpClient();
                 string szPortServer = ConfigurationManager.AppSettings["PrintPortServer"];
                 int iPortServer = szPortServer == "" ? 5005 : Int32.Parse(szPortServer);
 
@@ -422,6 +432,8 @@ namespace WebService_mPOS
             }
             catch (Exception ex)
             {
+                if (tcpClientConnection != null)
+                    tcpClientConnection.Close();
                 szError = ex.ToString();
                 LogInfo.WriteLogInfo("- Error Reprint Quicken Order ..." + ex);
                 return false;
@@ -438,6 +450,7 @@ namespace WebService_mPOS
             LogInfo.WriteLogInfo("+ Send print to KDS");
             string pSep = "|";
 
+            System.Net.Sockets.TcpClient tcpClientConnection = null;
             try
             {
                 System.Net.IPAddress ipPrintServer = null;
@@ -447,7 +460,7 @@ namespace WebService_mPOS
                     return false;
                 ipPrintServer = System.Net.IPAddress.Parse(szKdsIPServer);
 
-                System.Net.Sockets.TcpClient tcpClientConnection = new System.Net.Sockets.TcpClient();
+                tcpClientConnection = new System.Net.Sockets.TcpClient();
                 int iPortServer = 5050;
 
                 tcpClientConnection.Connect(new System.Net.IPEndPoint(ipPrintServer, iPortServer));
@@ -475,6 +488,8 @@ namespace WebService_mPOS
             }
             catch (Exception ex)
             {
+                if (tcpClientConnection != null)
+                    tcpClientConnection.Close();
                 szError = ex.ToString();
                 LogInfo.WriteLogInfo("- Error Print to KDS ..." + ex);
                 return false;
@@ -490,6 +505,7 @@ namespace WebService_mPOS
             LogInfo.WriteLogInfo("+ Send print to KDS");
             string pSep = "|";
 
+            System.Net.Sockets.TcpClient tcpClientConnection = null;
             try
             {
                 System.Net.IPAddress ipPrintServer = null;
@@ -500,7 +516,7 @@ namespace WebService_mPOS
                     return false;
                 ipPrintServer = System.Net.IPAddress.Parse(szIPServer);
 
-                System.Net.Sockets.TcpClient tcpClientConnection = new System.Net.Sockets.TcpClient();
+                tcpClientConnection = new System.Net.Sockets.TcpClient();
                 string szPortServer = ConfigurationManager.AppSettings["PrintPortServer"];
                 int iPortServer = szPortServer == "" ? 5005 : Int32.Parse(szPortServer);
 
@@ -526,6 +542,8 @@ namespace WebService_mPOS
             }
             catch (Exception ex)
             {
+                if (tcpClientConnection != null)
+                    tcpClientConnection.Close();
                 szError = ex.ToString();
                 LogInfo.WriteLogInfo("- Error Print to KDS ..." + ex);
                 return false;
@@ -537,6 +555,7 @@ namespace WebService_mPOS
             LogInfo.WriteLogInfo("+ Send from tablet to print long bill");
             string pSep = "|";
 
+            System.Net.Sockets.TcpClient tcpClientConnection = null;
             try
             {
                 System.Net.IPAddress ipPrintServer = null;
@@ -547,7 +566,7 @@ namespace WebService_mPOS
                     return false;
                 ipPrintServer = System.Net.IPAddress.Parse(szIPServer);
 
-                System.Net.Sockets.TcpClient tcpClientConnection = new System.Net.Sockets.TcpClient();
+                tcpClientConnection = new System.Net.Sockets.TcpClient();
                 string szPortServer = ConfigurationManager.AppSettings["PrintPortServer"];
                 int iPortServer = szPortServer == "" ? 5005 : Int32.Parse(szPortServer);
 
@@ -576,6 +595,8 @@ namespace WebService_mPOS
             }
             catch (Exception ex)
             {
+                if (tcpClientConnection != null)
+                    tcpClientConnection.Close();
                 // szError is not filled on failure, so only the log records the cause.
                 LogInfo.WriteLogInfo("- Error Print from tablet to print long bill ..." + ex);
                 return false;
@@ -586,6 +607,7 @@ namespace WebService_mPOS
         {
             LogInfo.WriteLogInfo("+ Send manual print order summary from tablet");
             string pSep = "|";
+            System.Net.Sockets.TcpClient tcpClientConnection = null;
             try
             {
                 System.Net.IPAddress ipPrintServer = null;
@@ -597,7 +619,7 @@ namespace WebService_mPOS
                     return false;
                 ipPrintServer = System.Net.IPAddress.Parse(szIPServer);
 
-                System.Net.Sockets.TcpClient tcpClientConnection = new System.Net.Sockets.TcpClient();
+                tcpClientConnection = new System.Net.Sockets.TcpClient();
                 string szPortServer = ConfigurationManager.AppSettings["PrintPortServer"];
                 int iPortServer = szPortServer == "" ? 5005 : Int32.Parse(szPortServer);
 
@@ -626,6 +648,8 @@ namespace WebService_mPOS
             }
             catch (Exception ex)
             {
+                if (tcpClientConnection != null)
+                    tcpClientConnection.Close();
                 LogInfo.WriteLogInfo("- Error Send manual print order summary from tablet : " + ex);
                 return false;
             }
@@ -863,6 +887,7 @@ namespace WebService_mPOS
             LogInfo.WriteLogInfo("+ Send socket to queue display");
             string pSep = "|";
 
+            System.Net.Sockets.TcpClient tcpClientConnection = null;
             try
             {
                 System.Net.IPAddress ipPrintServer = null;
@@ -872,7 +897,7 @@ namespace WebService_mPOS
                     return false;
                 ipPrintServer = System.Net.IPAddress.Parse(szQueueIPAddress);
 
-                System.Net.Sockets.TcpClient tcpClientConnection = new System.Net.Sockets.TcpClient();
+                tcpClientConnection = new System.Net.Sockets.TcpClient();
 
                 tcpClientConnection.Connect(new System.Net.IPEndPoint(ipPrintServer, iPortQueueDisplay));
 
@@ -903,6 +928,8 @@ namespace WebService_mPOS
             }
             catch (Exception ex)
             {
+                if (tcpClientConnection != null)
+                    tcpClientConnection.Close();
                 LogInfo.WriteLogInfo("- Error SendSocketToQueueDisplay ..." + ex);
                 return false;
             }
@@ -917,6 +944,7 @@ namespace WebService_mPOS
             LogInfo.WriteLogInfo("+ Send socket to call queue");
             string pSep = "|";
 
+            System.Net.Sockets.TcpClient tcpClientConnection = null;
             try
             {
                 System.Net.IPAddress ipPrintServer = null;
@@ -926,7 +954,7 @@ namespace WebService_mPOS
                     return false;
                 ipPrintServer = System.Net.IPAddress.Parse(szQueueIPAddress);
 
-                System.Net.Sockets.TcpClient tcpClientConnection = new System.Net.Sockets.TcpClient();
+                tcpClientConnection = new System.Net.Sockets.TcpClient();
 
                 tcpClientConnection.Connect(new System.Net.IPEndPoint(ipPrintServer, iPortQueueDisplay));
 
@@ -955,6 +983,8 @@ namespace WebService_mPOS
             }
             catch (Exception ex)
             {
+                if (tcpClientConnection != null)
+                    tcpClientConnection.Close();
                 LogInfo.WriteLogInfo("- Error SendSocketToQueueDisplay ..." + ex);
                 return false;
             }

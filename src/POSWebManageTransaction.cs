@@ -762,6 +762,7 @@ namespace WebManageTransaction
             int iCopies, int iTransID, int iCompID, string szPrinterName, object oPrintOption, ref string szMessage)
         {
             string pSep = "|";
+            TcpClient tcpClientConnection = null;
             try
             {
                 string szIPServer = ConfigurationManager.AppSettings["PrintIPServer"];
@@ -769,7 +770,7 @@ namespace WebManageTransaction
                     return -1;
                 IPAddress ipPrintServer = IPAddress.Parse(szIPServer);
 
-                TcpClient tcpClientConnection = new TcpClient();
+                tcpClientConnection = new TcpClient();
                 string szPortServer = ConfigurationManager.AppSettings["PrintPortServer"];
                 int iPortServer = szPortServer == "" ? 5005 : int.Parse(szPortServer);
                 tcpClientConnection.Connect(new IPEndPoint(ipPrintServer, iPortServer));
@@ -790,6 +791,8 @@ namespace WebManageTransaction
             }
             catch (Exception ex)
             {
+                if (tcpClientConnection != null)
+                    tcpClientConnection.Close();
                 LogInfo.WriteLogInfo("- Error PrintBillDetail : " + ex);
                 szMessage = ex.Message;
                 return -99;
