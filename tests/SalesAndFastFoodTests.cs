@@ -8,7 +8,7 @@ using static WebService_mPOS.Tests.Service;
 namespace WebService_mPOS.Tests
 {
     /// <summary>
-    /// The master-data package, fast-food and table orders of WebService_mPOS.2, sales
+    /// The master-data package, fast-food and table orders (WebService_mPOS.SalesAndOrders), sales
     /// uploads with the end of day, restoring a day, stock documents and the JSON checks.
     /// </summary>
     public class SalesAndFastFoodTests
