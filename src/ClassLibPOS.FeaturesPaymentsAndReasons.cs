@@ -59,7 +59,7 @@ namespace WebService_mPOS
             objNewRow = dt.NewRow();
             objNewRow["FeatureID"] = 4;
             objNewRow["FeatureName"] = "Set open table option";
-            objNewRow["FeatureValue"] = GetProgramPropertyInt(conn, dbFunc, iShopID, iComputerID, 1075); 
+            objNewRow["FeatureValue"] = GetProgramPropertyInt(conn, dbFunc, iShopID, iComputerID, (int)POSMasterEnum.ProgramPropertyEnum.QUESTION_PROGRAM_TYPE); 
             objNewRow["FeatureText"] = "";
             objNewRow["FeatureDesc"] = "0=Open table with member, 1=Open table with question, 2=Open table with count total customer. 3=Open Table with All numberic option (3 Gorups)";
             dt.Rows.Add(objNewRow);       
@@ -75,9 +75,7 @@ namespace WebService_mPOS
             objNewRow = dt.NewRow();
             objNewRow["FeatureID"] = 6;
             objNewRow["FeatureName"] = "Assign Seat No. Feature";
-            // This row reads the property id held in CMD_REPEAT_PRINTORDER rather than a literal
-            // number. Changing that constant moves this feature's source too.
-            objNewRow["FeatureValue"] = GetProgramPropertyInt(conn, dbFunc, iShopID, iComputerID, CMD_REPEAT_PRINTORDER);   
+            objNewRow["FeatureValue"] = GetProgramPropertyInt(conn, dbFunc, iShopID, iComputerID, 101);   
             objNewRow["FeatureText"] = "";
             objNewRow["FeatureDesc"] = "0=No use seat feature, 1=Show use seat feature";
             dt.Rows.Add(objNewRow);     

@@ -156,9 +156,9 @@ namespace WebService_mPOS
         /// </summary>
         public static int GetMaxOrderDetailID(MySqlConnection conn, CDBUtil dbFunc, int iTransID, int iCompID)
         {
-            string pSQLText = "SELECT MAX(OrderDetailID) FROM OrderDetailFront WHERE TransactionID={0} AND ComputerID={1}";
-            string pSQLCommand = string.Format(pSQLText, iTransID, iCompID);
-            DataTable dt = dbFunc.List(pSQLCommand, conn);
+            string pSQLCommand = "SELECT MAX(OrderDetailID) FROM OrderDetailFront WHERE TransactionID={0} AND ComputerID={1}";
+            string pSQLText = string.Format(pSQLCommand, iTransID, iCompID);
+            DataTable dt = dbFunc.List(pSQLText, conn);
             if (dt.Rows[0][0] == DBNull.Value)
                 return 1;
             else
@@ -254,18 +254,14 @@ namespace WebService_mPOS
 
                 System.Net.Sockets.NetworkStream networkStream = tcpClientConnection.GetStream();
 
-                System.IO.StreamWriter streamWriter = new System.IO.StreamWriter((System.IO.Stream)networkStream);
+                System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(networkStream);
 
                 if (networkStream.CanWrite)
                 {
-                    var szTmp = CMD_PRINTORDER + pSep + iFromCompID + pSep;
-                        
-                    string szMessage = (string)szTmp + iTableID + pSep + iTransID + pSep + iCompID + pSep + iStaffID + pSep + "\0";
+                    string szMessage = CMD_PRINTORDER + pSep + iFromCompID + pSep + iTableID + pSep + iTransID + pSep + iCompID + pSep + iStaffID + pSep + "\0";
                     streamWriter.WriteLine(szMessage);
                     LogInfo.WriteLogInfo("Message : " + szMessage);
-                    // CMD_PRINTORDER doubles as a 100 ms pause before the socket is closed.
-                    // Changing the command code would change this delay as well.
-                    System.Threading.Thread.Sleep(CMD_PRINTORDER);
+                    System.Threading.Thread.Sleep(100);
                 }
 
                 // Flush sits outside the CanWrite check, so buffered data is pushed before Close
@@ -313,7 +309,7 @@ namespace WebService_mPOS
 
                 System.Net.Sockets.NetworkStream networkStream = tcpClientConnection.GetStream();
 
-                System.IO.StreamWriter streamWriter = new System.IO.StreamWriter((System.IO.Stream)networkStream);
+                System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(networkStream);
 
                 if (networkStream.CanWrite)
                 {
@@ -321,7 +317,7 @@ namespace WebService_mPOS
                     string szMessage = CMD_PRINT_QUEUENO + pSep + iQueueID + pSep + iShopID + pSep + "\0";                  
                     streamWriter.WriteLine(szMessage);
                     streamWriter.Flush();
-                    System.Threading.Thread.Sleep(CMD_PRINTORDER);                    
+                    System.Threading.Thread.Sleep(100);                    
                 }
 
                 streamWriter.Close();
@@ -360,7 +356,7 @@ namespace WebService_mPOS
 
                 System.Net.Sockets.NetworkStream networkStream = tcpClientConnection.GetStream();
 
-                System.IO.StreamWriter streamWriter = new System.IO.StreamWriter((System.IO.Stream)networkStream);
+                System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(networkStream);
 
                 if (networkStream.CanWrite)
                 {
@@ -369,7 +365,7 @@ namespace WebService_mPOS
                     string szMessage = CMD_PRINT_QUEUENO_TOPRINTER + pSep + iQueueID + pSep + iPrinterID + pSep + iShopID + pSep + "\0";
                     streamWriter.WriteLine(szMessage);
                     streamWriter.Flush();
-                    System.Threading.Thread.Sleep(CMD_PRINTORDER);
+                    System.Threading.Thread.Sleep(100);
                 }
 
                 streamWriter.Close();
@@ -410,7 +406,7 @@ namespace WebService_mPOS
 
                 System.Net.Sockets.NetworkStream networkStream = tcpClientConnection.GetStream();
 
-                System.IO.StreamWriter streamWriter = new System.IO.StreamWriter((System.IO.Stream)networkStream);
+                System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(networkStream);
 
                 if (networkStream.CanWrite)
                 {
@@ -420,7 +416,7 @@ namespace WebService_mPOS
                     string szMessage = CMD_REPRINT_QUICKENORDER + pSep + iFromComputer + pSep + iStaffID + pSep + 
                         iTableID + pSep + iTransID + pSep + iCompID + pSep + szAryOrderID + pSep + "\0";
                     streamWriter.WriteLine(szMessage);
-                    System.Threading.Thread.Sleep(CMD_PRINTORDER);
+                    System.Threading.Thread.Sleep(100);
                     streamWriter.Flush();
                 }
 
@@ -448,36 +444,35 @@ namespace WebService_mPOS
             int iCompID, string szKdsIPServer, ref string szError)
         {
             LogInfo.WriteLogInfo("+ Send print to KDS");
-            string pSep = "|";
 
             System.Net.Sockets.TcpClient tcpClientConnection = null;
             try
             {
-                System.Net.IPAddress ipPrintServer = null;
+                System.Net.IPAddress ipKdsServer = null;
 
 
                 if (szKdsIPServer == "")
                     return false;
-                ipPrintServer = System.Net.IPAddress.Parse(szKdsIPServer);
+                ipKdsServer = System.Net.IPAddress.Parse(szKdsIPServer);
 
                 tcpClientConnection = new System.Net.Sockets.TcpClient();
                 int iPortServer = 5050;
 
-                tcpClientConnection.Connect(new System.Net.IPEndPoint(ipPrintServer, iPortServer));
+                tcpClientConnection.Connect(new System.Net.IPEndPoint(ipKdsServer, iPortServer));
 
                 System.Net.Sockets.NetworkStream networkStream = tcpClientConnection.GetStream();
 
-                System.IO.StreamWriter streamWriter = new System.IO.StreamWriter((System.IO.Stream)networkStream);
+                System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(networkStream);
 
                 if (networkStream.CanWrite)
                 {
                     // The payload is the fixed text "100|1|2|" followed by NUL. None of the method
                     // arguments are included in it.
-                    string pSQL = "{0}|{1}|{2}|\0";
-                    string iPrintDest = string.Format(pSQL, "100", "1", "2");
-                    LogInfo.WriteLogInfo("+ Send Message to KDS : " + iPrintDest + " to IP : " + szKdsIPServer);
-                    streamWriter.WriteLine(iPrintDest);  
-                    System.Threading.Thread.Sleep(CMD_PRINTORDER);
+                    string szFormat = "{0}|{1}|{2}|\0";
+                    string szMessage = string.Format(szFormat, "100", "1", "2");
+                    LogInfo.WriteLogInfo("+ Send Message to KDS : " + szMessage + " to IP : " + szKdsIPServer);
+                    streamWriter.WriteLine(szMessage);  
+                    System.Threading.Thread.Sleep(100);
                     streamWriter.Flush();
                 }
 
@@ -503,7 +498,6 @@ namespace WebService_mPOS
             int iCompID,  ref string szError)
         {
             LogInfo.WriteLogInfo("+ Send print to KDS");
-            string pSep = "|";
 
             System.Net.Sockets.TcpClient tcpClientConnection = null;
             try
@@ -524,14 +518,14 @@ namespace WebService_mPOS
 
                 System.Net.Sockets.NetworkStream networkStream = tcpClientConnection.GetStream();
 
-                System.IO.StreamWriter streamWriter = new System.IO.StreamWriter((System.IO.Stream)networkStream);
+                System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(networkStream);
 
                 if (networkStream.CanWrite)
                 {
-                    string pSQL = "{0}|{1}|{2}|\0";
-                    string iPrintDest = string.Format(pSQL, "100", "1", "2");
-                    streamWriter.WriteLine(iPrintDest);
-                    System.Threading.Thread.Sleep(CMD_PRINTORDER);
+                    string szFormat = "{0}|{1}|{2}|\0";
+                    string szMessage = string.Format(szFormat, "100", "1", "2");
+                    streamWriter.WriteLine(szMessage);
+                    System.Threading.Thread.Sleep(100);
                     streamWriter.Flush();
                 }
 
@@ -574,7 +568,7 @@ namespace WebService_mPOS
 
                 System.Net.Sockets.NetworkStream networkStream = tcpClientConnection.GetStream();
 
-                System.IO.StreamWriter streamWriter = new System.IO.StreamWriter((System.IO.Stream)networkStream);
+                System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(networkStream);
 
                 if (networkStream.CanWrite)
                 {
@@ -585,7 +579,7 @@ namespace WebService_mPOS
                     LogInfo.WriteLogInfo("+ Message : " + szMessage);
                     streamWriter.WriteLine(szMessage);
                     streamWriter.Flush();
-                    System.Threading.Thread.Sleep(CMD_PRINTORDER);
+                    System.Threading.Thread.Sleep(100);
                 }
 
                 streamWriter.Close();
@@ -627,7 +621,7 @@ namespace WebService_mPOS
 
                 System.Net.Sockets.NetworkStream networkStream = tcpClientConnection.GetStream();
 
-                System.IO.StreamWriter streamWriter = new System.IO.StreamWriter((System.IO.Stream)networkStream);
+                System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(networkStream);
 
                 if (networkStream.CanWrite)
                 {
@@ -638,7 +632,7 @@ namespace WebService_mPOS
                     LogInfo.WriteLogInfo("+ Message : " + szMessage);
                     streamWriter.WriteLine(szMessage);
                     streamWriter.Flush();
-                    System.Threading.Thread.Sleep(CMD_PRINTORDER);
+                    System.Threading.Thread.Sleep(100);
                 }
 
                 streamWriter.Close();
@@ -767,9 +761,7 @@ namespace WebService_mPOS
             string pSQLText = string.Format(pSQLCommand, iShopID);
 
             DataTable dt = dbFunc.List(pSQLText, conn);
-            int iLockEdit = Int32.Parse(dt.Rows[0][0].ToString()); 
-            return iLockEdit;
-            
+            return Int32.Parse(dt.Rows[0][0].ToString());
         }
         public static int GetNoPrintBillDetail(MySqlConnection conn, CDBUtil dbFunc, int iTransID, int iCompID)
         {
@@ -885,40 +877,35 @@ namespace WebService_mPOS
             int iShopID, string szQueueIPAddress)
         {
             LogInfo.WriteLogInfo("+ Send socket to queue display");
-            string pSep = "|";
 
             System.Net.Sockets.TcpClient tcpClientConnection = null;
             try
             {
-                System.Net.IPAddress ipPrintServer = null;
+                System.Net.IPAddress ipQueueDisplay = null;
 
 
                 if (szQueueIPAddress == "")
                     return false;
-                ipPrintServer = System.Net.IPAddress.Parse(szQueueIPAddress);
+                ipQueueDisplay = System.Net.IPAddress.Parse(szQueueIPAddress);
 
                 tcpClientConnection = new System.Net.Sockets.TcpClient();
 
-                tcpClientConnection.Connect(new System.Net.IPEndPoint(ipPrintServer, iPortQueueDisplay));
+                tcpClientConnection.Connect(new System.Net.IPEndPoint(ipQueueDisplay, iPortQueueDisplay));
 
                 System.Net.Sockets.NetworkStream networkStream = tcpClientConnection.GetStream();
 
-                System.IO.StreamWriter streamWriter = new System.IO.StreamWriter((System.IO.Stream)networkStream);
+                System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(networkStream);
 
                 if (networkStream.CanWrite)
                 {
                     QueueSignage_QueueData pData = new QueueSignage_QueueData();
                     pData.iCmdType = eQueueSignaneCmdType.QueueData;
-                    pData.xQueueData = new QueueData_QueueDisplay();
-                    // The object built on the line above is replaced straight away by the query
-                    // result.
                     pData.xQueueData = ClassLibTableQueue.GetCurrentAllQueueDisplay(conn, dbFunc, iShopID);
-                    var szJson = Newtonsoft.Json.JsonConvert.SerializeObject(pData);
-                    string szMessage = (string)szJson;
+                    string szMessage = Newtonsoft.Json.JsonConvert.SerializeObject(pData);
 
                     streamWriter.WriteLine(szMessage);
                     streamWriter.Flush();
-                    System.Threading.Thread.Sleep(CMD_PRINTORDER);
+                    System.Threading.Thread.Sleep(100);
                 }
 
                 streamWriter.Close();
@@ -942,25 +929,24 @@ namespace WebService_mPOS
             int iShopID, string szQueueIPAddress, string szQueueName)
         {
             LogInfo.WriteLogInfo("+ Send socket to call queue");
-            string pSep = "|";
 
             System.Net.Sockets.TcpClient tcpClientConnection = null;
             try
             {
-                System.Net.IPAddress ipPrintServer = null;
+                System.Net.IPAddress ipQueueDisplay = null;
 
 
                 if (szQueueIPAddress == "")
                     return false;
-                ipPrintServer = System.Net.IPAddress.Parse(szQueueIPAddress);
+                ipQueueDisplay = System.Net.IPAddress.Parse(szQueueIPAddress);
 
                 tcpClientConnection = new System.Net.Sockets.TcpClient();
 
-                tcpClientConnection.Connect(new System.Net.IPEndPoint(ipPrintServer, iPortQueueDisplay));
+                tcpClientConnection.Connect(new System.Net.IPEndPoint(ipQueueDisplay, iPortQueueDisplay));
 
                 System.Net.Sockets.NetworkStream networkStream = tcpClientConnection.GetStream();
 
-                System.IO.StreamWriter streamWriter = new System.IO.StreamWriter((System.IO.Stream)networkStream);
+                System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(networkStream);
 
                 if (networkStream.CanWrite)
                 {
@@ -968,12 +954,11 @@ namespace WebService_mPOS
                     QueueSignage_CallQueue pData = new QueueSignage_CallQueue();
                     pData.iCmdType = eQueueSignaneCmdType.CallQueue ;
                     pData.szQueueName = szQueueName;
-                    var szJson = Newtonsoft.Json.JsonConvert.SerializeObject(pData);
-                    string szMessage = (string)szJson;
+                    string szMessage = Newtonsoft.Json.JsonConvert.SerializeObject(pData);
 
                     streamWriter.WriteLine(szMessage);
                     streamWriter.Flush();
-                    System.Threading.Thread.Sleep(CMD_PRINTORDER);
+                    System.Threading.Thread.Sleep(100);
                 }
 
                 streamWriter.Close();

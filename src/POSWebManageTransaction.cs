@@ -775,12 +775,12 @@ namespace WebManageTransaction
                 int iPortServer = szPortServer == "" ? 5005 : int.Parse(szPortServer);
                 tcpClientConnection.Connect(new IPEndPoint(ipPrintServer, iPortServer));
                 NetworkStream networkStream = tcpClientConnection.GetStream();
-                StreamWriter streamWriter = new StreamWriter((Stream)networkStream);
+                StreamWriter streamWriter = new StreamWriter(networkStream);
                 string szPrintMessage = ClassLibPOS.CMD_PRINT_BILLDETAIL + pSep + iComputerID + pSep + iTransID + pSep + iCompID + pSep + iStaffID + pSep + "\0";
                 streamWriter.WriteLine(szPrintMessage);
                 streamWriter.Flush();
                 LogInfo.WriteLogInfo("Message : " + szPrintMessage);
-                System.Threading.Thread.Sleep(ClassLibPOS.CMD_PRINTORDER);
+                System.Threading.Thread.Sleep(100);
                 streamWriter.Close();
                 networkStream.Close();
                 tcpClientConnection.Close();
