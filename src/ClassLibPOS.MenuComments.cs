@@ -46,13 +46,13 @@ namespace WebService_mPOS
             // When the shop is linked to product groups, menu groups are reached through
             // ProductLevelLinkProductGroup. Otherwise they are matched by MenuItem.ProductLevelID
             // alone.
-            bool LinkChk = ChkProductGroupLinkShop(conn, dbFunc, iShopID);
-            string listGroupID = LinkChk ? GetProductGroupOfShopID(conn, dbFunc, iShopID) : "";
+            bool bLinkShopID = ChkProductGroupLinkShop(conn, dbFunc, iShopID);
+            string szProductGroup = bLinkShopID ? GetProductGroupOfShopID(conn, dbFunc, iShopID) : "";
 
-            string ListStatement = "";
-            if (LinkChk)
+            string szSQL = "";
+            if (bLinkShopID)
             {
-                ListStatement
+                szSQL
                 // General Item
                 = "SELECT * FROM ( "
                 + "SELECT B.MenuItemID,B.ProductID,B.MenuDeptID,B.MenuGroupID,B.ProductLevelID,B.MenuName_0,B.MenuName_1,B.MenuName_2,B.MenuName_3, "
@@ -86,7 +86,7 @@ namespace WebService_mPOS
             }
             else
             {
-                ListStatement
+                szSQL
                  // General Item
                  = "SELECT * FROM ( "
                  + "SELECT B.MenuItemID,B.ProductID,B.MenuDeptID,B.MenuGroupID,B.ProductLevelID,B.MenuName_0,B.MenuName_1,B.MenuName_2,B.MenuName_3, "
@@ -118,45 +118,45 @@ namespace WebService_mPOS
             }
 
 
-            DataTable UseTable = dbFunc.List(ListStatement, conn);
+            DataTable dt = dbFunc.List(szSQL, conn);
 
             // The en-US culture keeps the date text the same whatever the server's regional
             // settings are.
             System.Globalization.CultureInfo DateCult = new System.Globalization.CultureInfo("en-US");
 
-            for (Int32 index = 0; index < UseTable.Rows.Count; index++)
+            for (Int32 index = 0; index < dt.Rows.Count; index++)
             {
                 DataRow row = resultData.NewRow();
 
-                row["MenuItemID"] = UseTable.Rows[index]["MenuItemID"];
-                row["ProductID"] = UseTable.Rows[index]["ProductID"];
-                row["MenuDeptID"] = UseTable.Rows[index]["MenuDeptID"];
-                row["MenuGroupID"] = UseTable.Rows[index]["MenuGroupID"];
+                row["MenuItemID"] = dt.Rows[index]["MenuItemID"];
+                row["ProductID"] = dt.Rows[index]["ProductID"];
+                row["MenuDeptID"] = dt.Rows[index]["MenuDeptID"];
+                row["MenuGroupID"] = dt.Rows[index]["MenuGroupID"];
                 // Null text columns become empty strings, so the client never receives DBNull for
                 // names, descriptions or the image link.
-                row["MenuName_0"] = UseTable.Rows[index]["MenuName_0"] == System.DBNull.Value ? "" : UseTable.Rows[index]["MenuName_0"];
-                row["MenuName_1"] = UseTable.Rows[index]["MenuName_1"] == System.DBNull.Value ? "" : UseTable.Rows[index]["MenuName_1"];
-                row["MenuName_2"] = UseTable.Rows[index]["MenuName_2"] == System.DBNull.Value ? "" : UseTable.Rows[index]["MenuName_2"];
-                row["MenuName_3"] = UseTable.Rows[index]["MenuName_3"] == System.DBNull.Value ? "" : UseTable.Rows[index]["MenuName_3"];
+                row["MenuName_0"] = dt.Rows[index]["MenuName_0"] == System.DBNull.Value ? "" : dt.Rows[index]["MenuName_0"];
+                row["MenuName_1"] = dt.Rows[index]["MenuName_1"] == System.DBNull.Value ? "" : dt.Rows[index]["MenuName_1"];
+                row["MenuName_2"] = dt.Rows[index]["MenuName_2"] == System.DBNull.Value ? "" : dt.Rows[index]["MenuName_2"];
+                row["MenuName_3"] = dt.Rows[index]["MenuName_3"] == System.DBNull.Value ? "" : dt.Rows[index]["MenuName_3"];
 
-                row["MenuDesc_0"] = UseTable.Rows[index]["MenuDesc_0"] == System.DBNull.Value ? "" : UseTable.Rows[index]["MenuDesc_0"];
-                row["MenuDesc_1"] = UseTable.Rows[index]["MenuDesc_1"] == System.DBNull.Value ? "" : UseTable.Rows[index]["MenuDesc_1"];
-                row["MenuDesc_2"] = UseTable.Rows[index]["MenuDesc_2"] == System.DBNull.Value ? "" : UseTable.Rows[index]["MenuDesc_2"];
-                row["MenuDesc_3"] = UseTable.Rows[index]["MenuDesc_3"] == System.DBNull.Value ? "" : UseTable.Rows[index]["MenuDesc_3"];
+                row["MenuDesc_0"] = dt.Rows[index]["MenuDesc_0"] == System.DBNull.Value ? "" : dt.Rows[index]["MenuDesc_0"];
+                row["MenuDesc_1"] = dt.Rows[index]["MenuDesc_1"] == System.DBNull.Value ? "" : dt.Rows[index]["MenuDesc_1"];
+                row["MenuDesc_2"] = dt.Rows[index]["MenuDesc_2"] == System.DBNull.Value ? "" : dt.Rows[index]["MenuDesc_2"];
+                row["MenuDesc_3"] = dt.Rows[index]["MenuDesc_3"] == System.DBNull.Value ? "" : dt.Rows[index]["MenuDesc_3"];
 
-                row["MenuLongDesc_0"] = UseTable.Rows[index]["MenuLongDesc_0"] == System.DBNull.Value ? "" : UseTable.Rows[index]["MenuLongDesc_0"];
-                row["MenuLongDesc_1"] = UseTable.Rows[index]["MenuLongDesc_1"] == System.DBNull.Value ? "" : UseTable.Rows[index]["MenuLongDesc_1"];
-                row["MenuLongDesc_2"] = UseTable.Rows[index]["MenuLongDesc_2"] == System.DBNull.Value ? "" : UseTable.Rows[index]["MenuLongDesc_2"];
-                row["MenuLongDesc_3"] = UseTable.Rows[index]["MenuLongDesc_3"] == System.DBNull.Value ? "" : UseTable.Rows[index]["MenuLongDesc_3"];
+                row["MenuLongDesc_0"] = dt.Rows[index]["MenuLongDesc_0"] == System.DBNull.Value ? "" : dt.Rows[index]["MenuLongDesc_0"];
+                row["MenuLongDesc_1"] = dt.Rows[index]["MenuLongDesc_1"] == System.DBNull.Value ? "" : dt.Rows[index]["MenuLongDesc_1"];
+                row["MenuLongDesc_2"] = dt.Rows[index]["MenuLongDesc_2"] == System.DBNull.Value ? "" : dt.Rows[index]["MenuLongDesc_2"];
+                row["MenuLongDesc_3"] = dt.Rows[index]["MenuLongDesc_3"] == System.DBNull.Value ? "" : dt.Rows[index]["MenuLongDesc_3"];
 
-                row["MenuShortName_0"] = UseTable.Rows[index]["MenuShortName_0"] == System.DBNull.Value ? "" : UseTable.Rows[index]["MenuShortName_0"];
-                row["MenuShortName_1"] = UseTable.Rows[index]["MenuShortName_1"] == System.DBNull.Value ? "" : UseTable.Rows[index]["MenuShortName_1"];
-                row["MenuShortName_2"] = UseTable.Rows[index]["MenuShortName_2"] == System.DBNull.Value ? "" : UseTable.Rows[index]["MenuShortName_2"];
-                row["MenuShortName_3"] = UseTable.Rows[index]["MenuShortName_3"] == System.DBNull.Value ? "" : UseTable.Rows[index]["MenuShortName_3"];
+                row["MenuShortName_0"] = dt.Rows[index]["MenuShortName_0"] == System.DBNull.Value ? "" : dt.Rows[index]["MenuShortName_0"];
+                row["MenuShortName_1"] = dt.Rows[index]["MenuShortName_1"] == System.DBNull.Value ? "" : dt.Rows[index]["MenuShortName_1"];
+                row["MenuShortName_2"] = dt.Rows[index]["MenuShortName_2"] == System.DBNull.Value ? "" : dt.Rows[index]["MenuShortName_2"];
+                row["MenuShortName_3"] = dt.Rows[index]["MenuShortName_3"] == System.DBNull.Value ? "" : dt.Rows[index]["MenuShortName_3"];
 
-                row["MenuImageLink"] = UseTable.Rows[index]["MenuImageLink"] == System.DBNull.Value ? "" : UseTable.Rows[index]["MenuImageLink"];
+                row["MenuImageLink"] = dt.Rows[index]["MenuImageLink"] == System.DBNull.Value ? "" : dt.Rows[index]["MenuImageLink"];
                 // The query column is named Activate; it is renamed MenuActivate for the client.
-                row["MenuActivate"] = UseTable.Rows[index]["Activate"];
+                row["MenuActivate"] = dt.Rows[index]["Activate"];
                 // The database MenuItemOrdering is replaced by the row's position after the SQL
                 // sort, giving 1, 2, 3 and so on. The sort is group, then department, then item
                 // ordering, then name, so the client gets one continuous order across the whole
@@ -188,24 +188,24 @@ namespace WebService_mPOS
             resultData.Columns.Add("MenuCommentGroupName_1", typeof(string));
             resultData.Columns.Add("UpdateDate", typeof(string));
 
-            string ListStatement
+            string szSQLFormat
             = "SELECT * FROM ProductDept A JOIN ProductGroup B ON A.ProductGroupID=B.ProductGroupID WHERE B.IsComment=1 AND B.Deleted=0 AND A.Deleted=0 AND A.ProductDeptActivate=1 AND B.ProductLevelID={0} ORDER BY A.ProductDeptOrdering";
 
-            string szMenuNameList = String.Format(ListStatement, iShopID);
-            LogInfo.WriteLogInfo(szMenuNameList);
-            DataTable UseTable = dbFunc.List(szMenuNameList, conn);
+            string szSQL = String.Format(szSQLFormat, iShopID);
+            LogInfo.WriteLogInfo(szSQL);
+            DataTable dt = dbFunc.List(szSQL, conn);
 
             System.Globalization.CultureInfo DateCult = new System.Globalization.CultureInfo("en-US");
 
-            for (Int32 index = 0; index < UseTable.Rows.Count; index++)
+            for (Int32 index = 0; index < dt.Rows.Count; index++)
             {
                 DataRow row = resultData.NewRow();
 
-                row["MenuCommentGroupID"] = UseTable.Rows[index]["ProductDeptID"];
-                row["MenuCommentGroupName_0"] = UseTable.Rows[index]["ProductDeptName"] == System.DBNull.Value ? "" : UseTable.Rows[index]["ProductDeptName"];
+                row["MenuCommentGroupID"] = dt.Rows[index]["ProductDeptID"];
+                row["MenuCommentGroupName_0"] = dt.Rows[index]["ProductDeptName"] == System.DBNull.Value ? "" : dt.Rows[index]["ProductDeptName"];
                 // Both name columns carry ProductDeptName because the query has no second name for
                 // a department.
-                row["MenuCommentGroupName_1"] = UseTable.Rows[index]["ProductDeptName"] == System.DBNull.Value ? "" : UseTable.Rows[index]["ProductDeptName"];
+                row["MenuCommentGroupName_1"] = dt.Rows[index]["ProductDeptName"] == System.DBNull.Value ? "" : dt.Rows[index]["ProductDeptName"];
                 row["UpdateDate"] = DateTime.Now.ToString(POSFuncLib.szFmtDateTime, DateCult);
 
                 resultData.Rows.Add(row);
@@ -234,38 +234,38 @@ namespace WebService_mPOS
             resultData.Columns.Add("MenuCommentOrdering", typeof(int));
             resultData.Columns.Add("UpdateDate", typeof(string));
 
-            bool LinkChk = ChkProductGroupLinkShop(conn, dbFunc, iShopID);
-            string listGroupID = LinkChk ? GetProductGroupOfShopID(conn, dbFunc, iShopID) : "";
+            bool bLinkShopID = ChkProductGroupLinkShop(conn, dbFunc, iShopID);
+            string szProductGroup = bLinkShopID ? GetProductGroupOfShopID(conn, dbFunc, iShopID) : "";
 
-            string ListStatement = "";
-            string Stmt2 = "";
-            if (LinkChk)
+            string szSQL = "";
+            string szSQLFormat = "";
+            if (bLinkShopID)
             {
-                ListStatement
-                = "SELECT ProductID, A.ProductDeptID, ProductName, ProductName1, ProductPocketName FROM Products A JOIN ProductDept B on A.ProductDeptID=B.ProductDeptID JOIN ProductGroup C ON C.ProductGroupID=B.ProductGroupID WHERE C.IsComment=1 AND A.Deleted=0 AND A.ProductActivate=1 AND C.ProductGroupID IN " + listGroupID + " ORDER BY ProductOrdering";
+                szSQL
+                = "SELECT ProductID, A.ProductDeptID, ProductName, ProductName1, ProductPocketName FROM Products A JOIN ProductDept B on A.ProductDeptID=B.ProductDeptID JOIN ProductGroup C ON C.ProductGroupID=B.ProductGroupID WHERE C.IsComment=1 AND A.Deleted=0 AND A.ProductActivate=1 AND C.ProductGroupID IN " + szProductGroup + " ORDER BY ProductOrdering";
             }
             else
             {
-                Stmt2 = "SELECT ProductID, A.ProductDeptID, ProductName, ProductName1, ProductPocketName FROM Products A JOIN ProductDept B on A.ProductDeptID=B.ProductDeptID JOIN ProductGroup C ON C.ProductGroupID=B.ProductGroupID WHERE C.IsComment=1 AND A.Deleted=0 AND A.ProductActivate=1 AND C.ProductLevelID={0} ORDER BY A.ProductOrdering";
-                ListStatement = String.Format(Stmt2, iShopID);
+                szSQLFormat = "SELECT ProductID, A.ProductDeptID, ProductName, ProductName1, ProductPocketName FROM Products A JOIN ProductDept B on A.ProductDeptID=B.ProductDeptID JOIN ProductGroup C ON C.ProductGroupID=B.ProductGroupID WHERE C.IsComment=1 AND A.Deleted=0 AND A.ProductActivate=1 AND C.ProductLevelID={0} ORDER BY A.ProductOrdering";
+                szSQL = String.Format(szSQLFormat, iShopID);
             }
 
-            DataTable UseTable = dbFunc.List(ListStatement, conn);
+            DataTable dt = dbFunc.List(szSQL, conn);
 
 
             System.Globalization.CultureInfo DateCult = new System.Globalization.CultureInfo("en-US");
 
-            for (Int32 index = 0; index < UseTable.Rows.Count; index++)
+            for (Int32 index = 0; index < dt.Rows.Count; index++)
             {
                 DataRow row = resultData.NewRow();
 
-                row["MenuCommentID"] = UseTable.Rows[index]["ProductID"];
-                row["MenuCommentGroupID"] = UseTable.Rows[index]["ProductDeptID"];
-                row["MenuCommentName_0"] = UseTable.Rows[index]["ProductName"] == System.DBNull.Value ? "" : UseTable.Rows[index]["ProductName"];
-                row["MenuCommentName_1"] = UseTable.Rows[index]["ProductName1"] == System.DBNull.Value ? "" : UseTable.Rows[index]["ProductName1"];
+                row["MenuCommentID"] = dt.Rows[index]["ProductID"];
+                row["MenuCommentGroupID"] = dt.Rows[index]["ProductDeptID"];
+                row["MenuCommentName_0"] = dt.Rows[index]["ProductName"] == System.DBNull.Value ? "" : dt.Rows[index]["ProductName"];
+                row["MenuCommentName_1"] = dt.Rows[index]["ProductName1"] == System.DBNull.Value ? "" : dt.Rows[index]["ProductName1"];
                 // The third name slot is filled from the pocket name, and the fourth slot is
                 // always empty.
-                row["MenuCommentName_2"] = UseTable.Rows[index]["ProductPocketName"] == System.DBNull.Value ? "" : UseTable.Rows[index]["ProductPocketName"];
+                row["MenuCommentName_2"] = dt.Rows[index]["ProductPocketName"] == System.DBNull.Value ? "" : dt.Rows[index]["ProductPocketName"];
                 row["MenuCommentName_3"] = "";
                 row["MenuCommentOrdering"] = index + 1;
                 row["UpdateDate"] = DateTime.Now.ToString(POSFuncLib.szFmtDateTime, DateCult);
@@ -292,7 +292,7 @@ namespace WebService_mPOS
             resultData.Columns.Add("MenuCommentGroupName_1", typeof(string));
             resultData.Columns.Add("UpdateDate", typeof(string));
 
-            string ListStatement
+            string szSQL
                         = "select b.* "
                         + "from products a "
                         + " left join productdept b "
@@ -307,18 +307,18 @@ namespace WebService_mPOS
                         + " group by b.ProductDeptID "
                         + " order by b.ProductDeptOrdering ";
 
-            LogInfo.WriteLogInfo(ListStatement);
-            DataTable UseTable = dbFunc.List(ListStatement, conn);
+            LogInfo.WriteLogInfo(szSQL);
+            DataTable dt = dbFunc.List(szSQL, conn);
 
             System.Globalization.CultureInfo DateCult = new System.Globalization.CultureInfo("en-US");
 
-            for (Int32 index = 0; index < UseTable.Rows.Count; index++)
+            for (Int32 index = 0; index < dt.Rows.Count; index++)
             {
                 DataRow row = resultData.NewRow();
 
-                row["MenuCommentGroupID"] = UseTable.Rows[index]["ProductDeptID"];
-                row["MenuCommentGroupName_0"] = UseTable.Rows[index]["ProductDeptName"] == System.DBNull.Value ? "" : UseTable.Rows[index]["ProductDeptName"];
-                row["MenuCommentGroupName_1"] = UseTable.Rows[index]["ProductDeptName"] == System.DBNull.Value ? "" : UseTable.Rows[index]["ProductDeptName"];
+                row["MenuCommentGroupID"] = dt.Rows[index]["ProductDeptID"];
+                row["MenuCommentGroupName_0"] = dt.Rows[index]["ProductDeptName"] == System.DBNull.Value ? "" : dt.Rows[index]["ProductDeptName"];
+                row["MenuCommentGroupName_1"] = dt.Rows[index]["ProductDeptName"] == System.DBNull.Value ? "" : dt.Rows[index]["ProductDeptName"];
                 row["UpdateDate"] = DateTime.Now.ToString(POSFuncLib.szFmtDateTime, DateCult);
 
                 resultData.Rows.Add(row);
@@ -347,14 +347,14 @@ namespace WebService_mPOS
             resultData.Columns.Add("MenuCommentOrdering", typeof(int));
             resultData.Columns.Add("UpdateDate", typeof(string));
 
-            bool LinkChk = ChkProductGroupLinkShop(conn, dbFunc, iShopID);
-            string listGroupID = LinkChk ? GetProductGroupOfShopID(conn, dbFunc, iShopID) : "";
+            bool bLinkShopID = ChkProductGroupLinkShop(conn, dbFunc, iShopID);
+            string szProductGroup = bLinkShopID ? GetProductGroupOfShopID(conn, dbFunc, iShopID) : "";
 
-            string ListStatement = "";
-            string Stmt2 = "";
-            if (LinkChk)
+            string szSQL = "";
+            string szSQLFormat = "";
+            if (bLinkShopID)
             {
-                ListStatement
+                szSQL
                 = "SELECT a.ProductID, a.ProductDeptID, a.ProductName, a.ProductName1, a.ProductPocketName "
                 + " FROM products a "
                 + " left join productdept b "
@@ -364,11 +364,11 @@ namespace WebService_mPOS
                 + " where a.Deleted=0 "
                 + " and a.ProductSet in(14, 15) "
                 + " and b.Deleted=0 "
-                + " AND c.ProductGroupID IN " + listGroupID + " ORDER BY a.ProductOrdering";
+                + " AND c.ProductGroupID IN " + szProductGroup + " ORDER BY a.ProductOrdering";
             }
             else
             {
-                Stmt2 = "SELECT a.ProductID, a.ProductDeptID, a.ProductName, a.ProductName1, a.ProductPocketName "
+                szSQLFormat = "SELECT a.ProductID, a.ProductDeptID, a.ProductName, a.ProductName1, a.ProductPocketName "
                     + " FROM products a "
                     + " left join ProductDept b "
                     + " on a.ProductDeptID=b.ProductDeptID "
@@ -379,23 +379,23 @@ namespace WebService_mPOS
                     + " and b.Deleted=0 "
                     + " and c.Deleted=0 "
                     + " and c.ProductLevelID=" + iShopID + " ORDER BY a.ProductOrdering";
-                ListStatement = String.Format(Stmt2, iShopID);
+                szSQL = String.Format(szSQLFormat, iShopID);
             }
 
-            DataTable UseTable = dbFunc.List(ListStatement, conn);
+            DataTable dt = dbFunc.List(szSQL, conn);
 
 
             System.Globalization.CultureInfo DateCult = new System.Globalization.CultureInfo("en-US");
 
-            for (Int32 index = 0; index < UseTable.Rows.Count; index++)
+            for (Int32 index = 0; index < dt.Rows.Count; index++)
             {
                 DataRow row = resultData.NewRow();
 
-                row["MenuCommentID"] = UseTable.Rows[index]["ProductID"];
-                row["MenuCommentGroupID"] = UseTable.Rows[index]["ProductDeptID"];
-                row["MenuCommentName_0"] = UseTable.Rows[index]["ProductName"] == System.DBNull.Value ? "" : UseTable.Rows[index]["ProductName"];
-                row["MenuCommentName_1"] = UseTable.Rows[index]["ProductName1"] == System.DBNull.Value ? "" : UseTable.Rows[index]["ProductName1"];
-                row["MenuCommentName_2"] = UseTable.Rows[index]["ProductPocketName"] == System.DBNull.Value ? "" : UseTable.Rows[index]["ProductPocketName"];
+                row["MenuCommentID"] = dt.Rows[index]["ProductID"];
+                row["MenuCommentGroupID"] = dt.Rows[index]["ProductDeptID"];
+                row["MenuCommentName_0"] = dt.Rows[index]["ProductName"] == System.DBNull.Value ? "" : dt.Rows[index]["ProductName"];
+                row["MenuCommentName_1"] = dt.Rows[index]["ProductName1"] == System.DBNull.Value ? "" : dt.Rows[index]["ProductName1"];
+                row["MenuCommentName_2"] = dt.Rows[index]["ProductPocketName"] == System.DBNull.Value ? "" : dt.Rows[index]["ProductPocketName"];
                 row["MenuCommentName_3"] = "";
                 row["MenuCommentOrdering"] = index + 1;
                 row["UpdateDate"] = DateTime.Now.ToString(POSFuncLib.szFmtDateTime, DateCult);
@@ -426,35 +426,35 @@ namespace WebService_mPOS
             resultData.Columns.Add("MenuCommentOrdering", typeof(int));
             resultData.Columns.Add("UpdateDate", typeof(string));
 
-            bool LinkChk = ChkProductGroupLinkShop(conn, dbFunc, iShopID);
-            string listGroupID = LinkChk ? GetProductGroupOfShopID(conn, dbFunc, iShopID) : "";
+            bool bLinkShopID = ChkProductGroupLinkShop(conn, dbFunc, iShopID);
+            string szProductGroup = bLinkShopID ? GetProductGroupOfShopID(conn, dbFunc, iShopID) : "";
 
-            string ListStatement = "";
-            if (LinkChk)
+            string szSQL = "";
+            if (bLinkShopID)
             {
-                ListStatement
+                szSQL
                 = "SELECT DISTINCT A.* FROM MenuComment A JOIN ProductlevelLinkProductGroup B ON A.ProductLevelID=B.ProductLevelID WHERE A.ProductLevelID=" + iShopID + " ORDER BY MenuCommentOrdering";
             }
             else
             {
-                ListStatement
+                szSQL
                 = "SELECT * FROM MenuComment WHERE ProductLevelID=" + iShopID + " ORDER BY MenuCommentOrdering";
             }
 
-            DataTable UseTable = dbFunc.List(ListStatement, conn);
+            DataTable dt = dbFunc.List(szSQL, conn);
 
 
             System.Globalization.CultureInfo DateCult = new System.Globalization.CultureInfo("en-US");
 
-            for (Int32 index = 0; index < UseTable.Rows.Count; index++)
+            for (Int32 index = 0; index < dt.Rows.Count; index++)
             {
                 DataRow row = resultData.NewRow();
 
-                row["MenuCommentID"] = UseTable.Rows[index]["MenuCommentID"];
-                row["MenuCommentName_0"] = UseTable.Rows[index]["MenuCommentName_0"] == System.DBNull.Value ? "" : UseTable.Rows[index]["MenuCommentName_0"];
-                row["MenuCommentName_1"] = UseTable.Rows[index]["MenuCommentName_1"] == System.DBNull.Value ? "" : UseTable.Rows[index]["MenuCommentName_1"];
-                row["MenuCommentName_2"] = UseTable.Rows[index]["MenuCommentName_2"] == System.DBNull.Value ? "" : UseTable.Rows[index]["MenuCommentName_2"];
-                row["MenuCommentName_3"] = UseTable.Rows[index]["MenuCommentName_3"] == System.DBNull.Value ? "" : UseTable.Rows[index]["MenuCommentName_3"];
+                row["MenuCommentID"] = dt.Rows[index]["MenuCommentID"];
+                row["MenuCommentName_0"] = dt.Rows[index]["MenuCommentName_0"] == System.DBNull.Value ? "" : dt.Rows[index]["MenuCommentName_0"];
+                row["MenuCommentName_1"] = dt.Rows[index]["MenuCommentName_1"] == System.DBNull.Value ? "" : dt.Rows[index]["MenuCommentName_1"];
+                row["MenuCommentName_2"] = dt.Rows[index]["MenuCommentName_2"] == System.DBNull.Value ? "" : dt.Rows[index]["MenuCommentName_2"];
+                row["MenuCommentName_3"] = dt.Rows[index]["MenuCommentName_3"] == System.DBNull.Value ? "" : dt.Rows[index]["MenuCommentName_3"];
                 row["MenuCommentOrdering"] = index + 1;
                 row["UpdateDate"] = DateTime.Now.ToString(POSFuncLib.szFmtDateTime, DateCult);
 
@@ -474,11 +474,11 @@ namespace WebService_mPOS
         /// </summary>
         public static DataTable GetMenuFixComment(MySqlConnection conn, CDBUtil dbFunc, int iShopID)
         {
-            string StatementList;
+            string szSQL;
             DataTable queryTable;
 
-            StatementList = "Select * From ProgramPropertyValue Where ProgramTypeID = " + 1 + " AND PropertyID = " + 52;
-            queryTable = dbFunc.List(StatementList, conn);
+            szSQL = "Select * From ProgramPropertyValue Where ProgramTypeID = 1 AND PropertyID = 52";
+            queryTable = dbFunc.List(szSQL, conn);
 
             bool IsEnable;
 
@@ -515,11 +515,11 @@ namespace WebService_mPOS
 
                 if (Flag)
                 {
-                    StatementList = "SELECT ProductID, ProductCode FROM Products";
-                    queryTable = dbFunc.List(StatementList, conn);
+                    szSQL = "SELECT ProductID, ProductCode FROM Products";
+                    queryTable = dbFunc.List(szSQL, conn);
 
-                    StatementList = "SELECT * FROM ProductFixCommentData";
-                    DataTable FixCommentTable = dbFunc.List(StatementList, conn);
+                    szSQL = "SELECT * FROM ProductFixCommentData";
+                    DataTable FixCommentTable = dbFunc.List(szSQL, conn);
 
                     for (int i = 0; i < FixCommentTable.Rows.Count; i++)
                     {
@@ -539,7 +539,7 @@ namespace WebService_mPOS
                     // Pairs each item with its fixed comment by matching product codes. Both
                     // products, and their departments and groups, must be undeleted and belong to
                     // this shop, or the pair is dropped.
-                    StatementList = "SELECT "
+                    szSQL = "SELECT "
                         + "p1.ProductID, "
                         + "p2.ProductID as CommentID "
                         + "FROM ProductFixCommentData ps, "
@@ -559,8 +559,8 @@ namespace WebService_mPOS
                         + "AND "
                         + "pg1.ProductLevelID = " + iShopID.ToString() + " AND pg2.ProductLevelID = " + iShopID.ToString() + " "
                         + "AND pd1.Deleted = 0 AND pg1.Deleted = 0 AND pd2.Deleted = 0 AND pg2.Deleted = 0 ";
-                    DataTable FixCommentTable = dbFunc.List(StatementList, conn);
-                    LogInfo.WriteLogInfo("+ FixCommentStatement : " + StatementList);
+                    DataTable FixCommentTable = dbFunc.List(szSQL, conn);
+                    LogInfo.WriteLogInfo("+ FixCommentStatement : " + szSQL);
                     for (int i = 0; i < FixCommentTable.Rows.Count; i++)
                     {
                         DataRow Row = resultData.NewRow();

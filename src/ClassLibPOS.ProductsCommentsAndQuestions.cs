@@ -90,7 +90,7 @@ namespace WebService_mPOS
         public static DataTable GetCommentProduct(MySqlConnection conn, CDBUtil dbFunc, int iShopID)
         {
             //Check ComentRule
-            string qry = "Select * From ProgramPropertyValue Where ProgramTypeID = " + 1 + " AND PropertyID = " + 52;
+            string qry = "Select * From ProgramPropertyValue Where ProgramTypeID = 1 AND PropertyID = 52";
             bool bComment;
             DataTable dtQry = dbFunc.List(qry, conn);
             if (dtQry.Rows.Count == 0)
