@@ -39,8 +39,7 @@ namespace WebService_mPOS
                 szDbPort = ConfigurationManager.AppSettings["DBPort"];
                 if (szDbPort == null) szDbPort = "3307";
 
-                MySqlConnection conn = dbFunc.EstablishConnection();
-                return conn;
+                return dbFunc.EstablishConnection();
             }
             catch (Exception e)
             {
@@ -61,9 +60,8 @@ namespace WebService_mPOS
                 szDbName = "promiseregister";
                 szDbServer = ConfigurationManager.AppSettings["RegisterDBServer"];
                 string szParam = "database={0}; server={1}; user id={2}; password={3}; pooling=true; Port={4}; Max Pool Size=200;Connect Timeout=200";
-                MySqlConnection connNew = new MySqlConnection(string.Format(szParam, szDbName, szDbServer,
+                return new MySqlConnection(string.Format(szParam, szDbName, szDbServer,
                     ConfigurationManager.AppSettings["RegisterDBUser"], ConfigurationManager.AppSettings["RegisterDBPassword"], 3307));
-                return connNew;
             }
             catch (Exception e)
             {
@@ -128,7 +126,7 @@ namespace WebService_mPOS
                 // calendar date.
                 if (dtCloseTime.Rows.Count == 0) return DateTime.Today;
                 if (dtCloseTime.Rows[0][0] == DBNull.Value) return DateTime.Today;
-                DateTime CLOSE_SPEC_TIME = Convert.ToDateTime(dtCloseTime.Rows[0][0]);
+                DateTime dtClose = Convert.ToDateTime(dtCloseTime.Rows[0][0]);
 
                 szSQL = "SELECT OpenHour FROM ProductLevel WHERE ProductLevelID=" + iShopID;
                 DataTable dtOpenTime = dbFunc.List(szSQL, conn);
@@ -137,17 +135,17 @@ namespace WebService_mPOS
                 // midnight. Until the close time, sales still belong to yesterday. Example: open
                 // 10:00, close 02:00, now 01:30 gives yesterday; now 02:00:00 gives today. When
                 // open is earlier than close, the result is always today.
-                if (Convert.ToDateTime(dtOpenTime.Rows[0][0]).Hour >= CLOSE_SPEC_TIME.Hour)
+                if (Convert.ToDateTime(dtOpenTime.Rows[0][0]).Hour >= dtClose.Hour)
                 {
                     // The close time is compared hour, then minute, then second, so only a moment
                     // strictly before it rolls back a day.
-                    if (DateTime.Now.Hour < CLOSE_SPEC_TIME.Hour) return DateTime.Today.AddDays(-1);
-                    if (DateTime.Now.Hour == CLOSE_SPEC_TIME.Hour)
+                    if (DateTime.Now.Hour < dtClose.Hour) return DateTime.Today.AddDays(-1);
+                    if (DateTime.Now.Hour == dtClose.Hour)
                     {
-                        if (DateTime.Now.Minute < CLOSE_SPEC_TIME.Minute) return DateTime.Today.AddDays(-1);
-                        if (DateTime.Now.Minute == CLOSE_SPEC_TIME.Minute)
+                        if (DateTime.Now.Minute < dtClose.Minute) return DateTime.Today.AddDays(-1);
+                        if (DateTime.Now.Minute == dtClose.Minute)
                         {
-                            if (DateTime.Now.Second < CLOSE_SPEC_TIME.Second) return DateTime.Today.AddDays(-1);
+                            if (DateTime.Now.Second < dtClose.Second) return DateTime.Today.AddDays(-1);
                         }
                     }
                 }
@@ -158,11 +156,11 @@ namespace WebService_mPOS
         //// Function for get current sale date
         public static DateTime GetCurrentSaleDate(MySqlConnection conn, CDBUtil dbFunc, int iShopID)
         {
-            DateTime TODAY = GetSaleDate(conn, dbFunc, iShopID);
+            DateTime dtSaleDate = GetSaleDate(conn, dbFunc, iShopID);
 
-            if (TODAY == DateTime.MinValue)
+            if (dtSaleDate == DateTime.MinValue)
             {
-                return TODAY;
+                return dtSaleDate;
             }
             else
             {
@@ -170,7 +168,7 @@ namespace WebService_mPOS
                 DataTable dtSdSet;
                 // Looks up the session record for the computed date. Only the first row is checked
                 // when several match.
-                string szSQL = "Select * From SessionEndDayDetail Where ProductLevelID = " + iShopID + " AND SessionDate = " + POSFuncLib.FormatDate(TODAY);
+                string szSQL = "Select * From SessionEndDayDetail Where ProductLevelID = " + iShopID + " AND SessionDate = " + POSFuncLib.FormatDate(dtSaleDate);
                 dtSdSet = dbFunc.List(szSQL, conn);
 
                 // A date with no session row has not been opened yet, so it counts as unavailable.
@@ -187,7 +185,7 @@ namespace WebService_mPOS
                     }
                     else
                     {
-                        return TODAY;
+                        return dtSaleDate;
                     }
                 }
             }
@@ -266,7 +264,7 @@ namespace WebService_mPOS
             dtResult = dbFunc.List(szSQL, conn);
             int iCount = int.Parse(dtResult.Rows[0][0].ToString());
 
-            return (iCount > 0) ? true : false;
+            return iCount > 0;
         }
 
         /// <summary>
@@ -296,7 +294,7 @@ namespace WebService_mPOS
         /// </summary>
         public static DataTable GetProductGroupData(MySqlConnection conn, CDBUtil dbFunc, int iShopID)
         {
-            System.Globalization.CultureInfo oCultrueInfo = new System.Globalization.CultureInfo("en-US");
+            System.Globalization.CultureInfo oCultureInfo = new System.Globalization.CultureInfo("en-US");
             DataTable dtProductGroup = new DataTable("ProductGroup");
             dtProductGroup.Columns.Add("ProductGroupID", typeof(int));
             dtProductGroup.Columns.Add("ProductGroupCode", typeof(string));
@@ -335,7 +333,7 @@ namespace WebService_mPOS
                 drData["ProductGroupOrdering"] = i + 1;
                 // UpdateDate is the time of this call, not of the row's last change. The en-US
                 // culture keeps the text format the same on any server locale.
-                drData["UpdateDate"] = DateTime.Now.ToString(POSFuncLib.szFmtDateTime, oCultrueInfo);
+                drData["UpdateDate"] = DateTime.Now.ToString(POSFuncLib.szFmtDateTime, oCultureInfo);
                 dtProductGroup.Rows.Add(drData);
             }
 
@@ -350,7 +348,7 @@ namespace WebService_mPOS
         /// </summary>
         public static DataTable GetProductDeptData(MySqlConnection conn, CDBUtil dbFunc, int iShopID)
         {
-            System.Globalization.CultureInfo oCultrueInfo = new System.Globalization.CultureInfo("en-US");
+            System.Globalization.CultureInfo oCultureInfo = new System.Globalization.CultureInfo("en-US");
             DataTable dtProductDept = new DataTable("ProductDept");
             dtProductDept.Columns.Add("ProductDeptID", typeof(int));
             dtProductDept.Columns.Add("ProductGroupID", typeof(int));
@@ -396,7 +394,7 @@ namespace WebService_mPOS
                 // Renumbered 1..n across all departments of the shop, not within each group. The
                 // group order comes first in the sort.
                 drData["ProductDeptOrdering"] = i + 1;
-                drData["UpdateDate"] = DateTime.Now.ToString(POSFuncLib.szFmtDateTime, oCultrueInfo);
+                drData["UpdateDate"] = DateTime.Now.ToString(POSFuncLib.szFmtDateTime, oCultureInfo);
                 dtProductDept.Rows.Add(drData);
             }
 
@@ -426,7 +424,7 @@ namespace WebService_mPOS
         public static DataTable GetProductItemData(MySqlConnection conn, CDBUtil dbFunc, int iShopID)
         {
             LogInfo.WriteLogInfo("+ Start Call GetProductItemData");
-            System.Globalization.CultureInfo oCultrueInfo = new System.Globalization.CultureInfo("en-US");
+            System.Globalization.CultureInfo oCultureInfo = new System.Globalization.CultureInfo("en-US");
             DataTable dtProduct = new DataTable("Products");
             dtProduct.Columns.Add("ProductID", typeof(int));
             dtProduct.Columns.Add("ProductDeptID", typeof(int));
@@ -595,7 +593,7 @@ namespace WebService_mPOS
                 drData["ProductPricePerUnit4"] = 0;
                 drData["SaleMode5"] = dtResult.Rows[i]["SaleMode5"];
                 drData["ProductPricePerUnit5"] = 0;
-                drData["UpdateDate"] = DateTime.Now.ToString(POSFuncLib.szFmtDateTime, oCultrueInfo);
+                drData["UpdateDate"] = DateTime.Now.ToString(POSFuncLib.szFmtDateTime, oCultureInfo);
 
                 dtProduct.Rows.Add(drData);
             }
