@@ -449,8 +449,7 @@ namespace WebService_mPOS
             LogInfo.WriteLogInfo(string.Format("+ Call Method - WSiQueue_JSON_GetCurretQueueInfo : iShopID={0}, iQueueGroupID={1}, iOrderBy={2}, szDeviceCode={3}",
                 iShopID, iQueueGroupID, iOrderBy, szDeviceCode));
 
-            List<QueueData_QueueInfo> objListQueueInfo = new List<QueueData_QueueInfo>();
-            objListQueueInfo = ClassLibTableQueue.GetCurrentQueueInfo(iShopID, iQueueGroupID, iOrderBy);
+            List<QueueData_QueueInfo> objListQueueInfo = ClassLibTableQueue.GetCurrentQueueInfo(iShopID, iQueueGroupID, iOrderBy);
             string szReturnJSON = JsonConvert.SerializeObject(objListQueueInfo);
             return szReturnJSON;
         }
@@ -461,8 +460,7 @@ namespace WebService_mPOS
             LogInfo.WriteLogInfo(string.Format("+ Call Method - WSiQueue_JSON_GetCurrentAllQueueDisplay : iShopID={0}, szDeviceCode={1}",
                 iShopID, szDeviceCode));
 
-            QueueData_QueueDisplay objQueueGroup = new QueueData_QueueDisplay();
-            objQueueGroup = ClassLibTableQueue.GetCurrentAllQueueDisplay(iShopID);
+            QueueData_QueueDisplay objQueueGroup = ClassLibTableQueue.GetCurrentAllQueueDisplay(iShopID);
             string szReturnJSON = JsonConvert.SerializeObject(objQueueGroup, Newtonsoft.Json.Formatting.None);
             return szReturnJSON;
         }
@@ -473,8 +471,7 @@ namespace WebService_mPOS
             LogInfo.WriteLogInfo(string.Format("+ Call Method - WSiQueue_JSON_GetCurrentAllQueueDisplayV2 : iShopID={0}, iComputerID={1}, szDeviceCode={2}",
                 iShopID, iComputerID, szDeviceCode));
 
-            QueueData_QueueDisplay objQueueGroup = new QueueData_QueueDisplay();
-            objQueueGroup = ClassLibTableQueue.GetCurrentAllQueueDisplayV2(iShopID, iComputerID);
+            QueueData_QueueDisplay objQueueGroup = ClassLibTableQueue.GetCurrentAllQueueDisplayV2(iShopID, iComputerID);
             string szReturnJSON = JsonConvert.SerializeObject(objQueueGroup, Newtonsoft.Json.Formatting.None);
             return szReturnJSON;
         }

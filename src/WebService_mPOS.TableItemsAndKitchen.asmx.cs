@@ -157,9 +157,7 @@ namespace WebService_mPOS
 
             try
             {
-                List<Data_OrderAndAmount> MoveMenuObject = new List<Data_OrderAndAmount>();
-                    
-                MoveMenuObject = JsonConvert.DeserializeObject<List<Data_OrderAndAmount>>(szJSonListMoveMenuObj);
+                List<Data_OrderAndAmount> MoveMenuObject = JsonConvert.DeserializeObject<List<Data_OrderAndAmount>>(szJSonListMoveMenuObj);
 
                 if (ClassLibTableTrans.MoveSomeMenuToOtherTable(iShopID, iComputerID, iStaffID, iFromTableID, iToTableID, MoveMenuObject, listReasonIDArray, szReasonText, ref szErrorMessage))
                 {

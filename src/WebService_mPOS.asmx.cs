@@ -486,7 +486,7 @@ namespace WebService_mPOS
                 string szErrData = "";
                 List<Data_TableDetail> lstTable = new List<Data_TableDetail>();
                 TableStatus[] iTableStatus_RequestList = new TableStatus[]{
-                    (TableStatus)0, (TableStatus)4, (TableStatus)1, (TableStatus)5, (TableStatus)3, (TableStatus)2 };
+                    TableStatus.Available, TableStatus.WaitOrderForIns, TableStatus.NotAvailable, TableStatus.ChkBillInPOS2, (TableStatus)3, TableStatus.ChkBill };
                 int iResult = POSWebManageTransaction.GetTableList(objMySQL, conn, System.DateTime.Now, iShopID, iComputerID, iStaffID, ref lstTable, -1, iTableStatus_RequestList, ref szErrData);
                 if (iResult == 0)
                 {
@@ -537,8 +537,7 @@ namespace WebService_mPOS
                 szSQL = "SELECT ZoneID, ZoneName FROM TableZone WHERE Deleted=0 AND ShopID={0}";
                 szSQL1 = string.Format(szSQL, iShopID);
 
-                DataTable dt2 = new DataTable();
-                dt2 = objMySQL.List(szSQL1, conn);
+                DataTable dt2 = objMySQL.List(szSQL1, conn);
                 dt2.TableName = "TableZone";
                 ds1.Tables.Add(dt2);
 
@@ -547,8 +546,7 @@ namespace WebService_mPOS
 
                 LogInfo.WriteLogInfo(szSQL1);
 
-                DataTable dt3 = new DataTable();
-                dt3 = objMySQL.List(szSQL1, conn);
+                DataTable dt3 = objMySQL.List(szSQL1, conn);
                 dt3.TableName = "TableName";
                 ds1.Tables.Add(dt3);
             }
@@ -557,8 +555,7 @@ namespace WebService_mPOS
                 szSQL = "SELECT ZoneID, ZoneName FROM TableZone WHERE Deleted=0 AND ShopID={0}";
                 szSQL1 = string.Format(szSQL, iShopID);
 
-                DataTable dt2 = new DataTable();
-                dt2 = objMySQL.List(szSQL1, conn);
+                DataTable dt2 = objMySQL.List(szSQL1, conn);
                 dt2.TableName = "TableZone";
                 ds1.Tables.Add(dt2);
 
@@ -567,8 +564,7 @@ namespace WebService_mPOS
 
                 LogInfo.WriteLogInfo(szSQL1);
 
-                DataTable dt3 = new DataTable();
-                dt3 = objMySQL.List(szSQL1, conn);
+                DataTable dt3 = objMySQL.List(szSQL1, conn);
                 dt3.TableName = "TableName";
                 ds1.Tables.Add(dt3);
             }
@@ -603,8 +599,7 @@ namespace WebService_mPOS
                 szSQL = "SELECT ZoneID, ZoneName FROM TableZone WHERE Deleted=0 AND ShopID={0}";
                 szSQL1 = string.Format(szSQL, iShopID);
 
-                DataTable dt2 = new DataTable();
-                dt2 = objMySQL.List(szSQL1, conn);
+                DataTable dt2 = objMySQL.List(szSQL1, conn);
                 dt2.TableName = "TableZone";
                 ds1.Tables.Add(dt2);
 
@@ -613,8 +608,7 @@ namespace WebService_mPOS
 
                 LogInfo.WriteLogInfo(szSQL1);
 
-                DataTable dt3 = new DataTable();
-                dt3 = objMySQL.List(szSQL1, conn);
+                DataTable dt3 = objMySQL.List(szSQL1, conn);
                 dt3.TableName = "TableName";
                 ds1.Tables.Add(dt3);
             }
@@ -623,8 +617,7 @@ namespace WebService_mPOS
                 szSQL = "SELECT ZoneID, ZoneName FROM TableZone WHERE Deleted=0 AND ShopID={0}";
                 szSQL1 = string.Format(szSQL, iShopID);
 
-                DataTable dt2 = new DataTable();
-                dt2 = objMySQL.List(szSQL1, conn);
+                DataTable dt2 = objMySQL.List(szSQL1, conn);
                 dt2.TableName = "TableZone";
                 ds1.Tables.Add(dt2);
 
@@ -633,8 +626,7 @@ namespace WebService_mPOS
 
                 LogInfo.WriteLogInfo(szSQL1);
 
-                DataTable dt3 = new DataTable();
-                dt3 = objMySQL.List(szSQL1, conn);
+                DataTable dt3 = objMySQL.List(szSQL1, conn);
                 dt3.TableName = "TableName";
                 ds1.Tables.Add(dt3);
             }
