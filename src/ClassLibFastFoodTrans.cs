@@ -77,8 +77,8 @@ namespace WebService_mPOS
 
 
 
-                System.DateTime iSaleDate = ClassLibPOS.GetCurrentSaleDate(conn, dbFunc, iShopID);
-                if (iSaleDate == System.DateTime.MinValue)
+                System.DateTime dtSaleDate = ClassLibPOS.GetCurrentSaleDate(conn, dbFunc, iShopID);
+                if (dtSaleDate == System.DateTime.MinValue)
                 {
                     //IF ERROR
                     LogInfo.WriteLogInfo("- Error!...Not found current sale date. (Shop is end day already / Shop is not opening now.)");
@@ -89,7 +89,7 @@ namespace WebService_mPOS
                 //==============================================================
 
                 bool bCheckNotOrderTogetherBFPrintBillFFSale = false;
-                if (pRoMiSeProgramProperty.ProgramPropertyFunction.GetProgramPropertyValueInDB(dbFunc, conn, 1, 1, 148, 0) == 1)
+                if (pRoMiSeProgramProperty.ProgramPropertyFunction.GetProgramPropertyValueInDB(dbFunc, conn, (int)pRoMiSeProgramProperty.ProgramPropertyFunction.ProgramSection.POS, (int)pRoMiSeProgramProperty.ProgramPropertyFunction.ProgramSubSection.POSClientFrontCenter, (int)pRoMiSeProgramProperty.ProgramPropertyFunction.POSApplicationProperty.OrderTogether, 0) == (int)pRoMiSeProgramProperty.ProgramPropertyFunction.OrderTogetherProperty.CheckNotOrderTogether)
                 {
                     bCheckNotOrderTogetherBFPrintBillFFSale = true;
                 }
@@ -163,7 +163,7 @@ namespace WebService_mPOS
                         "({0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}, {8}, {9}, {10}, '{11}', '{12}', '{13}')";
 
                     sql = string.Format(szSql, iTransID, iComputerID, szCurrentDateTime, iStaffID, iMemberID, iCustomerQty,
-                        POSFuncLib.FormatDate(iSaleDate), iShopID, iSaleMode, iTableID, 9, MySql.Data.MySqlClient.MySqlHelper.EscapeString(szQueueName), MySql.Data.MySqlClient.MySqlHelper.EscapeString(xOrderTrans.szTransNote), MySql.Data.MySqlClient.MySqlHelper.EscapeString(xOrderTrans.szTransNote));
+                        POSFuncLib.FormatDate(dtSaleDate), iShopID, iSaleMode, iTableID, 9, MySql.Data.MySqlClient.MySqlHelper.EscapeString(szQueueName), MySql.Data.MySqlClient.MySqlHelper.EscapeString(xOrderTrans.szTransNote), MySql.Data.MySqlClient.MySqlHelper.EscapeString(xOrderTrans.szTransNote));
                     LogInfo.WriteLogInfo(sql);
                     dbFunc.sqlExecute(sql, conn);
 
@@ -173,9 +173,8 @@ namespace WebService_mPOS
                     sbSql.Append(ClassLibOrderTrans.SQLStringforAddOrderDetailFront());
                     int iOrderDetailID = 1;
                     int iVatTagPrint = 0;
-                    foreach (POSData_OrderItemInfo xOrderItem in xOrderTrans.xListOrderItem)
+                    foreach (POSData_OrderItemInfo xOrderItemTemp in xOrderTrans.xListOrderItem)
                     {
-                        POSData_OrderItemInfo xOrderItemTemp = xOrderItem;
                         szSql = string.Format(szSql_GetProductInfo, xOrderItemTemp.iProductID);
                         DataTable dtGetProdInfo = dbFunc.List(szSql, conn);
                         int iProdPrinterIDTemp = -1;
@@ -220,9 +219,8 @@ namespace WebService_mPOS
                         if (xOrderItemTemp.xListCommentInfo != null)
                         {
                             int iForProdOrderID = iOrderDetailID;
-                            foreach (POSData_CommentInfo xComment in xOrderItemTemp.xListCommentInfo)
+                            foreach (POSData_CommentInfo xCommentTemp in xOrderItemTemp.xListCommentInfo)
                             {
-                                POSData_CommentInfo xCommentTemp = xComment;
 
                                 //Get Product Type from Product ID [edit in Ver6 | 28-02-2009]
 
@@ -273,9 +271,8 @@ namespace WebService_mPOS
                                 //[type7] Insert Optional Detail
                                 //[type7] Insert Optional Comment Detail
                                 int iProdID = iOrderDetailID;
-                                foreach (POSData_ChildOrderSetLinkType7Info xType7 in xOrderItemTemp.xListChildOrderSetLinkType7)
+                                foreach (POSData_ChildOrderSetLinkType7Info xType7Temp in xOrderItemTemp.xListChildOrderSetLinkType7)
                                 {
-                                    POSData_ChildOrderSetLinkType7Info xType7Temp = xType7;
                                     iOrderDetailID++;
                                     szSql = string.Format(szSql_GetProductInfo, xType7Temp.iProductID);
                                     DataTable dtGetProdInfoType7 = dbFunc.List(szSql, conn);
@@ -319,9 +316,8 @@ namespace WebService_mPOS
                                     if (xType7Temp.xListCommentInfo != null)
                                     {
                                         int iForProdOrderID = iOrderDetailID;
-                                        foreach (POSData_CommentInfo xCommentForChild in xType7Temp.xListCommentInfo)
+                                        foreach (POSData_CommentInfo xCommentForChildTemp in xType7Temp.xListCommentInfo)
                                         {
-                                            POSData_CommentInfo xCommentForChildTemp = xCommentForChild;
                                             int iProductTypeTemp = ClassLibPOS.GetProductTypeFromProductID(conn, dbFunc, xCommentForChildTemp.iCommentID);
                                             if (iProductTypeTemp == 15 || iProductTypeTemp == 14)
                                             {
@@ -401,7 +397,7 @@ namespace WebService_mPOS
                     {
                         //Send Print to KDS
                         szSql = "SELECT IPAddress FROM Kds_RefreshDisplayData WHERE RefreshFromComputerID={0} AND InsertDate={1}";
-                        sql = string.Format(szSql, iComputerID, POSFuncLib.FormatDate(iSaleDate));
+                        sql = string.Format(szSql, iComputerID, POSFuncLib.FormatDate(dtSaleDate));
                         DataTable dtKdsIPAddress = dbFunc.List(sql, conn);
                         for (int u = 0; u < dtKdsIPAddress.Rows.Count; u++)
                         {
@@ -441,9 +437,8 @@ namespace WebService_mPOS
                     sbSql.Append(ClassLibOrderTrans.SQLStringforAddOrderDetailFront());
                     int iOrderDetailID = ClassLibPOS.GetMaxOrderDetailID(conn, dbFunc, iTransID, iCompID) + 1;
                     int iVatTagPrint = 0;
-                    foreach (POSData_OrderItemInfo xOrderItem in xOrderTrans.xListOrderItem)
+                    foreach (POSData_OrderItemInfo xOrderItemTemp in xOrderTrans.xListOrderItem)
                     {
-                        POSData_OrderItemInfo xOrderItemTemp = xOrderItem;
                         LogInfo.WriteLogInfo("iOrderDetailID=" + iOrderDetailID);
                         szSql = string.Format(szSql_GetProductInfo, xOrderItemTemp.iProductID);
                         DataTable dtGetProdInfo = dbFunc.List(szSql, conn);
@@ -486,9 +481,8 @@ namespace WebService_mPOS
                         if (xOrderItemTemp.xListCommentInfo != null)
                         {
                             int iForProdOrderID = iOrderDetailID;
-                            foreach (POSData_CommentInfo xComment in xOrderItemTemp.xListCommentInfo)
+                            foreach (POSData_CommentInfo xCommentTemp in xOrderItemTemp.xListCommentInfo)
                             {
-                                POSData_CommentInfo xCommentTemp = xComment;
 
                                 //Get Product Type from Product ID [edit in Ver6 | 28-02-2009]
 
@@ -540,9 +534,8 @@ namespace WebService_mPOS
                                 //[type7] Insert Optional Detail
                                 //[type7] Insert Optional Comment Detail
                                 int iProdID = iOrderDetailID;
-                                foreach (POSData_ChildOrderSetLinkType7Info xType7 in xOrderItemTemp.xListChildOrderSetLinkType7)
+                                foreach (POSData_ChildOrderSetLinkType7Info xType7Temp in xOrderItemTemp.xListChildOrderSetLinkType7)
                                 {
-                                    POSData_ChildOrderSetLinkType7Info xType7Temp = xType7;
 
                                     iOrderDetailID++;
                                     szSql = string.Format(szSql_GetProductInfo, xType7Temp.iProductID);
@@ -587,9 +580,8 @@ namespace WebService_mPOS
                                     if (xType7Temp.xListCommentInfo != null)
                                     {
                                         int iForProdOrderID = iOrderDetailID;
-                                        foreach (POSData_CommentInfo xCommentForChild in xType7Temp.xListCommentInfo)
+                                        foreach (POSData_CommentInfo xCommentForChildTemp in xType7Temp.xListCommentInfo)
                                         {
-                                            POSData_CommentInfo xCommentForChildTemp = xCommentForChild;
                                             int iProductTypeTemp = ClassLibPOS.GetProductTypeFromProductID(conn, dbFunc, xCommentForChildTemp.iCommentID);
                                             if (iProductTypeTemp == 15 || iProductTypeTemp == 14)
                                             {
@@ -668,7 +660,7 @@ namespace WebService_mPOS
                     {
                         //Send Print to KDS
                         szSql = "SELECT IPAddress FROM Kds_RefreshDisplayData WHERE RefreshFromComputerID={0} AND InsertDate={1}";
-                        sql = string.Format(szSql, iComputerID, POSFuncLib.FormatDate(iSaleDate));
+                        sql = string.Format(szSql, iComputerID, POSFuncLib.FormatDate(dtSaleDate));
                         DataTable dtKdsIPAddress = dbFunc.List(sql, conn);
                         for (int u = 0; u < dtKdsIPAddress.Rows.Count; u++)
                         {
@@ -727,15 +719,15 @@ namespace WebService_mPOS
 
         private static bool ChkNewFastFoodHasTransaction(MySql.Data.MySqlClient.MySqlConnection conn, POSMySQL.POSControl.CDBUtil dbFunc, int iShopID, string szQueueName, ref int iTransID, ref int iCompID)
         {
-            DateTime iSaleDate = ClassLibPOS.GetCurrentSaleDate(conn, dbFunc, iShopID);
-            if (iSaleDate == System.DateTime.MinValue)
+            DateTime dtSaleDate = ClassLibPOS.GetCurrentSaleDate(conn, dbFunc, iShopID);
+            if (dtSaleDate == System.DateTime.MinValue)
             {
                 //IF ERROR
                 LogInfo.WriteLogInfo("- Error!...Not found current sale date. (Shop is end day already / Shop is not opening now.)");
                 return false;
             }
             string szSql = "SELECT * FROM OrderTransactionFront WHERE ShopID={0} AND SaleDate={1} AND QueueName='{2}' AND TransactionStatusID=9";
-            szSql = string.Format(szSql, iShopID, POSFuncLib.FormatDate(iSaleDate), MySql.Data.MySqlClient.MySqlHelper.EscapeString(szQueueName));
+            szSql = string.Format(szSql, iShopID, POSFuncLib.FormatDate(dtSaleDate), MySql.Data.MySqlClient.MySqlHelper.EscapeString(szQueueName));
             LogInfo.WriteLogInfo(szSql);
             DataTable dtGetQueueName = dbFunc.List(szSql, conn);
             if (dtGetQueueName.Rows.Count > 0)

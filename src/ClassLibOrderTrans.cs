@@ -539,9 +539,8 @@ namespace WebService_mPOS
                     {
                         int iOrderDetailID = iTransSeq;
                         // Get Paid Comment
-                        foreach (POSData_CommentInfo xCmt in xOrderItem.xListCommentInfo)
+                        foreach (POSData_CommentInfo xComment in xOrderItem.xListCommentInfo)
                         {
-                            POSData_CommentInfo xComment = xCmt;
                             int iCommentPType = GetProductTypeFromProductID(conn, dbFunc, xComment.iCommentID);
                             if (iCommentPType == (int)MPOSOrderProductSetType.CommentWithPrice)
                             {
@@ -586,9 +585,8 @@ namespace WebService_mPOS
                         }
 
                         // Get normal comment
-                        foreach (POSData_CommentInfo xCmt in xOrderItem.xListCommentInfo)
+                        foreach (POSData_CommentInfo xComment in xOrderItem.xListCommentInfo)
                         {
-                            POSData_CommentInfo xComment = xCmt;
                             int iCommentPType = GetProductTypeFromProductID(conn, dbFunc, xComment.iCommentID);
                             if (iCommentPType == (int)MPOSOrderProductSetType.Comment)
                             {
