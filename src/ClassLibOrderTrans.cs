@@ -118,24 +118,24 @@ namespace WebService_mPOS
 
         private static int GetSessionDate(MySql.Data.MySqlClient.MySqlConnection conn, CDBUtil dbFunc, int iShopID, int iComputerID, int iStaffID)
         {
-            string szSql = "SELECT SessionID FROM Session WHERE ProductLevelID={0} AND SessionDate={1}"; ;
+            string szSql = "SELECT SessionID FROM Session WHERE ProductLevelID={0} AND SessionDate={1}";
 
             szSql = string.Format(szSql, iShopID, POSFuncLib.FormatDate(DateTime.Today));
             DataTable objTable = dbFunc.List(szSql, conn);
 
             if (objTable.Rows.Count == 0)
             {
-                int temp = GetMaxSessionID(conn, dbFunc, iShopID) + 1;
+                int iSessionID = GetMaxSessionID(conn, dbFunc, iShopID) + 1;
 
                 szSql = "INSERT INTO Session (SessionID, ComputerID, OpenStaffID, OpenSessionDateTime, SessionDate, SessionUpdateDate, ProductLevelID) VALUES ({0}, {1}, {2}, {3}, {4}, {5}, {6})";
-                szSql = string.Format(szSql, temp, iComputerID, iStaffID, POSFuncLib.FormatDateTime(DateTime.Now), POSFuncLib.FormatDate(DateTime.Today), POSFuncLib.FormatDateTime(DateTime.Now), iShopID);
+                szSql = string.Format(szSql, iSessionID, iComputerID, iStaffID, POSFuncLib.FormatDateTime(DateTime.Now), POSFuncLib.FormatDate(DateTime.Today), POSFuncLib.FormatDateTime(DateTime.Now), iShopID);
                 dbFunc.sqlExecute(szSql, conn);
 
                 szSql = "INSERT INTO SessionEndDayDetail (SessionDate, ProductLevelID) VALUES ({0}, {1})";
                 szSql = string.Format(szSql, POSFuncLib.FormatDate(DateTime.Today), iShopID);
                 dbFunc.sqlExecute(szSql, conn);
 
-                return temp;
+                return iSessionID;
             }
             else
             {
@@ -168,9 +168,7 @@ namespace WebService_mPOS
             System.Net.Sockets.TcpClient tc = null;
             try
             {
-                IPAddress localAddr = null;
-
-                localAddr = IPAddress.Parse("127.0.0.1");
+                IPAddress localAddr = IPAddress.Parse("127.0.0.1");
 
                 // TcpClient connected to the server.
                 tc = new System.Net.Sockets.TcpClient();
@@ -181,8 +179,7 @@ namespace WebService_mPOS
 
                 if (ns.CanWrite)
                 {
-                    string sdata = "";
-                    sdata = "100" + ClassLibPOS.szSep + iTransID + ClassLibPOS.szSep + iCompID + ClassLibPOS.szSep + fTotalPaymentAmount + ClassLibPOS.szSep + @"\0";
+                    string sdata = "100" + ClassLibPOS.szSep + iTransID + ClassLibPOS.szSep + iCompID + ClassLibPOS.szSep + fTotalPaymentAmount + ClassLibPOS.szSep + @"\0";
                     wr.WriteLine(sdata);
                     wr.Flush();
                     LogInfo.WriteLogInfo("+ Send command print : " + sdata);
@@ -245,7 +242,6 @@ namespace WebService_mPOS
                 string szSql_InsertTransaction = "INSERT INTO OrderTransaction (TransactionID, ComputerID, OpenTime, OpenStaffID, PaidTime, PaidStaffID, SaleMode, TransactionStatusID, QueueName, NoCustomer, DocType, ReceiptYear, ReceiptMonth, ReceiptID, SaleDate, ShopID, StockInvID, TransactionVat, ServiceCharge, ServiceChargeVat, TransactionVatable, VatPercent, ServiceChargePercent, IsCalculateServiceCharge, SessionID, CloseComputerID, VoidStaffID, VoidReason, VoidTime, MemberDiscountID, HasOrder, TransactionNote, UpdateDate) VALUES ({0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}, '{8}', {9}, {10}, {11}, {12}, {13}, {14}, {15}, {16}, {17}, {18}, {19}, {20}, {21}, {22}, {23}, {24}, {25}, {26}, '{27}', {28}, {29}, {30}, '{31}', {32})";
                 string szSql_InsertDetail = "INSERT INTO OrderDetail (OrderDetailID, TransactionID, ComputerID, ProductID, ProductSetType, OrderStatusID, SaleMode, Amount, Price, RetailPrice, OrderStaffID, OrderComputerID) VALUES ({0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}, {8}, {9}, {10}, {11})";
                 string szSql_InsertDetailDiscount = "INSERT INTO OrderDiscountDetail (OrderDetailID, TransactionID, ComputerID, FoodID, MemberDiscount, StaffDiscount, CouponDiscount, OtherPercentDiscount, EachProductOtherDiscount, VoucherDiscount, PricePromotionDiscount, SalePrice, SaleVat, SaleServiceCharge, TotalRetailPrice, TotalPrice) VALUES ({0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}, {8}, {9}, {10}, {11}, {12}, {13}, {14}, {15})";
-                string szSql_InsertDiscountPromotionDetail = "INSERT INTO OrderPromotionDiscountDetail (OrderDetailID, TransactionID, ComputerID, TypeID, PriceGroupID, DiscountPrice, PriceAfterDiscount) VALUES ({0}, {1}, {2}, {3}, {4}, {5}, {6})";
 
                 string szSql_InsertPayDetail = "INSERT INTO PayDetail (PayDetailID, TransactionID, ComputerID, PayTypeID, Amount, CreditCardNo, ExpireMonth, ExpireYear, BankName, CreditCardType, PaymentVat) VALUES ({0}, {1}, {2}, {3}, {4}, '{5}', {6}, {7}, {8}, {9}, {10})";
 
@@ -407,7 +403,6 @@ namespace WebService_mPOS
                     return null;
                 }
                 // Delete Previous data
-                szSql = "";
                 szSql = "DELETE FROM OrderTransactionFront WHERE TransactionID={0} AND ComputerID={1}";
                 szSql = string.Format(szSql, iOrderTransactionID, iComputerID);
                 dbFunc.sqlExecute(szSql, conn);
@@ -450,8 +445,7 @@ namespace WebService_mPOS
                 // Header
                 int iReceiptID = GetMaxReceiptID(conn, dbFunc, iShopID) + 1;
 
-                string szSql_InsertOrderTransaction = szSqlIns_OrderTransaction;
-                szSql = string.Format(szSql_InsertOrderTransaction,
+                szSql = string.Format(szSqlIns_OrderTransaction,
                     iOrderTransactionID, iComputerID, szDateTimeResult, iStaffID, 8,
                     DateTime.Today.Year + 543,
                     DateTime.Today.Month,
@@ -640,7 +634,6 @@ namespace WebService_mPOS
                 }
 
                 // Delete Previous data
-                szSql = "";
                 szSql = "DELETE FROM OrderTransactionFront WHERE TransactionID={0} AND ComputerID={1}";
                 szSql = string.Format(szSql, iOrderTransactionID, iComputerID);
                 dbFunc.sqlExecute(szSql, conn);
