@@ -62,7 +62,7 @@ namespace WebService_mPOS
             membData.szMemberImageFileName = "";
 
             // These defaults are overwritten by GetRewardPointMember in both of its branches.
-            decimal fTotalPoint = new decimal(0);
+            decimal fTotalPoint = 0;
             string szUpdatePoint = "-";
             GetRewardPointMember(conn, dbFunc, membData.iMemberID, ref fTotalPoint, ref szUpdatePoint);
             membData.fTotalPoint = fTotalPoint;
@@ -95,7 +95,7 @@ namespace WebService_mPOS
             DataTable dtPoint = dbFunc.List(szSQL, conn);
             if (dtPoint.Rows.Count == 0)
             {
-                fTotalPoint = new decimal(0);
+                fTotalPoint = 0;
                 szLastUpdatePoint = "-";
                 return false;
             }

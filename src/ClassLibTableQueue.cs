@@ -204,7 +204,7 @@ namespace WebService_mPOS
                     xInfo.iCustomerQty = int.Parse(dtbSql.Rows[i]["NoOfCustomer"].ToString());
                     xInfo.szQueueName = ClassLibTableQueue.szListGroupPrefix[xInfo.iQueueGroupID] + xInfo.iQueueIndex;
                     if (iQueueFormatType == 2)
-                        xInfo.szQueueName += "" + " - " + dtQueue.ToString("HH:mm");
+                        xInfo.szQueueName += " - " + dtQueue.ToString("HH:mm");
                     // The party size is appended to the name for display, for example "Ann (x4)".
                     xInfo.szCustomerName = dtbSql.Rows[i]["CustomerName"] + " (x" + xInfo.iCustomerQty + ")";
 
@@ -335,7 +335,7 @@ namespace WebService_mPOS
                 if (bSkip) continue;
 
                 double dTimeMin = 0;
-                if (xInfo.TableStatus != POSTypeClass.TableStatus.Available) dTimeMin = (double)GetMinSitTime(xInfo);
+                if (xInfo.TableStatus != POSTypeClass.TableStatus.Available) dTimeMin = GetMinSitTime(xInfo);
                 // Every threshold the seated time strictly exceeds is checked in turn, and the
                 // table is counted once at the first one flagged 1. With thresholds 60 (flag 0)
                 // and 90 (flag 1), a table seated 95 minutes is counted, while one seated 90
@@ -592,9 +592,9 @@ namespace WebService_mPOS
         {
             // Rows[0] throws if no ProductLevel row matches the shop id; callers catch this and
             // return their failure value.
-            String szSQL9 = "SELECT * FROM ProductLevel WHERE ProductLevelID=" + iShopID;
-            DataTable dtbSql9 = dbFunc.List(szSQL9, conn);
-            int iQueueShopMax = int.Parse(dtbSql9.Rows[0]["FastFoodAddCustomerDetailForNewTransaction"].ToString());
+            String szSQLShop = "SELECT * FROM ProductLevel WHERE ProductLevelID=" + iShopID;
+            DataTable dtShop = dbFunc.List(szSQLShop, conn);
+            int iQueueShopMax = int.Parse(dtShop.Rows[0]["FastFoodAddCustomerDetailForNewTransaction"].ToString());
 
             // A configured cap below 100, including 0 or a negative value, is raised to 100. That
             // makes the following "> 0" test always true.
@@ -964,7 +964,6 @@ namespace WebService_mPOS
                     LogInfo.WriteLogInfo("+ Start Create new transaction from Queue...");
 
                     iCompID = iComputerID;
-                    POSData_OderTransInfo xOrderTransInfo = new POSData_OderTransInfo();
                     iTransID = CreateNewOrderTransactionFromQueue(conn, dbFunc, iShopID, iStaffID,
                                     iComputerID, iTableID, iQueueID, szCustomerName, iCustQty, iCompID);
 
@@ -1070,7 +1069,7 @@ namespace WebService_mPOS
                             }
                         }
                     }
-                    szSQL3 = string.Format("DELETE FROM Kds_RefreshDisplayData WHERE IPAddress IS NULL");
+                    szSQL3 = "DELETE FROM Kds_RefreshDisplayData WHERE IPAddress IS NULL";
                     dbFunc.sqlExecute(szSQL3, conn);
                 }
 
@@ -1196,7 +1195,7 @@ namespace WebService_mPOS
                         }
                     }
                 }
-                szSQL2 = string.Format("DELETE FROM Kds_RefreshDisplayData WHERE IPAddress IS NULL");
+                szSQL2 = "DELETE FROM Kds_RefreshDisplayData WHERE IPAddress IS NULL";
                 dbFunc.sqlExecute(szSQL2, conn);
             }
 
@@ -1499,10 +1498,10 @@ namespace WebService_mPOS
             DateTime dtCur = ClassLibPOS.GetCurrentSaleDate(conn, dbFunc, iShopID);
             if (dtCur == System.DateTime.MinValue)
             {
-                String szResultTxt9 = "- Error!...Not found current sale date. (Shop is end day already / Shop is not opening now.)";
-                LogInfo.WriteLogInfo(szResultTxt9);
+                String szErrorText = "- Error!...Not found current sale date. (Shop is end day already / Shop is not opening now.)";
+                LogInfo.WriteLogInfo(szErrorText);
 
-                szResult = szResultTxt9;
+                szResult = szErrorText;
                 return null;
             }
 
@@ -1530,7 +1529,7 @@ namespace WebService_mPOS
                         xOrderItemInfo.iProductID = int.Parse(dtbSql2.Rows[i]["ProductID"].ToString());
                         xOrderItemInfo.fProductQty = decimal.Parse(dtbSql2.Rows[i]["Amount"].ToString());
                         xOrderItemInfo.fProductPrice = decimal.Parse(dtbSql2.Rows[i]["Price"].ToString());
-                        xOrderItemInfo.fDiscountPrice = new decimal(0);
+                        xOrderItemInfo.fDiscountPrice = 0;
                         xOrderItemInfo.szOrderComment = (dtbSql2.Rows[i]["Comment"] == System.DBNull.Value) ? "" : dtbSql2.Rows[i]["Comment"].ToString();
                         int iOrderDetailID = int.Parse(dtbSql2.Rows[i]["OrderDetailID"].ToString());
 
@@ -1546,8 +1545,8 @@ namespace WebService_mPOS
                             // The comment id is taken from the comment row's ProductID column.
                             xCommentInfo.iCommentID = int.Parse(dtbSql3.Rows[j]["ProductID"].ToString());
                             xCommentInfo.fCommentQty = decimal.Parse(dtbSql3.Rows[j]["Amount"].ToString());
-                            xCommentInfo.fCommentPrice = new decimal(0);
-                            xCommentInfo.fDiscountPrice = new decimal(0);
+                            xCommentInfo.fCommentPrice = 0;
+                            xCommentInfo.fDiscountPrice = 0;
                             listCommentInfo.Add(xCommentInfo);
                         }
 
@@ -1562,7 +1561,7 @@ namespace WebService_mPOS
                             xCommentInfo.iCommentID = int.Parse(dtbSql3.Rows[j]["ProductID"].ToString());
                             xCommentInfo.fCommentQty = decimal.Parse(dtbSql3.Rows[j]["Amount"].ToString());
                             xCommentInfo.fCommentPrice = decimal.Parse(dtbSql3.Rows[j]["Price"].ToString());
-                            xCommentInfo.fDiscountPrice = new decimal(0);
+                            xCommentInfo.fDiscountPrice = 0;
                             listCommentInfo.Add(xCommentInfo);
                         }
                         LogInfo.WriteLogInfo("+ Add Comment to OrderDetail");
