@@ -98,8 +98,7 @@ namespace WebService_mPOS
                     bCheckNotOrderTogetherBFPrintBillFFSale = false;
                 }
 
-                int iAddCommentQtyType = 0;
-                iAddCommentQtyType = ClassLibPOS.GetAddCommentQtyType(conn, dbFunc, iShopID);
+                int iAddCommentQtyType = ClassLibPOS.GetAddCommentQtyType(conn, dbFunc, iShopID);
 
                 decimal fCommentQtyTemp;
 

@@ -16,8 +16,8 @@ namespace WebService_mPOS
         public static string GenerateMasterData(DataSet dsMasterData, int iShopID, string szDeviceCode)
         {
             LogInfo.WriteLogInfo("+ Start GenerateMasterFile.");
-            string s = JsonConvert.SerializeObject(dsMasterData);
-            LogInfo.WriteLogInfo("+ Master Data :" + s);
+            string szMasterJson = JsonConvert.SerializeObject(dsMasterData);
+            LogInfo.WriteLogInfo("+ Master Data :" + szMasterJson);
 
             // One connection is shared by every lookup below and closed only after the caller's
             // tables are merged.
@@ -110,8 +110,7 @@ namespace WebService_mPOS
                 // here.
                 for (int i = 0; i < dsMasterData.Tables.Count; i++)
                 {
-                    DataTable dt = new DataTable(dsMasterData.Tables[i].TableName);
-                    dt = dsMasterData.Tables[i].Copy();
+                    DataTable dt = dsMasterData.Tables[i].Copy();
                     dt.TableName = dsMasterData.Tables[i].TableName;
                     LogInfo.WriteLogInfo("+ Add Table : " + dt.TableName);
                     dsAllMasterData.Tables.Add(dt);

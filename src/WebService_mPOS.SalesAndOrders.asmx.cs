@@ -296,8 +296,7 @@ namespace WebService_mPOS
         {
             try
             {
-                POSData_SaleTransaction saleTransPOS = null;
-                saleTransPOS = JsonConvert.DeserializeObject<POSData_SaleTransaction>(szJsonSaleTransaction);
+                POSData_SaleTransaction saleTransPOS = JsonConvert.DeserializeObject<POSData_SaleTransaction>(szJsonSaleTransaction);
                 szResult = "";
                 return saleTransPOS;
             }
@@ -313,8 +312,7 @@ namespace WebService_mPOS
         {
             try
             {
-                POSData_EndDaySaleTransaction saleTransPOS = null;
-                saleTransPOS = JsonConvert.DeserializeObject<POSData_EndDaySaleTransaction>(szJsonEndDaySaleTrans);
+                POSData_EndDaySaleTransaction saleTransPOS = JsonConvert.DeserializeObject<POSData_EndDaySaleTransaction>(szJsonEndDaySaleTrans);
                 szResult = "";
                 return saleTransPOS;
             }
