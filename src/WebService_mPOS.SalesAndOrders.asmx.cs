@@ -87,13 +87,10 @@ namespace WebService_mPOS
         {
             LogInfo.WriteLogInfo(string.Format("+ Call Method - WSmPOS_JSON_SendSaleTransactionData2 : iShopID={0}, iComputerID={1}, szDeviceCode={2}, szJSonData={3}", iShopID, iComputerID, szDeviceCode, szJsonSaleTransData));
          
-            POSData_SaleTransaction saleTrans = new POSData_SaleTransaction();
             try
             {
-                saleTrans = JsonConvert.DeserializeObject<POSData_SaleTransaction>(szJsonSaleTransData);
+                POSData_SaleTransaction saleTrans = JsonConvert.DeserializeObject<POSData_SaleTransaction>(szJsonSaleTransData);
 
-                var culture = CultureInfo.InvariantCulture;
-                                
                 LogInfo.WriteLogInfo("+ SessionDate = " + saleTrans.xTableSession.dtSessionDate);
                 LogInfo.WriteLogInfo("+ OpenSessionDate = " + saleTrans.xTableSession.dtOpenSessionDateTime);
                 LogInfo.WriteLogInfo("+ CloseSessionDate = " + saleTrans.xTableSession.dtCloseSessionDateTime);
@@ -144,13 +141,10 @@ namespace WebService_mPOS
             LogInfo.WriteLogInfo(string.Format("+ Call Method - WSmPOS_JSON_SendSaleAllTransactionDataWithEndDay : iShopID={0}, " + 
                 "iComputerID={1}, szDeviceCode={2}, szJSonData={3}", iShopID, iComputerID, szDeviceCode, szJsonSaleTransData));
             
-            POSData_EndDaySaleTransaction saleTrans = new POSData_EndDaySaleTransaction();
             try
             {
-                saleTrans = JsonConvert.DeserializeObject<POSData_EndDaySaleTransaction>(szJsonSaleTransData);
+                POSData_EndDaySaleTransaction saleTrans = JsonConvert.DeserializeObject<POSData_EndDaySaleTransaction>(szJsonSaleTransData);
 
-                var culture = CultureInfo.InvariantCulture;
-                                
                 LogInfo.WriteLogInfo("+ SessionDate = " + saleTrans.xTableSessionEndDay.dtSessionDate);
                 LogInfo.WriteLogInfo("+ CloseSessionDate = " + saleTrans.xTableSessionEndDay.dtEndDayDateTime);
 
@@ -191,13 +185,10 @@ namespace WebService_mPOS
         {
             LogInfo.WriteLogInfo(string.Format("+ Call Method - WSmPOS_JSON_SendUnsendSaleTransactionDataWithEndDay : iShopID={0}, iComputerID={1}, szDeviceCode={2}, szJSonData={3}", iShopID, iComputerID, szDeviceCode, szJsonSaleTransData));
             
-            POSData_EndDaySaleTransaction saleTrans = new POSData_EndDaySaleTransaction();
             try
             {
-                saleTrans = JsonConvert.DeserializeObject<POSData_EndDaySaleTransaction>(szJsonSaleTransData);
+                POSData_EndDaySaleTransaction saleTrans = JsonConvert.DeserializeObject<POSData_EndDaySaleTransaction>(szJsonSaleTransData);
 
-                var culture = CultureInfo.InvariantCulture;
-                                
                 LogInfo.WriteLogInfo("+ SessionDate = " + saleTrans.xTableSessionEndDay.dtSessionDate);
                 LogInfo.WriteLogInfo("+ CloseSessionDate = " + saleTrans.xTableSessionEndDay.dtEndDayDateTime);
 
@@ -238,13 +229,9 @@ namespace WebService_mPOS
         {
             LogInfo.WriteLogInfo(string.Format("+ Call Method - WSmPOS_JSON_SendInventoryDocumentData : iShopID={0}, iComputerID={1}, szDeviceCode={2}, szJSonData={3}", iShopID, iComputerID, szDeviceCode, szJsonListInvDocData));
             
-            List<POSData_InventoryDocument> listInvDocData = new List<POSData_InventoryDocument>();
-
             try
             {
-                listInvDocData = JsonConvert.DeserializeObject<List<POSData_InventoryDocument>>(szJsonListInvDocData);
-
-                var culture = CultureInfo.InvariantCulture;
+                List<POSData_InventoryDocument> listInvDocData = JsonConvert.DeserializeObject<List<POSData_InventoryDocument>>(szJsonListInvDocData);
 
                 foreach(POSData_InventoryDocument invDoc in listInvDocData)
                 {
@@ -706,11 +693,9 @@ namespace WebService_mPOS
                 }
             }
 
-            POSData_OderTransInfo orderTransInfoFromMPOS = new POSData_OderTransInfo();
-
             try
             {
-                orderTransInfoFromMPOS = JsonConvert.DeserializeObject<POSData_OderTransInfo>(szJSon_OrderTransData);
+                POSData_OderTransInfo orderTransInfoFromMPOS = JsonConvert.DeserializeObject<POSData_OderTransInfo>(szJSon_OrderTransData);
 
                 string szError = "";
                 int iReceiptID = ClassLibTableTrans.CreateTableOrderTransaction(iShopID, iComputerID, iMemberID, iStaffID, iTableID
