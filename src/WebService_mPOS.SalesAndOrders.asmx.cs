@@ -370,13 +370,11 @@ namespace WebService_mPOS
 
             WS_ResultInfo xResult = new WS_ResultInfo();
 
-            POSData_OderTransInfo orderTransInfoFromMPOS = new POSData_OderTransInfo();
-
             string szQueue = "";
 
             try
             {
-                orderTransInfoFromMPOS = JsonConvert.DeserializeObject<POSData_OderTransInfo>(szJSon_OrderTransData);
+                POSData_OderTransInfo orderTransInfoFromMPOS = JsonConvert.DeserializeObject<POSData_OderTransInfo>(szJSon_OrderTransData);
 
                 string szError = "";
                 int iReceiptID = ClassLibFastFoodTrans.CreateFastFoodOrderTransaction(iShopID, iComputerID, 0, iStaffID, 1, szQueueName, 
@@ -423,13 +421,11 @@ namespace WebService_mPOS
 
             WS_ResultInfo xResult = new WS_ResultInfo();
 
-            POSData_OderTransInfo orderTransInfoFromMPOS = new POSData_OderTransInfo();
-
             string szQueue = "";
 
             try
             {
-                orderTransInfoFromMPOS = JsonConvert.DeserializeObject<POSData_OderTransInfo>(szJSon_OrderTransData);
+                POSData_OderTransInfo orderTransInfoFromMPOS = JsonConvert.DeserializeObject<POSData_OderTransInfo>(szJSon_OrderTransData);
 
                 string szError = "";
                 int iReceiptID = ClassLibFastFoodTrans.CreateFastFoodOrderTransactionWithTableID(iShopID, iComputerID, 0, iStaffID, iSaleMode, iTableID, szQueueName,
@@ -477,13 +473,11 @@ namespace WebService_mPOS
 
             WS_ResultInfo xResult = new WS_ResultInfo();
 
-            POSData_OderTransInfo orderTransInfoFromMPOS = new POSData_OderTransInfo();
-
             string szQueue = "";
 
             try
             {
-                orderTransInfoFromMPOS = JsonConvert.DeserializeObject<POSData_OderTransInfo>(szJSon_OrderTransData);
+                POSData_OderTransInfo orderTransInfoFromMPOS = JsonConvert.DeserializeObject<POSData_OderTransInfo>(szJSon_OrderTransData);
 
                 string szError = "";
                 int iReceiptID = ClassLibFastFoodTrans.CreateFastFoodSaleModeOrderTransaction(iShopID, iComputerID, 0, iStaffID, iSaleMode, 0, szQueueName,
@@ -530,13 +524,11 @@ namespace WebService_mPOS
 
             WS_ResultInfo xResult = new WS_ResultInfo();
 
-            POSData_OderTransInfo orderTransInfoFromMPOS = new POSData_OderTransInfo();
-
             string szQueue = "";
 
             try
             {
-                orderTransInfoFromMPOS = JsonConvert.DeserializeObject<POSData_OderTransInfo>(szJSon_OrderTransData);
+                POSData_OderTransInfo orderTransInfoFromMPOS = JsonConvert.DeserializeObject<POSData_OderTransInfo>(szJSon_OrderTransData);
 
                 string szError = "";
                 int iReceiptID = ClassLibFastFoodTrans.CreateFastFoodOrderTransaction(iShopID, iComputerID, iMemberID, iStaffID, 1, szQueueName, 
