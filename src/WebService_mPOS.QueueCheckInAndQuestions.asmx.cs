@@ -194,13 +194,12 @@ namespace WebService_mPOS
 
             WS_ResultInfo retResult = new WS_ResultInfo();
 
-            POSData_OderTransInfo oderTransInfo = new POSData_OderTransInfo();
             try
             {
-                oderTransInfo = JsonConvert.DeserializeObject<POSData_OderTransInfo>(szJSon_OrderTransData);
+                POSData_OderTransInfo orderTransInfo = JsonConvert.DeserializeObject<POSData_OderTransInfo>(szJSon_OrderTransData);
 
                 string szRetReason = "";
-                int iRetResult = ClassLibTableTrans.CreatePreOrderTableTransactionFromQueueID(iShopID, iComputerID, iStaffID, "", iQueueID, oderTransInfo, ref szRetReason);
+                int iRetResult = ClassLibTableTrans.CreatePreOrderTableTransactionFromQueueID(iShopID, iComputerID, iStaffID, "", iQueueID, orderTransInfo, ref szRetReason);
                 if (iRetResult > 0)
                 {
                     LogInfo.WriteLogInfo("+ Success...Send WSiOrder_JSON_SendPreOrderTableTransactionFromQueueID");
@@ -240,12 +239,11 @@ namespace WebService_mPOS
             string szRetReason = "";
             WS_ResultInfo retResult = new WS_ResultInfo();
 
-            POSData_OderTransInfo oderTransInfo = new POSData_OderTransInfo();
             try
             {
-                oderTransInfo = JsonConvert.DeserializeObject<POSData_OderTransInfo>(szJSon_OrderTransData);
+                POSData_OderTransInfo orderTransInfo = JsonConvert.DeserializeObject<POSData_OderTransInfo>(szJSon_OrderTransData);
 
-                POSTypeClass.Data_TransactionDetail DataTransDetail = ClassLibOrderTrans.GetSummaryBillDummyFromTransaction(iShopID, iComputerID, iMemberID, iStaffID, oderTransInfo, ref szRetReason);
+                POSTypeClass.Data_TransactionDetail DataTransDetail = ClassLibOrderTrans.GetSummaryBillDummyFromTransaction(iShopID, iComputerID, iMemberID, iStaffID, orderTransInfo, ref szRetReason);
 
                 if (DataTransDetail != null)
                 {

@@ -19,12 +19,10 @@ namespace WebService_mPOS
         {
             LogInfo.WriteLogInfo(string.Format("+ Call Method - WSiOrder_JSON_SendSaleModeOrderTransactionData : iShopID={0}, iComputerID={1}, iStaffID={2}, iSaleMode={3}, iCustomerQty={4}, szDeviceCode={5}, szJSonData={6}", iShopID, iComputerID,iStaffID, iSaleMode, iCustomerQty, szDeviceCode, szJSon_OrderTransData));
             WS_ResultInfo xResult = new WS_ResultInfo();
-            POSData_OderTransInfo xOrderTrans = new POSData_OderTransInfo();
-            
             try
             {
                 // decode json order transaction
-                xOrderTrans = JsonConvert.DeserializeObject<POSData_OderTransInfo>(szJSon_OrderTransData);
+                POSData_OderTransInfo xOrderTrans = JsonConvert.DeserializeObject<POSData_OderTransInfo>(szJSon_OrderTransData);
                 string szErrorMsg = "";
                 int iTableID = ClassLibTableTrans.CreateSaleModeOrderTransaction(iShopID, iComputerID,0,iStaffID,iSaleMode,iCustomerQty,xOrderTrans,ref szErrorMsg);
                 if (iTableID > 0)
@@ -78,11 +76,10 @@ namespace WebService_mPOS
                 return szResultJson;
             }
 
-            POSData_OderTransInfo xOrderTrans = new POSData_OderTransInfo();
             try
             {
                 // decode json order transaction
-                xOrderTrans = JsonConvert.DeserializeObject<POSData_OderTransInfo>(szJSon_OrderTransData);
+                POSData_OderTransInfo xOrderTrans = JsonConvert.DeserializeObject<POSData_OderTransInfo>(szJSon_OrderTransData);
                 szErrorMsg = "";
                 int iTableID_Result = ClassLibTableTrans.CreateTableOrderTransaction(iShopID, iComputerID,iMemberID, iStaffID, iTableID, iCustomerQty, xOrderTrans, ref szErrorMsg);
                 if (iTableID_Result > 0)
@@ -127,11 +124,10 @@ namespace WebService_mPOS
             
 
 
-            POSData_OderTransInfo xOrderTrans = new POSData_OderTransInfo();
             try
             {
                 // decode json order transaction
-                xOrderTrans = JsonConvert.DeserializeObject<POSData_OderTransInfo>(szJSon_OrderTransData);
+                POSData_OderTransInfo xOrderTrans = JsonConvert.DeserializeObject<POSData_OderTransInfo>(szJSon_OrderTransData);
                 string szErrorMsg = "";
                 int iTableID_Result = ClassLibTableTrans.CreateTableOrderTransactionFromQueueID(iShopID, iComputerID, szRefCode,0, xOrderTrans, ref szErrorMsg);
                 if (iTableID_Result > 0)
@@ -171,11 +167,10 @@ namespace WebService_mPOS
             WS_ResultInfo xResult = new WS_ResultInfo();
            
 
-            POSData_OderTransInfo xOrderTrans = new POSData_OderTransInfo();
             try
             {
                 // decode json order transaction
-                xOrderTrans = JsonConvert.DeserializeObject<POSData_OderTransInfo>(szJSon_OrderTransData);
+                POSData_OderTransInfo xOrderTrans = JsonConvert.DeserializeObject<POSData_OderTransInfo>(szJSon_OrderTransData);
                 string szErrorMsg = "";
                 int iTableID = ClassLibTableTrans.CreateTableOrderTransactionFromQueueID(iShopID, iComputerID, "",iQueueID, xOrderTrans, ref szErrorMsg);
                 if (iTableID > 0)
