@@ -379,7 +379,7 @@ namespace WebService_mPOS
                 LogInfo.WriteLogInfo("- Error : " + e);
                 return (e.ToString());
             }
-            string szResultJson = JsonConvert.SerializeObject((object)xTransInfo);
+            string szResultJson = JsonConvert.SerializeObject(xTransInfo);
             LogInfo.WriteLogInfo(szResultJson);
             xDBUtil.CloseConnection(myConn);
             myConn.Close();
@@ -516,21 +516,21 @@ namespace WebService_mPOS
             }
 
             szListReasonID = szListReasonID.Replace("[", "").Replace("]", "");
-            int[] iDetailID = null;
+            int[] iListReasonID = null;
 
-            if (szListReasonID == "") iDetailID = null;
+            if (szListReasonID == "") iListReasonID = null;
             else
             {
 
-                string[] aszDetailOrder = szListReasonID.Split(',');
-                iDetailID = new int[aszDetailOrder.Length];
+                string[] aszReasonID = szListReasonID.Split(',');
+                iListReasonID = new int[aszReasonID.Length];
 
                 int iCountReason = 0;
-                foreach (string szItem in aszDetailOrder)
+                foreach (string szItem in aszReasonID)
                 {
                     int iVal = 0;
                     int.TryParse(szItem, out iVal);
-                    iDetailID[iCountReason] = iVal;
+                    iListReasonID[iCountReason] = iVal;
                     iCountReason++;
 
                 }
@@ -539,7 +539,7 @@ namespace WebService_mPOS
             {
 
                 string szError = "";
-                if (ClassLibTableTrans.ChangeMoveTable(iShopID, iComputerID, iStaffID, iCurTableID, iMoveToTableID, iDetailID, szReasonMoveTable, ref szError))
+                if (ClassLibTableTrans.ChangeMoveTable(iShopID, iComputerID, iStaffID, iCurTableID, iMoveToTableID, iListReasonID, szReasonMoveTable, ref szError))
                 {
                     
                     xResult.iResultID = 0;
