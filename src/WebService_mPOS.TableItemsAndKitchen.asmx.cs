@@ -59,10 +59,10 @@ namespace WebService_mPOS
                 var listReasonIDSplit = szListReasonID.Split(',');
                 listReasonIDArray = new int[listReasonIDSplit.Length];
                 iResult = 0;
-                foreach (var orderId in listReasonIDSplit)
+                foreach (var szReasonID in listReasonIDSplit)
                 {
                     int reasonId = 0;
-                    int.TryParse(orderId, out reasonId);
+                    int.TryParse(szReasonID, out reasonId);
                     listReasonIDArray[iResult] = reasonId;
                     iResult++;
                 }
@@ -145,10 +145,10 @@ namespace WebService_mPOS
                 var listReasonIDSplit = szListReasonID.Split(',');
                 listReasonIDArray = new int[listReasonIDSplit.Length];
                iResult = 0;
-                foreach (var orderId in listReasonIDSplit)
+                foreach (var szReasonID in listReasonIDSplit)
                 {
                     int reasonId = 0;
-                    int.TryParse(orderId, out reasonId);
+                    int.TryParse(szReasonID, out reasonId);
                     listReasonIDArray[iResult] = reasonId;
                     iResult++;
                 }
@@ -239,10 +239,10 @@ namespace WebService_mPOS
                 var listReasonIDSplit = szListReasonID.Split(',');
                 listReasonIDArray = new int[listReasonIDSplit.Length];
                 int iResult = 0;
-                foreach (var orderId in listReasonIDSplit)
+                foreach (var szReasonID in listReasonIDSplit)
                 {
                     int reasonId = 0;
-                    int.TryParse(orderId, out reasonId);
+                    int.TryParse(szReasonID, out reasonId);
                     listReasonIDArray[iResult] = reasonId;
                     iResult++;
                 }
@@ -553,7 +553,7 @@ namespace WebService_mPOS
                 LogInfo.WriteLogInfo("- Error WebManageTransaction.POSWebManageTransaction.PrintBillDetail : " + exc);
                 ResultInfo.iResultID = -1;
                 ResultInfo.szResultData = exc.ToString();
-                return JsonConvert.SerializeObject(ResultInfo); ;
+                return JsonConvert.SerializeObject(ResultInfo);
             }
         }
 
