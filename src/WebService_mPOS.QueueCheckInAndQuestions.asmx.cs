@@ -160,7 +160,7 @@ namespace WebService_mPOS
             dtPrintLongBill.Columns.Add("PrinterID", typeof(int));
             dtPrintLongBill.Columns.Add("PrinterName", typeof(String));
 
-            String sqlCom_Printer = "SELECT * FROM Printers WHERE Deleted=0 AND PrinterTypeID=3";  // long bill printer
+            String sqlCom_Printer = "SELECT * FROM Printers WHERE Deleted=0 AND PrinterTypeID=" + (int)PrinterPropertyType.LongBillPrinterType;
             String sqlCom = String.Format(sqlCom_Printer, iStaffID);
             DataTable dtData = dbUtil.List(sqlCom, dbConn);
 
@@ -410,7 +410,7 @@ namespace WebService_mPOS
                 if (iPropValue == 3)
                 {
                     String szvQADSQLFormatUp = @"UPDATE OrderTransactionFront SET NoCustomer={2} WHERE TransactionID={0} AND ComputerID={1}";
-                    String szvQADSQLcmdUp = String.Format(szvQADSQLFormatUp, iDbTransID, iDbCompID, (int)iTotalNoCustomer / 2);
+                    String szvQADSQLcmdUp = String.Format(szvQADSQLFormatUp, iDbTransID, iDbCompID, iTotalNoCustomer / 2);
 
                     dbUtil.sqlExecute(szvQADSQLcmdUp, dbConn);
                 }

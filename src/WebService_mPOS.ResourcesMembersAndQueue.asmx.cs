@@ -505,7 +505,7 @@ namespace WebService_mPOS
                 iShopID, iQueueGroupID, szCustName, szDeviceCode));
 
             QueueData_QueueInfo objQueueInfo = new QueueData_QueueInfo();
-            String szResult = ClassLibTableQueue.GenerateNewQueue(iShopID, iQueueGroupID, iCustQty, szCustName, 0, ref objQueueInfo);
+            ClassLibTableQueue.GenerateNewQueue(iShopID, iQueueGroupID, iCustQty, szCustName, 0, ref objQueueInfo);
             string szResultJSON = JsonConvert.SerializeObject(objQueueInfo);
             return szResultJSON;
         }
@@ -517,7 +517,7 @@ namespace WebService_mPOS
                 iShopID, iQueueGroupID, szCustName, iPrinterID, szDeviceCode));
 
             QueueData_QueueInfo objQueueInfo = new QueueData_QueueInfo();
-            String szResult = ClassLibTableQueue.GenerateNewQueue(iShopID, iQueueGroupID, iCustQty, szCustName, iPrinterID, ref objQueueInfo);
+            ClassLibTableQueue.GenerateNewQueue(iShopID, iQueueGroupID, iCustQty, szCustName, iPrinterID, ref objQueueInfo);
             string szResultJSON = JsonConvert.SerializeObject(objQueueInfo);
             return szResultJSON;
         }
