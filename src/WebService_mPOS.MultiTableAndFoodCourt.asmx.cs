@@ -36,7 +36,7 @@ namespace WebService_mPOS
             
             MySqlConnection conn = ClassLibPOS.GetDatabaseConnection();
             CDBUtil dbUtil = new CDBUtil();
-            string szSQL = "";
+            string szDiscountError = "";
 
             WS_ResultInfo oResultInfo = new WS_ResultInfo();
 
@@ -95,7 +95,7 @@ namespace WebService_mPOS
                 POSTypeClass.Data_TransactionDetail oTransSummary = new POSTypeClass.Data_TransactionDetail();
                 POSTypeClass.Data_TableDetail oTableDetail = new POSTypeClass.Data_TableDetail();
                 int iRes = POSWebManageTransaction.GetOpenTransactionIDComputerIDFromTableID(dbUtil, conn, iShopID, iTableID, ref iDbTransID, ref iDbCompID, ref szMessage);
-                if (POSWebManageTransaction.AppliedTempDiscountForDisplayTransactionSummary(dbUtil, conn, DateTime.Today, iComputerID, iShopID, iStaffID, iDbTransID, iDbCompID, iListPromotionID, iListNoOfCoupons, ref oTransSummary, ref oTableDetail, ref szSQL) == 0)
+                if (POSWebManageTransaction.AppliedTempDiscountForDisplayTransactionSummary(dbUtil, conn, DateTime.Today, iComputerID, iShopID, iStaffID, iDbTransID, iDbCompID, iListPromotionID, iListNoOfCoupons, ref oTransSummary, ref oTableDetail, ref szDiscountError) == 0)
                 {
                     oResultInfo.iResultID = 0;
                     oResultInfo.szResultData = JsonConvert.SerializeObject(oTransSummary); 
@@ -105,9 +105,9 @@ namespace WebService_mPOS
                 else
                 {
                     oResultInfo.iResultID = -1;
-                    oResultInfo.szResultData = szSQL;
+                    oResultInfo.szResultData = szDiscountError;
 
-                    LogInfo.WriteLogInfo("- Fail AppliedDiscountForDisplayTransactionSummary : " + szSQL);
+                    LogInfo.WriteLogInfo("- Fail AppliedDiscountForDisplayTransactionSummary : " + szDiscountError);
                 }
                 #endregion
                 
