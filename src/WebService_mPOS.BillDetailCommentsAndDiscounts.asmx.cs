@@ -74,17 +74,17 @@ namespace WebService_mPOS
             dtPrinterForPrintBillDetail.Columns.Add("PrinterID", typeof(int));
             dtPrinterForPrintBillDetail.Columns.Add("PrinterName", typeof(string));
 
-            string szSqlPrinterForPrintBillDetail = "SELECT * FROM Printers WHERE Deleted=0 AND PrinterTypeID="+ (int)PrinterPropertyType.LongBillPrinterType + "";	//PrintBillDetail
+            string szSqlPrinterForPrintBillDetail = "SELECT * FROM Printers WHERE Deleted=0 AND PrinterTypeID="+ (int)PrinterPropertyType.LongBillPrinterType;	//PrintBillDetail
 
             string szPrinterForPrintBillDetail = String.Format(szSqlPrinterForPrintBillDetail, iStaffID);
-            DataTable dtPrinterForPrintBillDe = dbUtil.List(szPrinterForPrintBillDetail, myConn);
+            DataTable dtPrinters = dbUtil.List(szPrinterForPrintBillDetail, myConn);
 
             // Add data
-            for (int index = 0; index < dtPrinterForPrintBillDe.Rows.Count; index++)
+            for (int index = 0; index < dtPrinters.Rows.Count; index++)
             {
                 DataRow newRow = dtPrinterForPrintBillDetail.NewRow();
-                newRow["PrinterID"] = dtPrinterForPrintBillDe.Rows[index]["PrinterID"];
-                newRow["PrinterName"] = dtPrinterForPrintBillDe.Rows[index]["PrinterName"];
+                newRow["PrinterID"] = dtPrinters.Rows[index]["PrinterID"];
+                newRow["PrinterName"] = dtPrinters.Rows[index]["PrinterName"];
                 dtPrinterForPrintBillDetail.Rows.Add(newRow);
             }
 
@@ -328,8 +328,6 @@ namespace WebService_mPOS
             MySqlConnection myConn = ClassLibPOS.GetDatabaseConnection();
             POSMySQL.POSControl.CDBUtil dbUtil = new POSMySQL.POSControl.CDBUtil();
 
-            POSData_OrderTransactionInfo szOrderInfo = new POSData_OrderTransactionInfo();
-
             DateTime dtSaleDate = ClassLibPOS.GetCurrentSaleDate(myConn, dbUtil, iShopID);
             if (dtSaleDate == DateTime.MinValue)
             {
@@ -353,7 +351,7 @@ namespace WebService_mPOS
                 dataCmtTrans.Columns.Add("CommentItemName", typeof(string));
 
                 string szSql = "SELECT * FROM OrderDetailFront A JOIN Products B ON A.ProductID=B.ProductID " +
-                                "WHERE A.TransactionID={0} AND A.ComputerID={1} AND OrderStatusID<99 AND A.ProductSetType=" + (int)ProductSetType.ProductSetType_Detail + "";
+                                "WHERE A.TransactionID={0} AND A.ComputerID={1} AND OrderStatusID<99 AND A.ProductSetType=" + (int)ProductSetType.ProductSetType_Detail;
 
                 string szCmtTrans = String.Format(szSql, iDbTransID, iDbCompID);
                 DataTable dtCmtTrans = dbUtil.List(szCmtTrans, myConn);
