@@ -135,7 +135,8 @@ namespace WebService_mPOS
                 }
                 else if (eBill == OrderBill.SaleMode)
                 {
-                    iTransID = NewTransaction(conn, dbFunc, iShopID, iComputerID, iMemberID, iStaffID, 0, iCustomerQty, iSaleMode, dtSaleDate, 1, "", xOrderTrans.szTransNote);
+                    iTransID = NewTransaction(conn, dbFunc, iShopID, iComputerID, iMemberID, iStaffID, 0, iCustomerQty, iSaleMode, dtSaleDate,
+                        (int)POSData_ModuleProgram.TransactionStatus.NotComplete, "", xOrderTrans.szTransNote);
                     if (iSaleMode > 1)
                         iPrintToKitchen = ClassLibPOS.GetSaleModePrintToKitchen(conn, dbFunc, iShopID, iSaleMode);
                     else
@@ -157,7 +158,7 @@ namespace WebService_mPOS
                     {
                         iCompID = iComputerID;
                         string szQueueName = ClassLibTableQueue.szListGroupPrefix[int.Parse(drQueue["QueueGroupID"].ToString())] + drQueue["QueueIndex"].ToString();
-                        iTransID = NewTransaction(conn, dbFunc, iShopID, iComputerID, 0, iStaffID, 0, int.Parse(drQueue["NoOfCustomer"].ToString()), 1, dtSaleDate,
+                        iTransID = NewTransaction(conn, dbFunc, iShopID, iComputerID, 0, iStaffID, 0, int.Parse(drQueue["NoOfCustomer"].ToString()), (int)POSData_ModuleProgram.SaleMode.Normal, dtSaleDate,
                             (int)POSData_ModuleProgram.TransactionStatus.NotComplete, szQueueName, drQueue["QueueNote"].ToString());
                         dbFunc.sqlExecute("UPDATE QueueCustomerFront SET TransactionID=@transId, ComputerID=@compId, UpdateDateTime=@now WHERE ShopID=@shopId AND QueueID=@queueId", conn,
                             new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iCompID), new MySqlParameter("@now", DateTime.Now),
@@ -238,7 +239,7 @@ namespace WebService_mPOS
                     return false;
                 }
                 DataTable dtTable = dbFunc.List("SELECT Status FROM TableNo WHERE TableID=@tableId AND Deleted=0", conn, new MySqlParameter("@tableId", iMoveToTableID));
-                if (dtTable.Rows.Count == 0 || int.Parse(dtTable.Rows[0]["Status"].ToString()) != 0)
+                if (dtTable.Rows.Count == 0 || int.Parse(dtTable.Rows[0]["Status"].ToString()) != (int)TableStatus.Available)
                 {
                     szError = "TableID " + iMoveToTableID + " is not free.";
                     LogInfo.WriteLogInfo("- Error!...ChangeMoveTable : " + szError);
@@ -702,7 +703,8 @@ namespace WebService_mPOS
         private static int NewTableTransaction(MySqlConnection conn, CDBUtil dbFunc, int iShopID, int iComputerID, int iMemberID, int iStaffID, int iTableID,
             int iCustomerQty, DateTime dtSaleDate, string szTransNote)
         {
-            int iTransID = NewTransaction(conn, dbFunc, iShopID, iComputerID, iMemberID, iStaffID, iTableID, iCustomerQty, 1, dtSaleDate, 1, "", szTransNote);
+            int iTransID = NewTransaction(conn, dbFunc, iShopID, iComputerID, iMemberID, iStaffID, iTableID, iCustomerQty, (int)POSData_ModuleProgram.SaleMode.Normal, dtSaleDate,
+                (int)POSData_ModuleProgram.TransactionStatus.NotComplete, "", szTransNote);
             dbFunc.sqlExecute("INSERT INTO TableNoForOrder (TransactionID, ComputerID, TableNo, HistoryTrack) VALUES (@transId, @compId, @tableId, 0)", conn,
                 new MySqlParameter("@transId", iTransID), new MySqlParameter("@compId", iComputerID), new MySqlParameter("@tableId", iTableID));
             dbFunc.sqlExecute("UPDATE TableNo SET Status=1 WHERE TableID=@tableId", conn, new MySqlParameter("@tableId", iTableID));
