@@ -146,8 +146,7 @@ namespace WebService_mPOS
                 dbUtil.CloseConnection(myConn);
                 myConn.Close();
 
-                String szResult = Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
-                return szResult;
+                return Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
 
             }
             catch (Exception ex)
@@ -158,8 +157,7 @@ namespace WebService_mPOS
                 dbUtil.CloseConnection(myConn);
                 myConn.Close();
 
-                String szResult = Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
-                return szResult;
+                return Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
             }
 
         }
@@ -303,8 +301,7 @@ namespace WebService_mPOS
                 ResultInfo.szResultData = Newtonsoft.Json.JsonConvert.SerializeObject(lsDisplayData);
                 dbUtil.CloseConnection(myConn);
                 myConn.Close();
-                String szResult = Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
-                return szResult;
+                return Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
             }
             catch (Exception ex)
             {
@@ -313,8 +310,7 @@ namespace WebService_mPOS
                 LogInfo.WriteLogInfo("- Error!..." + ex);
                 ResultInfo.iResultID = -1;
                 ResultInfo.szResultData = ex.Message;
-                String szResult = Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
-                return szResult;
+                return Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
 
             }
         }
@@ -407,8 +403,7 @@ namespace WebService_mPOS
                 ResultInfo.iResultID = -1;
                 ResultInfo.szResultData = szMsg;
 
-                String szResult = Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
-                return szResult;
+                return Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
             }
 
             try
@@ -461,8 +456,7 @@ namespace WebService_mPOS
 
                 ResultInfo.iResultID = 0;
 
-                String szResult = Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
-                return szResult;
+                return Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
             }
             catch (Exception ex)
             {
@@ -474,8 +468,7 @@ namespace WebService_mPOS
                 ResultInfo.iResultID = -1;
                 ResultInfo.szResultData = ex.ToString();
 
-                String szResult = Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
-                return szResult;
+                return Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
             }
 
         }
@@ -506,8 +499,7 @@ namespace WebService_mPOS
 
                 dbUtil.CloseConnection(myConn);
                 myConn.Close();
-                String szResult = Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
-                return szResult;
+                return Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
             }
             catch (Exception ex)
             {
@@ -516,8 +508,7 @@ namespace WebService_mPOS
                 LogInfo.WriteLogInfo("- Error!..." + ex);
                 ResultInfo.iResultID = -1;
                 ResultInfo.szResultData = ex.Message;
-                String szResult = Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
-                return szResult;
+                return Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
 
             }
 
@@ -543,8 +534,7 @@ namespace WebService_mPOS
 
                 dbUtil.CloseConnection(myConn);
                 myConn.Close();
-                String szResult = Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
-                return szResult;
+                return Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
             }
             catch (Exception ex)
             {
@@ -553,8 +543,7 @@ namespace WebService_mPOS
                 LogInfo.WriteLogInfo("- Error!..." + ex);
                 ResultInfo.iResultID = -1;
                 ResultInfo.szResultData = ex.Message;
-                String szResult = Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
-                return szResult;
+                return Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
 
             }
 
@@ -585,8 +574,7 @@ namespace WebService_mPOS
                 ResultInfo.iResultID = -1;
                 ResultInfo.szResultData = szMessage;
 
-                String szResultCheckAccessTable = Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
-                return szResultCheckAccessTable;
+                return Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
             }
 
             szListPromotionID = szListPromotionID.Replace("[", "").Replace("]", "");
@@ -641,8 +629,7 @@ namespace WebService_mPOS
                 dbUtil.CloseConnection(myConn);
                 myConn.Close();
 
-                String szResult = Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
-                return szResult;
+                return Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
             }
             catch (Exception ex)
             {
@@ -650,8 +637,7 @@ namespace WebService_mPOS
                 ResultInfo.iResultID = -1;
                 ResultInfo.szResultData = ex.ToString();
 
-                String szResult = Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
-                return szResult;
+                return Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
             }
             
         }

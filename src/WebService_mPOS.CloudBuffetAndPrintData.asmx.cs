@@ -87,8 +87,7 @@ namespace WebService_mPOS
                 dbFunc.CloseConnection(conn);
                 conn.Close();
 
-                string szJsonString = JsonConvert.SerializeObject(result);
-                return szJsonString;
+                return JsonConvert.SerializeObject(result);
             }
             catch (Exception ex)
             {
@@ -99,8 +98,7 @@ namespace WebService_mPOS
                 LogInfo.WriteLogInfo("- Error!..." + ex);
                 result.iResultID = -1;
                 result.szResultData = ex.Message;
-                string szJsonString = JsonConvert.SerializeObject(result);
-                return szJsonString;
+                return JsonConvert.SerializeObject(result);
             }
         }
 
@@ -190,9 +188,7 @@ namespace WebService_mPOS
                 }
                 ds.Tables.Add(dtShop);
 
-                string JsonString = JsonConvert.SerializeObject(ds);
-
-                return JsonString;
+                return JsonConvert.SerializeObject(ds);
             }
             finally
             {
@@ -257,8 +253,7 @@ namespace WebService_mPOS
 
                 result.iResultID = -1;
                 result.szResultData = "Not found this table";
-                string szJsonString = JsonConvert.SerializeObject(result);
-                return szJsonString;
+                return JsonConvert.SerializeObject(result);
             }
 
             List<Data_OrderDetail> listItems = new List<Data_OrderDetail>();
@@ -286,8 +281,7 @@ namespace WebService_mPOS
             result.iResultID = 0;
             result.szResultData = JsonConvert.SerializeObject(listItems);
 
-            string szJsonString1 = JsonConvert.SerializeObject(result);
-            return szJsonString1;
+            return JsonConvert.SerializeObject(result);
         }
 
         [WebMethod]
@@ -442,8 +436,7 @@ namespace WebService_mPOS
                 dbFunc.CloseConnection(conn);
                 conn.Close();
 
-                string szJsonString = JsonConvert.SerializeObject(result);
-                return szJsonString;
+                return JsonConvert.SerializeObject(result);
             }
             catch (Exception ex)
             {
@@ -451,8 +444,7 @@ namespace WebService_mPOS
                 dbFunc.CloseConnection(conn);
                 result.iResultID = -1;
                 result.szResultData = ex.ToString();
-                string szJsonString = JsonConvert.SerializeObject(result);
-                return szJsonString;
+                return JsonConvert.SerializeObject(result);
             }
         }
 
@@ -540,8 +532,7 @@ namespace WebService_mPOS
                 dbFunc.CloseConnection(conn);
                 conn.Close();
 
-                string szJsonString = JsonConvert.SerializeObject(result);
-                return szJsonString;
+                return JsonConvert.SerializeObject(result);
             }
             catch (Exception ex)
             {
@@ -549,8 +540,7 @@ namespace WebService_mPOS
                 dbFunc.CloseConnection(conn);
                 result.iResultID = -1;
                 result.szResultData = ex.ToString();
-                string szJsonString = JsonConvert.SerializeObject(result);
-                return szJsonString;
+                return JsonConvert.SerializeObject(result);
             }
         }
 
@@ -625,8 +615,7 @@ namespace WebService_mPOS
                 dbFunc.CloseConnection(conn);
                 conn.Close();
 
-                string szJsonString = JsonConvert.SerializeObject(result);
-                return szJsonString;
+                return JsonConvert.SerializeObject(result);
             }
             catch (Exception ex)
             {
@@ -634,8 +623,7 @@ namespace WebService_mPOS
                 dbFunc.CloseConnection(conn);
                 result.iResultID = -1;
                 result.szResultData = ex.ToString();
-                string szJsonString = JsonConvert.SerializeObject(result);
-                return szJsonString;
+                return JsonConvert.SerializeObject(result);
             }
         }
     }

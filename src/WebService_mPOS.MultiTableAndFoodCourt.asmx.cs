@@ -116,8 +116,7 @@ namespace WebService_mPOS
                 conn.Close();
 
                 // แปลงเป็น JSON
-                string szJSONResult = JsonConvert.SerializeObject(oResultInfo);
-                return szJSONResult;
+                return JsonConvert.SerializeObject(oResultInfo);
             }
             catch(Exception ex) // Error Cach
             {
@@ -131,8 +130,7 @@ namespace WebService_mPOS
                 oResultInfo.szResultData = ex.ToString();
 
                 // แปลงเป็น JSON
-                string szJSONResult = JsonConvert.SerializeObject(oResultInfo);
-                return szJSONResult;
+                return JsonConvert.SerializeObject(oResultInfo);
             }
         }
 
@@ -176,8 +174,7 @@ namespace WebService_mPOS
                 oResultInfo.szResultData = szMessage;
 
                 // แปลงเป็น JSON
-                string szJSONResult_2 = JsonConvert.SerializeObject(oResultInfo);
-                return szJSONResult_2;
+                return JsonConvert.SerializeObject(oResultInfo);
             }
             #endregion
 
@@ -208,8 +205,7 @@ namespace WebService_mPOS
                     conn.Close();
 
                     // แปลงเป็น JSON
-                    string szJSONResult = JsonConvert.SerializeObject(oResultInfo);
-                    return szJSONResult;
+                    return JsonConvert.SerializeObject(oResultInfo);
                 }
 
                 // ปิด SQL Connection
@@ -217,8 +213,7 @@ namespace WebService_mPOS
                 conn.Close();
 
                 // แปลงเป็น JSON
-                string szJSONResult_3 = JsonConvert.SerializeObject(oResultInfo);
-                return szJSONResult_3;
+                return JsonConvert.SerializeObject(oResultInfo);
             }
             catch(Exception ex) // Error Cach
             {
@@ -232,8 +227,7 @@ namespace WebService_mPOS
                 oResultInfo.szResultData = ex.ToString();
 
                 // แปลงเป็น JSON
-                string szJSONResult = JsonConvert.SerializeObject(oResultInfo);
-                return szJSONResult;
+                return JsonConvert.SerializeObject(oResultInfo);
             }
         }
 
@@ -298,8 +292,7 @@ namespace WebService_mPOS
             dbUtil.CloseConnection(conn);
 
             // แปลงเป็น JSON
-            string szJSONResult = JsonConvert.SerializeObject(oResultInfo);
-            return szJSONResult;
+            return JsonConvert.SerializeObject(oResultInfo);
         }
 
         /// <summary>
@@ -342,8 +335,7 @@ namespace WebService_mPOS
             conn.Close();
 
             // แปลงเป็น JSON
-            string szJSONResult = JsonConvert.SerializeObject(iListTable);
-            return szJSONResult;
+            return JsonConvert.SerializeObject(iListTable);
         }
 
         /// <summary>
@@ -387,8 +379,7 @@ namespace WebService_mPOS
                 oResultInfo.szResultData = szMessage;
 
                 // แปลงเป็น JSON
-                string szJSONResult_2 = JsonConvert.SerializeObject(oResultInfo);
-                return szJSONResult_2;
+                return JsonConvert.SerializeObject(oResultInfo);
             }
             #endregion
             
@@ -474,8 +465,7 @@ namespace WebService_mPOS
             dbUtil.CloseConnection(conn);
 
             // แปลงเป็น JSON
-            string szJSONResult = JsonConvert.SerializeObject(oResultInfo);
-            return szJSONResult;
+            return JsonConvert.SerializeObject(oResultInfo);
         }
 
         /// <summary>
@@ -583,8 +573,7 @@ namespace WebService_mPOS
             dbUtil.CloseConnection(conn);
 
             // แปลงเป็น JSON
-            string szJSONResult = JsonConvert.SerializeObject(oResultInfo);
-            return szJSONResult;
+            return JsonConvert.SerializeObject(oResultInfo);
         }
 
         /// <summary>
@@ -629,8 +618,7 @@ namespace WebService_mPOS
                 conn.Close();
 
                 // แปลงเป็น JSON
-                string szJSONResult = JsonConvert.SerializeObject(oResultInfo);
-                return szJSONResult;
+                return JsonConvert.SerializeObject(oResultInfo);
             }
             catch (Exception ex) // Error
             {
@@ -644,8 +632,7 @@ namespace WebService_mPOS
                 oResultInfo.szResultData = ex.Message;
 
                 // แปลงเป็น JSON
-                string szJSONResult = JsonConvert.SerializeObject(oResultInfo);
-                return szJSONResult;
+                return JsonConvert.SerializeObject(oResultInfo);
             }
         }
 
@@ -692,8 +679,7 @@ namespace WebService_mPOS
                 conn.Close();
 
                 // แปลงเป็น JSON
-                string szJSONResult = JsonConvert.SerializeObject(oResultInfo);
-                return szJSONResult;
+                return JsonConvert.SerializeObject(oResultInfo);
             }
             catch (Exception ex) // Error
             {
@@ -707,8 +693,7 @@ namespace WebService_mPOS
                 oResultInfo.szResultData = ex.Message;
 
                 // แปลงเป็น JSON
-                string szJSONResult = JsonConvert.SerializeObject(oResultInfo);
-                return szJSONResult;
+                return JsonConvert.SerializeObject(oResultInfo);
             }
         }
 
@@ -768,8 +753,7 @@ namespace WebService_mPOS
                 conn.Close();
 
                 // แปลงเป็น JSON
-                string szJSONResult = JsonConvert.SerializeObject(oResultInfo);
-                return szJSONResult;
+                return JsonConvert.SerializeObject(oResultInfo);
             }
             catch (Exception ex) // Error
             {
@@ -783,8 +767,7 @@ namespace WebService_mPOS
                 oResultInfo.szResultData = ex.Message;
 
                 // แปลงเป็น JSON
-                string szJSONResult = JsonConvert.SerializeObject(oResultInfo);
-                return szJSONResult;
+                return JsonConvert.SerializeObject(oResultInfo);
             }
         }
 
@@ -866,8 +849,7 @@ namespace WebService_mPOS
                 conn.Close();
 
                 // แปลงเป็น JSON
-                string szJSONResult = JsonConvert.SerializeObject(oResultInfo);
-                return szJSONResult;
+                return JsonConvert.SerializeObject(oResultInfo);
             }
             catch (Exception ex) // Error
             {
@@ -881,8 +863,7 @@ namespace WebService_mPOS
                 oResultInfo.szResultData = ex.Message;
 
                 // แปลงเป็น JSON
-                string szJSONResult = JsonConvert.SerializeObject(oResultInfo);
-                return szJSONResult;
+                return JsonConvert.SerializeObject(oResultInfo);
             }
         }
     }

@@ -32,7 +32,6 @@ namespace WebService_mPOS
             Data_TransactionDetail dataTrans;
             Data_TableDetail dataTable;
             string szErrorMsg;
-            string szJson;
 
             try
             {
@@ -94,8 +93,7 @@ namespace WebService_mPOS
 
 
 
-                szJson = JsonConvert.SerializeObject(result);
-                return szJson;
+                return JsonConvert.SerializeObject(result);
             }
             catch (Exception ex)
             {
@@ -104,8 +102,7 @@ namespace WebService_mPOS
                 result.iResultID = -1;
                 result.szResultData = ex.ToString();
 
-                szJson = JsonConvert.SerializeObject(result);
-                return szJson;
+                return JsonConvert.SerializeObject(result);
             }
             finally
             {
@@ -207,8 +204,7 @@ namespace WebService_mPOS
                 if (dbConn != null) dbConn.Close();
             }
 
-            var szJson = JsonConvert.SerializeObject(result);
-            return szJson;
+            return JsonConvert.SerializeObject(result);
         }
 
         [WebMethod]
@@ -344,7 +340,6 @@ namespace WebService_mPOS
             MySqlConnection dbConn = null;
             CDBUtil dbControl;
             string szErrorMsg;
-            string szJson;
 
             try
             {
@@ -392,8 +387,7 @@ namespace WebService_mPOS
                 dbConn.Close();
 
 
-                szJson = JsonConvert.SerializeObject(result);
-                return szJson;
+                return JsonConvert.SerializeObject(result);
             }
             catch (Exception ex)
             {
@@ -402,8 +396,7 @@ namespace WebService_mPOS
                 result.iResultID = -1;
                 result.szResultData = ex.ToString();
 
-                szJson = JsonConvert.SerializeObject(result);
-                return szJson;
+                return JsonConvert.SerializeObject(result);
             }
             finally
             {
@@ -424,7 +417,6 @@ namespace WebService_mPOS
             string szErrorMsg;
             int iTransactionID;
             int iTransactionComputerID;
-            string szJson;
 
             try
             {
@@ -490,8 +482,7 @@ namespace WebService_mPOS
                 dbConn.Close();
 
 
-                szJson = JsonConvert.SerializeObject(result);
-                return szJson;
+                return JsonConvert.SerializeObject(result);
             }
             catch (Exception ex)
             {
@@ -500,8 +491,7 @@ namespace WebService_mPOS
                 result.iResultID = -1;
                 result.szResultData = ex.ToString();
 
-                szJson = JsonConvert.SerializeObject(result);
-                return szJson;
+                return JsonConvert.SerializeObject(result);
             }
             finally
             {

@@ -141,9 +141,7 @@ namespace WebService_mPOS
                 retResult.szResultData = szRetReason;
             }
 
-            String szResult = JsonConvert.SerializeObject(retResult);
-
-            return szResult;
+            return JsonConvert.SerializeObject(retResult);
         }
         //-----
 
@@ -273,9 +271,7 @@ namespace WebService_mPOS
                 retResult.iResultID = (int)WS_ResultID.ERROR;
                 retResult.szResultData = ex.ToString();
 
-                string szResult2 = JsonConvert.SerializeObject(retResult);
-
-                return szResult2;
+                return JsonConvert.SerializeObject(retResult);
             }
 
 
@@ -369,8 +365,7 @@ namespace WebService_mPOS
 
                     retResult.szResultData = "Error!...Cannot Get Transaction of this table : " + szRetChkReason;
                     retResult.iResultID = (int)WS_ResultID.ERROR;
-                    String szResult = JsonConvert.SerializeObject(retResult);
-                    return szResult;
+                    return JsonConvert.SerializeObject(retResult);
                 }
 
 
@@ -428,9 +423,7 @@ namespace WebService_mPOS
                 retResult.szResultData = ex.Message;
             }
 
-            String szResult2 = JsonConvert.SerializeObject(retResult);
-
-            return szResult2;
+            return JsonConvert.SerializeObject(retResult);
         }
 
         #endregion
@@ -473,8 +466,7 @@ namespace WebService_mPOS
 
                     retResult.szResultData = "Error!...Cannot Get Transaction of this table : " + szRetChkReason;
                     retResult.iResultID = (int)WS_ResultID.ERROR;
-                    String szResult = JsonConvert.SerializeObject(retResult);
-                    return szResult;
+                    return JsonConvert.SerializeObject(retResult);
                 }
                 //---------------------------------------
                 String sqlSelectQGroup = @"SELECT * FROM QuestionDefineDataGroup A JOIN QuestionDefineData B ON A.QDDGID=B.QDDGID JOIN QuestionShopLink C ON B.QDDID=C.QDDID WHERE A.Deleted=0 AND C.ShopID={0} GROUP BY A.QDDGID ORDER BY A.QDDGOrder, A.QDDGID";
@@ -553,9 +545,7 @@ namespace WebService_mPOS
                 retResult.szResultData = ex.Message;
             }
 
-            String szResult2 = JsonConvert.SerializeObject(retResult);
-
-            return szResult2;
+            return JsonConvert.SerializeObject(retResult);
         }
 
         #endregion
@@ -592,8 +582,7 @@ namespace WebService_mPOS
 
                     retResult.szResultData = "Error!...Cannot Get Transaction of this table : " + szRetChkReason;
                     retResult.iResultID = (int)WS_ResultID.ERROR;
-                    String szResult = JsonConvert.SerializeObject(retResult);
-                    return szResult;
+                    return JsonConvert.SerializeObject(retResult);
                 }
 
                 String szRetReason = "";
@@ -610,8 +599,7 @@ namespace WebService_mPOS
                 dbUtil.CloseConnection(dbConn);
                 dbConn.Close();
 
-                string szReturn = JsonConvert.SerializeObject(retResult);
-                return szReturn;
+                return JsonConvert.SerializeObject(retResult);
 
             }
             catch (Exception ex)
@@ -624,9 +612,7 @@ namespace WebService_mPOS
                 retResult.szResultData = ex.Message;
             }
 
-            String szResult2 = JsonConvert.SerializeObject(retResult);
-
-            return szResult2;
+            return JsonConvert.SerializeObject(retResult);
         }
 
         #endregion
@@ -654,8 +640,7 @@ namespace WebService_mPOS
 
                 retResult.iResultID = (int)WS_ResultID.ERROR;
                 retResult.szResultData = szRetChkReason;
-                string szReturn = JsonConvert.SerializeObject(retResult);
-                return szReturn;
+                return JsonConvert.SerializeObject(retResult);
             }
 
 
@@ -677,8 +662,7 @@ namespace WebService_mPOS
 
                     retResult.szResultData = "Error!...Cannot Get Transaction of this table : " + szRetCloseReason;
                     retResult.iResultID = (int)WS_ResultID.ERROR;
-                    String szResult = JsonConvert.SerializeObject(retResult);
-                    return szResult;
+                    return JsonConvert.SerializeObject(retResult);
                 }
 
                 //- Delete Transaction 
@@ -710,9 +694,7 @@ namespace WebService_mPOS
                 retResult.szResultData = ex.Message;
             }
 
-            String szResult2 = JsonConvert.SerializeObject(retResult);
-
-            return szResult2;
+            return JsonConvert.SerializeObject(retResult);
         }
 
         #endregion
@@ -747,8 +729,7 @@ namespace WebService_mPOS
 
                     retResult.szResultData = "Error!...Cannot Get Transaction of this table : " + szRetChkReason;
                     retResult.iResultID = (int)WS_ResultID.ERROR;
-                    String szResult = JsonConvert.SerializeObject(retResult);
-                    return szResult;
+                    return JsonConvert.SerializeObject(retResult);
                 }
 
                 String sqlCom = @"SELECT NoCustomer FROM OrderTransactionFront WHERE TransactionID={0} AND ComputerID={1}";
@@ -774,8 +755,7 @@ namespace WebService_mPOS
                 retResult.szResultData = ex.Message;
             }
 
-            String szResult2 = JsonConvert.SerializeObject(retResult);
-            return szResult2;
+            return JsonConvert.SerializeObject(retResult);
 
         }
 
@@ -813,8 +793,7 @@ namespace WebService_mPOS
                 retResult.szResultData = ex.Message;
             }
 
-            String szResult2 = JsonConvert.SerializeObject(retResult);
-            return szResult2;
+            return JsonConvert.SerializeObject(retResult);
         }
 
         #endregion

@@ -53,8 +53,7 @@ namespace WebService_mPOS
                 myConnect.Close();
             }
 
-            string szJSON = JsonConvert.SerializeObject(iProductIDList);
-            return szJSON;
+            return JsonConvert.SerializeObject(iProductIDList);
         }
 
         [WebMethod]
@@ -171,8 +170,7 @@ namespace WebService_mPOS
 
             objCDb.CloseConnection(myConnect);
             myConnect.Close();
-            string szReturnJSON = JsonConvert.SerializeObject(objResult);
-            return szReturnJSON;
+            return JsonConvert.SerializeObject(objResult);
         }
 
         [WebMethod]
@@ -257,8 +255,7 @@ namespace WebService_mPOS
 
             objCDb.CloseConnection(myConnect);
             myConnect.Close();
-            string szReturnJSON = JsonConvert.SerializeObject(objResult);
-            return szReturnJSON;
+            return JsonConvert.SerializeObject(objResult);
         }
 
         [WebMethod]
@@ -297,8 +294,7 @@ namespace WebService_mPOS
                 LogInfo.WriteLogInfo("- Error Delete Zip File : " + exx);
             }
 
-            string szReturnJSON = JsonConvert.SerializeObject(objResult);
-            return szReturnJSON;
+            return JsonConvert.SerializeObject(objResult);
         }
 
         [WebMethod]
@@ -330,8 +326,7 @@ namespace WebService_mPOS
 
                 objCDb.CloseConnection(myConnect);
                 myConnect.Close();
-                string szReturnJSON = JsonConvert.SerializeObject(objResult);
-                return szReturnJSON;
+                return JsonConvert.SerializeObject(objResult);
             }
             catch (Exception exx)
             {
@@ -340,8 +335,7 @@ namespace WebService_mPOS
                 LogInfo.WriteLogInfo("- Error GetMemberDataFromMemberCode : " + exx);
                 objResult.iResultID = -1;
                 objResult.szResultData = exx.ToString();
-                string szReturnJSON = JsonConvert.SerializeObject(objResult);
-                return szReturnJSON;
+                return JsonConvert.SerializeObject(objResult);
             }
         }
 
@@ -379,8 +373,7 @@ namespace WebService_mPOS
 
                 objCDb.CloseConnection(myConnect);
                 myConnect.Close();
-                string szReturnJSON = JsonConvert.SerializeObject(objResult);
-                return szReturnJSON;
+                return JsonConvert.SerializeObject(objResult);
             }
             catch (Exception exx)
             {
@@ -389,8 +382,7 @@ namespace WebService_mPOS
                 LogInfo.WriteLogInfo("- Error WSiOrder_JSON_SetMemberIDToTransaction : " + exx);
                 objResult.iResultID = -1;
                 objResult.szResultData = exx.ToString();
-                string szReturnJSON = JsonConvert.SerializeObject(objResult);
-                return szReturnJSON;
+                return JsonConvert.SerializeObject(objResult);
             }
         }
 
@@ -429,8 +421,7 @@ namespace WebService_mPOS
 
                 objCDb.CloseConnection(myConnect);
                 myConnect.Close();
-                string szReturnJSON = JsonConvert.SerializeObject(objResult);
-                return szReturnJSON;
+                return JsonConvert.SerializeObject(objResult);
             }
             catch (Exception exx)
             {
@@ -438,8 +429,7 @@ namespace WebService_mPOS
                 objCDb.CloseConnection(myConnect);
                 objResult.iResultID = -1;
                 objResult.szResultData = exx.ToString();
-                string szReturnJSON = JsonConvert.SerializeObject(objResult);
-                return szReturnJSON;
+                return JsonConvert.SerializeObject(objResult);
             }
         }
 
@@ -450,8 +440,7 @@ namespace WebService_mPOS
                 iShopID, iQueueGroupID, iOrderBy, szDeviceCode));
 
             List<QueueData_QueueInfo> objListQueueInfo = ClassLibTableQueue.GetCurrentQueueInfo(iShopID, iQueueGroupID, iOrderBy);
-            string szReturnJSON = JsonConvert.SerializeObject(objListQueueInfo);
-            return szReturnJSON;
+            return JsonConvert.SerializeObject(objListQueueInfo);
         }
 
         [WebMethod]
@@ -461,8 +450,7 @@ namespace WebService_mPOS
                 iShopID, szDeviceCode));
 
             QueueData_QueueDisplay objQueueGroup = ClassLibTableQueue.GetCurrentAllQueueDisplay(iShopID);
-            string szReturnJSON = JsonConvert.SerializeObject(objQueueGroup, Newtonsoft.Json.Formatting.None);
-            return szReturnJSON;
+            return JsonConvert.SerializeObject(objQueueGroup, Newtonsoft.Json.Formatting.None);
         }
 
         [WebMethod]
@@ -472,8 +460,7 @@ namespace WebService_mPOS
                 iShopID, iComputerID, szDeviceCode));
 
             QueueData_QueueDisplay objQueueGroup = ClassLibTableQueue.GetCurrentAllQueueDisplayV2(iShopID, iComputerID);
-            string szReturnJSON = JsonConvert.SerializeObject(objQueueGroup, Newtonsoft.Json.Formatting.None);
-            return szReturnJSON;
+            return JsonConvert.SerializeObject(objQueueGroup, Newtonsoft.Json.Formatting.None);
         }
 
         [WebMethod]
@@ -483,8 +470,7 @@ namespace WebService_mPOS
                 iShopID, iCustQty, szCustName, szDeviceCode));
 
             string szQueueResult = ClassLibTableQueue.CreateNewQueueAutoGroup(iShopID, iCustQty, szCustName, 0);
-            string szResultJSON = JsonConvert.SerializeObject(szQueueResult);
-            return szResultJSON;
+            return JsonConvert.SerializeObject(szQueueResult);
         }
 
         [WebMethod]
@@ -494,8 +480,7 @@ namespace WebService_mPOS
                 iShopID, iCustQty, szCustName, iPrinterID, szDeviceCode));
 
             string szQueueResult = ClassLibTableQueue.CreateNewQueueAutoGroup(iShopID, iCustQty, szCustName, iPrinterID);
-            string szResultJSON = JsonConvert.SerializeObject(szQueueResult);
-            return szResultJSON;
+            return JsonConvert.SerializeObject(szQueueResult);
         }
 
         [WebMethod]
@@ -506,8 +491,7 @@ namespace WebService_mPOS
 
             QueueData_QueueInfo objQueueInfo = new QueueData_QueueInfo();
             ClassLibTableQueue.GenerateNewQueue(iShopID, iQueueGroupID, iCustQty, szCustName, 0, ref objQueueInfo);
-            string szResultJSON = JsonConvert.SerializeObject(objQueueInfo);
-            return szResultJSON;
+            return JsonConvert.SerializeObject(objQueueInfo);
         }
 
         [WebMethod]
@@ -518,8 +502,7 @@ namespace WebService_mPOS
 
             QueueData_QueueInfo objQueueInfo = new QueueData_QueueInfo();
             ClassLibTableQueue.GenerateNewQueue(iShopID, iQueueGroupID, iCustQty, szCustName, iPrinterID, ref objQueueInfo);
-            string szResultJSON = JsonConvert.SerializeObject(objQueueInfo);
-            return szResultJSON;
+            return JsonConvert.SerializeObject(objQueueInfo);
         }
 
         [WebMethod]
@@ -539,8 +522,7 @@ namespace WebService_mPOS
                 result.szResultData = szErrMsg;
             }
 
-            string szResultJSON = JsonConvert.SerializeObject(result);
-            return szResultJSON;
+            return JsonConvert.SerializeObject(result);
         }
 
         [WebMethod]
@@ -560,8 +542,7 @@ namespace WebService_mPOS
                 result.szResultData = szErrMsg;
             }
 
-            string szResultJSON = JsonConvert.SerializeObject(result);
-            return szResultJSON;
+            return JsonConvert.SerializeObject(result);
         }
 
         [WebMethod]

@@ -61,8 +61,7 @@ namespace WebService_mPOS
                     if (dsMaster == null)
                         LogInfo.WriteLogInfo("+ dsProduct = null");
                         
-                    string szJSonStringMaster = ClassLibMasterData.GenerateMasterData(dsMaster, iShopID, szDeviceCode);
-                    return szJSonStringMaster;
+                    return ClassLibMasterData.GenerateMasterData(dsMaster, iShopID, szDeviceCode);
                 }
                 else
                 {
@@ -106,8 +105,7 @@ namespace WebService_mPOS
                 else
                     xResult.iResultID = 0;          // success
 
-                string szOutputJSon = JsonConvert.SerializeObject(xResult);
-                return szOutputJSon;
+                return JsonConvert.SerializeObject(xResult);
            }
             catch (Exception ex)
             {
@@ -116,8 +114,7 @@ namespace WebService_mPOS
                 xResult.iResultID = -1;
                 xResult.szResultData = ex.Message;
 
-                string szOutputJSon = JsonConvert.SerializeObject(xResult);
-                return szOutputJSon;
+                return JsonConvert.SerializeObject(xResult);
             }
         }
 
@@ -130,8 +127,7 @@ namespace WebService_mPOS
             xResult.iResultID = -1;
             xResult.szResultData = "Skip Data";
 
-            string szOutputJSon = JsonConvert.SerializeObject(xResult);
-            return szOutputJSon;
+            return JsonConvert.SerializeObject(xResult);
         }
         
         [WebMethod]
@@ -165,8 +161,7 @@ namespace WebService_mPOS
                     xResult.iResultID = 0;          // success
                 utilDB.CloseConnection(linkDB);
 
-                string szOutputJSon = JsonConvert.SerializeObject(xResult);
-                return szOutputJSon;
+                return JsonConvert.SerializeObject(xResult);
            }
             catch (Exception ex)
             {
@@ -175,8 +170,7 @@ namespace WebService_mPOS
                 xResult.iResultID = -1;
                 xResult.szResultData = ex.Message;
 
-                string szOutputJSon = JsonConvert.SerializeObject(xResult);
-                return szOutputJSon;
+                return JsonConvert.SerializeObject(xResult);
             }
         }
         
@@ -209,8 +203,7 @@ namespace WebService_mPOS
                     xResult.iResultID = 0;          // success
                 utilDB.CloseConnection(linkDB);
 
-                string szOutputJSon = JsonConvert.SerializeObject(xResult);
-                return szOutputJSon;
+                return JsonConvert.SerializeObject(xResult);
            }
             catch (Exception ex)
             {
@@ -219,8 +212,7 @@ namespace WebService_mPOS
                 xResult.iResultID = -1;
                 xResult.szResultData = ex.Message;
 
-                string szOutputJSon = JsonConvert.SerializeObject(xResult);
-                return szOutputJSon;
+                return JsonConvert.SerializeObject(xResult);
             }
         }
         
@@ -256,8 +248,7 @@ namespace WebService_mPOS
                     xResult.iResultID = 0;          // success
                 utilDB.CloseConnection(linkDB);
 
-                string szOutputJSon = JsonConvert.SerializeObject(xResult);
-                return szOutputJSon;
+                return JsonConvert.SerializeObject(xResult);
            }
             catch (Exception ex)
             {
@@ -266,8 +257,7 @@ namespace WebService_mPOS
                 xResult.iResultID = -1;
                 xResult.szResultData = ex.Message;
 
-                string szOutputJSon = JsonConvert.SerializeObject(xResult);
-                return szOutputJSon;
+                return JsonConvert.SerializeObject(xResult);
             }
         }
 
@@ -341,8 +331,7 @@ namespace WebService_mPOS
                     LogInfo.WriteLogInfo("- Error!..." + szError);
                 }
 
-                string szOutputJSon = JsonConvert.SerializeObject(xResult);
-                return szOutputJSon;
+                return JsonConvert.SerializeObject(xResult);
             }
             catch (Exception ex)
             {
@@ -351,8 +340,7 @@ namespace WebService_mPOS
                 xResult.iResultID = -2;
                 xResult.szResultData = ex.Message;
 
-                string szOutputJSon = JsonConvert.SerializeObject(xResult);
-                return szOutputJSon;
+                return JsonConvert.SerializeObject(xResult);
             }
             finally
             {
@@ -389,8 +377,7 @@ namespace WebService_mPOS
 
                     xResult.iResultID = -1;
                     xResult.szResultData = "Error!...Cannot create new fast food order transaction";
-                    string szOutputError = JsonConvert.SerializeObject(xResult);
-                    return szOutputError;
+                    return JsonConvert.SerializeObject(xResult);
                 }
             }
             catch (Exception ex)
@@ -399,15 +386,13 @@ namespace WebService_mPOS
                 xResult.iResultID = -1;
                 xResult.szResultData = ex.ToString();
 
-                string szOutputJSon = JsonConvert.SerializeObject(xResult);
-                return szOutputJSon;
+                return JsonConvert.SerializeObject(xResult);
             }
 
             xResult.iResultID = 0;
             xResult.szExtraString = "Q : " + szQueue;
             
-            string szOutputJSon1 = JsonConvert.SerializeObject(xResult);
-            return szOutputJSon1;
+            return JsonConvert.SerializeObject(xResult);
         }
 
         // ส่งraw data แบบconvert เท่ากับ 1 ( รองรับ Product Option, Topping, Promotion )
@@ -440,8 +425,7 @@ namespace WebService_mPOS
 
                     xResult.iResultID = -1;
                     xResult.szResultData = "Error!...Cannot create new fast food order transaction";
-                    string szOutputError = JsonConvert.SerializeObject(xResult);
-                    return szOutputError;
+                    return JsonConvert.SerializeObject(xResult);
                 }
             }
             catch (Exception ex)
@@ -450,15 +434,13 @@ namespace WebService_mPOS
                 xResult.iResultID = -1;
                 xResult.szResultData = ex.ToString();
 
-                string szOutputJSon = JsonConvert.SerializeObject(xResult);
-                return szOutputJSon;
+                return JsonConvert.SerializeObject(xResult);
             }
 
             xResult.iResultID = 0;
             xResult.szExtraString = "Q : " + szQueue;
 
-            string szOutputJSon1 = JsonConvert.SerializeObject(xResult);
-            return szOutputJSon1;
+            return JsonConvert.SerializeObject(xResult);
         }
 
         #region Fast food
@@ -492,8 +474,7 @@ namespace WebService_mPOS
 
                     xResult.iResultID = -1;
                     xResult.szResultData = "Error!...Cannot create new fast food order transaction";
-                    string szOutputError = JsonConvert.SerializeObject(xResult);
-                    return szOutputError;
+                    return JsonConvert.SerializeObject(xResult);
                 }
             }
             catch (Exception ex)
@@ -502,15 +483,13 @@ namespace WebService_mPOS
                 xResult.iResultID = -1;
                 xResult.szResultData = ex.ToString();
 
-                string szOutputJSon = JsonConvert.SerializeObject(xResult);
-                return szOutputJSon;
+                return JsonConvert.SerializeObject(xResult);
             }
 
             xResult.iResultID = 0;
             xResult.szExtraString = "Q : " + szQueue;
 
-            string szOutputJSon1 = JsonConvert.SerializeObject(xResult);
-            return szOutputJSon1;
+            return JsonConvert.SerializeObject(xResult);
         }
 
         // ส่งraw data แบบconvert เท่ากับ 1 ( รองรับ Product Option, Topping, Promotion )
@@ -543,8 +522,7 @@ namespace WebService_mPOS
 
                     xResult.iResultID = -1;
                     xResult.szResultData = "Error!...Cannot create new fast food order transaction";
-                    string szOutputError = JsonConvert.SerializeObject(xResult);
-                    return szOutputError;
+                    return JsonConvert.SerializeObject(xResult);
                 }
             }
             catch (Exception ex)
@@ -553,15 +531,13 @@ namespace WebService_mPOS
                 xResult.iResultID = -1;
                 xResult.szResultData = ex.ToString();
 
-                string szOutputJSon = JsonConvert.SerializeObject(xResult);
-                return szOutputJSon;
+                return JsonConvert.SerializeObject(xResult);
             }
 
             xResult.iResultID = 0;
             xResult.szExtraString = "Q : " + szQueue;
             
-            string szOutputJSon1 = JsonConvert.SerializeObject(xResult);
-            return szOutputJSon1;
+            return JsonConvert.SerializeObject(xResult);
         }
         #endregion
 
@@ -680,8 +656,7 @@ namespace WebService_mPOS
                     xResult.iResultID = -1;
                     xResult.szResultData = szResult;
 
-                    string szOutputError = JsonConvert.SerializeObject(xResult);
-                    return szOutputError;
+                    return JsonConvert.SerializeObject(xResult);
                 }
             }
 
@@ -703,8 +678,7 @@ namespace WebService_mPOS
 
                     xResult.iResultID = -1;
                     xResult.szResultData = szError;
-                    string szOutputError = JsonConvert.SerializeObject(xResult);
-                    return szOutputError;
+                    return JsonConvert.SerializeObject(xResult);
                 }
             }
             catch (Exception ex)
@@ -713,16 +687,14 @@ namespace WebService_mPOS
                 xResult.iResultID = -1;
                 xResult.szResultData = ex.ToString();
 
-                string szOutputJSon = JsonConvert.SerializeObject(xResult);
-                return szOutputJSon;
+                return JsonConvert.SerializeObject(xResult);
             }
             finally
             {
                 linkDB.Close();
             }
             xResult.iResultID = 0;
-            string szOutputJSon1 = JsonConvert.SerializeObject(xResult);
-            return szOutputJSon1;
+            return JsonConvert.SerializeObject(xResult);
         }
         #endregion iOrder Methods
 

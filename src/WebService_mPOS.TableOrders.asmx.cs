@@ -72,8 +72,7 @@ namespace WebService_mPOS
                 LogInfo.WriteLogInfo(szErrorMsg);
                 xResult.iResultID = -1;
                 xResult.szResultData = szErrorMsg;
-                string szResultJson = JsonConvert.SerializeObject(xResult);
-                return szResultJson;
+                return JsonConvert.SerializeObject(xResult);
             }
 
             try
@@ -499,8 +498,7 @@ namespace WebService_mPOS
                 LogInfo.WriteLogInfo(szErrorMsg);
                 xResult.iResultID = -1;
                 xResult.szResultData = szErrorMsg;
-                string szResultJson = JsonConvert.SerializeObject(xResult);
-                return szResultJson;
+                return JsonConvert.SerializeObject(xResult);
             }
             // check move to table is accesible by this computer (only check for if have other computer which send request for create order transaction to same table) forexample : dine-in ข้าม order รายการที่ลูกค้า order ด้วยตัวเองไม่ได้
             iRet = ClassLibPOS.CheckTableAccessComputer(myConn, xDBUtil, iMoveToTableID, ref szErrorMsg);
@@ -511,8 +509,7 @@ namespace WebService_mPOS
                 LogInfo.WriteLogInfo(szErrorMsg);
                 xResult.iResultID = -1;
                 xResult.szResultData = szErrorMsg;
-                string szResultJson = JsonConvert.SerializeObject(xResult);
-                return szResultJson;
+                return JsonConvert.SerializeObject(xResult);
             }
 
             szListReasonID = szListReasonID.Replace("[", "").Replace("]", "");
@@ -554,15 +551,13 @@ namespace WebService_mPOS
                 ClassLibTableTrans.ClearCurrentAccessTable(iCurTableID);
                 ClassLibTableTrans.ClearCurrentAccessTable(iMoveToTableID);
                 xResult.szResultData = szError;
-                string szResultJson = JsonConvert.SerializeObject(xResult);
-                return szResultJson;
+                return JsonConvert.SerializeObject(xResult);
             }
             catch (Exception exx)
             {
                 xResult.iResultID = -1;
                 xResult.szResultData = exx.ToString();
-                string szResultJson = JsonConvert.SerializeObject(xResult);
-                return szResultJson;
+                return JsonConvert.SerializeObject(xResult);
             }
             finally
             {

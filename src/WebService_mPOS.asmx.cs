@@ -85,8 +85,7 @@ namespace WebService_mPOS
             objMySQL.CloseConnection(conn);
             conn.Close();
 
-            string szData = JsonConvert.SerializeObject(objRegister);
-            return szData;
+            return JsonConvert.SerializeObject(objRegister);
         }
 
         [WebMethod]
@@ -145,16 +144,14 @@ namespace WebService_mPOS
                 objMySQL.CloseConnection(conn);
                 conn.Close();
 
-                string szData = JsonConvert.SerializeObject(objResult);
-                return szData;
+                return JsonConvert.SerializeObject(objResult);
             }
             catch (Exception ex)
             {
                 LogInfo.WriteLogInfo("- Error CheckShopLicenseSoftware : " + ex);
                 objResult.iResultID = -1;
                 objResult.szResultData = ex.ToString();
-                string szData = JsonConvert.SerializeObject(objResult);
-                return szData;
+                return JsonConvert.SerializeObject(objResult);
             }
         }
 
@@ -504,8 +501,7 @@ namespace WebService_mPOS
                 objMySQL.CloseConnection(conn);
                 conn.Close();
 
-                string szData = JsonConvert.SerializeObject(objResult);
-                return szData;
+                return JsonConvert.SerializeObject(objResult);
             }
             catch (Exception ex)
             {
@@ -513,8 +509,7 @@ namespace WebService_mPOS
                 LogInfo.WriteLogInfo("- Error GetTableListV2 : " + ex);
                 objResult.iResultID = -1;
                 objResult.szResultData = ex.ToString();
-                string szData = JsonConvert.SerializeObject(objResult);
-                return szData;
+                return JsonConvert.SerializeObject(objResult);
             }
         }
         #endregion
