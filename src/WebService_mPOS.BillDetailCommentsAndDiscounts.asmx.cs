@@ -122,7 +122,7 @@ namespace WebService_mPOS
                 if (iResult == (int)POS_ERROR_CHECK.OK)
                 {
 
-                    ResultInfo.iResultID = 0;
+                    ResultInfo.iResultID = (int)WS_ResultID.SUCCESS;
                     ResultInfo.szResultData = pszMsg;
                     LogInfo.WriteLogInfo("+ Success CheckAuthorizeForPrintBillDetail : DbTransID=" + iDbTransID + ", iDbCompID=" + iDbCompID);
 
@@ -131,14 +131,14 @@ namespace WebService_mPOS
 
                     if (!ClassLibPOS.SendTableToPrintLongBill(iShopID, iComputerID, iDbTransID, iDbCompID, iStaffID, iPrinterID, ref pszErrMsg))
                     {
-                        ResultInfo.iResultID = -1;
+                        ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                         ResultInfo.szResultData = pszErrMsg;
                     }
                     LogInfo.WriteLogInfo("+ End send to print");
                 }
                 else
                 {
-                    ResultInfo.iResultID = -1;
+                    ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                     ResultInfo.szResultData = pszMsg;
                     LogInfo.WriteLogInfo("- Fail Send Print Long Bill : Return Code = " + iResult + ", " + pszMsg);
                 }
@@ -152,7 +152,7 @@ namespace WebService_mPOS
             catch (Exception ex)
             {
                 LogInfo.WriteLogInfo("- Error WebManageTransaction.POSWebManageTransaction.PrintBillDetail : " + ex);
-                ResultInfo.iResultID = -1;
+                ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 ResultInfo.szResultData = ex.ToString();
                 dbUtil.CloseConnection(myConn);
                 myConn.Close();
@@ -190,7 +190,7 @@ namespace WebService_mPOS
                     if (iResult == (int)POS_ERROR_CHECK.OK)
                     {
 
-                        ResultInfo.iResultID = 0;
+                        ResultInfo.iResultID = (int)WS_ResultID.SUCCESS;
                         ResultInfo.szResultData = pszMsg;
                         LogInfo.WriteLogInfo("+ Success CheckAuthorizeForPrintBillDetail : DbTransID=" + iDbTransID + ", iDbCompID=" + iDbCompID);
 
@@ -199,14 +199,14 @@ namespace WebService_mPOS
 
                         if (!ClassLibPOS.SendTableToPrintLongBill(iShopID, iComputerID, iDbTransID, iDbCompID, iStaffID, iPrinterID, ref pszErrMsg))
                         {
-                            ResultInfo.iResultID = -1;
+                            ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                             ResultInfo.szResultData = pszErrMsg;
                         }
                         LogInfo.WriteLogInfo("+ End send to print");
                     }
                     else
                     {
-                        ResultInfo.iResultID = -1;
+                        ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                         ResultInfo.szResultData = pszMsg;
                         LogInfo.WriteLogInfo("- Fail Send Print Long Bill : Return Code = " + iResult + ", " + pszMsg);
                     }
@@ -219,7 +219,7 @@ namespace WebService_mPOS
                 catch (Exception ex)
                 {
                     LogInfo.WriteLogInfo("- Error WebManageTransaction.POSWebManageTransaction.PrintBillDetail : " + ex);
-                    ResultInfo.iResultID = -1;
+                    ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                     ResultInfo.szResultData = ex.ToString();
                     dbUtil.CloseConnection(myConn);
                     myConn.Close();
@@ -229,7 +229,7 @@ namespace WebService_mPOS
             else
             {
                 dbUtil.CloseConnection(myConn);
-                ResultInfo.iResultID = -1;
+                ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 ResultInfo.szResultData = "Not found transactionId from table " + iTableID;
             }
             return Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
@@ -297,7 +297,7 @@ namespace WebService_mPOS
                     }
                 }
 
-                ResultInfo.iResultID = 0;
+                ResultInfo.iResultID = (int)WS_ResultID.SUCCESS;
                 ResultInfo.szResultData = Newtonsoft.Json.JsonConvert.SerializeObject(lsDisplayData);
                 dbUtil.CloseConnection(myConn);
                 myConn.Close();
@@ -308,7 +308,7 @@ namespace WebService_mPOS
                 dbUtil.CloseConnection(myConn);
                 myConn.Close();
                 LogInfo.WriteLogInfo("- Error!..." + ex);
-                ResultInfo.iResultID = -1;
+                ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 ResultInfo.szResultData = ex.Message;
                 return Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
 
@@ -400,7 +400,7 @@ namespace WebService_mPOS
                 myConn.Close();
                 LogInfo.WriteLogInfo(szMsg);
 
-                ResultInfo.iResultID = -1;
+                ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 ResultInfo.szResultData = szMsg;
 
                 return Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
@@ -419,7 +419,7 @@ namespace WebService_mPOS
                 if (iError != 0)
                 {
                     dbUtil.CloseConnection(myConn);
-                    ResultInfo.iResultID = -1;
+                    ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                     ResultInfo.szResultData = szRtnMessage;
                     return Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
                 }
@@ -454,7 +454,7 @@ namespace WebService_mPOS
                 dbUtil.CloseConnection(myConn);
                 myConn.Close();
 
-                ResultInfo.iResultID = 0;
+                ResultInfo.iResultID = (int)WS_ResultID.SUCCESS;
 
                 return Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
             }
@@ -465,7 +465,7 @@ namespace WebService_mPOS
 
                 LogInfo.WriteLogInfo("- Error!..." + ex);
 
-                ResultInfo.iResultID = -1;
+                ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 ResultInfo.szResultData = ex.ToString();
 
                 return Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
@@ -494,7 +494,7 @@ namespace WebService_mPOS
             {
                 int iError = POSWebManageTransaction.GetDiscountButtonList(dbUtil, myConn, DateTime.Today, iShopID, iComputerID, iStaffID, ref lstDataDiscountBtn, ref szMsg);
 
-                ResultInfo.iResultID = 0;
+                ResultInfo.iResultID = (int)WS_ResultID.SUCCESS;
                 ResultInfo.szResultData = Newtonsoft.Json.JsonConvert.SerializeObject(lstDataDiscountBtn);
 
                 dbUtil.CloseConnection(myConn);
@@ -506,7 +506,7 @@ namespace WebService_mPOS
                 dbUtil.CloseConnection(myConn);
                 myConn.Close();
                 LogInfo.WriteLogInfo("- Error!..." + ex);
-                ResultInfo.iResultID = -1;
+                ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 ResultInfo.szResultData = ex.Message;
                 return Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
 
@@ -529,7 +529,7 @@ namespace WebService_mPOS
             {
                 int iError = POSWebManageTransaction.GetDiscountButtonListForTransaction(dbUtil, myConn, DateTime.Today, iShopID, iComputerID, iStaffID, iDbTransID, iDbCompID, ref lstDataDiscountBtn, ref szMsg);
 
-                ResultInfo.iResultID = 0;
+                ResultInfo.iResultID = (int)WS_ResultID.SUCCESS;
                 ResultInfo.szResultData = Newtonsoft.Json.JsonConvert.SerializeObject(lstDataDiscountBtn);
 
                 dbUtil.CloseConnection(myConn);
@@ -541,7 +541,7 @@ namespace WebService_mPOS
                 dbUtil.CloseConnection(myConn);
                 myConn.Close();
                 LogInfo.WriteLogInfo("- Error!..." + ex);
-                ResultInfo.iResultID = -1;
+                ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 ResultInfo.szResultData = ex.Message;
                 return Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
 
@@ -571,7 +571,7 @@ namespace WebService_mPOS
                 myConn.Close();
                 LogInfo.WriteLogInfo(szMessage);
 
-                ResultInfo.iResultID = -1;
+                ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 ResultInfo.szResultData = szMessage;
 
                 return Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);
@@ -614,14 +614,14 @@ namespace WebService_mPOS
                 int iError = POSWebManageTransaction.GetOpenTransactionIDComputerIDFromTableID(dbUtil, myConn, iShopID, iTableID, ref iDbTransID, ref iDbCompID, ref szRtnMessage);
                 if (POSWebManageTransaction.AppliedDiscountForThisTransaction(dbUtil, myConn, DateTime.Today, iComputerID, iShopID, iStaffID, iDbTransID, iDbCompID, iListPromotionID, szListItem, ref pDataTransDetail, ref pDataTableDetail, ref szMsg) == 0)
                 {
-                    ResultInfo.iResultID = 0;
+                    ResultInfo.iResultID = (int)WS_ResultID.SUCCESS;
                     ResultInfo.szResultData = Newtonsoft.Json.JsonConvert.SerializeObject(pDataTransDetail);
                     LogInfo.WriteLogInfo("+ Success AppliedDiscountForThisTransaction : " + ResultInfo.szResultData);
                        
                 }
                 else
                 {
-                    ResultInfo.iResultID = -1;
+                    ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                     ResultInfo.szResultData = szMsg; 
                     LogInfo.WriteLogInfo("- Fail AppliedDiscountForThisTransaction : " + szMsg);
                 }
@@ -634,7 +634,7 @@ namespace WebService_mPOS
             catch (Exception ex)
             {
                 LogInfo.WriteLogInfo("- Error WebManageTransaction.POSWebManageTransaction.AppliedDiscountForThisTransaction : " + ex);
-                ResultInfo.iResultID = -1;
+                ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 ResultInfo.szResultData = ex.ToString();
 
                 return Newtonsoft.Json.JsonConvert.SerializeObject(ResultInfo);

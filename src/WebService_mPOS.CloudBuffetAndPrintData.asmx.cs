@@ -79,7 +79,7 @@ namespace WebService_mPOS
                     dt = dbFunc.List(szSqlString, conn);
                     decimal fBalance = (dt.Rows[0][0] == DBNull.Value) ? 0 : decimal.Parse(dt.Rows[0][0].ToString());
 
-                    result.iResultID = 0;
+                    result.iResultID = (int)WS_ResultID.SUCCESS;
                     result.szResultData = JsonConvert.SerializeObject(fBalance);
                 }
                 dbFunc.sqlExecute("COMMIT", conn);
@@ -96,7 +96,7 @@ namespace WebService_mPOS
                 conn.Close();
 
                 LogInfo.WriteLogInfo("- Error!..." + ex);
-                result.iResultID = -1;
+                result.iResultID = (int)WS_ResultID.ERROR;
                 result.szResultData = ex.Message;
                 return JsonConvert.SerializeObject(result);
             }
@@ -251,7 +251,7 @@ namespace WebService_mPOS
                 dbFunc.CloseConnection(conn);
                 conn.Close();
 
-                result.iResultID = -1;
+                result.iResultID = (int)WS_ResultID.ERROR;
                 result.szResultData = "Not found this table";
                 return JsonConvert.SerializeObject(result);
             }
@@ -278,7 +278,7 @@ namespace WebService_mPOS
             dbFunc.CloseConnection(conn);
             conn.Close();
 
-            result.iResultID = 0;
+            result.iResultID = (int)WS_ResultID.SUCCESS;
             result.szResultData = JsonConvert.SerializeObject(listItems);
 
             return JsonConvert.SerializeObject(result);
@@ -413,20 +413,20 @@ namespace WebService_mPOS
 
                     if (iRet == 0)
                     {
-                        result.iResultID = 0;
+                        result.iResultID = (int)WS_ResultID.SUCCESS;
                         result.szResultData = JsonConvert.SerializeObject(bfPrintList);
                         LogInfo.WriteLogInfo("+ Success Get Format Print Data : TableID=" + transInfo.TableID + "\r\nResult : " + szRetMessage);
                     }
                     else
                     {
-                        result.iResultID = -1;
+                        result.iResultID = (int)WS_ResultID.ERROR;
                         result.szResultData = szRetMessage;
                         LogInfo.WriteLogInfo("- Fail RetrievePrintBillDetailList : " + szRetMessage);
                     }
                 }
                 else
                 {
-                    result.iResultID = -1;
+                    result.iResultID = (int)WS_ResultID.ERROR;
                     result.szResultData = szRetMessage;
                     LogInfo.WriteLogInfo("- Fail RetrievePrintBillDetailList : " + szRetMessage);
                 }
@@ -442,7 +442,7 @@ namespace WebService_mPOS
             {
                 LogInfo.WriteLogInfo("- Error WebManageTransaction.POSWebManageTransaction.RetrievePrintBillDetailList : " + ex);
                 dbFunc.CloseConnection(conn);
-                result.iResultID = -1;
+                result.iResultID = (int)WS_ResultID.ERROR;
                 result.szResultData = ex.ToString();
                 return JsonConvert.SerializeObject(result);
             }
@@ -507,7 +507,7 @@ namespace WebService_mPOS
                         }
                         else
                         {
-                            result.iResultID = 0;
+                            result.iResultID = (int)WS_ResultID.SUCCESS;
                             result.szResultData = JsonConvert.SerializeObject(orderPrintList);
                             result.szExtraString = szGroupOfPrintNo;
                             LogInfo.WriteLogInfo("+ Success Get Print Order Summary Data : GroupOfPrintNo=" + szGroupOfPrintNo + "\r\nResult : " + szRetMessage);
@@ -515,14 +515,14 @@ namespace WebService_mPOS
                     }
                     else
                     {
-                        result.iResultID = -1;
+                        result.iResultID = (int)WS_ResultID.ERROR;
                         result.szResultData = szRetMessage;
                         LogInfo.WriteLogInfo("- Fail GetTransactionDetailFromTableID : " + szRetMessage);
                     }
                 }
                 else
                 {
-                    result.iResultID = -1;
+                    result.iResultID = (int)WS_ResultID.ERROR;
                     result.szResultData = szRetMessage;
                     LogInfo.WriteLogInfo("- Fail GetTransactionDetailFromTableID : " + szRetMessage);
                 }
@@ -538,7 +538,7 @@ namespace WebService_mPOS
             {
                 LogInfo.WriteLogInfo("- Error WebManageTransaction.POSWebManageTransaction.JobOrder_RetrievePrintJobOrderSummaryList : " + ex);
                 dbFunc.CloseConnection(conn);
-                result.iResultID = -1;
+                result.iResultID = (int)WS_ResultID.ERROR;
                 result.szResultData = ex.ToString();
                 return JsonConvert.SerializeObject(result);
             }
@@ -592,20 +592,20 @@ namespace WebService_mPOS
 
                     if (iRet == 0)
                     {
-                        result.iResultID = 0;
+                        result.iResultID = (int)WS_ResultID.SUCCESS;
                         result.szResultData = "";
                         LogInfo.WriteLogInfo("+ Success JobOrder_MoveJobOrderSummaryAfterFinishPrint : TableID=" + transInfo.TableID);
                     }
                     else
                     {
-                        result.iResultID = -1;
+                        result.iResultID = (int)WS_ResultID.ERROR;
                         result.szResultData = szRetMessage;
                         LogInfo.WriteLogInfo("- Fail JobOrder_MoveJobOrderSummaryAfterFinishPrint : " + szRetMessage);
                     }
                 }
                 else
                 {
-                    result.iResultID = -1;
+                    result.iResultID = (int)WS_ResultID.ERROR;
                     result.szResultData = szRetMessage;
                     LogInfo.WriteLogInfo("- Fail GetTransactionDetailFromTableID : " + szRetMessage);
                 }
@@ -621,7 +621,7 @@ namespace WebService_mPOS
             {
                 LogInfo.WriteLogInfo("- Error WebManageTransaction.POSWebManageTransaction.JobOrder_MoveJobOrderSummaryAfterFinishPrint : " + ex);
                 dbFunc.CloseConnection(conn);
-                result.iResultID = -1;
+                result.iResultID = (int)WS_ResultID.ERROR;
                 result.szResultData = ex.ToString();
                 return JsonConvert.SerializeObject(result);
             }

@@ -97,14 +97,14 @@ namespace WebService_mPOS
                 int iRes = POSWebManageTransaction.GetOpenTransactionIDComputerIDFromTableID(dbUtil, conn, iShopID, iTableID, ref iDbTransID, ref iDbCompID, ref szMessage);
                 if (POSWebManageTransaction.AppliedTempDiscountForDisplayTransactionSummary(dbUtil, conn, DateTime.Today, iComputerID, iShopID, iStaffID, iDbTransID, iDbCompID, iListPromotionID, iListNoOfCoupons, ref oTransSummary, ref oTableDetail, ref szDiscountError) == 0)
                 {
-                    oResultInfo.iResultID = 0;
+                    oResultInfo.iResultID = (int)WS_ResultID.SUCCESS;
                     oResultInfo.szResultData = JsonConvert.SerializeObject(oTransSummary); 
                     
                     LogInfo.WriteLogInfo("+ Success AppliedTempDiscountForDisplayTransactionSummary : " + oResultInfo.szResultData);
                 }
                 else
                 {
-                    oResultInfo.iResultID = -1;
+                    oResultInfo.iResultID = (int)WS_ResultID.ERROR;
                     oResultInfo.szResultData = szDiscountError;
 
                     LogInfo.WriteLogInfo("- Fail AppliedDiscountForDisplayTransactionSummary : " + szDiscountError);
@@ -126,7 +126,7 @@ namespace WebService_mPOS
                 dbUtil.CloseConnection(conn);
 
                 // Error
-                oResultInfo.iResultID = -1;
+                oResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 oResultInfo.szResultData = ex.ToString();
 
                 // แปลงเป็น JSON
@@ -170,7 +170,7 @@ namespace WebService_mPOS
                 // ---------------------
 
                 // Error
-                oResultInfo.iResultID = -1;
+                oResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 oResultInfo.szResultData = szMessage;
 
                 // แปลงเป็น JSON
@@ -185,7 +185,7 @@ namespace WebService_mPOS
                 int iProcS = POSWebManageTransaction.CloseTable(dbUtil, conn, DateTime.Now, iShopID, iComputerID, iStaffID, iTableID, ref szMessage);
                 if(iProcS == 0) // Success
                 {
-                    oResultInfo.iResultID = 0;
+                    oResultInfo.iResultID = (int)WS_ResultID.SUCCESS;
 
                     // +++++ LOG +++++
                     LogInfo.WriteLogInfo("+ Close Table Success : TableID=" + iTableID);
@@ -193,7 +193,7 @@ namespace WebService_mPOS
                 }
                 else
                 {
-                    oResultInfo.iResultID = -1;
+                    oResultInfo.iResultID = (int)WS_ResultID.ERROR;
                     oResultInfo.szResultData = szMessage;
                     
                     // +++++ LOG +++++
@@ -223,7 +223,7 @@ namespace WebService_mPOS
                 dbUtil.CloseConnection(conn);
 
                 // Error
-                oResultInfo.iResultID = -1;
+                oResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 oResultInfo.szResultData = ex.ToString();
 
                 // แปลงเป็น JSON
@@ -273,7 +273,7 @@ namespace WebService_mPOS
                 szSQL_2 = string.Format(szSQL, iDbTransID, iDbCompID, fPayAmount);
                 dbUtil.sqlExecute(szSQL_2, conn);
 
-                oResultInfo.iResultID = 0;
+                oResultInfo.iResultID = (int)WS_ResultID.SUCCESS;
                 
                 // +++++ LOG +++++
                 LogInfo.WriteLogInfo("+ Success Insert Pay Cash Detail");
@@ -281,7 +281,7 @@ namespace WebService_mPOS
             }
             catch(Exception ex)
             {
-                oResultInfo.iResultID = -1;
+                oResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 oResultInfo.szResultData = ex.ToString();
                 
                 // +++++ LOG +++++
@@ -375,7 +375,7 @@ namespace WebService_mPOS
                 // ---------------------
 
                 // Error
-                oResultInfo.iResultID = -1;
+                oResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 oResultInfo.szResultData = szMessage;
 
                 // แปลงเป็น JSON
@@ -436,7 +436,7 @@ namespace WebService_mPOS
                 int iProcS = POSWebManageTransaction.CombineTableFromTableID(dbUtil, conn, DateTime.Now, iShopID, iComputerID, iStaffID, iCurTableID, iListMergeTableID, szReasonMergeTable, iListReasonID, ref szMessage);
                 if (iProcS == 0) // Success
                 {
-                    oResultInfo.iResultID = 0;
+                    oResultInfo.iResultID = (int)WS_ResultID.SUCCESS;
                     
                     // +++++ LOG +++++
                     LogInfo.WriteLogInfo("+ Success Merge MultiTable");
@@ -444,7 +444,7 @@ namespace WebService_mPOS
                 }
                 else // Fail
                 {
-                    oResultInfo.iResultID = -1;
+                    oResultInfo.iResultID = (int)WS_ResultID.ERROR;
                     oResultInfo.szResultData = szMessage;
                     
                     // +++++ LOG +++++
@@ -454,7 +454,7 @@ namespace WebService_mPOS
             }
             catch(Exception ex) // Error
             {
-                oResultInfo.iResultID = -1;
+                oResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 oResultInfo.szResultData = ex.ToString();
                 
                 // +++++ LOG +++++
@@ -544,7 +544,7 @@ namespace WebService_mPOS
                 int iProcS = POSWebManageTransaction.SplitCombinedTableFromTableID(dbUtil, conn, DateTime.Now, iShopID, iComputerID, iStaffID, iDbTransID, iDbCompID, iListSplitTableID, szReasonSplitTable, iListReasonID, ref szMessage);
                 if (iProcS == 0) // Success
                 {
-                    oResultInfo.iResultID = 0;
+                    oResultInfo.iResultID = (int)WS_ResultID.SUCCESS;
                     
                     // +++++ LOG +++++
                     LogInfo.WriteLogInfo("+ Success Split MultiTable");
@@ -552,7 +552,7 @@ namespace WebService_mPOS
                 }
                 else // Fail
                 {
-                    oResultInfo.iResultID = -1;
+                    oResultInfo.iResultID = (int)WS_ResultID.ERROR;
                     oResultInfo.szResultData = szMessage;
                     
                     // +++++ LOG +++++
@@ -562,7 +562,7 @@ namespace WebService_mPOS
             }
             catch (Exception ex) // Error
             {
-                oResultInfo.iResultID = -1;
+                oResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 oResultInfo.szResultData = ex.ToString();
                 
                 // +++++ LOG +++++
@@ -604,12 +604,12 @@ namespace WebService_mPOS
                 bool bHasDataCard = POSManagePrepaidCard.SearchCardInfoFromCardNo(dbUtil, conn, szCardNo, ref oCardInfo, ref szMessage);
                 if (bHasDataCard)
                 {
-                    oResultInfo.iResultID = 0;
+                    oResultInfo.iResultID = (int)WS_ResultID.SUCCESS;
                     oResultInfo.szResultData = JsonConvert.SerializeObject(oCardInfo);
                 }
                 else
                 {
-                    oResultInfo.iResultID = -1;
+                    oResultInfo.iResultID = (int)WS_ResultID.ERROR;
                     oResultInfo.szResultData = szMessage;
                 }
 
@@ -628,7 +628,7 @@ namespace WebService_mPOS
 
                 LogInfo.WriteLogInfo("- Error!..." + ex);
 
-                oResultInfo.iResultID = -1;
+                oResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 oResultInfo.szResultData = ex.Message;
 
                 // แปลงเป็น JSON
@@ -665,12 +665,12 @@ namespace WebService_mPOS
                 bool bCanPay = POSManagePrepaidCard.PayAmountFromPrepaidCard(dbUtil, conn, szCardNo, fPayAmount, iComputerID, iShopID, iStaffID, ref oCardInfo, ref szMessage);
                 if (bCanPay)
                 {
-                    oResultInfo.iResultID = 0;
+                    oResultInfo.iResultID = (int)WS_ResultID.SUCCESS;
                     oResultInfo.szResultData = JsonConvert.SerializeObject(oCardInfo);
                 }
                 else
                 {
-                    oResultInfo.iResultID = -1;
+                    oResultInfo.iResultID = (int)WS_ResultID.ERROR;
                     oResultInfo.szResultData = szMessage;
                 }
 
@@ -689,7 +689,7 @@ namespace WebService_mPOS
 
                 LogInfo.WriteLogInfo("- Error!..." + ex);
 
-                oResultInfo.iResultID = -1;
+                oResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 oResultInfo.szResultData = ex.Message;
 
                 // แปลงเป็น JSON
@@ -732,7 +732,7 @@ namespace WebService_mPOS
 
                 if (oTable.Rows.Count == 0)
                 {
-                    oResultInfo.iResultID = -1;
+                    oResultInfo.iResultID = (int)WS_ResultID.ERROR;
                     oResultInfo.szResultData = "This card is empty";
                 }
                 else
@@ -744,7 +744,7 @@ namespace WebService_mPOS
                     oTable = dbUtil.List(szSQL_2, conn);
                     decimal fSum = oTable.Rows[0][0] == DBNull.Value ? 0 : decimal.Parse(oTable.Rows[0][0].ToString());
 
-                    oResultInfo.iResultID = 0;
+                    oResultInfo.iResultID = (int)WS_ResultID.SUCCESS;
                     oResultInfo.szResultData = JsonConvert.SerializeObject(fSum);
                 }
 
@@ -763,7 +763,7 @@ namespace WebService_mPOS
 
                 LogInfo.WriteLogInfo("- Error!..." + ex);
 
-                oResultInfo.iResultID = -1;
+                oResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 oResultInfo.szResultData = ex.Message;
 
                 // แปลงเป็น JSON
@@ -807,7 +807,7 @@ namespace WebService_mPOS
 
                 if (oTable.Rows.Count == 0)
                 {
-                    oResultInfo.iResultID = -1;
+                    oResultInfo.iResultID = (int)WS_ResultID.ERROR;
                     oResultInfo.szResultData = "This card is empty";
                 }
                 else
@@ -819,12 +819,12 @@ namespace WebService_mPOS
 
                     if (fPayAmount < 0)
                     {
-                        oResultInfo.iResultID = -1;
+                        oResultInfo.iResultID = (int)WS_ResultID.ERROR;
                         oResultInfo.szResultData = "Invalid pay amount";
                     }
                     else if (fPayAmount > fPreBalance)
                     {
-                        oResultInfo.iResultID = -1;
+                        oResultInfo.iResultID = (int)WS_ResultID.ERROR;
                         oResultInfo.szResultData = "Not enough balance";
                     }
                     else
@@ -839,7 +839,7 @@ namespace WebService_mPOS
                         oTable = dbUtil.List(szSQL_2, conn);
                         decimal fSum = oTable.Rows[0][0] == DBNull.Value ? 0 : decimal.Parse(oTable.Rows[0][0].ToString());
 
-                        oResultInfo.iResultID = 0;
+                        oResultInfo.iResultID = (int)WS_ResultID.SUCCESS;
                         oResultInfo.szResultData = JsonConvert.SerializeObject(fSum);
                     }
                 }
@@ -859,7 +859,7 @@ namespace WebService_mPOS
 
                 LogInfo.WriteLogInfo("- Error!..." + ex);
 
-                oResultInfo.iResultID = -1;
+                oResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 oResultInfo.szResultData = ex.Message;
 
                 // แปลงเป็น JSON

@@ -60,7 +60,7 @@ namespace WebService_mPOS
                                                                  szPrinterName, szGroupOfPrintNo,
                                                                  ref szPrintManagerError))
                     {
-                        result.iResultID = 0;
+                        result.iResultID = (int)WS_ResultID.SUCCESS;
                         result.szResultData = "";
 
                         LogInfo.WriteLogInfo("+ Success Send to PrintManager : PrinteName=" + szPrinterName);
@@ -69,13 +69,13 @@ namespace WebService_mPOS
                     {
                         LogInfo.WriteLogInfo("- Error!...SendToPrintManager : " + szPrintManagerError);
 
-                        result.iResultID = -1;
+                        result.iResultID = (int)WS_ResultID.ERROR;
                         result.szResultData = szPrintManagerError;
                     }
                 }
                 else
                 {
-                    result.iResultID = -1;
+                    result.iResultID = (int)WS_ResultID.ERROR;
                     result.szResultData = szErrorMsg;
 
 
@@ -99,7 +99,7 @@ namespace WebService_mPOS
             {
                 LogInfo.WriteLogInfo("- Error WSiOrder_JSON_ManualPrintOrderSummaryFromPrinterName : " + ex);
 
-                result.iResultID = -1;
+                result.iResultID = (int)WS_ResultID.ERROR;
                 result.szResultData = ex.ToString();
 
                 return JsonConvert.SerializeObject(result);
@@ -179,7 +179,7 @@ namespace WebService_mPOS
 
                 if (iRes == 0)
                 {
-                    result.iResultID = 0;
+                    result.iResultID = (int)WS_ResultID.SUCCESS;
                     result.szResultData = "";
 
                     LogInfo.WriteLogInfo("+ Success Payment_Transaction");
@@ -196,7 +196,7 @@ namespace WebService_mPOS
             {
                 LogInfo.WriteLogInfo("- Error WSiOrder_JSON_PaymentTransaction : " + ex);
 
-                result.iResultID = -1;
+                result.iResultID = (int)WS_ResultID.ERROR;
                 result.szResultData = ex.ToString();
             }
             finally
@@ -226,11 +226,11 @@ namespace WebService_mPOS
                 cmd.Parameters.AddWithValue("@computerId", iComputerID);
 
                 cmd.ExecuteNonQuery();
-                result.iResultID = 0;
+                result.iResultID = (int)WS_ResultID.SUCCESS;
             }
             catch (Exception ex)
             {
-                result.iResultID = -1;
+                result.iResultID = (int)WS_ResultID.ERROR;
                 result.szResultData = ex.Message;
             }
             finally
@@ -290,11 +290,11 @@ namespace WebService_mPOS
 
                 cmd.ExecuteNonQuery();
 
-                result.iResultID = 0;
+                result.iResultID = (int)WS_ResultID.SUCCESS;
             }
             catch (Exception ex)
             {
-                result.iResultID = -1;
+                result.iResultID = (int)WS_ResultID.ERROR;
                 result.szResultData = ex.Message;
 
                 LogInfo.WriteLogInfo(string.Format("+ Method - WSiOrder_JSON_LoggingEDCPaymentInfo Failed : " + ex.Message)); 
@@ -360,7 +360,7 @@ namespace WebService_mPOS
                                                                         ref aOrderProcessDetails,
                                                                         out szErrorMsg) == 0)
                 {
-                    result.iResultID = 0;
+                    result.iResultID = (int)WS_ResultID.SUCCESS;
                     result.szResultData = JsonConvert.SerializeObject(aOrderProcessDetails);
 
                     LogInfo.WriteLogInfo("+ Success ListLastOrderCheckerProcessFromTableID");
@@ -393,7 +393,7 @@ namespace WebService_mPOS
             {
                 LogInfo.WriteLogInfo("- Error WSiOrder_JSON_ListLastOrderCheckerProcessFromTableID : " + ex);
 
-                result.iResultID = -1;
+                result.iResultID = (int)WS_ResultID.ERROR;
                 result.szResultData = ex.ToString();
 
                 return JsonConvert.SerializeObject(result);
@@ -435,7 +435,7 @@ namespace WebService_mPOS
 
                     LogInfo.WriteLogInfo("- Error!...ListOrderDetailCheckerProcessFromTransactionID -> GetOpenTransactionIDComputerIDFromTableID: " + szErrorMsg);
 
-                    result.iResultID = -1;
+                    result.iResultID = (int)WS_ResultID.ERROR;
                     result.szResultData = szErrorMsg;
                 }
                 else
@@ -454,7 +454,7 @@ namespace WebService_mPOS
                                                                                                                           out szErrorMsg);
                     if (iRes == 0)
                     {
-                        result.iResultID = 0;
+                        result.iResultID = (int)WS_ResultID.SUCCESS;
                         result.szResultData = JsonConvert.SerializeObject(aOrderProcessDetails);
 
                         LogInfo.WriteLogInfo("+ Success ListOrderDetailCheckerProcessFromTransactionID");
@@ -488,7 +488,7 @@ namespace WebService_mPOS
             {
                 LogInfo.WriteLogInfo("- Error WSiOrder_JSON_ListOrderDetailCheckerProcessFromTransactionID : " + ex);
 
-                result.iResultID = -1;
+                result.iResultID = (int)WS_ResultID.ERROR;
                 result.szResultData = ex.ToString();
 
                 return JsonConvert.SerializeObject(result);
@@ -523,19 +523,19 @@ namespace WebService_mPOS
                                                                         out szErrorMsg);
                 if (iRes == 0)
                 {
-                    result.iResultID = 0;
+                    result.iResultID = (int)WS_ResultID.SUCCESS;
                     result.szResultData = serializer.Serialize(dataTableBarCodeAndTransOrderDetail);
                 }
                 else
                 {
-                    result.iResultID = -1;
+                    result.iResultID = (int)WS_ResultID.ERROR;
                     result.szResultData = szErrorMsg;
                 }
             }
             catch (Exception ex)
             {
                 LogInfo.WriteLogInfo("- Error WSiOrder_JSON_TableBarCode_GetTransactionDetailAndCheckerProcess : " + ex.Message);
-                result.iResultID = -1;
+                result.iResultID = (int)WS_ResultID.ERROR;
                 result.szResultData = ex.Message;
             }
             finally
@@ -566,13 +566,13 @@ namespace WebService_mPOS
                                                                         iTransID,
                                                                         iComputerID,
                                                                         iTableBarCodeID);
-                result.iResultID = 0;
+                result.iResultID = (int)WS_ResultID.SUCCESS;
                 result.szResultData = iCurrTableBarCode.ToString();
             }
             catch (Exception ex)
             {
                 LogInfo.WriteLogInfo("- Error WSiOrder_JSON_TableBarCode_GetCurrentNoForProcessOrder : " + ex.Message);
-                result.iResultID = -1;
+                result.iResultID = (int)WS_ResultID.ERROR;
                 result.szResultData = ex.Message;
             }
             finally
@@ -624,12 +624,12 @@ namespace WebService_mPOS
                                                                        telephone,
                                                                        mobile,
                                                                        email);
-                result.iResultID = 0;
+                result.iResultID = (int)WS_ResultID.SUCCESS;
                 result.szResultData = memberId.ToString();
             }
             catch (Exception ex)
             {
-                result.iResultID = -1;
+                result.iResultID = (int)WS_ResultID.ERROR;
                 result.szResultData = ex.Message;
             }
             finally
@@ -650,12 +650,12 @@ namespace WebService_mPOS
                 string sql = "select * from advertisement";
                 DataTable dt = dbControl.List(sql, dbConn);
 
-                result.iResultID = 0;
+                result.iResultID = (int)WS_ResultID.SUCCESS;
                 result.szResultData = JsonConvert.SerializeObject(dt);
             }
             catch (Exception ex)
             {
-                result.iResultID = -1;
+                result.iResultID = (int)WS_ResultID.ERROR;
                 result.szResultData = ex.Message;
             }
             finally

@@ -153,7 +153,7 @@ namespace WebService_mPOS
 
                     Directory.Delete(szTmpFolderImagePath, true);
 
-                    objResult.iResultID = 0;
+                    objResult.iResultID = (int)WS_ResultID.SUCCESS;
                     objResult.szResultData = Path.GetFileName(szZipFilePath);
                     objResult.szExtraString = szZipFilePath;
 
@@ -164,7 +164,7 @@ namespace WebService_mPOS
             {
                 LogInfo.WriteLogInfo("- Error WSiOrder_JSON_PrepareDownloadZipResource : " + exx);
                 if (Directory.Exists(szTmpFolderImagePath)) Directory.Delete(szTmpFolderImagePath, true);
-                objResult.iResultID = -1;
+                objResult.iResultID = (int)WS_ResultID.ERROR;
                 objResult.szResultData = exx.ToString();
             }
 
@@ -238,7 +238,7 @@ namespace WebService_mPOS
 
                     Directory.Delete(szTmpFolderImagePath, true);
 
-                    objResult.iResultID = 0;
+                    objResult.iResultID = (int)WS_ResultID.SUCCESS;
                     objResult.szResultData = Path.GetFileName(szZipFilePath);
                     objResult.szExtraString = szZipFilePath;
 
@@ -249,7 +249,7 @@ namespace WebService_mPOS
             {
                 LogInfo.WriteLogInfo("- Error WSiOrder_JSON_PrepareDownloadZipResourceV2 : " + exx);
                 if (Directory.Exists(szTmpFolderImagePath)) Directory.Delete(szTmpFolderImagePath, true);
-                objResult.iResultID = -1;
+                objResult.iResultID = (int)WS_ResultID.ERROR;
                 objResult.szResultData = exx.ToString();
             }
 
@@ -277,12 +277,12 @@ namespace WebService_mPOS
                 if (bIsInResDir && System.IO.File.Exists(szZipFileFullPath))
                 {
                     System.IO.File.Delete(szZipFileFullPath);
-                    objResult.iResultID = 0;
+                    objResult.iResultID = (int)WS_ResultID.SUCCESS;
                     LogInfo.WriteLogInfo("+ Success : Delete file complete = " + szZipFileFullPath);
                 }
                 else
                 {
-                    objResult.iResultID = -1;
+                    objResult.iResultID = (int)WS_ResultID.ERROR;
                     objResult.szResultData = "File not found : " + szZipFileFullPath;
                     LogInfo.WriteLogInfo("- Error : File not found = " + szZipFileFullPath);
                 }
@@ -312,13 +312,13 @@ namespace WebService_mPOS
 
                 if (objMemberData == null)
                 {
-                    objResult.iResultID = -1;
+                    objResult.iResultID = (int)WS_ResultID.ERROR;
                     objResult.szResultData = "Member not found";
                     LogInfo.WriteLogInfo("- Fail GetMemberDataFromMemberCode : Member not found");
                 }
                 else
                 {
-                    objResult.iResultID = 0;
+                    objResult.iResultID = (int)WS_ResultID.SUCCESS;
                     objResult.szResultData = JsonConvert.SerializeObject(objMemberData);
 
                     LogInfo.WriteLogInfo("+ Success GetMemberDataFromMemberCode : " + objResult.szResultData);
@@ -333,7 +333,7 @@ namespace WebService_mPOS
                 objCDb.CloseConnection(myConnect);
                 myConnect.Close();
                 LogInfo.WriteLogInfo("- Error GetMemberDataFromMemberCode : " + exx);
-                objResult.iResultID = -1;
+                objResult.iResultID = (int)WS_ResultID.ERROR;
                 objResult.szResultData = exx.ToString();
                 return JsonConvert.SerializeObject(objResult);
             }
@@ -360,13 +360,13 @@ namespace WebService_mPOS
 
                 if (iUpdateResult == 0)
                 {
-                    objResult.iResultID = 0;
+                    objResult.iResultID = (int)WS_ResultID.SUCCESS;
                     objResult.szResultData = "";
                     LogInfo.WriteLogInfo("+ Success WSiOrder_JSON_SetMemberIDToTransaction");
                 }
                 else
                 {
-                    objResult.iResultID = -1;
+                    objResult.iResultID = (int)WS_ResultID.ERROR;
                     objResult.szResultData = szErrMsg;
                     LogInfo.WriteLogInfo("- Error WSiOrder_JSON_SetMemberIDToTransaction : " + szErrMsg);
                 }
@@ -380,7 +380,7 @@ namespace WebService_mPOS
                 objCDb.CloseConnection(myConnect);
                 myConnect.Close();
                 LogInfo.WriteLogInfo("- Error WSiOrder_JSON_SetMemberIDToTransaction : " + exx);
-                objResult.iResultID = -1;
+                objResult.iResultID = (int)WS_ResultID.ERROR;
                 objResult.szResultData = exx.ToString();
                 return JsonConvert.SerializeObject(objResult);
             }
@@ -408,13 +408,13 @@ namespace WebService_mPOS
 
                 if (iUpdateResult == 0)
                 {
-                    objResult.iResultID = 0;
+                    objResult.iResultID = (int)WS_ResultID.SUCCESS;
                     objResult.szResultData = "";
                     LogInfo.WriteLogInfo("+ Success WSiOrder_JSON_ClearMemberOfTransaction");
                 }
                 else
                 {
-                    objResult.iResultID = -1;
+                    objResult.iResultID = (int)WS_ResultID.ERROR;
                     objResult.szResultData = szErrMsg;
                     LogInfo.WriteLogInfo("- Error WSiOrder_JSON_ClearMemberOfTransaction : " + szErrMsg);
                 }
@@ -427,7 +427,7 @@ namespace WebService_mPOS
             {
                 LogInfo.WriteLogInfo("- Error WSiOrder_JSON_ClearMemberOfTransaction : " + exx);
                 objCDb.CloseConnection(myConnect);
-                objResult.iResultID = -1;
+                objResult.iResultID = (int)WS_ResultID.ERROR;
                 objResult.szResultData = exx.ToString();
                 return JsonConvert.SerializeObject(objResult);
             }
@@ -514,11 +514,11 @@ namespace WebService_mPOS
             String szErrMsg = "";
             if (ClassLibTableQueue.CallQueue(iShopID, iQueueID, ref szErrMsg))
             {
-                result.iResultID = 0;
+                result.iResultID = (int)WS_ResultID.SUCCESS;
             }
             else
             {
-                result.iResultID = -1;
+                result.iResultID = (int)WS_ResultID.ERROR;
                 result.szResultData = szErrMsg;
             }
 
@@ -534,11 +534,11 @@ namespace WebService_mPOS
             String szErrMsg = "";
             if (ClassLibTableQueue.CancelQueue(iShopID, iQueueID, ref szErrMsg))
             {
-                result.iResultID = 0;
+                result.iResultID = (int)WS_ResultID.SUCCESS;
             }
             else
             {
-                result.iResultID = -1;
+                result.iResultID = (int)WS_ResultID.ERROR;
                 result.szResultData = szErrMsg;
             }
 

@@ -99,11 +99,11 @@ namespace WebService_mPOS
                 string szError = "";
                 if (ClassLibOrderTrans.PerformEndDaySaleTransaction(saleTrans, iShopID, iComputerID, iStaffID, ref szError) == false)
                 {
-                    xResult.iResultID = -1;
+                    xResult.iResultID = (int)WS_ResultID.ERROR;
                     xResult.szResultData = szError;
                 }
                 else
-                    xResult.iResultID = 0;          // success
+                    xResult.iResultID = (int)WS_ResultID.SUCCESS;          // success
 
                 return JsonConvert.SerializeObject(xResult);
            }
@@ -111,7 +111,7 @@ namespace WebService_mPOS
             {
                 LogInfo.WriteLogInfo("- Error!..." + ex);
                 WS_ResultInfo xResult = new WS_ResultInfo();
-                xResult.iResultID = -1;
+                xResult.iResultID = (int)WS_ResultID.ERROR;
                 xResult.szResultData = ex.Message;
 
                 return JsonConvert.SerializeObject(xResult);
@@ -124,7 +124,7 @@ namespace WebService_mPOS
             LogInfo.WriteLogInfo(string.Format("+ Call Method - WSmPOS_JSON_SendSalePartialTransactionData : iShopID={0}, iComputerID={1}, szDeviceCode={2}, szJSonData={3}", iShopID, iComputerID, szDeviceCode, szJsonSaleTransData));
 
             WS_ResultInfo xResult = new WS_ResultInfo();
-            xResult.iResultID = -1;
+            xResult.iResultID = (int)WS_ResultID.ERROR;
             xResult.szResultData = "Skip Data";
 
             return JsonConvert.SerializeObject(xResult);
@@ -153,12 +153,12 @@ namespace WebService_mPOS
 
                 if (POSConvertDataFrommPOS.InsertAllSaleDataInOneDayFromMPOSInToDB(utilDB, linkDB, saleTrans, iShopID, true, ref szError) == false)
                 {
-                    xResult.iResultID = -1;
+                    xResult.iResultID = (int)WS_ResultID.ERROR;
                     xResult.szResultData = szError;
                     LogInfo.WriteLogInfo("- Error!..." + szError);
                 }
                 else
-                    xResult.iResultID = 0;          // success
+                    xResult.iResultID = (int)WS_ResultID.SUCCESS;          // success
                 utilDB.CloseConnection(linkDB);
 
                 return JsonConvert.SerializeObject(xResult);
@@ -167,7 +167,7 @@ namespace WebService_mPOS
             {
                 LogInfo.WriteLogInfo("- Error!..." + ex);
                 WS_ResultInfo xResult = new WS_ResultInfo();
-                xResult.iResultID = -1;
+                xResult.iResultID = (int)WS_ResultID.ERROR;
                 xResult.szResultData = ex.Message;
 
                 return JsonConvert.SerializeObject(xResult);
@@ -195,12 +195,12 @@ namespace WebService_mPOS
 
                 if (POSConvertDataFrommPOS.InsertUnsendTransactionAtEndDayFromMPOSInToDB(utilDB, linkDB, saleTrans, iShopID, ref szError) == false)
                 {
-                    xResult.iResultID = -1;
+                    xResult.iResultID = (int)WS_ResultID.ERROR;
                     xResult.szResultData = szError;
                     LogInfo.WriteLogInfo("- Error!..." + szError);
                 }
                 else
-                    xResult.iResultID = 0;          // success
+                    xResult.iResultID = (int)WS_ResultID.SUCCESS;          // success
                 utilDB.CloseConnection(linkDB);
 
                 return JsonConvert.SerializeObject(xResult);
@@ -209,7 +209,7 @@ namespace WebService_mPOS
             {
                 LogInfo.WriteLogInfo("- Error!..." + ex);
                 WS_ResultInfo xResult = new WS_ResultInfo();
-                xResult.iResultID = -1;
+                xResult.iResultID = (int)WS_ResultID.ERROR;
                 xResult.szResultData = ex.Message;
 
                 return JsonConvert.SerializeObject(xResult);
@@ -240,12 +240,12 @@ namespace WebService_mPOS
 
                 if (POSConvertDataFrommPOS.InsertInventoryDocumentDataFromMPOSInToDB(utilDB, linkDB, listInvDocData, iShopID, ref szError) == false)
                 {
-                    xResult.iResultID = -1;
+                    xResult.iResultID = (int)WS_ResultID.ERROR;
                     xResult.szResultData = szError;
                     LogInfo.WriteLogInfo("- Error!..." + szError);
                 }
                 else
-                    xResult.iResultID = 0;          // success
+                    xResult.iResultID = (int)WS_ResultID.SUCCESS;          // success
                 utilDB.CloseConnection(linkDB);
 
                 return JsonConvert.SerializeObject(xResult);
@@ -254,7 +254,7 @@ namespace WebService_mPOS
             {
                 LogInfo.WriteLogInfo("- Error!..." + ex);
                 WS_ResultInfo xResult = new WS_ResultInfo();
-                xResult.iResultID = -1;
+                xResult.iResultID = (int)WS_ResultID.ERROR;
                 xResult.szResultData = ex.Message;
 
                 return JsonConvert.SerializeObject(xResult);
@@ -319,14 +319,14 @@ namespace WebService_mPOS
                 {
                     string szJSonOutput2mPOS = JsonConvert.SerializeObject(xDataEndDaySaleTransaction);
 
-                    xResult.iResultID = 0;
+                    xResult.iResultID = (int)WS_ResultID.SUCCESS;
                     xResult.szResultData = szJSonOutput2mPOS;
 
                     LogInfo.WriteLogInfo("+ Success : " + szJSonOutput2mPOS);
                 }
                 else
                 {
-                    xResult.iResultID = -1;
+                    xResult.iResultID = (int)WS_ResultID.ERROR;
                     xResult.szResultData = szError;
                     LogInfo.WriteLogInfo("- Error!..." + szError);
                 }
@@ -375,7 +375,7 @@ namespace WebService_mPOS
                 {
                     LogInfo.WriteLogInfo("- Error!...Cannot create new fast food order transaction");
 
-                    xResult.iResultID = -1;
+                    xResult.iResultID = (int)WS_ResultID.ERROR;
                     xResult.szResultData = "Error!...Cannot create new fast food order transaction";
                     return JsonConvert.SerializeObject(xResult);
                 }
@@ -383,13 +383,13 @@ namespace WebService_mPOS
             catch (Exception ex)
             {
                 LogInfo.WriteLogInfo("- Error!..." + ex);
-                xResult.iResultID = -1;
+                xResult.iResultID = (int)WS_ResultID.ERROR;
                 xResult.szResultData = ex.ToString();
 
                 return JsonConvert.SerializeObject(xResult);
             }
 
-            xResult.iResultID = 0;
+            xResult.iResultID = (int)WS_ResultID.SUCCESS;
             xResult.szExtraString = "Q : " + szQueue;
             
             return JsonConvert.SerializeObject(xResult);
@@ -423,7 +423,7 @@ namespace WebService_mPOS
                 {
                     LogInfo.WriteLogInfo("- Error!...Cannot create new fast food order transaction");
 
-                    xResult.iResultID = -1;
+                    xResult.iResultID = (int)WS_ResultID.ERROR;
                     xResult.szResultData = "Error!...Cannot create new fast food order transaction";
                     return JsonConvert.SerializeObject(xResult);
                 }
@@ -431,13 +431,13 @@ namespace WebService_mPOS
             catch (Exception ex)
             {
                 LogInfo.WriteLogInfo("- Error!..." + ex);
-                xResult.iResultID = -1;
+                xResult.iResultID = (int)WS_ResultID.ERROR;
                 xResult.szResultData = ex.ToString();
 
                 return JsonConvert.SerializeObject(xResult);
             }
 
-            xResult.iResultID = 0;
+            xResult.iResultID = (int)WS_ResultID.SUCCESS;
             xResult.szExtraString = "Q : " + szQueue;
 
             return JsonConvert.SerializeObject(xResult);
@@ -472,7 +472,7 @@ namespace WebService_mPOS
                 {
                     LogInfo.WriteLogInfo("- Error!...Cannot create new fast food order transaction");
 
-                    xResult.iResultID = -1;
+                    xResult.iResultID = (int)WS_ResultID.ERROR;
                     xResult.szResultData = "Error!...Cannot create new fast food order transaction";
                     return JsonConvert.SerializeObject(xResult);
                 }
@@ -480,13 +480,13 @@ namespace WebService_mPOS
             catch (Exception ex)
             {
                 LogInfo.WriteLogInfo("- Error!..." + ex);
-                xResult.iResultID = -1;
+                xResult.iResultID = (int)WS_ResultID.ERROR;
                 xResult.szResultData = ex.ToString();
 
                 return JsonConvert.SerializeObject(xResult);
             }
 
-            xResult.iResultID = 0;
+            xResult.iResultID = (int)WS_ResultID.SUCCESS;
             xResult.szExtraString = "Q : " + szQueue;
 
             return JsonConvert.SerializeObject(xResult);
@@ -520,7 +520,7 @@ namespace WebService_mPOS
                 {
                     LogInfo.WriteLogInfo("- Error!...Cannot create new fast food order transaction");
 
-                    xResult.iResultID = -1;
+                    xResult.iResultID = (int)WS_ResultID.ERROR;
                     xResult.szResultData = "Error!...Cannot create new fast food order transaction";
                     return JsonConvert.SerializeObject(xResult);
                 }
@@ -528,13 +528,13 @@ namespace WebService_mPOS
             catch (Exception ex)
             {
                 LogInfo.WriteLogInfo("- Error!..." + ex);
-                xResult.iResultID = -1;
+                xResult.iResultID = (int)WS_ResultID.ERROR;
                 xResult.szResultData = ex.ToString();
 
                 return JsonConvert.SerializeObject(xResult);
             }
 
-            xResult.iResultID = 0;
+            xResult.iResultID = (int)WS_ResultID.SUCCESS;
             xResult.szExtraString = "Q : " + szQueue;
             
             return JsonConvert.SerializeObject(xResult);
@@ -592,7 +592,7 @@ namespace WebService_mPOS
                     szReceiptID = CreateTableOrderTransaction(iShopID, iComputerID, iStaffID, iMemberID, orderTransInfoMPOS.iTableID, iCustomerQty,
                         szDeviceCode, szOrderTransJson, true);
                     // The first table that fails ends the list, and its answer is the reply.
-                    if (JsonConvert.DeserializeObject<WS_ResultInfo>(szReceiptID).iResultID != 0) break;
+                    if (JsonConvert.DeserializeObject<WS_ResultInfo>(szReceiptID).iResultID != (int)WS_ResultID.SUCCESS) break;
                 }
                 return szReceiptID;
             }
@@ -600,7 +600,7 @@ namespace WebService_mPOS
             {
                 return JsonConvert.SerializeObject(new WS_ResultInfo()
                 {
-                     iResultID = -1,
+                     iResultID = (int)WS_ResultID.ERROR,
                      szResultData = "Invalid data format!"
                 });
             }
@@ -610,7 +610,7 @@ namespace WebService_mPOS
         public string WSiOrder_JSON_CheckTableStatus(int tableId)
         {
             WS_ResultInfo xResult = new WS_ResultInfo();
-            xResult.iResultID = -1;
+            xResult.iResultID = (int)WS_ResultID.ERROR;
 
             string sql = "select status from tableno where deleted=@deleted and tableId=@tableId";
             MySqlConnection linkDB = ClassLibPOS.GetDatabaseConnection();
@@ -624,7 +624,7 @@ namespace WebService_mPOS
                     while (sqldata.Read())
                     {
                         if (sqldata.GetInt32(0) == 0)
-                            xResult.iResultID = 0;
+                            xResult.iResultID = (int)WS_ResultID.SUCCESS;
                     }
                 }
             }
@@ -653,7 +653,7 @@ namespace WebService_mPOS
                     linkDB.Close();
                     LogInfo.WriteLogInfo(szResult);
 
-                    xResult.iResultID = -1;
+                    xResult.iResultID = (int)WS_ResultID.ERROR;
                     xResult.szResultData = szResult;
 
                     return JsonConvert.SerializeObject(xResult);
@@ -676,7 +676,7 @@ namespace WebService_mPOS
                     LogInfo.WriteLogInfo("- Error!...Cannot create table order transaction");
                     LogInfo.WriteLogInfo(szError);
 
-                    xResult.iResultID = -1;
+                    xResult.iResultID = (int)WS_ResultID.ERROR;
                     xResult.szResultData = szError;
                     return JsonConvert.SerializeObject(xResult);
                 }
@@ -684,7 +684,7 @@ namespace WebService_mPOS
             catch (Exception ex)
             {
                 LogInfo.WriteLogInfo("- Error!..." + ex);
-                xResult.iResultID = -1;
+                xResult.iResultID = (int)WS_ResultID.ERROR;
                 xResult.szResultData = ex.ToString();
 
                 return JsonConvert.SerializeObject(xResult);
@@ -693,7 +693,7 @@ namespace WebService_mPOS
             {
                 linkDB.Close();
             }
-            xResult.iResultID = 0;
+            xResult.iResultID = (int)WS_ResultID.SUCCESS;
             return JsonConvert.SerializeObject(xResult);
         }
         #endregion iOrder Methods

@@ -29,7 +29,7 @@ namespace WebService_mPOS
                 myConn.Close();
 
                 LogInfo.WriteLogInfo(szErrorMessage);
-                ResultInfo.iResultID = -1;
+                ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 ResultInfo.szResultData = szErrorMessage;
                 return JsonConvert.SerializeObject(ResultInfo);
             }
@@ -41,7 +41,7 @@ namespace WebService_mPOS
                 myConn.Close();
 
                 LogInfo.WriteLogInfo(szErrorMessage);
-                ResultInfo.iResultID = -1;
+                ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 ResultInfo.szResultData = szErrorMessage;
                 return JsonConvert.SerializeObject(ResultInfo);
             }
@@ -73,12 +73,12 @@ namespace WebService_mPOS
 
                 if (ClassLibTableTrans.MergeTable(iShopID, iComputerID, iStaffID, iCurTableID, iMergeToTableID, listReasonIDArray, szReasonMergeTable, ref szErrorMessage))
                 {
-                    ResultInfo.iResultID = 0;
+                    ResultInfo.iResultID = (int)WS_ResultID.SUCCESS;
                     LogInfo.WriteLogInfo(string.Format("+ Success Merge Table : Table1={0} + Table2={1}", iCurTableID, iMergeToTableID));
                 }
                 else
                 {
-                    ResultInfo.iResultID = -1;
+                    ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                     LogInfo.WriteLogInfo("- Error Merge Table : " + szErrorMessage);
                 }
 
@@ -90,7 +90,7 @@ namespace WebService_mPOS
             }
             catch (Exception exc)
             {
-                ResultInfo.iResultID = -1;
+                ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 ResultInfo.szResultData = exc.ToString();
                 return JsonConvert.SerializeObject(ResultInfo);
             }
@@ -117,7 +117,7 @@ namespace WebService_mPOS
                 myConn.Close();
 
                 LogInfo.WriteLogInfo(szErrorMessage);
-                ResultInfo.iResultID = -1;
+                ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 ResultInfo.szResultData = szErrorMessage;
                 return JsonConvert.SerializeObject(ResultInfo);
             }
@@ -129,7 +129,7 @@ namespace WebService_mPOS
                 myConn.Close();
 
                 LogInfo.WriteLogInfo(szErrorMessage);
-                ResultInfo.iResultID = -1;
+                ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 ResultInfo.szResultData = szErrorMessage;
                 return JsonConvert.SerializeObject(ResultInfo);
             }
@@ -161,12 +161,12 @@ namespace WebService_mPOS
 
                 if (ClassLibTableTrans.MoveSomeMenuToOtherTable(iShopID, iComputerID, iStaffID, iFromTableID, iToTableID, MoveMenuObject, listReasonIDArray, szReasonText, ref szErrorMessage))
                 {
-                    ResultInfo.iResultID = 0;
+                    ResultInfo.iResultID = (int)WS_ResultID.SUCCESS;
                     LogInfo.WriteLogInfo(string.Format("+ Success Move Some Menu Items : From TableID : {0} to TableID : {1} : MoveItem : {2}", iFromTableID, iToTableID, szJSonListMoveMenuObj));
                 }
                 else
                 {
-                    ResultInfo.iResultID = -1;
+                    ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                     LogInfo.WriteLogInfo("- Error Move Some Menu Items : " + szErrorMessage);
                 }
 
@@ -178,7 +178,7 @@ namespace WebService_mPOS
             }
             catch (Exception exc)
             {
-                ResultInfo.iResultID = -1;
+                ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 ResultInfo.szResultData = exc.ToString();
                 return JsonConvert.SerializeObject(ResultInfo);
             }
@@ -214,7 +214,7 @@ namespace WebService_mPOS
                     myConn.Close();
 
                     LogInfo.WriteLogInfo(szErrorMessage);
-                    ResultInfo.iResultID = -1;
+                    ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                     ResultInfo.szResultData = szErrorMessage;
                     return JsonConvert.SerializeObject(ResultInfo);
                 }
@@ -290,12 +290,12 @@ namespace WebService_mPOS
             {
                 if (ClassLibTableTrans.TableDeleteMenuItems(iShopID, iComputerID, iStaffID, iTableID, listOrderIDArray, listDeleteAmountArray, listReasonIDArray, szReasonDelete, ref szErrorMessage))
                 {
-                    ResultInfo.iResultID = 0;
+                    ResultInfo.iResultID = (int)WS_ResultID.SUCCESS;
                     LogInfo.WriteLogInfo(string.Format("+ Success Table Delete Menu Items : TableID : {0} ", iTableID));
                 }
                 else
                 {
-                    ResultInfo.iResultID = -1;
+                    ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                     LogInfo.WriteLogInfo("- Error Table Delete Menu Items : " + szErrorMessage);
                 }
 
@@ -306,7 +306,7 @@ namespace WebService_mPOS
             }
             catch (Exception exc)
             {
-                ResultInfo.iResultID = -1;
+                ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 ResultInfo.szResultData = exc.ToString();
                 return JsonConvert.SerializeObject(ResultInfo);
             }
@@ -366,20 +366,20 @@ namespace WebService_mPOS
                     int iResult = POSWebManageTransaction.PrintBillDetail(pCDBUtil, pConn, DateTime.Now, iShopID, iComputerID, iStaffID, szShopPath, 1, ptrTransactionDetail.TransactionID, ptrTransactionDetail.ComputerID, "", null, ref szErrorMessage);
                     if (iResult == 0)
                     {
-                        ResultInfo.iResultID = 0;
+                        ResultInfo.iResultID = (int)WS_ResultID.SUCCESS;
                         ResultInfo.szResultData = szErrorMessage;
                         LogInfo.WriteLogInfo("+ Success Print Bill Detail : TableID=" + ptrTransactionDetail.TableID + "\r\nResult : " + szErrorMessage);
                     }
                     else
                     {
-                        ResultInfo.iResultID = -1;
+                        ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                         ResultInfo.szResultData = szErrorMessage;
                         LogInfo.WriteLogInfo("- Fail PrintBillDetail : " + szErrorMessage);
                     }
                 }
                 else
                 {
-                    ResultInfo.iResultID = -1;
+                    ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                     ResultInfo.szResultData = szErrorMessage;
                     LogInfo.WriteLogInfo("- Fail GetTransactionDetailFromTableID : " + szErrorMessage);
                 }
@@ -393,7 +393,7 @@ namespace WebService_mPOS
             catch (Exception exc)
             {
                 LogInfo.WriteLogInfo("- Error WebManageTransaction.POSWebManageTransaction.PrintBillDetail : " + exc);
-                ResultInfo.iResultID = -1;
+                ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 ResultInfo.szResultData = exc.ToString();
                 return JsonConvert.SerializeObject(ResultInfo);
             }
@@ -453,13 +453,13 @@ namespace WebService_mPOS
                             ref transactionDetailAndOrderSummary.DisplayOrderSummary, 
                             ref szErrorMessage) != 0)
                     {
-                        resultService.iResultID = -1;
+                        resultService.iResultID = (int)WS_ResultID.ERROR;
                         resultService.szResultData = szErrorMessage;
                         LogInfo.WriteLogInfo("- Fail Display OrderSummary : " + szErrorMessage);
                     }
                     else
                     {
-                        resultService.iResultID = 0;
+                        resultService.iResultID = (int)WS_ResultID.SUCCESS;
 
                         resultService.szResultData =
                             JsonConvert.SerializeObject(transactionDetailAndOrderSummary.TransactionDetail);
@@ -469,7 +469,7 @@ namespace WebService_mPOS
                 }
                 else
                 {
-                    resultService.iResultID = -1;
+                    resultService.iResultID = (int)WS_ResultID.ERROR;
                     resultService.szResultData = szErrorMessage;
                     LogInfo.WriteLogInfo("- Fail GetTransactionDetailFromTableID : " + szErrorMessage);
                 }
@@ -483,7 +483,7 @@ namespace WebService_mPOS
             catch (Exception exc)
             {
                 LogInfo.WriteLogInfo("- Error WebManageTransaction.POSWebManageTransaction.GetTransactionDetailFromTableID : " + exc);
-                resultService.iResultID = -1;
+                resultService.iResultID = (int)WS_ResultID.ERROR;
                 resultService.szResultData = exc.ToString();
                 return JsonConvert.SerializeObject(resultService);
             }
@@ -524,20 +524,20 @@ namespace WebService_mPOS
                     int iResult = POSWebManageTransaction.PrintBillDetail(pCDBUtil, pConn, DateTime.Now, iShopID, iComputerID, iStaffID, szShopPath, 1, ptrTransactionDetail.TransactionID, ptrTransactionDetail.ComputerID, "", null, ref szErrorMessage);
                     if (iResult == 0)
                     {
-                        ResultInfo.iResultID = 0;
+                        ResultInfo.iResultID = (int)WS_ResultID.SUCCESS;
                         ResultInfo.szResultData = szErrorMessage;
                         LogInfo.WriteLogInfo("+ Success Print Bill Detail : TableID=" + ptrTransactionDetail.TableID + "\r\nResult : " + szErrorMessage);
                     }
                     else
                     {
-                        ResultInfo.iResultID = -1;
+                        ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                         ResultInfo.szResultData = szErrorMessage;
                         LogInfo.WriteLogInfo("- Fail PrintBillDetail : " + szErrorMessage);
                     }
                 }
                 else
                 {
-                    ResultInfo.iResultID = -1;
+                    ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                     ResultInfo.szResultData = szErrorMessage;
                     LogInfo.WriteLogInfo("- Fail GetTransactionDetailFromTableID : " + szErrorMessage);
                 }
@@ -551,7 +551,7 @@ namespace WebService_mPOS
             catch (Exception exc)
             {
                 LogInfo.WriteLogInfo("- Error WebManageTransaction.POSWebManageTransaction.PrintBillDetail : " + exc);
-                ResultInfo.iResultID = -1;
+                ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 ResultInfo.szResultData = exc.ToString();
                 return JsonConvert.SerializeObject(ResultInfo);
             }
@@ -581,21 +581,21 @@ namespace WebService_mPOS
 
                 if (isSucceed)
                 {
-                    ResultInfo.iResultID = 0;
+                    ResultInfo.iResultID = (int)WS_ResultID.SUCCESS;
                     ResultInfo.szResultData = JsonConvert.SerializeObject(KitchenOrderInfo);
                 }
                 else
                 {
                     LogInfo.WriteLogInfo("- Error!...Cannot get KDS Order Process Detail : " + szErrorMessage);
 
-                    ResultInfo.iResultID = -1;
+                    ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                     ResultInfo.szResultData = szErrorMessage;
                 }
             }
             catch(Exception exc)
             {
                 LogInfo.WriteLogInfo("- Error!...WSiOrder_JSON_KdsGetKitchenOrderInfoOfTable : " + exc);
-                ResultInfo.iResultID = -1;
+                ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                 ResultInfo.szResultData = exc.ToString();
             }
 
@@ -670,11 +670,11 @@ namespace WebService_mPOS
 
                 if (isSucceed > -1)
                 {
-                    ResultInfo.iResultID = 0;
+                    ResultInfo.iResultID = (int)WS_ResultID.SUCCESS;
                 }
                 else
                 {
-                    ResultInfo.iResultID = -1;
+                    ResultInfo.iResultID = (int)WS_ResultID.ERROR;
                     ResultInfo.szResultData = szErrorMessage;
                 }
             }

@@ -38,7 +38,7 @@ namespace WebService_mPOS
                     LogInfo.WriteLogInfo("- Error!...Cannot create salemode order transaction");
                     LogInfo.WriteLogInfo(szErrorMsg);
 
-                    xResult.iResultID = -1;
+                    xResult.iResultID = (int)WS_ResultID.ERROR;
                     xResult.szResultData = szErrorMsg;
                     return JsonConvert.SerializeObject(xResult);
                 }
@@ -46,12 +46,12 @@ namespace WebService_mPOS
             catch(Exception e)
             {
                 LogInfo.WriteLogInfo("- Error!..."+e);
-                xResult.iResultID = -1;
+                xResult.iResultID = (int)WS_ResultID.ERROR;
                 xResult.szResultData = e.ToString();
                 return JsonConvert.SerializeObject(xResult);
             }
             // set result success
-            xResult.iResultID = 0;
+            xResult.iResultID = (int)WS_ResultID.SUCCESS;
             
             return JsonConvert.SerializeObject(xResult);
         }
@@ -70,7 +70,7 @@ namespace WebService_mPOS
                 xDBUtil.CloseConnection(myConn);
                 myConn.Close();
                 LogInfo.WriteLogInfo(szErrorMsg);
-                xResult.iResultID = -1;
+                xResult.iResultID = (int)WS_ResultID.ERROR;
                 xResult.szResultData = szErrorMsg;
                 return JsonConvert.SerializeObject(xResult);
             }
@@ -94,7 +94,7 @@ namespace WebService_mPOS
                     LogInfo.WriteLogInfo("- Error!...Cannot create table order transaction");
                     LogInfo.WriteLogInfo(szErrorMsg);
 
-                    xResult.iResultID = -1;
+                    xResult.iResultID = (int)WS_ResultID.ERROR;
                     xResult.szResultData = szErrorMsg;
                     return JsonConvert.SerializeObject(xResult);
                 }
@@ -102,7 +102,7 @@ namespace WebService_mPOS
             catch (Exception e)
             {
                 LogInfo.WriteLogInfo("- Error!..." + e);
-                xResult.iResultID = -1;
+                xResult.iResultID = (int)WS_ResultID.ERROR;
                 xResult.szResultData = e.ToString();
                 return JsonConvert.SerializeObject(xResult);
             }
@@ -111,7 +111,7 @@ namespace WebService_mPOS
                 xDBUtil.CloseConnection(myConn);
             }
             // set result success
-            xResult.iResultID = 0;
+            xResult.iResultID = (int)WS_ResultID.SUCCESS;
 
             return JsonConvert.SerializeObject(xResult);
         }
@@ -142,7 +142,7 @@ namespace WebService_mPOS
                     LogInfo.WriteLogInfo("- Error!...Cannot create table order transaction");
                     LogInfo.WriteLogInfo(szErrorMsg);
 
-                    xResult.iResultID = -1;
+                    xResult.iResultID = (int)WS_ResultID.ERROR;
                     xResult.szResultData = szErrorMsg;
                     return JsonConvert.SerializeObject(xResult);
                 }
@@ -150,12 +150,12 @@ namespace WebService_mPOS
             catch (Exception e)
             {
                 LogInfo.WriteLogInfo("- Error!..." + e);
-                xResult.iResultID = -1;
+                xResult.iResultID = (int)WS_ResultID.ERROR;
                 xResult.szResultData = e.ToString();
                 return JsonConvert.SerializeObject(xResult);
             }
             // set result success
-            xResult.iResultID = 0;
+            xResult.iResultID = (int)WS_ResultID.SUCCESS;
 
             return JsonConvert.SerializeObject(xResult);
         }
@@ -185,7 +185,7 @@ namespace WebService_mPOS
                     LogInfo.WriteLogInfo("- Error!...Cannot create table order transaction");
                     LogInfo.WriteLogInfo(szErrorMsg);
 
-                    xResult.iResultID = -1;
+                    xResult.iResultID = (int)WS_ResultID.ERROR;
                     xResult.szResultData = szErrorMsg;
                     return JsonConvert.SerializeObject(xResult);
                 }
@@ -193,12 +193,12 @@ namespace WebService_mPOS
             catch (Exception e)
             {
                 LogInfo.WriteLogInfo("- Error!..." + e);
-                xResult.iResultID = -1;
+                xResult.iResultID = (int)WS_ResultID.ERROR;
                 xResult.szResultData = e.ToString();
                 return JsonConvert.SerializeObject(xResult);
             }
             // set result success
-            xResult.iResultID = 0;
+            xResult.iResultID = (int)WS_ResultID.SUCCESS;
 
             return JsonConvert.SerializeObject(xResult);
         }
@@ -464,12 +464,12 @@ namespace WebService_mPOS
                 {
                     if (ClassLibTableTrans.CallForCheckBillFromTableID(iShopID,iTableID))
                     {
-                        xResult.iResultID = 0;
+                        xResult.iResultID = (int)WS_ResultID.SUCCESS;
                         xResult.szResultData = "";
                     }
                     else
                     {
-                        xResult.iResultID = -1;
+                        xResult.iResultID = (int)WS_ResultID.ERROR;
                         xResult.szResultData = "ERROR";
                     }
                 }
@@ -496,7 +496,7 @@ namespace WebService_mPOS
                 xDBUtil.CloseConnection(myConn);
                 myConn.Close();
                 LogInfo.WriteLogInfo(szErrorMsg);
-                xResult.iResultID = -1;
+                xResult.iResultID = (int)WS_ResultID.ERROR;
                 xResult.szResultData = szErrorMsg;
                 return JsonConvert.SerializeObject(xResult);
             }
@@ -507,7 +507,7 @@ namespace WebService_mPOS
                 xDBUtil.CloseConnection(myConn);
                 myConn.Close();
                 LogInfo.WriteLogInfo(szErrorMsg);
-                xResult.iResultID = -1;
+                xResult.iResultID = (int)WS_ResultID.ERROR;
                 xResult.szResultData = szErrorMsg;
                 return JsonConvert.SerializeObject(xResult);
             }
@@ -539,13 +539,13 @@ namespace WebService_mPOS
                 if (ClassLibTableTrans.ChangeMoveTable(iShopID, iComputerID, iStaffID, iCurTableID, iMoveToTableID, iListReasonID, szReasonMoveTable, ref szError))
                 {
                     
-                    xResult.iResultID = 0;
+                    xResult.iResultID = (int)WS_ResultID.SUCCESS;
                     LogInfo.WriteLogInfo(string.Format("+ Success Move Table : From TableID {0} to TableID {1}", iCurTableID, iMoveToTableID));
 
                 }
                 else
                 {
-                    xResult.iResultID = -1;
+                    xResult.iResultID = (int)WS_ResultID.ERROR;
                     LogInfo.WriteLogInfo("- Error Move Table : " + szError);
                 }
                 ClassLibTableTrans.ClearCurrentAccessTable(iCurTableID);
@@ -555,7 +555,7 @@ namespace WebService_mPOS
             }
             catch (Exception exx)
             {
-                xResult.iResultID = -1;
+                xResult.iResultID = (int)WS_ResultID.ERROR;
                 xResult.szResultData = exx.ToString();
                 return JsonConvert.SerializeObject(xResult);
             }

@@ -130,13 +130,13 @@ namespace WebService_mPOS
                 bool bResult = ClassLibPOS.CheckShopLicenseSoftware(conn, objMySQL, iShopID, ref szErrData);
                 if (bResult)
                 {
-                    objResult.iResultID = 0;
+                    objResult.iResultID = (int)WS_ResultID.SUCCESS;
                     objResult.szResultData = "";
                     LogInfo.WriteLogInfo("+ Success Check Shop License");
                 }
                 else
                 {
-                    objResult.iResultID = -1;
+                    objResult.iResultID = (int)WS_ResultID.ERROR;
                     objResult.szResultData = szErrData;
                     LogInfo.WriteLogInfo("- Fail Check Shop License : " + szErrData);
                 }
@@ -149,7 +149,7 @@ namespace WebService_mPOS
             catch (Exception ex)
             {
                 LogInfo.WriteLogInfo("- Error CheckShopLicenseSoftware : " + ex);
-                objResult.iResultID = -1;
+                objResult.iResultID = (int)WS_ResultID.ERROR;
                 objResult.szResultData = ex.ToString();
                 return JsonConvert.SerializeObject(objResult);
             }
@@ -449,11 +449,11 @@ namespace WebService_mPOS
                 dt.Load(reader);
                 reader.Close();
 
-                objResult.iResultID = 0;
+                objResult.iResultID = (int)WS_ResultID.SUCCESS;
             }
             catch (Exception ex)
             {
-                objResult.iResultID = -1;
+                objResult.iResultID = (int)WS_ResultID.ERROR;
                 objResult.szResultData = ex.Message;
             }
             finally
@@ -464,7 +464,7 @@ namespace WebService_mPOS
 
             dt.TableName = "MyKitchenConfig";
 
-            if (objResult.iResultID == 0) objResult.szResultData = JsonConvert.SerializeObject(dt);
+            if (objResult.iResultID == (int)WS_ResultID.SUCCESS) objResult.szResultData = JsonConvert.SerializeObject(dt);
 
             return JsonConvert.SerializeObject(objResult);
         }
@@ -487,13 +487,13 @@ namespace WebService_mPOS
                 int iResult = POSWebManageTransaction.GetTableList(objMySQL, conn, System.DateTime.Now, iShopID, iComputerID, iStaffID, ref lstTable, -1, iTableStatus_RequestList, ref szErrData);
                 if (iResult == 0)
                 {
-                    objResult.iResultID = 0;
+                    objResult.iResultID = (int)WS_ResultID.SUCCESS;
                     objResult.szResultData = JsonConvert.SerializeObject(lstTable);
                     LogInfo.WriteLogInfo("+ Success GetTableListV2" + objResult.szResultData);
                 }
                 else
                 {
-                    objResult.iResultID = -1;
+                    objResult.iResultID = (int)WS_ResultID.ERROR;
                     objResult.szResultData = szErrData;
                     LogInfo.WriteLogInfo("- Fail GetTableListV2 : " + szErrData);
                 }
@@ -507,7 +507,7 @@ namespace WebService_mPOS
             {
                 objMySQL.CloseConnection(conn);
                 LogInfo.WriteLogInfo("- Error GetTableListV2 : " + ex);
-                objResult.iResultID = -1;
+                objResult.iResultID = (int)WS_ResultID.ERROR;
                 objResult.szResultData = ex.ToString();
                 return JsonConvert.SerializeObject(objResult);
             }
